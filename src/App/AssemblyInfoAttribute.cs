@@ -1,0 +1,7 @@
+using System;
+
+namespace App {
+    public class AssemblyInfoAttribute: Attribute {
+        public AssemblyInfoAttribute(string str){}
+    }
+}

@@ -1,0 +1,309 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using System.Data.Objects.DataClasses;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Media;
+using System.Windows.Shapes;
+using System.Windows.Interop;
+using System.Windows.Media.Animation;
+using Microsoft.WindowsAPICodePack.Taskbar;
+using Microsoft.Win32;
+using System.Threading.Tasks;
+using System.Data.Objects;
+using EPocalipse.IFilter;
+using CyteNo;
+using System.Data;
+
+namespace App
+{
+    internal sealed partial class ItemListView
+    {
+        internal abstract partial class FileItem
+        {
+            /// <summary>
+            /// The parent directory is compared ignoring case, matching Windows path rules.
+            /// </summary>
+            private bool IsInDirectory(CyteNo.MainWindow.DirInfo dirInfo) { return string.Equals(System.IO.Path.GetDirectoryName(File.FullName), dirInfo.Directory, StringComparison.OrdinalIgnoreCase); }
+            private void UpdateAccessStats()
+            {
+                // Every exception is swallowed, so a failed lookup or save leaves the statistics
+                // unchanged and nothing reaches the caller.
+                try
+                {
+                    // All database work in these classes takes EOCLocker, so the
+                    // read-max-then-insert id steps below cannot interleave within this process.
+                    lock (CyteNo.Commns.EOCLocker)
+                    {
+                        using (var e = new CyteNo.EntityObjectContext(CyteNo.Commns.EntityConnectionString))
+                        {
+                            // Rows are matched by exact, case-sensitive path equality, while
+                            // IsInDirectory and MatchesTagAndPath compare paths ignoring case; a
+                            // file reached through a differently cased path finds no rows here.
+                            var g = e.data.Where(w => w.files.path.Equals(File.FullName));
+                            if (g.Any())
+                            {
+                                foreach (var i in g)
+                                {
+                                    i.LastAccess = DateTime.Now;
+                                    i.Frequency += 1;
+                                }
+                                var j = e.SaveChanges();
+                            }
+                            else
+                            {
+                                // Reached only when the file has no stored rows; assigning Tags to
+                                // itself passes the current value back through the property
+                                // setter.
+                                Tags = Tags;
+                            }
+                        }
+                    }
+                }
+                catch { }
+            }
+
+            private sealed class EntryCreator
+            {
+                public CyteNo.EntityObjectContext Context;
+                public ItemListView.FileItem SourceFile;
+                public EntryCreator()
+                {
+                }
+
+                /// <summary>
+                /// Builds a data row with the next free id and a files row for the source path,
+                /// reusing an existing one when the path is already stored. Nothing is added to
+                /// Context, and both ids are read before anything is saved, so two calls before a
+                /// save get the same ids.
+                /// </summary>
+                public CyteNo.data CreateEntry(long tagId)
+                {
+                    CyteNo.data e = new CyteNo.data();
+                    if (Context.data.Any())
+                    {
+                        e.id = Context.data.Max(w => w.id)+1;
+                    }
+                    else
+                    {
+                        e.id = 0; 
+                    }
+                    e.tagid = tagId;
+                    var g = Context.files.FirstOrDefault(w => w.path == SourceFile.File.FullName);
+                    if (g == null)
+                    {
+                        g = new CyteNo.files();
+                        if (Context.files.Any())
+                        {
+                            g.id = Context.files.Max(w => w.id)+1;
+                        }
+                        else
+                        {
+                            g.id = 0;
+                        }
+                        g.path = SourceFile.File.FullName;
+                    }
+                    e.files = g;
+                    return e;
+                }
+            }
+
+            private sealed class EntryHolder
+            {
+                public System.IO.FileSystemInfo File;
+                public EntryHolder()
+                {
+                }
+
+                public bool MatchesItemPath(LogEntry entry) { return string.Equals(entry.ItemPath, File.FullName); }
+            }
+
+            private sealed class TagNotifier
+            {
+                public CyteNo.TagRecord tag;
+                public ItemListView.FileItem Source;
+                public long tagid;
+                public TagNotifier()
+                {
+                }
+
+                /// <summary>
+                /// Matches a tag tuple by the tag id this notifier was built for.
+                /// </summary>
+                public bool IsTagIdMatch(Tuple<CyteNo.TagRecord, int> entry) { return entry.Item1.id == tagid; }
+                public bool IsTagIdMatchSecond(Tuple<CyteNo.TagRecord, int> entry) { return entry.Item1.id == tagid; }
+                public void AddTaggedFile()
+                {
+                    try
+                    {
+                        lock (CyteNo.Commns.EOCLocker)
+                        {
+                            using (var e = new CyteNo.EntityObjectContext(CyteNo.Commns.EntityConnectionString))
+                            {
+                                // A link is inserted only when this path and tag id are not
+                                // already paired, so attaching the same tag twice adds nothing and
+                                // raises no notification.
+                                if ((!e.data.Any((data1) => (data1.files.path == Source.File.FullName) && (data1.tagid == tagid))))
+                                {
+                                    var g = new CyteNo.data();
+                                    var i = e.files.FirstOrDefault(w => w.path == Source.File.FullName);
+                                    if (i == null)
+                                    {
+                                        i = new CyteNo.files();
+                                        if (e.files.Any())
+                                        {
+                                            i.id = e.files.Max(w => w.id) + 1;
+                                        }
+                                        else
+                                        {
+                                            i.id = 0; 
+                                        }
+                                        i.path = Source.File.FullName;
+                                    }
+                                    g.files = i;
+                                    // LastAccess is never later than now: a file time ahead of the
+                                    // clock, such as one from a skewed source, is replaced by the
+                                    // current time.
+                                    if (Source.File.LastAccessTime < DateTime.Now)
+                                    {
+                                        g.LastAccess = Source.File.LastAccessTime;
+                                    }
+                                    else
+                                    {
+                                        g.LastAccess = DateTime.Now;
+                                    }
+                                    g.Frequency = 0;
+                                    if (e.data.Any())
+                                    {
+                                        g.id = e.data.Max(w => w.id) + 1;
+                                    }
+                                    else
+                                    {
+                                        g.id = 0; 
+                                    }
+                                    g.tags = e.tags.First(w => w.id == tagid);
+                                    e.data.AddObject(g);
+                                    // The data row is saved before the CriticalTimes row is built,
+                                    // so if the second save fails the tag link still stays in
+                                    // place without its event.
+                                    var saved = e.SaveChanges();
+                                    CyteNo.CriticalTimes m = null;
+                                    // A scheduled event is created only when the tag reminds,
+                                    // removes itself (snooze), or names a next tag id above zero
+                                    // with autotagonevent set; nullable flags count only when they
+                                    // are exactly true.
+                                    if (((tag.reminder == true) || (tag.snooze == true)) || ((tag.nexttagid != null) && (tag.nexttagid > 0) && ((tag.autotagonevent != null) && (tag.autotagonevent == true))))
+                                    {
+                                        m = new CyteNo.CriticalTimes();
+                                        m.DataItem = g;
+                                        if (e.CriticalTimes.Any())
+                                        {
+                                            // Ids are max plus one, starting at 0 on an empty
+                                            // table; ids 0, 1 and 4 give 5, so gaps are never
+                                            // reused.
+                                            m.id = e.CriticalTimes.Max(w => w.id) + 1;
+                                        }
+                                        else
+                                        {
+                                            m.id = 0;
+                                        }
+                                        // eventtime comes from NearestTime for the tag; the
+                                        // notification text below reads eventtime.Value, so a null
+                                        // result throws there and the empty catch drops the
+                                        // notification and the CheckTagEvents call, after both
+                                        // rows are already saved.
+                                        m.eventtime = Commns.NearestTime(tag);
+                                        e.CriticalTimes.AddObject(m);
+                                        e.SaveChanges();
+                                        // The new event is stored where ChangeCriticalTime, the
+                                        // notification's button handler, can reach it.
+                                        Handlers.ChangesCriticalTimes = m;
+                                        var x = new NotificationItem();
+                                        var y = new List<string>();
+                                        if (tag.snooze == true)
+                                        {
+                                            y.Add(UiStrings.TagRemoval);
+                                        }
+                                        if (tag.reminder == true)
+                                        {
+                                            y.Add(UiStrings.Reminder);
+                                        }
+                                        if (((tag.nexttagid != null) && (tag.nexttagid > 0) && ((tag.autotagonevent != null) && (tag.autotagonevent == true))))
+                                        {
+                                            y.Add(UiStrings.AutomaticNextTag);
+                                        }
+                                        // Each scheduled action takes its own line, followed by
+                                        // the trigger wording, the short date and the short time.
+                                        x.Text = string.Join(Environment.NewLine, y) + UiStrings.Comma + UiStrings.WillBeTriggered + UiStrings.Comma + m.eventtime.Value.ToShortDateString() + UiStrings.Comma + m.eventtime.Value.ToShortTimeString();
+                                        x.ButtonText = UiStrings.Change;
+                                        x.Icon = System.Drawing.SystemIcons.Information;
+                                        x.ButtonDelegate = new Action(CyteNo.Handlers.ChangeCriticalTime);
+                                        x.Type = 19;
+                                        Commns.MW.notifyBox.AddNotification(x);
+                                        // CheckTagEvents runs on a pool thread and is not awaited,
+                                        // so it may run before or after the caller continues.
+                                        var ri = Task.Factory.StartNew(() => { Commns.MW.CheckTagEvents(); });
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    catch { }
+                }
+            }
+
+            private sealed class TagRemover
+            {
+                public ItemListView.FileItem Source;
+                public long tagid;
+                public TagRemover()
+                {
+                }
+
+                public bool MatchesTagId(Tuple<CyteNo.TagRecord, int> entry) { return entry.Item1.id == tagid; }
+                public bool MatchesTagAndPath(LogEntry entry)
+                {
+                    if ((entry.Tagid == tagid))
+                    {
+                        // Only entries for this tag are compared by path, and that comparison
+                        // ignores case.
+                        return string.Equals(entry.ItemPath, Source.File.FullName, StringComparison.OrdinalIgnoreCase);
+                    }
+                    return false;
+                }
+                public void RemoveTaggedFile()
+                {
+                    try
+                    {
+                        lock (CyteNo.Commns.EOCLocker)
+                        {
+                            using (var e = new CyteNo.EntityObjectContext(CyteNo.Commns.EntityConnectionString))
+                            {
+                                // First throws if the pair is missing; the empty catch then turns
+                                // removing an absent link into a no-op.
+                                var g = e.data.Where(w => (w.tagid == tagid) && (w.files.path == Source.File.FullName)).First();
+                                // Only the first linked event is deleted; the event is removed and
+                                // saved before its data row is.
+                                var i = g.CriticalTimesEntries.FirstOrDefault();
+                                if (i != null)
+                                {
+                                    e.CriticalTimes.DeleteObject(i);
+                                    var me = e.SaveChanges();
+                                }
+                                e.data.DeleteObject(g);
+                                var mf = e.SaveChanges();
+                            }
+                        }
+                    }
+                    catch { }
+                }
+            }
+        }
+        public partial class DirectoryItem : ItemListView.FileItem
+        {
+        }
+    }
+}
