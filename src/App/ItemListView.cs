@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Threading;
 using System.IO;
 using System.Timers;
-using System.Windows.Threading;
 using CyteNo;
 using System.Security.AccessControl;
 using EPocalipse.IFilter;

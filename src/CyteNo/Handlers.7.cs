@@ -6,18 +6,11 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Input;
-using System.Windows.Media;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Automation;
-using System.Windows.Automation.Peers;
 using System.Data.Objects;
 using System.Data.Entity;
 using Microsoft.Win32;
 using ShellLib;
-using WPFTabDesk;
-using XamlAnimatedGif;
 using App;
 
 namespace CyteNo

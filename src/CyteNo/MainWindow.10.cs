@@ -5,9 +5,7 @@ namespace CyteNo {
     using System.IO;
     using System.Windows.Forms;
     using System.Linq;
-    using Algorithms;
     using Microsoft.WindowsAPICodePack.Shell;
-    using MissingFeatures;
     using Properties;
     using System.Threading;
     using System.Drawing.Drawing2D;

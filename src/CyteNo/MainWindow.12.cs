@@ -15,7 +15,7 @@ using System.Windows.Forms.VisualStyles;
 using System.Collections.Concurrent;
 using System.Xml.Serialization;
 using App;
-using CyteNo.App;
+using App;
 namespace CyteNo
 {
     public sealed partial class MainWindow : Form

@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 using System.Linq;
 using System.Text;
 using CyteNo.UserControls;
-using CyteNo.App;
+using App;
 using Microsoft.WindowsAPICodePack.Shell;
 using System.ComponentModel;
 using System.Data.Entity;

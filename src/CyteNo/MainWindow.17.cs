@@ -7,10 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using App;
-using App.DataModel;
 using CyteNo.Properties;
-using CyteNo.ReorderableList;
-using CyteNo.Settings;
 using Microsoft.WindowsAPICodePack.Shell;
 using EPocalipse.IFilter;
 

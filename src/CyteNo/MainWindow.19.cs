@@ -13,8 +13,14 @@ namespace CyteNo
 	public sealed partial class MainWindow : Form
 	{
 		#region Shell New stuff
+		/// <summary>
+		/// One template entry per file-type key; Type decides which of NewInstruction or
+		/// BNewInstruction is set.
+		/// </summary>
+		[Serializable]
 		public sealed class ShellNew
 		{
+			public string Text { get { return IconsCollection.GetFileTypeName(Extension); } }
 			public string Command;
 			public string Extension;
 			public ShellNewType Type;

@@ -18,7 +18,6 @@ using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization.Json;
 using System.Collections.Generic;
-using System.Json;
 using System.IO.IsolatedStorage;
 using System.Net;
 using System.Diagnostics.CodeAnalysis;

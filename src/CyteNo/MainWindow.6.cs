@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Data.Objects;
 using System.Threading.Tasks;
-using CyteNo.App;
+using App;
 
 namespace CyteNo
 {

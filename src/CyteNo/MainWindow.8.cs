@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Threading.Tasks;
 using Microsoft.Win32;
-using CyteNo.App;
+using App;
 namespace CyteNo
 {
     public sealed partial class MainWindow : Form

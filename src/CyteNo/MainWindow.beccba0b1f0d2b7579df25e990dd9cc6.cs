@@ -6,7 +6,7 @@ using System.IO;
 using System.Drawing;
 using System.Threading.Tasks;
 using App;
-using CyteNo.App;
+using App;
 
 namespace CyteNo {
   public sealed partial class MainWindow {

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.IO;
 using App;
-using CyteNo.App;
+using App;
 
 namespace CyteNo {
   public partial class MainWindow : Form {

@@ -5,7 +5,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.IO;
 using CyteNo.UserControls;
-using CyteNo.App;
+using App;
 
 namespace CyteNo {
 	public sealed class SelectFolders : BasicDialog {
