@@ -169,7 +169,7 @@ namespace App
                 }
             }
             catch (Exception e)
-            { Commns.DebugText(e); return; }
+            { Commns.ReportException(e, false); return; }
             
         }
         internal void WaitForScrollSettle(FileItem item,int sleepforeach)

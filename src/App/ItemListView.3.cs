@@ -278,7 +278,7 @@ namespace App
                     {
                         di = (DirectoryItem2)descriptor;
                     }
-                    else di = (DirectoryItem2)Commns.getobjf(descriptor.linkedfl);
+                    else di = (DirectoryItem2)Commns.CreateFileItem(descriptor.linkedfl);
                     di.LinkWinkIndex = -1;
                     // The lock on PreviewLocker covers only the folder branch's assignment of the
                     // preview text. LinkWinkIndex is reset to -1 before the folder links are

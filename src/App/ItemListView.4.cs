@@ -73,7 +73,7 @@ namespace App
                                             // Recycle items sort by deletion time. A cast or
                                             // compare failure leaves the list in its current
                                             // order.
-                                            items.Sort((p, h) => ((DeletedItem)p).DeletedOn.CompareTo(((DeletedItem)h).DeletedOn));
+                                            items.Sort((p, h) => ((DeletedItem)p).DateDeleted.CompareTo(((DeletedItem)h).DateDeleted));
                                         }
                                         catch
                                         {
@@ -218,7 +218,7 @@ namespace App
                 }
                 catch (Exception ex)
                 {
-                    Commns.ceaf9758144a37223e4a0c21d512198c8(ex);
+                    Commns.ReportException(ex);
                 }
             }
         }
@@ -277,7 +277,7 @@ namespace App
                 {
                 // Views that are not collections always use smart sort. Outside the recycle view,
                 // the active list is reset to every item.
-                if (Commns.MW.CurrentCollection.Type != CollectionType.Collection)
+                if (Commns.MW.CurrentCollection.Type != CollectionType.Normal)
                 {
                     DecidedSortType = SortTypes.SmartSort;
                     if (Commns.MW.CurrentCollection.Type != CollectionType.Recycle)
@@ -290,7 +290,7 @@ namespace App
                     // The archive always sorts by date modified, even when it is empty.
                     if (Commns.MW.CurrentCollection == Commns.MW.Archive)
                         DecidedSortType = SortTypes.DateModified;
-                    else if (Commns.MW.CurrentCollection.Collection.Exists(p => p.Visible == true))
+                    else if (Commns.MW.CurrentCollection.Collection.Exists(p => p.IncludeDirectories == true))
                     {
                         DecidedSortType = SortTypes.Name;
                     }
@@ -384,9 +384,9 @@ namespace App
                 // A rename is applied only when the new path exists and the old one is gone.
                 // Otherwise the pending deletion for that path is taken out and added again, and
                 // the rename is dropped.
-                if (Commns.ca88e54d0a21370033a4b929e5ff7521e(renamed.Item2))
+                if (Commns.Exists(renamed.Item2))
                 {
-                    if (!Commns.ca88e54d0a21370033a4b929e5ff7521e(renamed.Item1))
+                    if (!Commns.Exists(renamed.Item1))
                     {
                         FileItem item;
                         lock (AllItemsLock)
@@ -407,7 +407,7 @@ namespace App
             }
             foreach (Tuple<string, bool> deleted in DeletedItemsToCheck)
             {
-                if (!Commns.ca88e54d0a21370033a4b929e5ff7521e(deleted.Item1))
+                if (!Commns.Exists(deleted.Item1))
                 {
                     FileItem item = AllItems.Find(p => p.File.FullName == deleted.Item1);
                     if (item != null)

@@ -13,7 +13,7 @@ namespace App
 	{
 		internal abstract partial class FileItem
 		{
-			private EventHandler<RedrawEventArgs> RedrawRequired;
+			private EventHandler<RedrawArgs> RedrawRequired;
 			private EventHandler SelectedChanged;
 			private EventHandler Winked;
 			private DateRange beginningofsection;
@@ -37,7 +37,7 @@ namespace App
 			internal object PreviewLocker = new object();
 
 			internal object Preview;
-			private SyncHelper winksimplesync;
+			private WinkSync winksimplesync;
 			
 			public FileItem() { }
 			public FileItem(FileSystemInfo fl)
@@ -53,7 +53,7 @@ namespace App
 					Locked = true;
 				if (Commns.ItemsC.ReadLockedItems.Contains(fl.FullName))
 					ReadLocked = true;
-				if (Commns.ItemsC.Reminders.Exists(t => t.Path.Equals(fl.FullName, StringComparison.OrdinalIgnoreCase)))
+				if (Commns.ItemsC.Reminders.Exists(t => t.ItemPath.Equals(fl.FullName, StringComparison.OrdinalIgnoreCase)))
 					ReminderOn = true;
 			}
 		}

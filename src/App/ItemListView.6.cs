@@ -236,7 +236,7 @@ namespace App
                                         x.Icon = System.Drawing.SystemIcons.Information;
                                         x.ButtonDelegate = new Action(CyteNo.Handlers.ChangeCriticalTime);
                                         x.Type = 19;
-                                        Commns.MW.notifyBox.AddNotification(x);
+                                        Commns.MW.notifyBox.AddMessage(x);
                                         // CheckTagEvents runs on a pool thread and is not awaited,
                                         // so it may run before or after the caller continues.
                                         var ri = Task.Factory.StartNew(() => { Commns.MW.CheckTagEvents(); });

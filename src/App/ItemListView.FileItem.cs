@@ -108,13 +108,13 @@ internal abstract partial class FileItem {
     }
     
     
-    internal ItemSection BeginningOfSection {
+    internal DateRange BeginningOfSection {
         get {
             return this.beginningofsection;
         }
         set {
-            ItemSection section = value;
-            ItemSection previousSection = this.beginningofsection;
+            DateRange section = value;
+            DateRange previousSection = this.beginningofsection;
             // The assignment always happens, but the redraw only fires on a real change.
             bool flag = ((section != previousSection));
             this.beginningofsection = section;
@@ -439,7 +439,7 @@ internal abstract partial class FileItem {
 		
         lock (CyteNo.Commns.TagsLocker) {
             if (!(CyteNo.Commns.Tags.Exists(delegate (Tuple<CyteNo.TagRecord, int> t) {
-            	return t.Item1.tagid == TagID;
+            	return t.Item1.id == TagID;
             }))) {
                 return;
             }
@@ -454,7 +454,7 @@ internal abstract partial class FileItem {
             // The existence check earlier released the lock, so First can throw here if the tag
             // was removed from Commns.Tags in between.
             num2 = CyteNo.Commns.Tags.IndexOf(CyteNo.Commns.Tags.First<Tuple<CyteNo.TagRecord, int>>(delegate (Tuple<CyteNo.TagRecord, int> t) {
-            	return t.Item1.tagid == TagID;
+            	return t.Item1.id == TagID;
             }));
         }
         // The read and replace of the count run outside TagsLocker, so the index found above is
@@ -510,7 +510,7 @@ internal abstract partial class FileItem {
             
             lock (CyteNo.Commns.TagsLocker) {
             	num3 = CyteNo.Commns.Tags.IndexOf(CyteNo.Commns.Tags.First(delegate (Tuple<CyteNo.TagRecord, int> t) {
-	                return t.Item1.tagid == TagID;
+	                return t.Item1.id == TagID;
 	            }));
             }
             l2 = CyteNo.Commns.Tags[num3].Item1;
@@ -546,8 +546,8 @@ internal abstract partial class FileItem {
             }
 	    }
         // A reminder tied to this file and tag is removed even when the tag was not applied.
-        Reminder e3 = CyteNo.Commns.ItemsC.Reminders.FirstOrDefault(delegate (Reminder r) {
-            return r.Itemfile==this.File.FullName && r.Tagid == TagID;
+        LogEntry e3 = CyteNo.Commns.ItemsC.Reminders.FirstOrDefault(delegate (LogEntry r) {
+            return r.ItemPath==this.File.FullName && r.Tagid == TagID;
             });
         if(e3!=null){
         	CyteNo.Commns.MW.RemoveReminderRow(e3);

@@ -25,6 +25,14 @@ namespace App
 
         internal event EventHandler Completed;
 
+        /// <summary>
+        /// Types of notices named elsewhere.
+        /// </summary>
+        internal static class NotificationTypes
+        {
+            internal const int SelectionThanksMessage = 11;
+        }
+
         public NotificationItem()
         {
             Timer = new System.Timers.Timer();

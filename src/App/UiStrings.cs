@@ -628,5 +628,22 @@ namespace App {
         internal static readonly string ExtractAndDelete = StringLookup.Get (30098);
         internal static readonly string DeleteZipOnExtract = StringLookup.Get (30145);
         internal static readonly string AddToClipboard = StringLookup.Get (30230);
+
+        // Separators and fixed values that the code names here but that are not in the string
+        // table.
+        internal static readonly string Comma = ", ";
+        internal static readonly string Space = " ";
+        /// <summary>
+        /// The start of a network path; DriveInfo is not asked about such paths.
+        /// </summary>
+        internal static readonly string ComputerRow = @"\\";
+        /// <summary>
+        /// Empties the history (the statistics table) for the Options dialog's Clear button.
+        /// </summary>
+        internal static readonly string DeleteContentTable = "DELETE FROM [statistics]";
+        /// <summary>
+        /// The help topic of the Options dialog; its name is not known.
+        /// </summary>
+        internal static readonly string OptionsHelpTopic = "";
   }
 }

@@ -48,7 +48,7 @@ namespace CyteNo {
 	    }
 	    private void Form_HelpRequested(object sender,HelpEventArgs e) {
 		    e .Handled =true;
-            Help.ShowHelp(this, UiStrings .HelpFilePath , HelpNavigator.Topic, DOC.TagsTiming );
+            Help.ShowHelp(this, UiStrings .Help , HelpNavigator.Topic, DOC.TagsTiming );
 	    }
     }
 }

@@ -12,5 +12,7 @@ namespace CyteNo {
         Frequent = 2,
         
         Recent = 3,
+        
+        Templates = 4,
     }
 }

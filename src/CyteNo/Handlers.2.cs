@@ -77,7 +77,7 @@ namespace CyteNo
                 }
                 catch (Exception ex)
                 {
-                    Commns.ExceptionMessageBox(ex, false);
+                    Commns.ReportException(ex, false);
                     return;
                 }
 
@@ -131,7 +131,7 @@ namespace CyteNo
                                             ButtonDelegate = DeleteEmptiedFolder
                                         };
 
-                                        Commns.MW.notifyBox.AddItem(db);
+                                        Commns.MW.notifyBox.AddMessage(db);
                                     }
                                 }
 
@@ -155,7 +155,7 @@ namespace CyteNo
 
                                 d.Type = 100;
 
-                                Commns.MW.notifyBox.AddItem(d);
+                                Commns.MW.notifyBox.AddMessage(d);
                             }
                         }
                     }
@@ -217,7 +217,7 @@ namespace CyteNo
                     {
                         var sourceDir = str;
 
-                        var match = Commns.ItemsC.AllItems.FirstOrDefault(item => item.File.Directory.FullName == sourceDir);
+                        var match = Commns.ItemsC.AllItems.FirstOrDefault(item => Path.GetDirectoryName(item.File.FullName) == sourceDir);
                         if (match != null)
                         {
                             UpdatedPreviews = true;
@@ -288,7 +288,7 @@ namespace CyteNo
             finally
             {
                 // The COM objects are released even when the scan throws.
-                Commns.ReleaseComObjects(shell, folder, null);
+                Commns.ReleaseComObject(shell, folder, null);
             }
         }
 
@@ -314,7 +314,7 @@ namespace CyteNo
             var its = Commns.ItemsC.Selected.ToArray();
             var thread = new Thread(() =>
             {
-                Commns.Move(its, move, destination);
+                TransferItems(move, its, destination);
             });
             thread.Start();
         }
@@ -341,7 +341,7 @@ namespace CyteNo
 
             var thread = new Thread(() =>
             {
-                Commns.Move(items, move, destination, UndoOperaition);
+                TransferItems(move, items, destination, UndoOperaition, false, UndoOperaition);
             });
             thread.Start();
         }

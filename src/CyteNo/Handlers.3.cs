@@ -66,7 +66,7 @@ namespace CyteNo
                         sourceItems.Add(filesAndDirectories[i].File.FullName);
                         // A shortcut being transferred also records its target folder. These
                         // targets feed the links notice offered after the transfer.
-                        if (filesAndDirectories[i].File.FullName.EndsWith(ups.shortcutFormat, StringComparison.OrdinalIgnoreCase))
+                        if (filesAndDirectories[i].File.FullName.EndsWith(Constants.lnkExtension, StringComparison.OrdinalIgnoreCase))
                         {
                             string dir = Commns.getTargetPath(filesAndDirectories[i].File.FullName);
                             if (dir.Length > 0)
@@ -235,7 +235,7 @@ namespace CyteNo
 
                                     sel2NoticeInfo.Text = UiStrings.SelectPaste;
 
-                                    Commns.MW.notifyBox.AddNotification(sel2NoticeInfo);
+                                    Commns.MW.notifyBox.AddMessage(sel2NoticeInfo);
 
                                 }
                             }
@@ -264,7 +264,7 @@ namespace CyteNo
                             UndoDelegate = undoAction;
                             undoInfo.Type = 100;
 
-                            Commns.MW.notifyBox.AddNotification(undoInfo);
+                            Commns.MW.notifyBox.AddMessage(undoInfo);
 
                             // copiedType is reassigned here but not used afterwards. Only UndoText
                             // takes effect.
@@ -327,9 +327,9 @@ namespace CyteNo
                         // name and then appended again. Files pass their whole name with an empty
                         // extension.
                         if (filesAndDirectories.First(x => x.File.FullName.Equals(path, StringComparison.OrdinalIgnoreCase)) is ItemListView.DirectoryItem)
-                            destinationFiles[0] = Path.Combine(Path.GetDirectoryName(path), Commns.GetUniqueName(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path), Path.GetExtension(path)) + Path.GetExtension(path));
+                            destinationFiles[0] = Path.Combine(Path.GetDirectoryName(path), Commns.GetNotExistingPath(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path), Path.GetExtension(path)) + Path.GetExtension(path));
                         else
-                            destinationFiles[0] = Path.Combine(Path.GetDirectoryName(path), Commns.GetUniqueName(Path.GetDirectoryName(path), Path.GetFileName(path), ""));
+                            destinationFiles[0] = Path.Combine(Path.GetDirectoryName(path), Commns.GetNotExistingPath(Path.GetDirectoryName(path), Path.GetFileName(path), ""));
 
                         shFileOp.SourceFiles = sourceFiles;
                         shFileOp.DestFiles = destinationFiles;
@@ -405,7 +405,7 @@ namespace CyteNo
 
                             linkInfo.Type = 4;
 
-                            Commns.MW.notifyBox.AddNotification(linkInfo);
+                            Commns.MW.notifyBox.AddMessage(linkInfo);
                         }
                     }
 
@@ -414,7 +414,7 @@ namespace CyteNo
             }
             catch (System.Exception exc)
             {
-                Commns.ExceptionDialog(exc);
+                Commns.ReportException(exc);
             }
             finally
             {
@@ -461,7 +461,7 @@ namespace CyteNo
                 }
                 catch (System.Exception exc)
                 {
-                    Commns.ExceptionDialog(exc);
+                    Commns.ReportException(exc);
                 }
 
             }));
@@ -481,7 +481,7 @@ namespace CyteNo
             }
             catch (System.Exception e)
             {
-                Commns.ExceptionDialog(e);
+                Commns.ReportException(e);
             }
         }
 
@@ -516,9 +516,9 @@ namespace CyteNo
                 (((System.IO.File.GetAttributes(destination) & System.IO.FileAttributes.Directory)
       == System.IO.FileAttributes.Directory) ||
                 (Path.GetExtension(destination).Equals(
-                    ups.shortcutFormat,
+                    Constants.lnkExtension,
                     StringComparison.Ordinal) &&
-                Commns.GetShortcutTarget(destination) is System.IO.DirectoryInfo)
+                Commns.ToFileSystemInfo(Commns.getTargetPath(destination)) is System.IO.DirectoryInfo)
                 || destination.EndsWith(
                     "::{031E4825-7B94-4dc3-B131-E946B44C8DD5}",
                     StringComparison.OrdinalIgnoreCase) ||

@@ -22,7 +22,7 @@ namespace CyteNo
                 {
                     // The Recycle collection is never a paste target. Any other valid path counts
                     // only when the clipboard has items and the path is a directory.
-                    if ((Commns.MW.CurrentCollection.Type != CollectionType.Recycle) && Commns.CheckFileNameValidity(path) && ((File.GetAttributes(path) & FileAttributes.Directory) == FileAttributes.Directory))
+                    if ((Commns.MW.CurrentCollection.Type != CollectionType.Recycle) && Commns.Exists(path) && ((File.GetAttributes(path) & FileAttributes.Directory) == FileAttributes.Directory))
                     {
                         return true;
                     }
@@ -82,7 +82,7 @@ namespace CyteNo
 " + BuildNotificationText(validPaths.ToList(), UiStrings.NotFound, true, true);
                             notification.Icon = SystemIcons.Error;
                             notification.Type = 100;
-                            Commns.MW.notifyBox.PushBoxItem(notification);
+                            Commns.MW.notifyBox.AddMessage(notification);
                             // When every clipboard path is missing, nothing is transferred after
                             // the report.
                             if (invalidPaths.Count() == 0) return;
@@ -94,7 +94,7 @@ namespace CyteNo
                         ItemListView.FileItem x;
                         // An existing item whose linkedfl matches the path is reused; otherwise a
                         // new item is built from the path.
-                        x = Commns.ItemsC.AllItems.Find(item => (item.linkedfl != null) ? (item.linkedfl.FullName == file) : false) ?? Commns.FileItemFromDirectory(file);
+                        x = Commns.ItemsC.AllItems.Find(item => (item.linkedfl != null) ? (item.linkedfl.FullName == file) : false) ?? Commns.CreateFileItem(file);
                         srcItems[i] = x;
                         i++;
                     }
@@ -102,7 +102,7 @@ namespace CyteNo
                     TransferItems(overwrite, srcItems, folder, false, true, false, false, false);
                 }
             }
-            catch (Exception e) { Commns.SendError(e); }
+            catch (Exception e) { Commns.ReportException(e); }
         }
         #endregion
 
@@ -132,7 +132,7 @@ namespace CyteNo
                 item = null;
                 // Polls every 50 ms until the new item shows up in ActiveItems. The loop also ends
                 // if DefaultPath leaves the current collection; otherwise it keeps waiting.
-                while (item == null && Commns.MW.CurrentCollection.Collection.Exists(dirInfo => DefaultPath == dirInfo.Path))
+                while (item == null && Commns.MW.CurrentCollection.Collection.Exists(dirInfo => DefaultPath == dirInfo.Directory))
                 {
                     Thread.Sleep(50);
                     // ActiveItems is locked while it is searched, so the list is not changed
@@ -147,7 +147,7 @@ namespace CyteNo
                     }
                 }
             }
-            catch (Exception e) { Commns.SendError(e); }
+            catch (Exception e) { Commns.ReportException(e); }
         }
 
         internal static void DoNothing()
@@ -170,7 +170,7 @@ namespace CyteNo
                 // is picked up.
                 foreach (string dir in selection.Selected.Where(IsArchiveFolderItem).Select(GetItemFilePath).Distinct())
                 {
-                    Predicate<MainWindow.DirInfo> matchesDir = (MainWindow.DirInfo dirInfo) => dirInfo.Path == dir;
+                    Predicate<MainWindow.DirInfo> matchesDir = (MainWindow.DirInfo dirInfo) => dirInfo.Directory == dir;
                     i = Commns.MW.Desk.Collection.Find(matchesDir);
                     if (i != null)
                     {
@@ -204,7 +204,7 @@ namespace CyteNo
                         ItemListView.FileItem[] items = grp.ToArray();
                         {
                             var group = grp;
-                            Predicate<MainWindow.DirInfo> matchesGroup = (MainWindow.DirInfo dirInfo) => dirInfo.Path == group.Key;
+                            Predicate<MainWindow.DirInfo> matchesGroup = (MainWindow.DirInfo dirInfo) => dirInfo.Directory == group.Key;
                             MainWindow.DirInfo di = Commns.MW.Desk.Collection.Find(matchesGroup);
                             if (di != null)
                             {
@@ -221,7 +221,7 @@ namespace CyteNo
                             // folder, the item is first renamed in place in its source directory
                             // to a name unused in the archive, so the transfer below does not
                             // collide.
-                            if (Commns.CheckFileNameValidity(Path.Combine(defaultPath, Path.GetFileName(items[x].File.FullName))))
+                            if (Commns.Exists(Path.Combine(defaultPath, Path.GetFileName(items[x].File.FullName))))
                             {
                                 string newName;
                                 string extension;
@@ -278,7 +278,7 @@ namespace CyteNo
                             notification.ButtonText = UiStrings.Undo;
                             notification.ButtonDelegate = UndoDelegate = UndoArchivedItems;
                             notification.Type = 100;
-                            Commns.MW.notifyBox.PushBoxItem(notification);
+                            Commns.MW.notifyBox.AddMessage(notification);
                             UndoText = UiStrings.UndoArchive;
                             // The undo state and the rename list are replaced together, so an undo
                             // reverses both the transfer and the renames of this run.
@@ -288,7 +288,7 @@ namespace CyteNo
                     }
                 }
             }
-            catch (Exception e) { Commns.SendError(e); }
+            catch (Exception e) { Commns.ReportException(e); }
         }
         #endregion
 
@@ -377,14 +377,14 @@ namespace CyteNo
                             var notAttachedNotification = new NotificationItem();
                             notAttachedNotification.Text = BuildNotificationText(notAttached, UiStrings.NotAttached, true, true);
                             notAttachedNotification.Icon = SystemIcons.Warning;
-                            Commns.MW.notifyBox.PushBoxItem(notAttachedNotification);
+                            Commns.MW.notifyBox.AddMessage(notAttachedNotification);
                         }
                         if (files.Count > 20)
                         {
                             var moreItemsNotification = new NotificationItem();
                             moreItemsNotification.Icon = SystemIcons.Warning;
                             moreItemsNotification.Text = UiStrings.FormatIndexMessage(files.Count - 20);
-                            Commns.MW.notifyBox.PushBoxItem(moreItemsNotification);
+                            Commns.MW.notifyBox.AddMessage(moreItemsNotification);
                         }
                         // The mail popup opens only when the file count exceeds the number of
                         // files listed as not attached.
@@ -399,7 +399,7 @@ namespace CyteNo
                                 errorNotification.Icon = SystemIcons.Error;
                                 errorNotification.Text = attachedMsg;
                                 errorNotification.Type = 6;
-                                Commns.MW.notifyBox.PushBoxItem(errorNotification);
+                                Commns.MW.notifyBox.AddMessage(errorNotification);
                                 SystemSounds.Beep.Play();
                             }
                         }
@@ -416,12 +416,12 @@ namespace CyteNo
                         noItemsNotification.Icon = SystemIcons.Warning;
                         noItemsNotification.Text = UiStrings.NoEmailableItems;
                         noItemsNotification.Type = 7;
-                        Commns.MW.notifyBox.PushBoxItem(noItemsNotification);
+                        Commns.MW.notifyBox.AddMessage(noItemsNotification);
                         SystemSounds.Beep.Play();
                     }
                 }
             }
-            catch (Exception e) { Commns.SendError(e); }
+            catch (Exception e) { Commns.ReportException(e); }
         }
         #endregion
     }

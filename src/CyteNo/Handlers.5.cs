@@ -134,7 +134,7 @@ namespace CyteNo {
             process.Start();
          }
          catch {
-            App.ItemListView.FileItem item = Commns.GetFileItem(path);
+            App.ItemListView.FileItem item = Commns.CreateFileItem(path);
             item.handler.Open(item);
          }
          RecordStatisticAsync(Path.GetDirectoryName(path), Path.GetFileName(path), 1);
@@ -145,7 +145,7 @@ namespace CyteNo {
          result = false;
          foreach (App.ItemListView.FileItem current in items) {
             // Stops at the first item that is outside the archive and in a special location.
-            if (Commns.FindArchiveIndex(current.File, Commns.MW.Archive) == -1 && Commns.IsSpecialLocation(current.File.FullName)) {
+            if (Commns.FindDirIndex(current.File.FullName, Commns.MW.Archive) == -1 && Commns.IsSpecialLocation(current.File.FullName)) {
                result = true;
                break;
             }
@@ -342,7 +342,7 @@ namespace CyteNo {
          mimeFromExtension = IconsCollection.GetMimeFromExtension(extension);
          // Images and videos are always probed. Other types are probed only when the
          // thumbnail-only setting is off and Windows is Vista or later (major version above 5).
-         if (string.Equals(mimeFromExtension, App.StringResources.Images, StringComparison.Ordinal) || string.Equals(mimeFromExtension, App.StringResources.Videos, StringComparison.Ordinal) || (!Settings.Default.ShowImageThumbnailsOnly && Environment.OSVersion.Version.Major > 5)) {
+         if (string.Equals(mimeFromExtension, App.UiStrings.Images, StringComparison.Ordinal) || string.Equals(mimeFromExtension, App.UiStrings.Videos, StringComparison.Ordinal) || (!Settings.Default.ShowImageThumbnailsOnly && Environment.OSVersion.Version.Major > 5)) {
             return HasShellExtensions(extension);
          }
          return false;
@@ -370,14 +370,14 @@ namespace CyteNo {
       internal static bool TryCreateDirectory(string directoryPath) {
          // An existing folder returns false, so callers can tell "created now" from "already
          // there".
-         if (Commns.DirectoryExists(directoryPath)) {
+         if (Commns.Exists(directoryPath)) {
             return false;
          }
          try {
             Directory.CreateDirectory(directoryPath);
             // The existence check is repeated after creation, and only a confirmed folder is
             // recorded as created.
-            if (Commns.DirectoryExists(directoryPath)) {
+            if (Commns.Exists(directoryPath)) {
                createdItems = new List<string>();
                createdItems.Add(directoryPath);
                SetCreatedItems(createdItems);
@@ -386,7 +386,7 @@ namespace CyteNo {
          }
          catch (Exception ex) {
             // The error is reported, then the method falls through and returns false.
-            Commns.ReportError(ex, true);
+            Commns.ReportException(ex, true);
          }
          return false;
       }

@@ -14,7 +14,7 @@ namespace CyteNo
         {
             // The name is made unique against the desktop before anything is written, so an
             // existing file with the same name is never overwritten.
-            string freePath = Path.Combine(Commns.MW.DesktopPath, Commns.UniqueName(Commns.MW.DesktopPath, Path.GetFileNameWithoutExtension(link), StringLookup.Get(220)) + StringLookup.Get(220));
+            string freePath = Path.Combine(Commns.MW.DesktopPath, Commns.GetNotExistingPath(Commns.MW.DesktopPath, Path.GetFileNameWithoutExtension(link), StringLookup.Get(220)) + StringLookup.Get(220));
 
             try
             {
@@ -92,7 +92,7 @@ namespace CyteNo
                     {
                         // One failing file does not stop the rest; its path is recorded so the
                         // notification lists only the files that changed.
-                        Commns.WriteLog(exc, false);
+                        Commns.ReportException(exc, false);
                         failedOps.Add(item.File.FullName);
                     }
                 }
@@ -117,13 +117,13 @@ namespace CyteNo
                     nb.ButtonDelegate = undo;
                     UndoDelegate = undo;
                     nb.Type = 100;
-                    Commns.MW.notifyBox.Add(nb);
+                    Commns.MW.notifyBox.AddMessage(nb);
                     UndoText = UiStrings.UndoAttributeChange;
                 }
             }
             catch (Exception exc)
             {
-                Commns.ShowException(exc);
+                Commns.ReportException(exc);
             }
         }
 
@@ -315,7 +315,7 @@ namespace CyteNo
                     Monitor.Exit(copiedItemsLocker);
             }
             // The paste notification is removed after the lock is released, whichever branch ran.
-            Commns.MW.notifyBox.RemoveType(101);
+            Commns.MW.notifyBox.RemoveByType(101);
         }
 
         static void ProcessCopiedItems(bool inBackground)
@@ -365,7 +365,7 @@ namespace CyteNo
                 {
                     // The foreground path moves items synchronously, so a caller such as undo of
                     // archiving sees the moves complete before it continues.
-                    TransferItems(true, source.Select(ToFileItem).ToArray(), dir, true, false, true, false, false);
+                    TransferItems(true, source.Select(Commns.CreateFileItem).ToArray(), dir, true, false, true, false, false);
                 }
             }
 
@@ -374,14 +374,14 @@ namespace CyteNo
                 NotificationItem nb = new NotificationItem();
                 nb.Text = BuildNotificationText
                     (
-                        failed.Select(GetCopyPairDisplayName).ToList(),
-                        UiStrings.NotFoundInFolder + StringLookup.Get(197) + Commns.GetFolderName(copiedDestination),
+                        failed.Select(GetRenameNewName).ToList(),
+                        UiStrings.NotFoundInFolder + StringLookup.Get(197) + Commns.DirectoryDisplayName(copiedDestination),
                         true,
                         true
                     );
 
                 nb.Icon = System.Drawing.SystemIcons.Warning;
-                Commns.MW.notifyBox.Add(nb);
+                Commns.MW.notifyBox.AddMessage(nb);
             }
         }
 
@@ -393,7 +393,7 @@ namespace CyteNo
                 Monitor.Enter(createdItemsLocker, ref lockTaken);
                 // Only created paths that are still visible are deleted; errors are swallowed so
                 // that the lock is still released.
-                StartItemsThread(createdItems.Where(IsPathVisible).ToArray(), true, true, false);
+                StartItemsThread(createdItems.Where(IsPathAvailable).ToArray(), true, true, false);
             }
             catch { }
             finally

@@ -90,7 +90,7 @@ namespace CyteNo
                                 bool success = fileOp.DoOperation();
 
                                 if (AddDeletedItems)
-                                    AddItemToCollections(Commns.MakeItem(item));
+                                    AddItemToCollections(Commns.CreateFileItem(item));
 
 
                                 // Tags saved at delete time are keyed by the original full path,
@@ -109,7 +109,7 @@ namespace CyteNo
                                         var temp = Commns.ItemsC.AllItems.Find((x) => String.Equals(x.FullNameDeleted, item, StringComparison.OrdinalIgnoreCase));
 
                                         if (temp == null)
-                                            temp = Commns.MakeItem(item);
+                                            temp = Commns.CreateFileItem(item);
 
                                         temp.ClipIcon = ClipIconKind.None;
                                         temp.Tags = new List<long>(tempo.Item1);
@@ -128,7 +128,7 @@ namespace CyteNo
                             }
                             catch (Exception ex)
                             {
-                                ex.HandleError(false);
+                                Commns.ReportException(ex, false);
                             }
                         }
                         else
@@ -141,14 +141,14 @@ namespace CyteNo
                         var notifyWarning = new NotificationItem();
                         notifyWarning.Text = BuildNotificationText(couldNotFind, UiStrings.NotFoundInRecycleBin);
                         notifyWarning.Icon = System.Drawing.SystemIcons.Error;
-                        Commns.MW.notifyBox.AddNotification(notifyWarning);
+                        Commns.MW.notifyBox.AddMessage(notifyWarning);
                     }
                 }
 
             }
             catch (Exception ex)
             {
-                ex.HandleError();
+                Commns.ReportException(ex);
             }
         }
 
@@ -200,7 +200,7 @@ namespace CyteNo
                         }
                         catch (Exception ex)
                         {
-                            ex.HandleError(false);
+                            Commns.ReportException(ex, false);
                         }
                     }
                     else
@@ -208,7 +208,7 @@ namespace CyteNo
                         var notifyWarning = new NotificationItem();
                         notifyWarning.Text = UiStrings.WrapNote(Path.GetFileName(item.Value));
                         notifyWarning.Icon = System.Drawing.SystemIcons.Error;
-                        Commns.MW.notifyBox.AddNotification(notifyWarning);
+                        Commns.MW.notifyBox.AddMessage(notifyWarning);
                     }
                 }
             }
@@ -237,7 +237,7 @@ namespace CyteNo
 
                     notifyCreated.Type = 100;
 
-                    Commns.MW.notifyBox.AddNotification(notifyCreated);
+                    Commns.MW.notifyBox.AddMessage(notifyCreated);
 
                     UndoText = UiStrings.UndoItemCreation;
                 }
@@ -324,7 +324,7 @@ namespace CyteNo
         private static string GetItemPathName(ItemListView.FileItem item) { return item.File.FullName; }
         private static string GetParentDirectoryName(string path) { return System.IO.Path.GetDirectoryName(path); }
         private static MainWindow.DirInfo CreateDirInfo(string path) { return new MainWindow.DirInfo(path, true); }
-        private static string GetDirInfoPath(MainWindow.DirInfo dir) { return Commns.FormatPath(dir.Directory); }
+        private static string GetDirInfoPath(MainWindow.DirInfo dir) { return Commns.DirectoryDisplayName(dir.Directory); }
         /// <summary>
         /// Compares case-sensitively. It requires PasteItems to be non-empty, because index 0 is
         /// read.
@@ -333,7 +333,7 @@ namespace CyteNo
         /// <summary>
         /// Only folder-type history is searched; any other history type returns false.
         /// </summary>
-        private static bool HasDirectoryHistory(TabDescriptor tab) { if (tab.CurrentHistory.Type == HistoryType.Folder) return tab.CurrentHistory.Collection.Exists(IsPasteDirectory); return false; }
+        private static bool HasDirectoryHistory(TabDescriptor tab) { if (tab.CurrentHistory.Type == CollectionType.Normal) return tab.CurrentHistory.Collection.Exists(IsPasteDirectory); return false; }
         private static bool IsItemSelected(ItemListView.FileItem item) { return item.Selected; }
         /// <summary>
         /// Same test as IsPasteTarget but without regard to case. PasteItems must also be non-empty

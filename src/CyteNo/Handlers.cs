@@ -169,7 +169,7 @@ namespace CyteNo
             // Clearing the selection also removes the notice about hidden selected items, since it
             // no longer applies.
             if (!Select)
-                Commns.MW.notifyBox.RemoveNotification(NotificationItem.NotificationTypes.SelectionThanksMessage);
+                Commns.MW.notifyBox.RemoveByType(NotificationItem.NotificationTypes.SelectionThanksMessage);
             if (Select)
             {
                 // List those files who are not visible
@@ -207,7 +207,7 @@ namespace CyteNo
                 Output.Text = Message;
                 Output.Icon = SystemIcons.Information;
                 Output.Type = NotificationItem.NotificationTypes.SelectionThanksMessage;
-                Commns.MW.notifyBox.DrawNotification(Output);
+                Commns.MW.notifyBox.AddMessage(Output);
             }
             else
             {
@@ -270,16 +270,16 @@ namespace CyteNo
                 {
                     // Paths with no item are skipped unless InvalidPath returns true for them;
                     // only then is a new descriptor built.
-                    if (!Commns.InvalidPath(file))
+                    if (!Commns.Exists(file))
                         continue;
-                    CurrentItem = Commns.GetFileDescriptor(file);
+                    CurrentItem = Commns.CreateFileItem(file);
                 }
                 Rebuilt.Add(CurrentItem);
             }
             // No thread is started when none of the paths resolved.
             if (Rebuilt.Count > 0)
             {
-                Thread deleter = new Thread(() => Delete(Rebuilt, Completly, Invisibly, noProgress));
+                Thread deleter = new Thread(() => DeleteItems(Rebuilt.ToArray(), Completly, Invisibly, noProgress));
                 deleter.Start();
             }
         }
@@ -288,7 +288,7 @@ namespace CyteNo
         {
             SelectFocusedIfEmpty();
             // Deletion runs on its own thread so the window stays responsive during long deletes.
-            Thread deleter = new Thread(() => Delete(Commns.ItemsC.Selected, completly, false));
+            Thread deleter = new Thread(() => DeleteItems(Commns.ItemsC.Selected.ToArray(), completly, false));
             deleter.Start();
         }
     }

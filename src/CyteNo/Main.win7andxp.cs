@@ -106,7 +106,7 @@ namespace CyteNo
       var htn = new HistoryTreeNode();
       htn.ContextMenuStrip = this.cmsTvFolder;
 
-      var c = new CollectionDescriptor(new List<DirInfo> { dirinfo }, dirinfo.Directory, Commns.GetDirectoryName(dirinfo.Directory), false, -1 );
+      var c = new CollectionDescriptor(new List<DirInfo> { dirinfo }, dirinfo.Directory, Commns.DirectoryDisplayName(dirinfo.Directory), false, -1 );
       // The child inherits the parent's sort order; tn must be a HistoryTreeNode or the cast
       // throws.
       c.SortType = ((HistoryTreeNode)tn).Collection.SortType;
@@ -296,7 +296,7 @@ namespace CyteNo
       }
       catch(Exception uva)
       {
-        Commns.HandleError(uva);
+        Commns.ReportException(uva);
       }
       return new Tuple<SystemImageToolButton[], HistoryTreeNode[]>( ShortcutsInfo_.ToArray(), pinnedNodes.ToArray() );
     }
@@ -332,7 +332,7 @@ namespace CyteNo
 
       if(!Commns.ItemsC.LaunchbarShortcuts.Any(shortcut => shortcut.Key == path))
       {
-        string resolved = target.Length == 0 ? Commns.ResolveShortcutTarget(path) : target;
+        string resolved = target.Length == 0 ? Commns.getTargetPath(path) : target;
 
         if(!Commns.ItemsC.LaunchbarShortcuts.Contains(new KeyValuePair<string, string>(path, resolved)))
         {

@@ -299,7 +299,7 @@ namespace CyteNo {
 
         /* Edit collection event */
         private void EditCollectionClick(object sender, EventArgs e) {
-            var ec = new EditCollection(CurrentCollection);
+            var ec = new SelectFolders(CurrentCollection);
             DialogResult result = ec.ShowDialog();
             ec.Dispose();
         }
@@ -316,9 +316,9 @@ namespace CyteNo {
             item.Tag = item.Name = path;
             item.Image = ImageResources.RAM;
             item.Text = Path.GetFileNameWithoutExtension(path);
-            item.SystemImageIndex = IconsCollection.GetSystemImageIndex((string)item.Tag, false);
-            item.MouseUp += NewDocumentItemMouseUp;
-            item.Click += NewDocumentItemClick;
+            item.SystemImageIndex = IconsCollection.GetIconIndex((string)item.Tag, false);
+            item.MouseUp += ShellTemplate_ClickMiddle;
+            item.Click += ShellTemplate_Click;
             return item;
         }
         internal void RemoveNewDocumentMenuItem(string path) {

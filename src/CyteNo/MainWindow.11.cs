@@ -11,7 +11,7 @@ namespace CyteNo
         {
             try
             {
-                if (Commns.IsValidPath(path))
+                if (Commns.Exists(path))
                 {
                     try
                     {
@@ -107,7 +107,7 @@ namespace CyteNo
                     catch { }
                 }
             }
-            catch (Exception ex) { Commns.ExceptionCatcher(ex); }
+            catch (Exception ex) { Commns.ReportException(ex); }
         }
 
         void UpdateRecentMenuItem(string oldpath, string path)
@@ -181,8 +181,8 @@ namespace CyteNo
             {
                 string itemStr;
                 // The plural label is used for zero items as well as for more than one.
-                if (Commns.ItemsC.ActiveItems.Count > 1 || Commns.ItemsC.ActiveItems.Count == 0) itemStr = App.StringResources.Items;
-                else itemStr = App.StringResources.Item;
+                if (Commns.ItemsC.ActiveItems.Count > 1 || Commns.ItemsC.ActiveItems.Count == 0) itemStr = App.UiStrings.Items;
+                else itemStr = App.UiStrings.Item;
                 statusText.CheckState = CheckState.Unchecked;
                 items = Commns.ItemsC.ActiveItems.Count + " " + itemStr;
                 if (Commns.ItemsC.AllItems.Count > Commns.ItemsC.ActiveItems.Count)
@@ -204,11 +204,11 @@ namespace CyteNo
             // delete is permanent.
             if (!Commns.ItemsC.Selected.Any(IsNotExcludedPath) && Commns.MW.CurrentCollection.Type != CollectionType.Recycle)
             {
-                DeleteButton.ToolTipText = string.Format(App.StringResources.DeleteToolTip, App.StringResources.ToRecycleBin);
+                DeleteButton.ToolTipText = string.Format(App.UiStrings.DeleteToolTip, App.UiStrings.ToRecycleBin);
             }
             else
             {
-                DeleteButton.ToolTipText = string.Format(App.StringResources.DeleteToolTip, App.StringResources.Permanently);
+                DeleteButton.ToolTipText = string.Format(App.UiStrings.DeleteToolTip, App.UiStrings.Permanently);
             }
             if (CurrentCollection.Type != CollectionType.Recycle)
             {
@@ -231,7 +231,7 @@ namespace CyteNo
                     (CurrentCollection.Collection.Count > 0 || Commns.ItemsC.Selected.Count == 1 && Commns.ItemsC.Selected[0] is App.ItemListView.DirectoryItem2);
                 if (!pasteButton.Enabled)
                 {
-                    pasteButton.ToolTipText = App.StringResources.Paste;
+                    pasteButton.ToolTipText = App.UiStrings.Paste;
                 }
                 else if (CurrentCollection.Collection.Count > 0 && Commns.ItemsC.Selected.Count > 0)
                 {
@@ -273,11 +273,11 @@ namespace CyteNo
             // once everything is selected.
             if (Commns.ItemsC.Selected.Count() < Commns.ItemsC.ActiveItems.Count)
             {
-                statusText.ToolTipText = App.StringResources.SelectAllTooltip;
+                statusText.ToolTipText = App.UiStrings.SelectAllTooltip;
             }
             else
             {
-                statusText.ToolTipText = App.StringResources.DeselectAllTooltip;
+                statusText.ToolTipText = App.UiStrings.DeselectAllTooltip;
             }
             filterToolStripButton.Enabled = true;
             // Filter shows as checked when a file-type or extension filter is set, or when hidden

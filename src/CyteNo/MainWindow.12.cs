@@ -45,7 +45,7 @@ namespace CyteNo
                 commandsToolbar.Items.Add(reminderToolStripButton);
                 commandsToolbar.Items.Add(statusText);
             }
-            Commns.SaveSettings();
+            Commns.RestartPropertiesSaveTimer();
         }
         private void ToggleLaunchBar(object sender, EventArgs e)
         {
@@ -55,7 +55,7 @@ namespace CyteNo
             Properties.Settings.Default.LaunchBarVisible = launchBar.Visible = launchBarToolStipMenuItem1.Checked = launchBarToolStipMenuItem.Checked = ((ToolStripMenuItem)sender).Checked;
             this.ResumeLayout();
             this.PerformLayout();
-            Commns.SaveSettings(); ;
+            Commns.RestartPropertiesSaveTimer(); ;
         }
         private void OnResizeLayout(object sender, EventArgs e)
         {
@@ -300,12 +300,12 @@ namespace CyteNo
         {
             // Shift reverses the saved delete-after-extract choice.
             bool deleteAfterExtract = Properties.Settings.Default.DeleteOnExtract != (ModifierKeys == Keys.Shift);
-            Handlers.ExtractZipInBackground(Commns.ItemsC.Focused.fl.FullName, Commns.MW.CurrentCollection.DefaultPath, deleteAfterExtract);
+            Handlers.ExtractZipInBackground(Commns.ItemsC.Focused.File.FullName, Commns.MW.CurrentCollection.DefaultPath, deleteAfterExtract);
         }
 
         private void EditTagOrCollection(object sender, EventArgs e)
         {
-            if (rightClickedTVNodePermanent.Type == NodeType.Tag)
+            if (rightClickedTVNodePermanent.Type == FolderNodeKind.Tag)
             {
                 Tuple<TagRecord, int> TagToEdit;
                 lock (Commns.TagsLocker)
@@ -319,7 +319,7 @@ namespace CyteNo
             }
             else
             {
-                EditCollection form = new EditCollection(rightClickedTVNodePermanent.Collection);
+                SelectFolders form = new SelectFolders(rightClickedTVNodePermanent.Collection);
                 DialogResult result = form.ShowDialog();
                 form.Dispose();
             }
@@ -378,7 +378,7 @@ namespace CyteNo
         }
         private void OpenItemClick(object sender, EventArgs e)
         {
-            Handlers.OpenPathAsync(Commns.ItemsC.Focused.fl.FullName);
+            Handlers.OpenPathAsync(Commns.ItemsC.Focused.File.FullName);
         }
         private void RefreshClick(object sender, EventArgs e)
         {
@@ -415,7 +415,7 @@ namespace CyteNo
                 newtag.id = Commns.Tags.Select(x => x.Item1.id).Max() + 1;
                 newtag.index = Commns.Tags.Select(x => x.Item1.index).Max() + 1;
             }
-            newtag.title = StringResources.NewTag;
+            newtag.title = UiStrings.NewTag;
             var rand = new Random();
             // Scaling NextDouble by 256 gives each channel a value from 0 to 255.
             newtag.colorr = (byte)(rand.NextDouble() * 256);

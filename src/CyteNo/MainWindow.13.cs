@@ -300,7 +300,7 @@ namespace CyteNo
                 else
                 {
                     if (File.Exists(result.ItemPath))
-                        Commns.OpenFile(result.ItemPath);
+                        Commns.OpenItem(result.ItemPath);
                 }
             }
             catch { }
@@ -323,21 +323,21 @@ namespace CyteNo
             // Rows are walked from last to first, and each reminder is matched on the
             // concatenation of item path and tag id.
             for (var i = remindersDataGridView.Rows.Count - 1; i >= 0; i -= 1)
-                DismissReminder(Commns.ItemsC.Reminders.First(p => p.ItemPath + p.Tagid == (remindersDataGridView.Rows[i].DataBoundItem as EventRecord).ItemPath + (remindersDataGridView.Rows[i].DataBoundItem as EventRecord).Tagid));
+                DismissReminder(Commns.ItemsC.Reminders.First(p => p.ItemPath + p.Tagid == (remindersDataGridView.Rows[i].DataBoundItem as LogEntry).ItemPath + (remindersDataGridView.Rows[i].DataBoundItem as LogEntry).Tagid));
         }
 
         private void ShowReminderLocation(object sender, EventArgs e)
         {
             skipRemindersHide = true;
-            EventRecord reminder = Commns.ItemsC.Reminders.First(IsReminderSelected);
+            LogEntry reminder = Commns.ItemsC.Reminders.First(IsReminderSelected);
             // The single reminder is shown 500 pixels to the left of the filter panel's screen
             // origin.
             Point p2 = FilterPanel.PointToScreen(new Point(0, 0));
-            Commns.ShowRemindersTemporarily(new List<EventRecord>() { reminder }, new Point(p2.X - 500, p2.Y));
+            Commns.ShowRemindersTemporarily(new List<LogEntry>() { reminder }, new Point(p2.X - 500, p2.Y));
             skipRemindersHide = false;
         }
 
-        private void DismissReminder(EventRecord reminder)
+        private void DismissReminder(LogEntry reminder)
         {
             ItemListView.FileItem item;
             bool lockTaken = false;
@@ -347,7 +347,7 @@ namespace CyteNo
                 // The shared item list is searched only under its lock; the lock is released
                 // before any tag change.
                 Monitor.Enter(itemsLock = Commns.ItemsC.AllItemsLock, ref lockTaken);
-                item = Commns.ItemsC.AllItems.FirstOrDefault(p => p.ItemPath.Equals(reminder.ItemPath));
+                item = Commns.ItemsC.AllItems.FirstOrDefault(p => p.File.FullName.Equals(reminder.ItemPath));
             }
             finally
             {
@@ -361,11 +361,11 @@ namespace CyteNo
             item.RemoveTag(reminder.Tagid);
         }
 
-        internal void RemoveReminderRow(EventRecord reminder)
+        internal void RemoveReminderRow(LogEntry reminder)
         {
             // A row is matched on both item path and tag id, since one item can hold several
             // reminder tags.
-            var rmd = remindersDataGridView.Rows.Cast<DataGridViewRow>().First(p => (p.DataBoundItem as EventRecord).ItemPath.Equals(reminder.ItemPath) & (p.DataBoundItem as EventRecord).Tagid.Equals(reminder.Tagid));
+            var rmd = remindersDataGridView.Rows.Cast<DataGridViewRow>().First(p => (p.DataBoundItem as LogEntry).ItemPath.Equals(reminder.ItemPath) & (p.DataBoundItem as LogEntry).Tagid.Equals(reminder.Tagid));
             remindersDataGridView.Rows.Remove(rmd);
             // Removing the last row also hides the toolbar button and the panel.
             if (remindersDataGridView.Rows.Count == 0)
@@ -379,7 +379,7 @@ namespace CyteNo
             try
             {
                 Monitor.Enter(itemsLock = Commns.ItemsC.AllItemsLock, ref lockTaken);
-                var item = Commns.ItemsC.AllItems.FirstOrDefault(p => p.ItemPath.Equals(reminder.ItemPath));
+                var item = Commns.ItemsC.AllItems.FirstOrDefault(p => p.File.FullName.Equals(reminder.ItemPath));
                 if (item != null)
                     item.ReminderOn = false;
             }
@@ -455,12 +455,12 @@ namespace CyteNo
                     if (count > 0)
                     {
                         emptyRecycleBinToolStripMenuItemTV.Enabled = true;
-                        emptyRecycleBinToolStripMenuItemTV.Text = StringResources.EmptyRecycleBin + " (" + count + " items)";
+                        emptyRecycleBinToolStripMenuItemTV.Text = UiStrings.EmptyRecycleBin + " (" + count + " items)";
                     }
                     else
                     {
                         emptyRecycleBinToolStripMenuItemTV.Enabled = false;
-                        emptyRecycleBinToolStripMenuItemTV.Text = StringResources.EmptyRecycleBin;
+                        emptyRecycleBinToolStripMenuItemTV.Text = UiStrings.EmptyRecycleBin;
                     }
                 }
                 catch
@@ -468,23 +468,23 @@ namespace CyteNo
                     // If the shell cannot be queried the entry stays enabled with the plain text,
                     // so emptying is still offered.
                     emptyRecycleBinToolStripMenuItemTV.Enabled = true;
-                    emptyRecycleBinToolStripMenuItemTV.Text = StringResources.EmptyRecycleBin;
+                    emptyRecycleBinToolStripMenuItemTV.Text = UiStrings.EmptyRecycleBin;
                 }
                 finally
                 {
                     // The COM objects are released whether or not the query succeeded.
-                    Commns.ReleaseComObjects(recycleLoc, recyleFolder, null);
+                    Commns.ReleaseComObject(recycleLoc, recyleFolder, null);
                 }
             }
             else
             {
                 emptyRecycleBinToolStripMenuItemTV.Visible = false;
-                editToolStripMenuItem.Visible = !(rightClickedTVNodePermanent.Type != NodeType.DefaultEditableNode & rightClickedTVNodePermanent.Type != NodeType.PinnedNode & rightClickedTVNodePermanent != tvFolders.SelectedNode) | rightClickedTVNodePermanent.Type == NodeType.Tag;
+                editToolStripMenuItem.Visible = !(rightClickedTVNodePermanent.Type != FolderNodeKind.DefaultEditableNode & rightClickedTVNodePermanent.Type != FolderNodeKind.PinnedNode & rightClickedTVNodePermanent != tvFolders.SelectedNode) | rightClickedTVNodePermanent.Type == FolderNodeKind.Tag;
                 propertiesToolStripMenuItem.Visible = (rightClickedTVNodePermanent.Parent == disksTreeNode && rightClickedTVNodePermanent != networkTreeNode);
-                removeToolStripMenuItemTV.Visible = rightClickedTVNodePermanent.Type == NodeType.PinnedNode | rightClickedTVNode.Type == NodeType.History | rightClickedTVNode.Type == NodeType.Subcollection | rightClickedTVNode.Type == NodeType.Tag & rightClickedTVNode.Collection != templatesCollection ? rightClickedTVNode.Parent.Nodes.Count > 1 : false;
+                removeToolStripMenuItemTV.Visible = rightClickedTVNodePermanent.Type == FolderNodeKind.PinnedNode | rightClickedTVNode.Type == FolderNodeKind.History | rightClickedTVNode.Type == FolderNodeKind.Subcollection | rightClickedTVNode.Type == FolderNodeKind.Tag & rightClickedTVNode.Collection != templatesCollection ? rightClickedTVNode.Parent.Nodes.Count > 1 : false;
                 pasteToolStripMenuItemTV.Visible = rightClickedTVNode.Collection.Collection.Count > 0;
                 pasteToolStripMenuItemTV.Enabled = Handlers.IsArchiveTarget(rightClickedTVNodePermanent.Collection.DefaultPath);
-                downToolStripMenuItem.Visible = upToolStripMenuItem.Visible = rightClickedTVNodePermanent.Type == NodeType.PinnedNode | rightClickedTVNode.Type == NodeType.Tag & rightClickedTVNode.Collection != templatesCollection;
+                downToolStripMenuItem.Visible = upToolStripMenuItem.Visible = rightClickedTVNodePermanent.Type == FolderNodeKind.PinnedNode | rightClickedTVNode.Type == FolderNodeKind.Tag & rightClickedTVNode.Collection != templatesCollection;
                 // Under the tags node index 0 cannot be passed, so moving up stops at index 1.
                 upToolStripMenuItem.Enabled = rightClickedTVNodePermanent.Parent != null && rightClickedTVNodePermanent.Parent.Nodes.IndexOf(rightClickedTVNodePermanent) > (rightClickedTVNodePermanent.Parent == tagsTreeNode ? 1 : 0);
                 downToolStripMenuItem.Enabled = rightClickedTVNodePermanent.Parent != null && rightClickedTVNodePermanent.Parent.Nodes.IndexOf(rightClickedTVNodePermanent) < rightClickedTVNodePermanent.Parent.Nodes.Count - 1;

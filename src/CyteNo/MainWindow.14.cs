@@ -18,7 +18,7 @@ namespace CyteNo {
 			// backing list are assumed to hold the same order. Offset is -1 to move up and +1 to
 			// move down.
 			int toIndex = rightClickedTVNodePermanent.Parent.Nodes.IndexOf(rightClickedTVNodePermanent) + offset;
-			if (rightClickedTVNodePermanent.Type == NodeType.PinnedNode) {
+			if (rightClickedTVNodePermanent.Type == FolderNodeKind.PinnedNode) {
 				// The collection is removed from the list before it is reinserted at toIndex, so
 				// the index refers to the list once the item is gone. For example, moving from 2
 				// with offset +1 removes it and reinserts it at 3.
@@ -33,7 +33,7 @@ namespace CyteNo {
 				}
 				Commns.RestartPropertiesSaveTimer();
 				fileMenu.RefreshPinnedItems();
-			} else if (rightClickedTVNodePermanent.Type == NodeType.Tag) {
+			} else if (rightClickedTVNodePermanent.Type == FolderNodeKind.Tag) {
 				tagsTreeNode.Nodes.Remove(rightClickedTVNodePermanent);
 				tagsTreeNode.Nodes.Insert(toIndex, rightClickedTVNodePermanent);
 				// Tags is shared with other threads, so the remove and insert happen under
@@ -94,7 +94,7 @@ namespace CyteNo {
 					Handlers.ProcessPathInBackground(path);
 				}
 			}
-			var dragContext = new DragContext();
+			var dragContext = new WinkSync();
 			// Item icons made for the drag are disposed once the drop finishes, and the drag state
 			// is then cleared.
 			Commns.ItemsC.ActiveItems.FindAll(item => item.Icon != null).ForEach(delegate(ItemListView.FileItem item) { item.Icon.Dispose(); });
@@ -181,20 +181,20 @@ namespace CyteNo {
 		}
 
 		void OnRemoveNodeClick(object sender, EventArgs e) {
-			if (rightClickedTVNodePermanent.Type == NodeType.PinnedNode) {
+			if (rightClickedTVNodePermanent.Type == FolderNodeKind.PinnedNode) {
 				bool wasSelected = tvFolders.SelectedNode == rightClickedTVNodePermanent;
 				UnpinCollection(rightClickedTVNodePermanent.Collection);
 				if (wasSelected) {
 					RefreshTreeSelection();
 				}
-			} else if (rightClickedTVNodePermanent.Type == NodeType.History) {
+			} else if (rightClickedTVNodePermanent.Type == FolderNodeKind.History) {
 				// A history node belongs to the tab whose history contains its collection.
 				// Removing the node closes that whole tab.
 				var tab = Tabs.FirstOrDefault(t => t.History.Contains(rightClickedTVNodePermanent.Collection));
 				RemoveTab(tab);
 				rightClickedTVNodePermanent = null;
 				SaveTabs();
-			} else if (rightClickedTVNodePermanent.Type == NodeType.Tag) {
+			} else if (rightClickedTVNodePermanent.Type == FolderNodeKind.Tag) {
 				RemoveTag(rightClickedTVNodePermanent.Collection.Tags[0], true);
 			} else {
 				// Any other node is an entry under a history node. The parent's collection is
@@ -226,7 +226,7 @@ namespace CyteNo {
 		HistoryTreeNode CreatePinnedNode(CollectionDescriptor collection) {
 			HistoryTreeNode node = new HistoryTreeNode();
 			node.Collection = collection;
-			node.Type = NodeType.PinnedNode;
+			node.Type = FolderNodeKind.PinnedNode;
 			node.SelectedImageIndex = node.ImageIndex = 20;
 			node.Text = collection.Name;
 			node.ContextMenuStrip = cmsTvFolder;
@@ -352,7 +352,7 @@ namespace CyteNo {
 			} else {
 				disksTreeNode.Expand();
 			}
-			if (CurrentCollection.Type == CollectionType.Standard) {
+			if (CurrentCollection.Type == CollectionType.Normal) {
 				if (CurrentCollection.Collection.Count == 1) {
 					// Paths that start with two backslashes are network paths, so the network node
 					// is expanded to show them.
@@ -411,7 +411,7 @@ namespace CyteNo {
 
 		void UnpinCollection(CollectionDescriptor collection) {
 			Commns.ItemsC.SidebarNodes.Remove(collection);
-			if (collection.Type == CollectionType.Standard) {
+			if (collection.Type == CollectionType.Normal) {
 				if (collection.Collection.Count == 1) {
 					// The restricted-list cleanup enumerates the desktop folders, so it runs on a
 					// background task. Any failure is ignored.

@@ -409,7 +409,7 @@ namespace CyteNo
 				for (int x = tabl.History.Count() - 1; x >= 0; x--)
 				{
 					var cdl = tabl.History[x];
-					if (cdl.Type == CollectionType.ListFiles)
+					if (cdl.Type == CollectionType.Normal)
 					{
 						for (int f = cdl.Collection.Count - 1; f >= 0; f--)
 						{
@@ -477,13 +477,13 @@ namespace CyteNo
 				{
 					// Errors from duplicate removal and tree revisiting are swallowed so cleanup
 					// still finishes and layout resumes.
-					RemoveDuplicateTabs(SelectedTab);
+					clearRedundantHistoryTabs(SelectedTab);
 
 					foreach (var tabp in changedParents)
 						if (Tabs.IndexOf(tabp) > -1)
-							RemoveDuplicateTabs(tabp);
+							clearRedundantHistoryTabs(tabp);
 
-					VisitTreeNodes();
+					initializeHistoryTreeNode();
 				}
 				catch { }
 				if (resetCurrent == true)
@@ -494,7 +494,7 @@ namespace CyteNo
 		}
 		private void HandleDragOver(object sender, DragEventArgs e)
 		{
-			if (CurrentCollection.Type == CollectionType.ListFiles)
+			if (CurrentCollection.Type == CollectionType.Normal)
 				if (CurrentCollection.Collection.Count > 0)
 					folderDrop.AskShow();
 
@@ -521,7 +521,7 @@ namespace CyteNo
 		{
 			Commns.ItemsC.Dragging = null;
 			Commns.MW.folderDrop.Hide();
-			if (CurrentCollection.Type == CollectionType.ListFiles)
+			if (CurrentCollection.Type == CollectionType.Normal)
 				if (CurrentCollection.Collection.Count > 0)
 				{
 					// A right-button drag opens a menu to choose the operation instead of moving

@@ -352,18 +352,18 @@ namespace CyteNo
             //
             templatesToolStripMenuItem.Text = UiStrings.Templates;
             templatesToolStripMenuItem.DropDown = templatesToolStripDropDown;
-            templatesToolStripDropDown.Opening += OnTemplatesDropDownOpening;
+            templatesToolStripDropDown.Opening += templatesToolStripMenuItem_DropDownClosed;
             templatesToolStripDropDown.Renderer = Commns.SysMenuRenderer;
             //
             // addTemplatesToolStripMenuItem
             //
             addTemplatesToolStripMenuItem.Text = UiStrings.AddTemplate;
-            addTemplatesToolStripMenuItem.Click += AddTemplateClick;
+            addTemplatesToolStripMenuItem.Click += addTemplateButton_Click;
             //
             // editTemplatesToolStripMenuItem
             //
             editTemplatesToolStripMenuItem.Text = UiStrings.EditTemplates;
-            editTemplatesToolStripMenuItem.Click += EditTemplatesClick;
+            editTemplatesToolStripMenuItem.Click += TemplatesButton_DropDownOpening;
             //
             // backForwardClickTimer
             //
@@ -1266,7 +1266,7 @@ namespace CyteNo
                 this.Text = Settings.Default.Desk.Name;
             this.DeviceChanged += OnDevicesChanged;
             FormClosed += CompactDatabaseOnClose;
-            this.KeyDown += OnMainWindowKeyDown;
+            this.KeyDown += MainWindow_KeyDown;
             this.KeyPress += OnLocationBarKeyPress;
             this.LocationChanged += OnMoveSaveLocation;
             Shown += OnWindowLoaded;

@@ -152,7 +152,7 @@ namespace CyteNo {
 			// When LookingThrough is false every directory counts as outside; when true, only
 			// directories whose index FindDirectoryIndex reports as -1 do. The inner repeat of the
 			// LookingThrough test is always true at that point.
-			return CurrentCollection.LookingThrough ? (CurrentCollection.LookingThrough ? Commns.FindDirectoryIndex(dirInfo.Directory, CurrentCollection) == -1 : false) : true;
+			return CurrentCollection.LookingThrough ? (CurrentCollection.LookingThrough ? Commns.FindDirIndex(dirInfo.Directory, CurrentCollection) == -1 : false) : true;
 		}
 
 		private static string GetDirectoryPath2(DirInfo dirInfo)
@@ -181,7 +181,7 @@ namespace CyteNo {
 
 		private void ReloadEntries()
 		{
-			RefreshCurrentView();
+			saveLastState();
 		}
 
 		private static FileSystemInfo ExtractFileSystemInfo(App.ItemListView.FileItem entry)
@@ -193,7 +193,7 @@ namespace CyteNo {
 		{
 			// A user tab is a folder collection with at least one directory that is neither the
 			// Desk nor the Archive collection; those two are compared by reference, not by path.
-			return tab.CurrentHistory.Type == DataModel.CollectionType.Folder && (tab.CurrentHistory.Collection.Count > 0 && (tab.CurrentHistory != Desk && tab.CurrentHistory != Archive));
+			return tab.CurrentHistory.Type == CollectionType.Normal && (tab.CurrentHistory.Collection.Count > 0 && (tab.CurrentHistory != Desk && tab.CurrentHistory != Archive));
 		}
 
 		private static string GetDirInfoDirectory(DirInfo dirInfo)
@@ -277,7 +277,7 @@ namespace CyteNo {
 			return string.Compare(first.Item2, second.Item2);
 		}
 
-		private App.FileTypeTile CreateFileTypeTile(Tuple<string, string> fileType)
+		private App.SystemImageMenuItem CreateFileTypeTile(Tuple<string, string> fileType)
 		{
 			return CreateFileTypeMenuItem(fileType.Item2, fileType.Item1);
 		}
@@ -337,7 +337,7 @@ namespace CyteNo {
 		{
 			if (collection != null)
 			{
-				if (collection.Type == DataModel.CollectionType.Folder)
+				if (collection.Type == CollectionType.Normal)
 				{
 					if (collection.Collection.Count <= 0)
 						return collection.Tags.Count > 0;
@@ -372,14 +372,14 @@ namespace CyteNo {
 			return CreateTabNode(tab);
 		}
 
-		private void OnTreeLoaded(Task<Tuple<App.TreeItemData[], HistoryTreeNode[]>> task)
+		private void OnTreeLoaded(Task<Tuple<App.SystemImageToolButton[], HistoryTreeNode[]>> task)
 		{
 			// Reading Result rethrows any exception from the load task, wrapped in an
 			// AggregateException.
 			ApplyLoadedShortcuts(task.Result);
 		}
 
-		private Tuple<App.TreeItemData[], HistoryTreeNode[]> LoadTreeData()
+		private Tuple<App.SystemImageToolButton[], HistoryTreeNode[]> LoadTreeData()
 		{
 			return LoadDesktopShortcuts();
 		}
@@ -400,9 +400,9 @@ namespace CyteNo {
 		/// Dataid and eventtime are read through .Value, so a row with either one null throws
 		/// InvalidOperationException here.
 		/// </summary>
-		private static App.EventRecord CreateEventRecord(CriticalTimes time)
+		private static App.LogEntry CreateEventRecord(CriticalTimes time)
 		{
-			return new App.EventRecord() {
+			return new App.LogEntry() {
 				Eventid = time.id,
 				Dataid = time.dataid.Value,
 				ItemPath = time.DataItem.files.path,
@@ -411,25 +411,25 @@ namespace CyteNo {
 			};
 		}
 
-		private static bool HasMatchingTag(App.EventRecord record)
+		private static bool HasMatchingTag(App.LogEntry record)
 		{
 			var data = record;
 			return Commns.Tags.Any(t => t.Item2 == data.Tagid);
 		}
 
-		private static bool HasMatchingTagPair(App.EventRecord record)
+		private static bool HasMatchingTagPair(App.LogEntry record)
 		{
 			var data = record;
 			return Commns.Tags.Any(t => t.Item2 == data.Tagid);
 		}
 
-		private static bool HasMatchingTagSet(App.EventRecord record)
+		private static bool HasMatchingTagSet(App.LogEntry record)
 		{
 			var data = record;
 			return Commns.Tags.Any(t => t.Item2 == data.Tagid);
 		}
 
-		private static bool IsNotReminder(App.EventRecord record)
+		private static bool IsNotReminder(App.LogEntry record)
 		{
 			var reminder = record;
 			// Paths are compared with case-sensitive ordinal equality, unlike the case-insensitive

@@ -174,7 +174,7 @@ namespace CyteNo
                         return false;
                     // The excluded-tag sets are checked by a separate filter object. The count
                     // check above means they must at least be the same size.
-                    if (sd2.TagsExcluded.Exists(new CollectionExclusionFilter { sd2 = sd2 }.NotInExcludedTags))
+                    if (sd1.TagsExcluded.Exists(new CollectionExclusionFilter { sd2 = sd2 }.NotInExcludedTags))
                         return false;
                     return true;
                 }
@@ -190,7 +190,7 @@ namespace CyteNo
             {
                 Collection = new List<DirInfo>(new DirInfo[] { new DirInfo(path, true) });
                 DefaultPath = path;
-                Name = path.GetFolderNameFromPathRootSafe();
+                Name = Commns.DirectoryDisplayName(path);
                 SortType = SortTypes.SmartSort;
                 LookingThrough = false;
                 FileTypeIndex = -1;
@@ -310,7 +310,7 @@ namespace CyteNo
                 return false;
             return new DriveInfo(Path.GetPathRoot(path)).DriveType == DriveType.CDRom;
         }
-        private static bool IsFilePath(string path)
+        internal static bool IsFilePath(string path)
         {
             // GetAttributes throws for a path that does not exist, so callers need an existing
             // path.
@@ -418,21 +418,21 @@ namespace CyteNo
         {
             return control.Focused;
         }
-        private bool MatchesSelectedReminder(App.EventRecord reminder)
+        private bool MatchesSelectedReminder(App.LogEntry reminder)
         {
             // At least one row must be selected, or SelectedRows[0] throws. Cells 3 and 4 must
             // hold boxed longs for the casts to succeed.
             DataGridViewRow row = remindersDataGridView.SelectedRows[0];
             return (long)row.Cells[3].Value == reminder.Eventid && (long)row.Cells[4].Value == reminder.Dataid;
         }
-        private bool IsSelectedReminderRow(App.EventRecord reminder)
+        private bool IsSelectedReminderRow(App.LogEntry reminder)
         {
             // The same preconditions apply as above: a selected row, and long values in cells 3
             // and 4.
             DataGridViewRow row = remindersDataGridView.SelectedRows[0];
             return reminder.Eventid == (long)row.Cells[3].Value && reminder.Dataid == (long)row.Cells[4].Value;
         }
-        private bool IsReminderSelected(App.EventRecord reminder)
+        private bool IsReminderSelected(App.LogEntry reminder)
         {
             // The same preconditions apply again: a selected row, and long values in cells 3 and
             // 4.
@@ -453,7 +453,7 @@ namespace CyteNo
                 || string.Equals(extension, App.Localizer.GetString(1865), StringComparison.OrdinalIgnoreCase))
                 return true;
             if (string.Equals(extension, App.Localizer.GetString(220), StringComparison.OrdinalIgnoreCase))
-                return string.Equals(Path.GetExtension(Commns.ResolveTargetPath(path)), App.Localizer.GetString(407), StringComparison.OrdinalIgnoreCase);
+                return string.Equals(Path.GetExtension(Commns.getTargetPath(path)), App.Localizer.GetString(407), StringComparison.OrdinalIgnoreCase);
             return false;
         }
         private static bool IsSupportedFileName(string path)

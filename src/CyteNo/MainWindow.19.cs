@@ -101,12 +101,12 @@ namespace CyteNo
 				if (collection!=null)
 					if (Collection.Count==1 && !Collection[0].IncludeDirectories)
 					{
-						x+=" " + App.StringResources.Files;
+						x+=" " + App.UiStrings.Files;
 						return x;
 					}
 				if (LookingThrough)
 				{
-					x+=" " + App.StringResources.LookThrough;
+					x+=" " + App.UiStrings.LookThrough;
 				}
 				return x;
 			}

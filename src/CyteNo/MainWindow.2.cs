@@ -137,7 +137,7 @@ namespace CyteNo
                     CloseCumulationTab(false);
                 }
 
-                statusText.Text = App.StringResources.OpeningDots;
+                statusText.Text = App.UiStrings.OpeningDots;
 
                 commandsToolbar.Refresh();
 

@@ -38,7 +38,7 @@ namespace CyteNo
 			locationBarToolStrip.TextChanged -= this.LocationBarTextChanged;
 			// Collection views clear later with ClearItems(false), once the entries are built.
 			// This keeps the old list on screen while the folders are read.
-			if (CurrentCollection.Type != CollectionType.Collection) Commns.ItemsC.ClearItems(true);
+			if (CurrentCollection.Type != CollectionType.Normal) Commns.ItemsC.ClearItems(true);
 
 			if (CurrentCollection.Type == CollectionType.Recycle)
 			{
@@ -79,7 +79,7 @@ namespace CyteNo
 					// Always releases the COM objects, even when the enumeration throws. Errors
 					// while reading the bin are swallowed, so a failure leaves a partial or empty
 					// list.
-					Commns.GetComDereferenceError(shell, recycleBin, null);
+					Commns.ReleaseComObject(shell, recycleBin, null);
 				}
 			}
 			else
@@ -118,7 +118,7 @@ namespace CyteNo
 					}
 					catch (Exception exception)
 					{
-						notifyBox.AddNotifyMessage(exception.Message);
+						notifyBox.ShowError(exception.Message);
 					}
 				}
 				else if (CurrentCollection.Type == CollectionType.Frequent)
@@ -148,7 +148,7 @@ namespace CyteNo
 					}
 					catch (Exception exception)
 					{
-						notifyBox.AddNotifyMessage(exception.Message);
+						notifyBox.ShowError(exception.Message);
 					}
 				}
 				else
@@ -198,13 +198,13 @@ namespace CyteNo
 										// one. It is dropped from the collection below, and the
 										// error is logged.
 										nonExsitingDirs.Add(di);
-										Commns.ManageCrushLog(e, true);
+										Commns.ReportException(e, true);
 									}
 								}
 								else
 								{
 									nonExsitingDirs.Add(di);
-									notifyBox.AddNotifyMessage(new App.NotificationItem { Text = di.Directory + Environment.NewLine + App.UiStrings.DoesntExists, Icon = SystemIcons.Error });
+									notifyBox.AddMessage(new App.NotificationItem { Text = di.Directory + Environment.NewLine + App.UiStrings.DoesntExists, Icon = SystemIcons.Error });
 									SystemSounds.Beep.Play();
 								}
 							}
@@ -218,7 +218,7 @@ namespace CyteNo
 
 								if (isLookingThroughDisabledProgramaticaly)
 								{
-									Commns.MW.notifyBox.AddNotifyMessage(new App.NotificationItem { Text = App.UiStrings.LookingThroughDisabled, Icon = SystemIcons.Information,
+									Commns.MW.notifyBox.AddMessage(new App.NotificationItem { Text = App.UiStrings.LookingThroughDisabled, Icon = SystemIcons.Information,
 										Type = MessageType.important });
 									isLookingThroughDisabledProgramaticaly = false;
 								}
@@ -364,7 +364,7 @@ namespace CyteNo
 						}
 						catch (Exception execption)
 						{
-							notifyBox.AddNotifyMessage(execption.Message);
+							notifyBox.ShowError(execption.Message);
 						}
 					}
 
@@ -384,7 +384,7 @@ namespace CyteNo
 						}
 						catch (Exception execption)
 						{
-							notifyBox.AddNotifyMessage(execption.Message);
+							notifyBox.ShowError(execption.Message);
 						}
 						if (filesWithAnnotationExcluded != null && fileSystemEntries != null)
 						{
@@ -403,7 +403,7 @@ namespace CyteNo
 				try
 				{
 					IEnumerable<FileSystemInfo> filtered;
-					if (CurrentCollection.Type == CollectionType.Collection &&
+					if (CurrentCollection.Type == CollectionType.Normal &&
 						CurrentCollection.Collection.Exists(query => IsDesktopDirectory(query)))
 					{
 						// For a Desktop folder, each entry is passed through IsAllowedItem before
@@ -413,7 +413,7 @@ namespace CyteNo
 					else filtered = fileSystemEntries.AsParallel();
 
 					IEnumerable<FileSystemInfo> resultFilesEntries;
-					if (CurrentCollection.Type == CollectionType.Collection && CurrentCollection.Collection.Count > 1)
+					if (CurrentCollection.Type == CollectionType.Normal && CurrentCollection.Collection.Count > 1)
 					{
 						resultFilesEntries = filtered.
 						Where(query => IsUnlistedDirectory(query));
@@ -429,7 +429,7 @@ namespace CyteNo
 					// method calls itself again.
 					if (CurrentCollection.LookingThrough)
 					{
-						Commns.MW.notifyBox.AddNotifyMessage(new App.NotificationItem { Text = App.UiStrings.LookingThroughDisabled, Icon = SystemIcons.Information,
+						Commns.MW.notifyBox.AddMessage(new App.NotificationItem { Text = App.UiStrings.LookingThroughDisabled, Icon = SystemIcons.Information,
 							Type = MessageType.important });
 						CollectionDescriptor newBaseCollection = new CollectionDescriptor(CurrentCollection) { LookingThrough = false };
 						ReplaceCollection(CurrentCollection, newBaseCollection);
@@ -522,7 +522,7 @@ namespace CyteNo
 
 			// File watchers are created in the background only for plain folder collections
 			// without tags. Every other view only loads file information.
-			if (CurrentCollection != null && CurrentCollection.Type == CollectionType.Collection && CurrentCollection.Tags.Count == 0)
+			if (CurrentCollection != null && CurrentCollection.Type == CollectionType.Normal && CurrentCollection.Tags.Count == 0)
 			{
 				List<string> dirs = CurrentCollection.Collection.Where(query => IsOutsideLookThrough(query)).
 					Select(query => GetDirectoryPath2(query)).ToList();
@@ -535,7 +535,7 @@ namespace CyteNo
 							MakeDirWatchers(dirs, files);
 						}
 						Monitor.Exit(dirWatchLocker);
-						MakeWatchers(files);
+						ResetWatchers(files);
 					}
 				);
 			}
@@ -548,7 +548,7 @@ namespace CyteNo
 
 			if (!makeTab)
 			{
-				if (PreviousCollection != null && PreviousCollection.Type == CollectionType.Collection)
+				if (PreviousCollection != null && PreviousCollection.Type == CollectionType.Normal)
 				{
 					// With makeTab false, the view opens as a new tab unless one of the two
 					// collections is a single folder listed in the other, for example when moving
@@ -597,11 +597,11 @@ namespace CyteNo
 				{
 					SelectedTab.ApplyCurrentCollection(CurrentCollection);
 				}
-				this.notifyBox.ClearNotifyMessages();
+				this.notifyBox.ClearMessages();
 			}
 			else
 			{
-				this.notifyBox.RemoveNotifyMessageByType(new[] { MessageType.selection, MessageType.sizes });
+				this.notifyBox.RemoveByType(new[] { MessageType.selection, MessageType.sizes });
 
 				// Restores the saved selection. Each match is removed from Selected so the loop
 				// can stop early, and what is left over is then cleared.
@@ -622,7 +622,7 @@ namespace CyteNo
 
 			// Folder indication is off only for a plain, non-look-through view of one folder, or
 			// for Desk.
-			Commns.ItemsC.IsFolderIndicationEnabled = Commns.MW.CurrentCollection.LookingThrough || Commns.MW.CurrentCollection.Type != CollectionType.Collection ||
+			Commns.ItemsC.IsFolderIndicationEnabled = Commns.MW.CurrentCollection.LookingThrough || Commns.MW.CurrentCollection.Type != CollectionType.Normal ||
 			 (Commns.MW.CurrentCollection.Collection.Count != 1 && Commns.MW.CurrentCollection != Commns.MW.Desk);
 			if (disksLoaded) RefreshTreeSelection();
 
@@ -655,9 +655,9 @@ namespace CyteNo
 			{
 				App.ItemListView.FileItem foundWrap = null;
 				bool equality = false;
-				if (!makeTab && PreviousCollection != null && PreviousCollection.Type == CollectionType.Collection)
+				if (!makeTab && PreviousCollection != null && PreviousCollection.Type == CollectionType.Normal)
 				{
-					if (PreviousCollection.Collection.Count == 1 && CurrentCollection.Type == CollectionType.Collection)
+					if (PreviousCollection.Collection.Count == 1 && CurrentCollection.Type == CollectionType.Normal)
 					{
 						if (CurrentCollection.Collection.Count == 1)
 						{
@@ -723,7 +723,7 @@ namespace CyteNo
 							info.Text = App.UiStrings.NoItems + Environment.NewLine + CurrentCollection.Name;
 						}
 					}
-					notifyBox.AddNotifyMessage(info);
+					notifyBox.AddMessage(info);
 				}
 				else
 				{
@@ -733,8 +733,8 @@ namespace CyteNo
 				}
 			}
 
-			RemoveDuplicateTabs(SelectedTab);
-			VisitTreeNodes();
+			clearRedundantHistoryTabs(SelectedTab);
+			initializeHistoryTreeNode();
 			UpdateBackForwardButtons();
 			Task.Factory.StartNew(ReloadEntries);
 			// The previous collection and the new-tab flags apply only to this one refresh, so

@@ -202,7 +202,7 @@ namespace CyteNo
 			}
 			catch (Exception e)
 			{
-				Commns.errLog(e);
+				Commns.ReportException(e, false);
 				// A null array tells ApplyFileTypesMenuItems to defer the update.
 				cmui = null;
 			}
@@ -217,7 +217,7 @@ namespace CyteNo
 			cmi.Tag = path;
 			cmi.Image = ImageResources.RAM;
 			cmi.Click += new EventHandler(FileTypeItemClick);
-			cmi.SystemImageIndex = IconsCollection.GetFileIconIndex(path, true);
+			cmi.SystemImageIndex = IconsCollection.GetIconIndex(path, true);
 			return cmi;
 		}
 		private void ApplyFileTypesMenuItems(ToolStripMenuItem[] cmui)
@@ -251,7 +251,7 @@ namespace CyteNo
 				{
 					string pathP = Commns.getTargetPath(thisEntry.FullName);
 					// Shortcuts whose target cannot be resolved are excluded.
-					if (Commns.IsValidPath(pathP) && pathP.Length > 0)  // proceed with regular shortcuts
+					if (Commns.Exists(pathP) && pathP.Length > 0)  // proceed with regular shortcuts
 					{
 						if (string.Equals(((FileInfo)(thisEntry)).Directory.FullName, DesktopPath, StringComparison.OrdinalIgnoreCase) || string.Equals(((FileInfo)(thisEntry)).Directory.FullName, DesktopPathAllUsers, StringComparison.OrdinalIgnoreCase))
 						{
@@ -405,7 +405,7 @@ namespace CyteNo
 			// The selection is read here on the UI thread before the background task starts.
 			int selectedIndex = fileTypesListBox.SelectedIndex;
 			string currentFileType = (string)fileTypesListBox.SelectedItem;
-			Task.Factory.StartNew(() => currentCollectionFileTypesT(includeFileTypesListBox, selectedIndex, currentFileType));
+			Task.Factory.StartNew(() => updateDiscoveryBoxPanels(includeFileTypesListBox, selectedIndex, currentFileType));
 		}
 
 		private void OnHistoryItemClick(object sender, EventArgs e)
@@ -487,7 +487,7 @@ namespace CyteNo
 			{
 				selectedTab.TreeNode.Nodes.RemoveAt(0);
 			}
-			VisitTreeNodes();
+			initializeHistoryTreeNode();
 			tvFolders.ResumeLayout();
 		}
 
@@ -513,7 +513,7 @@ namespace CyteNo
 				isLastCollectionFromBackForward = false;
 				CloseCumulationTab(true);
 			}
-			VisitTreeNodes();
+			initializeHistoryTreeNode();
 
 		}
 	}

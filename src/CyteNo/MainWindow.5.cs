@@ -245,7 +245,7 @@ namespace CyteNo
 					ButtonDelegate = OpenDonationPage,
 					ButtonText = "Show appreciation"
 				};
-				notifyBox.EnqueueMessage(n);
+				notifyBox.AddMessage(n);
 			}
 			
 			LoadHistoryAsync();
@@ -300,7 +300,7 @@ namespace CyteNo
 						ButtonText = UiStrings.Download,
 						ButtonDelegate = DownloadUpdate
 					};
-					notifyBox.EnqueueMessage(n);
+					notifyBox.AddMessage(n);
 				}
 				else if (latestRows.Length > 0)
 				{
@@ -333,13 +333,13 @@ namespace CyteNo
 								ButtonText = UiStrings.Download,
 								ButtonDelegate = DownloadUpdate
 							};
-							notifyBox.EnqueueMessage(n);
+							notifyBox.AddMessage(n);
 							Properties.Settings.Default.LastUpdateShownMajor = (short)latestRowsFirst[0];
 							Properties.Settings.Default.LastUpdateShownMinor = (short)latestRowsFirst[1];
 						}
 					}
 				}
-				Commns.SettingsDelayedSave();
+				Commns.RestartPropertiesSaveTimer();
 				schemaDT.Dispose();
 			}
 			catch
@@ -363,7 +363,7 @@ namespace CyteNo
 						Icon = SystemIcons.Error,
 						Text = UiStrings.DownloadFailed + ": " + ex.Message
 					};
-					notifyBox.EnqueueMessage(n);
+					notifyBox.AddMessage(n);
 				}
 			}
 		}
@@ -378,7 +378,7 @@ namespace CyteNo
 						Icon = SystemIcons.Information,
 						Text = string.Format(UiStrings.DownloadCompleted, Desk.Name)
 					};
-					notifyBox.EnqueueMessage(n);
+					notifyBox.AddMessage(n);
 				}
 				else
 				{
@@ -387,7 +387,7 @@ namespace CyteNo
 						Icon = SystemIcons.Error,
 						Text = UiStrings.DownloadFailed + ": " + e.Error.Message
 					};
-					notifyBox.EnqueueMessage(n);
+					notifyBox.AddMessage(n);
 				}
 		}
 		
@@ -395,7 +395,7 @@ namespace CyteNo
 		{
 			Process.Start("https://www.paypal.com/cgi-bin/webscr?cmd=_s-xclick&hosted_button_id=YOUR_BUTTON_ID");
 			Properties.Settings.Default.DonateClicked = true;
-			Commns.SettingsDelayedSave();
+			Commns.RestartPropertiesSaveTimer();
 		}
 		#endregion Updates	
 		

@@ -99,7 +99,7 @@ namespace CyteNo
 
             // Tree data loads on a pool thread. OnTreeLoaded runs on the UI scheduler because it
             // touches controls.
-            Task.Factory.StartNew<Tuple<TreeItemData[], HistoryTreeNode[]>>(LoadTreeData).ContinueWith(OnTreeLoaded, CurrentScheduler);
+            Task.Factory.StartNew<Tuple<SystemImageToolButton[], HistoryTreeNode[]>>(LoadTreeData).ContinueWith(OnTreeLoaded, CurrentScheduler);
 
             // The year is removed from the short date pattern and doubled separators are merged.
             // For example, "dd/MM/yyyy" becomes "dd/MM/", and the trim below makes it "dd/MM".
@@ -149,7 +149,7 @@ namespace CyteNo
         /// </summary>
         internal void CheckTagEvents()
         {
-            List<EventRecord> criticalTimes;
+            List<LogEntry> criticalTimes;
 
             try
             {
@@ -159,11 +159,11 @@ namespace CyteNo
                     {
                         // The EntityObjectContext is created and queried only while EOCLocker is
                         // held.
-                        criticalTimes = db.CriticalTimes.Where(c => c.eventtime < DateTime.Now).OrderBy(c => c.eventtime).ToList().Select(c => new EventRecord(c)).ToList();
+                        criticalTimes = db.CriticalTimes.Where(c => c.eventtime < DateTime.Now).OrderBy(c => c.eventtime).ToList().Select(CreateEventRecord).ToList();
                     }
                 }
 
-                List<EventRecord> tagEvents, reminders, reminder;
+                List<LogEntry> tagEvents, reminders, reminder;
 
                 lock (Commns.TagsLocker)
                 {
@@ -172,17 +172,17 @@ namespace CyteNo
                     reminder = criticalTimes.Where(c => c.Reminderyn && c.IsReminderOn).ToList();
                 }
 
-                foreach (EventRecord tagEvent in reminders)
+                foreach (LogEntry tagEvent in reminders)
                 {
                     ItemListView.FileItem currentFSLI;
                     lock (Commns.ItemsC.AllItemsLock)
                     {
-                        currentFSLI = Commns.ItemsC.AllItems.FirstOrDefault(c => c.Name == tagEvent.ItemPath);
+                        currentFSLI = Commns.ItemsC.AllItems.FirstOrDefault(c => c.File.FullName == tagEvent.ItemPath);
                         if (currentFSLI == null)
                         {
                             // An item that is not loaded is created with the event's tag already
                             // in place, so that the tag change below acts on a consistent tag set.
-                            currentFSLI = Commns.CreateFileSystemListItem(tagEvent.ItemPath);
+                            currentFSLI = Commns.CreateFileItem(tagEvent.ItemPath);
 
                             currentFSLI.Tags.Add(tagEvent.Tagid);
                         }
@@ -190,18 +190,18 @@ namespace CyteNo
 
                     // Commns.Tags.First throws if the tag is gone, and .Value throws if it has no
                     // next tag. Either error goes to the general handler.
-                    currentFSLI.AddTag(Commns.Tags.First(c => c.Item1.tagid == tagEvent.Tagid).Item1.nexttagid.Value);
+                    currentFSLI.AddTag(Commns.Tags.First(c => c.Item1.id == tagEvent.Tagid).Item1.nexttagid.Value);
                 }
 
-                foreach (EventRecord tagEvent in tagEvents)
+                foreach (LogEntry tagEvent in tagEvents)
                 {
                     ItemListView.FileItem currentFSLI;
                     lock (Commns.ItemsC.AllItemsLock)
                     {
-                        currentFSLI = Commns.ItemsC.AllItems.FirstOrDefault(c => c.Name == tagEvent.ItemPath);
+                        currentFSLI = Commns.ItemsC.AllItems.FirstOrDefault(c => c.File.FullName == tagEvent.ItemPath);
                         if (currentFSLI == null)
                         {
-                            currentFSLI = Commns.CreateFileSystemListItem(tagEvent.ItemPath);
+                            currentFSLI = Commns.CreateFileItem(tagEvent.ItemPath);
 
                             currentFSLI.Tags.Add(tagEvent.Tagid);
                         }
@@ -215,35 +215,35 @@ namespace CyteNo
                 var inReminder = reminder.Where(c => !Commns.ItemsC.Reminders.Any(d => d.Eventid == c.Eventid)).ToList();
                 if (inReminder.Count > 0)
                 {
-                    this.Invoke(new Action<List<EventRecord>>(AddReminders), inReminder);
+                    this.Invoke(new Action<List<LogEntry>>(AddReminders), inReminder);
                 }
             }
             catch (EntityException) { }
             catch (Exception ex)
             {
-                Commns.ex_handled(ex);
+                Commns.ReportException(ex, false);
             }
         }
 
         /// <summary>
         /// This must run on the UI thread because it changes the grid and the toolbar button.
         /// </summary>
-        private void AddReminders(List<EventRecord> reminders)
+        private void AddReminders(List<LogEntry> reminders)
         {
             Commns.ItemsC.Reminders.AddRange(reminders);
             System.Media.SystemSounds.Beep.Play();
             ItemListView.FileItem currentFSLI;
             lock (Commns.TagsLocker)
             {
-                foreach (EventRecord tagEvent in reminders)
+                foreach (LogEntry tagEvent in reminders)
                 {
                     this.remindersDataGridView.Rows.Add(
                         Path.GetFileName(tagEvent.ItemPath),
                         tagEvent.Time,
-                        Commns.Tags.FirstOrDefault(c => c.Item1.tagid == tagEvent.Tagid).Item1.title, tagEvent.Eventid, tagEvent.Dataid);
+                        Commns.Tags.FirstOrDefault(c => c.Item1.id == tagEvent.Tagid).Item1.title, tagEvent.Eventid, tagEvent.Dataid);
                     lock (Commns.ItemsC.AllItemsLock)
                     {
-                        currentFSLI = Commns.ItemsC.AllItems.FirstOrDefault(c => c.Name == tagEvent.ItemPath);
+                        currentFSLI = Commns.ItemsC.AllItems.FirstOrDefault(c => c.File.FullName == tagEvent.ItemPath);
                         if (currentFSLI != null)
                         {
                             currentFSLI.ReminderOn = true;

@@ -77,7 +77,7 @@ namespace CyteNo
 		{
 			// Same default-name scheme as for new files: the folder word, the separator, then the
 			// dashed short date.
-			NewFile nf=new NewFile(StringResources.Folder+Localizer.GetString(197)+DateTime.Today.ToShortDateString().Replace("/","-"),StringResources.Folder,"",Commns.SystemImageListSmall.Icon(IconsCollection.FolderIconIndex),true);
+			NewFile nf=new NewFile(UiStrings.Folder+Localizer.GetString(197)+DateTime.Today.ToShortDateString().Replace("/","-"),UiStrings.Folder,"",Commns.SystemImageListSmall.Icon(IconsCollection.FolderIconIndex),true);
 			if(nf.ShowDialog()==DialogResult.OK)
             {
 				string CompletePath=Path.Combine(nf.DestinationPath, nf.name);
@@ -154,7 +154,7 @@ namespace CyteNo
 					string[] Split = DefaultAppPath.Split(' ');
 					DefaultAppPath = Split[0];
 				}
-				Commns.StartProcess(DefaultAppPath);
+				Commns.OpenItem(DefaultAppPath);
 			}
 			catch
 			{
@@ -172,7 +172,7 @@ namespace CyteNo
 		private void addTemplateButton_Click(object sender, EventArgs e)
 		{
 			OpenFileDialog fd=new OpenFileDialog();
-			fd.Title=StringResources.SelectTemplate;
+			fd.Title=UiStrings.SelectTemplate;
 			DialogResult dr=fd.ShowDialog();
 			// A cancelled dialog leaves SafeFileName empty, so nothing is added.
 			if(fd.SafeFileName.Length>0)
@@ -183,7 +183,7 @@ namespace CyteNo
 				{
 					// An existing template entry for the same path is reused rather than added a
 					// second time.
-					I=Commns.ItemsC.AllItems.Find(delegate(ItemListView.FileItem x){return x.FullPath==fd.FileName&&x.Type==CollectionType.Templates;});
+					I=Commns.ItemsC.AllItems.Find(delegate(ItemListView.FileItem x){return x.File.FullName==fd.FileName&&x.Type==CollectionType.Templates;});
 				}
 				if(I==null)
 				{

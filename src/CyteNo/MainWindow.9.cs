@@ -76,7 +76,7 @@ namespace CyteNo
         {
             FolderBrowserDialog fbd = new FolderBrowserDialog();
             fbd.ShowNewFolderButton = false;
-            fbd.Description = App.StringResources.SelectFolderOpen;
+            fbd.Description = App.UiStrings.SelectFolderOpen;
             if (fbd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 CollectionDescriptor cd = new CollectionDescriptor();
@@ -188,7 +188,7 @@ namespace CyteNo
                 selectedCollapsedNode2 = false;
                 e.Cancel = true;
             }
-            else if (((HistoryTreeNode)e.Node).Type == App.NodeType.Container)
+            else if (((HistoryTreeNode)e.Node).Type == App.FolderNodeKind.Container)
                 if (!tvFoldersKeyboardNavigation)
                 {
                     // With the mouse, container nodes toggle on a single click. The built-in
@@ -243,12 +243,12 @@ namespace CyteNo
             TreeNode selectedNode = tvFolders.SelectedNode;
             // These flags are read before NewCurrentCollection, which can change the selection and
             // CurrentCollection. History nodes never count as a different collection.
-            bool isSubHistory = tvFolders.SelectedNode is HistoryTreeNode && ((HistoryTreeNode)tvFolders.SelectedNode).Type == App.NodeType.SubHistory,
-            isHistory = tvFolders.SelectedNode is HistoryTreeNode && ((HistoryTreeNode)tvFolders.SelectedNode).Type == App.NodeType.History,
+            bool isSubHistory = tvFolders.SelectedNode is HistoryTreeNode && ((HistoryTreeNode)tvFolders.SelectedNode).Type == App.FolderNodeKind.SubHistory,
+            isHistory = tvFolders.SelectedNode is HistoryTreeNode && ((HistoryTreeNode)tvFolders.SelectedNode).Type == App.FolderNodeKind.History,
             isDifferentCollection = !isHistory && tvFolders.SelectedNode is HistoryTreeNode && ((HistoryTreeNode)tvFolders.SelectedNode).Collection != CurrentCollection;
 
             if (isHistory)
-                SelectedTab = Tabs.FirstOrDefault(c => c.History == (HistoryTreeNode)tvFolders.SelectedNode);
+                SelectedTab = Tabs.FirstOrDefault(c => c.TreeNode == (HistoryTreeNode)tvFolders.SelectedNode);
 
             NewCurrentCollection(((HistoryTreeNode)tvFolders.SelectedNode).Collection, isHistory, false, isDifferentCollection);
             // The node captured before loading is used because the selection may have changed.
@@ -259,7 +259,7 @@ namespace CyteNo
         }
         void OnFolderKeyboardTimerTick(object sender, EventArgs e)
         {
-            if (((HistoryTreeNode)tvFolders.SelectedNode).Type != App.NodeType.Container)
+            if (((HistoryTreeNode)tvFolders.SelectedNode).Type != App.FolderNodeKind.Container)
             {
                 TreeViewEventArgs arg = new TreeViewEventArgs(tvFolders.SelectedNode);
                 // The flag is cleared before the replay so it falls through to the click timer
@@ -434,7 +434,7 @@ namespace CyteNo
                     if (Commns.ItemsC.ActiveItems.Find(o => o.File.FullName == file) is App.ItemListView.FileItem activeItem)
                     { }
                     else
-                        activeItem = Commns.MakeNewListViewItem(file);
+                        activeItem = Commns.CreateFileItem(file);
                     activeItem.AddTag(node.Collection.Tags[0]);
                 }
             }
@@ -448,7 +448,7 @@ namespace CyteNo
                 try
                 {
                     string extraInfo = string.Join("\r\n", (from o in DragFiles select Path.GetFileName(o)).ToArray());
-                    CollectionDescriptor cd = new CollectionDescriptor(Commns.ItemsC.Selected.Select(c => new DirInfo(c.File.FullName)).ToList(), Commns.ItemsC.Focused.File.FullName, extraInfo, false, -1);
+                    CollectionDescriptor cd = new CollectionDescriptor(Commns.ItemsC.Selected.Select(c => new DirInfo(c.File.FullName, true)).ToList(), Commns.ItemsC.Focused.File.FullName, extraInfo, false, -1);
 
                     PinCollection(cd);
                     Handlers.SelectAll(false);
@@ -459,8 +459,8 @@ namespace CyteNo
                 }
             }
 
-            // Dragged files that are listed share one DragContext for their wink.
-            App.DragContext rd = new App.DragContext();
+            // Dragged files that are listed share one WinkSync for their wink.
+            App.WinkSync rd = new App.WinkSync();
             foreach (var file in DragFiles)
                 if (Commns.ItemsC.ActiveItems.Find(c => c.File.FullName == file) is App.ItemListView.FileItem activeItem)
                     activeItem.AttachWinkSync(false, rd);

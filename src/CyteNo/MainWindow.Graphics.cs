@@ -56,14 +56,14 @@ namespace CyteNo
             {
                 // Save Tabs
 
-                if (CurrentCollection.Type == NodeType.Collection)
+                if (CurrentCollection.Type == CollectionType.Normal)
                 {
                     SaveTabs();
                 }
                 
                 generatePredictions();
             }
-            catch (Exception ex) { Commns.notifyError(ex); }
+            catch (Exception ex) { Commns.ReportException(ex); }
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace CyteNo
 
 
             TabDescriptor tempTD = new TabDescriptor();
-            tempTD.assignCollection(this.Desk);
+            tempTD.SetCollection(this.Desk);
 
             // Desk always comes first, followed by up to 12 user tabs in most-recently-used order,
             // so at most 13 tabs are saved.
@@ -85,7 +85,7 @@ namespace CyteNo
 
             Settings.Default.LastTabs.AddRange(TDs.Take(12));
 
-            Commns.saveSettings();
+            Commns.RestartPropertiesSaveTimer();
         }
 
 
@@ -109,13 +109,13 @@ namespace CyteNo
                 if (CurrentCollection.Collection.Count > 0 && CurrentCollection.Tags.Count == 0)
                 {
                     // tags are empty, so do the search in the collection
-                    dirs = CurrentCollection.Collection.Select(dir => dir.Path).ToList();
+                    dirs = CurrentCollection.Collection.Select(dir => dir.Directory).ToList();
                 }
                 else
                 {
                     // do the search in whole library
                     lock (Commns.ItemsC.AllItemsLock)
-                    { dirs = Commns.ItemsC.AllItems.Select(ifsi => ifsi.Parent).Distinct().ToList(); }
+                    { dirs = Commns.ItemsC.AllItems.Select(ifsi => Path.GetDirectoryName(ifsi.File.FullName)).Distinct().ToList(); }
                 }
 
 
@@ -234,11 +234,11 @@ namespace CyteNo
                     HTN.Collection = new CollectionDescriptor(item.To);
                     HTN.ContextMenuStrip = this.cmsTvFolder;
                     HTN.ImageIndex = HTN.SelectedImageIndex = 20; HTN.Name = HTN.Collection.Name; HTN.ToolTipText = HTN.Collection.DefaultPath;
-                    HTN.Type = NodeType.Contextual;
+                    HTN.Type = FolderNodeKind.Contextual;
                     contextFolders.Add(HTN);
                 }
             }
-            catch (Exception ex) { Commns.notifyError(ex); }
+            catch (Exception ex) { Commns.ReportException(ex); }
 
             if (contextFolders != null)
             {
@@ -281,7 +281,7 @@ namespace CyteNo
                 // to DateModified, which is why it falls into the LastWriteTime branch below.
                 if (CurrentCollection.SortType == SortTypes.DateAccessed ||
                     CurrentCollection.SortType == SortTypes.DateModified ||
-                    (CurrentCollection.SortType == SortTypes.Intelligent && Commns.ItemsC.DecidedSortType == SortTypes.DateModified))
+                    (CurrentCollection.SortType == SortTypes.SmartSort && Commns.ItemsC.DecidedSortType == SortTypes.DateModified))
                 {
                     ItemListView.FileItem[] currentFilteredItems;
                     lock (Commns.ItemsC.AllItemsLock)
@@ -325,7 +325,7 @@ namespace CyteNo
                         string addon1;  // for explaining Last Month vs An Old Month
                         // When the week started in the previous month, that month's label gets the
                         // Earlier suffix, since part of it already falls in This Week.
-                        if (DatesArray[1].Month != DateTime.Today.Month) { addon1 = (char)8206 + StringResources.Earlier; }
+                        if (DatesArray[1].Month != DateTime.Today.Month) { addon1 = (char)8206 + UiStrings.Earlier; }
                         else { addon1 = ""; }
 
                         string addon2;  // for clarifying An Old Date vs An Old Year concerning more than one years ago.
@@ -333,18 +333,18 @@ namespace CyteNo
                         // year's label gets the suffix, since part of that year already sits in an
                         // earlier section.
                         if (DatesArray[1].Year != DateTime.Today.Year || DatesArray[2].Year != DateTime.Today.Year || DatesArray[3].Year != DateTime.Today.Year)
-                        { addon2 = (char)8206 + StringResources.Earlier; }
+                        { addon2 = (char)8206 + UiStrings.Earlier; }
                         else { addon2 = ""; }
 
                         CultureInfo monthCulture = new CultureInfo(Localized.Culture);
 
-                        letters = new string[]  { StringResources.Today,
-                                                  StringResources.ThisWeek,
-                                                  CultureInfo.InvariantCulture.TextInfo.ToTitleCase(monthCulture.DateTimeFormat.GetAbbreviatedMonthName(DateTime.Today.Month)) + (char)8206 + StringResources.Earlier,
+                        letters = new string[]  { UiStrings.Today,
+                                                  UiStrings.ThisWeek,
+                                                  CultureInfo.InvariantCulture.TextInfo.ToTitleCase(monthCulture.DateTimeFormat.GetAbbreviatedMonthName(DateTime.Today.Month)) + (char)8206 + UiStrings.Earlier,
                                                   CultureInfo.InvariantCulture.TextInfo.ToTitleCase(monthCulture.DateTimeFormat.GetAbbreviatedMonthName(DatesArray[3].Month)) + addon1,
-                                                  DateTime.Today.Year + ((char)8206 + StringResources.Earlier),
+                                                  DateTime.Today.Year + ((char)8206 + UiStrings.Earlier),
                                                   (DateTime.Today.Year - 1) + addon2,
-                                                  StringResources.Old
+                                                  UiStrings.Old
                                                 };
 
                         Commns.SectionsName = letters;
@@ -353,7 +353,7 @@ namespace CyteNo
                         // renamed.
                         if ((DateTime.Today) == DateTime.Today.AddDays(-((float)DateTime.Today.DayOfWeek - (float)Thread.CurrentThread.CurrentCulture.DateTimeFormat.FirstDayOfWeek)))
                         {
-                            Commns.SectionsName[1] = StringResources.LastWeek;
+                            Commns.SectionsName[1] = UiStrings.LastWeek;
                         }
 
 
@@ -371,7 +371,7 @@ namespace CyteNo
 
                             for (int i = 0; i < currentFilteredItems.Length; ++i)
                             {
-                                if (Commns.pathChecker(currentFilteredItems[i].File.FullName) == false) { continue; }
+                                if (Commns.Exists(currentFilteredItems[i].File.FullName) == false) { continue; }
 
 
                                 bool sectionChanged = false;
@@ -410,7 +410,7 @@ namespace CyteNo
 
                     // Extensions are made distinct before grouping, so each MIME group lists an
                     // extension once.
-                    var nonNull = ResultsItems1.Where(AllItem => Commns.pathChecker(AllItem.File.FullName)).Select(GetExtensionUpper).Distinct();
+                    var nonNull = ResultsItems1.Where(AllItem => Commns.Exists(AllItem.File.FullName)).Select(GetExtensionUpper).Distinct();
 
                     List<IGrouping<string, string>> groupsList = nonNull.GroupBy(GetMimeType).ToList();
 
@@ -436,7 +436,7 @@ namespace CyteNo
 
                         // Inserted after sorting so All Items Types stays first, with Folders
                         // (when present) second.
-                        typesList.Insert(0, StringResources.AllItemsTypes);
+                        typesList.Insert(0, UiStrings.AllItemsTypes);
                         
                         // Third, we need to allocate folders in a list at the beginning of list
                         lock (Commns.ItemsC.AllItemsLock)
@@ -444,7 +444,7 @@ namespace CyteNo
                             // Folders is offered only when at least one item in the library is an
                             // existing directory.
                             if (Commns.ItemsC.AllItems.Exists(IFSI => Directory.Exists( IFSI.File.FullName) ))
-                            { typesList.Insert(1, StringResources.Folders); }
+                            { typesList.Insert(1, UiStrings.Folders); }
                         }
 
                         // Updating LPH content 
@@ -465,7 +465,7 @@ namespace CyteNo
                 // The second argument is true only when All Items Types is the selected entry.
                 UpdateFileTypesMenu(groupsList, fileTypeListBoxLastIndex == 0, searchPath);
 
-            } catch (Exception ex) { Commns.notifyError(ex); }
+            } catch (Exception ex) { Commns.ReportException(ex); }
         }
 
         private void updateFileTypesListBoxContent(List<string> typesList, int fileTypeListBoxLastIndex)

@@ -172,7 +172,7 @@ namespace CyteNo
 			}
 			catch (Exception Ex)
 			{
-				ErrorLog(Ex, true);
+				ReportException(Ex, true);
 			}
 
 			// This runs whether or not creation succeeded, marking the path as newly created
@@ -191,12 +191,12 @@ namespace CyteNo
             // name chosen so no existing file is overwritten.
             string ZipFullPath = Path.Combine(
                     Path.GetDirectoryName(ItemsC.Focused.File.FullName),
-                    GetNextFreeName(Path.GetDirectoryName(ItemsC.Focused.File.FullName),
+                    GetNotExistingPath(Path.GetDirectoryName(ItemsC.Focused.File.FullName),
                     Path.GetFileNameWithoutExtension(ItemsC.Focused.File.Name),
                     StringLookup.SafeString(1523)) + StringLookup.SafeString(1523));
             List<FileItem> SelectedItems = ItemsC.Selected;
             ArchiveFiles(ZipFullPath, SelectedItems.Select(GetItemPathKey).ToArray(), true);
-            Commns.SelectAll();
+            SelectAll(true);
         }
 
         internal static void ArchiveFiles(string ZipFilePath,
@@ -257,11 +257,11 @@ namespace CyteNo
             }
             catch (Exception Ex)
             {
-                LogException(Ex);
+                ReportException(Ex, false);
             }
             finally
             {
-                ReleaseComInstance(shell, ZipFile, null);
+                ReleaseComObject(shell, ZipFile, null);
             }
 		}
         #endregion
@@ -299,7 +299,7 @@ namespace CyteNo
 							itm => itm.File.FullName == ZipFilePath);
 
                 if (ZipFile == null)
-                    ZipFile = IOItemFI(ZipFilePath);
+                    ZipFile = CreateFileItem(ZipFilePath);
 
                 ItemDs = new FileItem[] { ZipFile };
             }
@@ -317,7 +317,7 @@ namespace CyteNo
             try
             {
                 String destinationPathFinal = Combine(DestinationPath,
-					GetNextFreeName(DestinationPath,
+					GetNotExistingPath(DestinationPath,
 					GetFileNameWithoutExtension(ZipFilePath), ""));
 
                 try
@@ -332,7 +332,7 @@ namespace CyteNo
                     // skips the outer finally.
                     int BurnBackLikeNothingHappens = Marshal.FinalReleaseComObject(shell);
 
-                    ErrorLog(Ex, true);
+                    ReportException(Ex, true);
 
                     return;
                 }
@@ -395,7 +395,7 @@ namespace CyteNo
                     }
                     catch (Exception Ex)
                     {
-                        ErrorLog(Ex, false);
+                        ReportException(Ex, false);
                     }
                 }
 
@@ -413,7 +413,7 @@ namespace CyteNo
                     Type = NotifyBoxType.NoMute
                 };
 
-                MW.notifyBox.HotNotify(HD);
+                MW.notifyBox.AddMessage(HD);
 
                 // These fields hold the state that CleanExtractedZip uses for undo, so they are
                 // only set after every entry has been copied.
@@ -425,7 +425,7 @@ namespace CyteNo
             }
             catch (Exception Ex)
             {
-                LogException(Ex);
+                ReportException(Ex, false);
             }
             finally
             {
@@ -517,7 +517,7 @@ namespace CyteNo
                             ButtonDelegate = OpenRestoredItems
                         };
 
-                        MW.notifyBox.HotNotify(HD);
+                        MW.notifyBox.AddMessage(HD);
                     }
                 }
             }
@@ -538,7 +538,7 @@ namespace CyteNo
 					// A rename that only changes letter case goes through a free temporary name in
 					// two steps. If the second step fails, the directory is moved back to its
 					// original name.
-					string temporaryName = GetNextFreeName(
+					string temporaryName = GetNotExistingPath(
 						GetDirectoryName(givenName), GetFileName(givenName), "");
 
 					int renameError = RenameDirectory(givenName, temporaryName);
@@ -575,7 +575,7 @@ namespace CyteNo
 						Type = NotifyBoxType.Mute
 					};
 
-					MW.notifyBox.HotNotify(HD);
+					MW.notifyBox.AddMessage(HD);
 
 					SystemSounds.Beep.Play();
 
@@ -632,16 +632,16 @@ namespace CyteNo
 
 					// Muted notices, such as the name-conflict error above, are cleared before the
 					// success notice is shown.
-					MW.notifyBox.RemoveType(NotifyBoxType.Mute);
+					MW.notifyBox.RemoveByType(NotifyBoxType.Mute);
 
-					MW.notifyBox.HotNotify(HD);
+					MW.notifyBox.AddMessage(HD);
 				}
 
 				return 0;
 			}
 			catch (Exception Ex)
 			{
-				ErrorLog(Ex, true);
+				ReportException(Ex, true);
 
 				return 1;
 			}

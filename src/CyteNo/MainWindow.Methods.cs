@@ -31,6 +31,7 @@ namespace CyteNo
 
         public MainWindow()
         {
+            Commns.MW = this;
             if (!Assembly.GetExecutingAssembly().IsFullyTrusted)
             {
                 System.Windows.Forms.DialogResult res = MessageBox.Show(UiStrings.NotInTrustMode, UiStrings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -60,7 +61,7 @@ namespace CyteNo
                 Commns.DatabasePath = Commns.RoamingProfilePath;
             // Appends to the existing connection string, so this must run exactly once per process
             // or Data Source is repeated.
-            Commns.EntityConnectionString += @";Data Source=" + Path.Combine(Commns.DatabasePath, ImageResources.TagDBName) + ".sdf";
+            Commns.EntityConnectionString += @";Data Source=" + Path.Combine(Commns.DatabasePath, ImageResources.TagDBName) + ".ffs_db";
 
             Commns.DragImageList = new ImageList();
             // True on Windows 7 and later, which selects the system-style menu renderer. Vista and

@@ -48,7 +48,7 @@ namespace CyteNo {
         // Watchers whose path minus its last character equals the drives collection path are
         // removed and disposed before the merge.
         var matching = DriveWatchers.FindAll(path =>
-          path.Path.Remove(path.Path.Length - 1) == disksTreeNode.Collection.Path
+          path.Path.Remove(path.Path.Length - 1) == disksTreeNode.Collection.DefaultPath
         );
         foreach (var match in matching) {
           DriveWatchers.Remove(match);
@@ -121,8 +121,8 @@ namespace CyteNo {
         networkTreeNode = new HistoryTreeNode();
         networkTreeNode.SelectedImageIndex = networkTreeNode.ImageIndex = 10;
         networkTreeNode.ContextMenuStrip = browseNetworkContextMenuStrip;
-        networkTreeNode.Text = StringResources.BrowseNetwork;
-        networkTreeNode.Type = NodeType.Container;
+        networkTreeNode.Text = UiStrings.BrowseNetwork;
+        networkTreeNode.Type = FolderNodeKind.Container;
         disksTreeNode.Nodes.Add(networkTreeNode);
       }
       // Selection is restored only on the first load, when a current collection exists.
@@ -226,7 +226,7 @@ namespace CyteNo {
           node_.Text = node_.Collection.Name;
           node_.SelectedImageIndex = node_.ImageIndex = 11;
           node_.ContextMenuStrip = cmsTvFolder;
-          networkTreeNode.Text = StringResources.Network;
+          networkTreeNode.Text = UiStrings.Network;
           networkTreeNode.Nodes.Add(node_);
           networkTreeNode.ExpandAll();
           networkNode = node_;

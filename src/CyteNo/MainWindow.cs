@@ -57,7 +57,7 @@ namespace CyteNo
 					if (Control.ModifierKeys == Keys.Control)
 						IsNewTab = true;
 				} else if (File.Exists(locationbarText)) {
-					Commns.OpenUsingShellExecuteToMatchExplorerBehavior(locationbarText);
+					Commns.OpenItem(locationbarText);
 					AcceptedPath = true;
 					RestoreLocationBar();
 				}
@@ -66,16 +66,16 @@ namespace CyteNo
 				lock (Commns.ItemsC.AllItemsLock) { // int Count Async:(, even though only in that case of if below (ctrl pressed, file), modifications elsewhere doesn't affect active items
 					Commns.ItemsC.RevealItem(Commns.ItemsC.ActiveItems[0]);
 					if (Control.ModifierKeys == Keys.Control) { // if Enter pressed in Location bar, with Enter pressed in Collection strange happened                                                         
-						if (Commns.ItemsC.Rendered[0].Descriptor.fl is DirectoryInfo) {
+						if (Commns.ItemsC.Rendered[0].Descriptor.File is DirectoryInfo) {
 							IsNewTab = true;
 						}
 					}
-					if (Commns.ItemsC.Rendered[0].Descriptor.fl is FileInfo) {
+					if (Commns.ItemsC.Rendered[0].Descriptor.File is FileInfo) {
 						// For a file, focus is to return to that file after it opens, so its path
 						// is stored before OpenSelection runs.
 						FileSelectedByEnter = true;
 						Commns.ItemsC.FileSelectedByEnter = true;
-						Commns.ItemsC.FileToBeFocused = Commns.ItemsC.Rendered[0].Descriptor.fl.FullName;
+						Commns.ItemsC.FileToBeFocused = Commns.ItemsC.Rendered[0].Descriptor.File.FullName;
 						RestoreLocationBar();
 					}
 					Commns.ItemsC.Rendered[0].Descriptor.handler.OpenSelection(Commns.ItemsC.Rendered[0].Descriptor);
@@ -199,7 +199,7 @@ namespace CyteNo
 			lock (Commns.ItemsC.AllItemsLock) {
 				// This matches on the name alone, not the full path, so a new item is skipped when
 				// any tracked item already has that name.
-				if (Commns.ItemsC.AllItems.Exists(x => x.fl.Name == e.Name) == false) {
+				if (Commns.ItemsC.AllItems.Exists(x => x.File.Name == e.Name) == false) {
 					FileSystemInfo fi = null;
 					if (File.Exists(e.FullPath))
 						fi = new FileInfo(e.FullPath);
@@ -207,11 +207,11 @@ namespace CyteNo
 						fi = new DirectoryInfo(e.FullPath);
 					if (fi != null) {
 						if (CanAddToCollection(fi, true) == true) {
-							ItemListView.FileItem id = Commns.CreateNewItemDescriptorAndInsert(fi);
+							ItemListView.FileItem id = Commns.CreateFileItem(fi);
 							Commns.ItemsC.AllItems.Add(id);
 							// The wink is skipped for the item now being renamed, because a rename
 							// inside the view also shows up here as a create.
-							if (Commns.ItemsC.Renamed == null || Commns.ItemsC.Renamed != null && string.Compare(id.fl.FullName, Commns.ItemsC.Renamed.fl.FullName, StringComparison.OrdinalIgnoreCase) != 0)
+							if (Commns.ItemsC.Renamed == null || Commns.ItemsC.Renamed != null && string.Compare(id.File.FullName, Commns.ItemsC.Renamed.File.FullName, StringComparison.OrdinalIgnoreCase) != 0)
 								id.AttachWinkSync(false, null);
 							Commns.ItemsC.RequestRender();
 							Commns.ItemsC.ResetUpdate();
@@ -231,11 +231,11 @@ namespace CyteNo
 			lock (Commns.ItemsC.AllItemsLock) {
 				// Windows paths ignore case, so every path lookup in these handlers compares
 				// OrdinalIgnoreCase.
-				ItemListView.FileItem it = Commns.ItemsC.AllItems.Find(x => string.Compare(x.fl.FullName, e.FullPath, StringComparison.OrdinalIgnoreCase) == 0);
+				ItemListView.FileItem it = Commns.ItemsC.AllItems.Find(x => string.Compare(x.File.FullName, e.FullPath, StringComparison.OrdinalIgnoreCase) == 0);
 				if (it != null) {
 					// If the path still shows as visible in the collection, the item is not
 					// removed.
-					if (Commns.IsItemVisibleOnCollection(it.fl.FullName))
+					if (Commns.IsItemVisibleOnCollection(it.File.FullName))
 						return;
 					// Focus moves to the next active item, or to the previous one when the deleted
 					// item is last, before the item is removed, while its index is still valid.
@@ -256,7 +256,7 @@ namespace CyteNo
 					// Items under a folder of the current collection, or in the recycle view, are
 					// removed from the view at once. Any other item goes to DeletedItemsToCheck,
 					// and the next render decides it.
-					if (CurrentCollection.Collection.Exists(x => string.Compare(x.DirectoryPath, it.fl.DirectoryName, StringComparison.OrdinalIgnoreCase) == 0) == true || CurrentCollection.Type == CollectionType.Recycle) {
+					if (CurrentCollection.Collection.Exists(x => string.Compare(x.Directory, Path.GetDirectoryName(it.File.FullName), StringComparison.OrdinalIgnoreCase) == 0) == true || CurrentCollection.Type == CollectionType.Recycle) {
 						Commns.ItemsC.ActiveItems.Remove(it);
 						if (it.RenderingControl != null) {
 							// A removed item that had a control on screen shifts the first visible
@@ -290,8 +290,8 @@ namespace CyteNo
 			lock (Commns.ItemsC.AllItemsLock) {
 				// it is the item at the old path. itlnk is an item that already sits at the new
 				// path, as when a file is replaced by renaming another file over it.
-				ItemListView.FileItem it = Commns.ItemsC.AllItems.Find(x => string.Compare(x.fl.FullName, e.OldFullPath, StringComparison.OrdinalIgnoreCase) == 0);
-				itlnk = Commns.ItemsC.AllItems.Find(x => string.Compare(x.fl.FullName, e.FullPath, StringComparison.OrdinalIgnoreCase) == 0);
+				ItemListView.FileItem it = Commns.ItemsC.AllItems.Find(x => string.Compare(x.File.FullName, e.OldFullPath, StringComparison.OrdinalIgnoreCase) == 0);
+				itlnk = Commns.ItemsC.AllItems.Find(x => string.Compare(x.File.FullName, e.FullPath, StringComparison.OrdinalIgnoreCase) == 0);
 				// If both exist, the old entry is treated as a delete, and the surviving entry is
 				// refreshed through OnItemChanged after the lock.
 				if (it != null && itlnk != null) {
@@ -299,7 +299,7 @@ namespace CyteNo
 					OnItemDeleted(sender, fse);
 				} else if (it != null) {
 					it.AttachWinkSync(false, null);
-					if (CurrentCollection.Collection.Exists(x => string.Compare(x.DirectoryPath, it.fl.DirectoryName, StringComparison.OrdinalIgnoreCase) == 0) == true || CurrentCollection.Type == CollectionType.Recycle) {
+					if (CurrentCollection.Collection.Exists(x => string.Compare(x.Directory, Path.GetDirectoryName(it.File.FullName), StringComparison.OrdinalIgnoreCase) == 0) == true || CurrentCollection.Type == CollectionType.Recycle) {
 						UpdateItemPath(it, e.OldFullPath, e.FullPath);
 					} else {
 						Commns.ItemsC.RenamedItemsToCheck.Add(new Tuple<string, string>(e.OldFullPath, e.FullPath));
@@ -309,7 +309,7 @@ namespace CyteNo
 					if (Commns.IsItemVisibleOnCollection(e.FullPath)) {
 						if (CurrentCollection.Collection.Count == 0 && CurrentCollection.Type != CollectionType.Recycle)
 							return;
-						it = Commns.CreateNewItemDescriptorAndInsert(e.FullPath);
+						it = Commns.CreateFileItem(e.FullPath);
 						Commns.ItemsC.AllItems.Add(it);
 						// These are the same conditions as in OnItemCreated: with no collection
 						// loaded, nothing is added.
@@ -332,7 +332,7 @@ namespace CyteNo
 			if (File.Exists(newfullpath))
 				fi = new FileInfo(newfullpath);
 			else fi = new DirectoryInfo(newfullpath);
-			id.fl = fi;
+			id.File = fi;
 			// The icon is rebuilt only when the extension changes. For example, a.txt renamed to
 			// b.txt keeps its icon, but a.txt renamed to a.png does not.
 			if (string.Compare(Path.GetExtension(oldfullpath), Path.GetExtension(newfullpath), StringComparison.OrdinalIgnoreCase) != 0)
@@ -352,25 +352,25 @@ namespace CyteNo
 			if (e.ChangeType == WatcherChangeTypes.Changed) // when paste same file twice, it changes but in test with copy paste for small png not appears
 				if (Commns.IsItemVisibleOnCollection(e.FullPath)) {
 					lock (Commns.ItemsC.AllItemsLock) { // with caller methods, since lock is reentrant 
-						ItemListView.FileItem it = Commns.ItemsC.AllItems.Find(x => string.Compare(x.fl.FullName, e.FullPath, StringComparison.OrdinalIgnoreCase) == 0);
+						ItemListView.FileItem it = Commns.ItemsC.AllItems.Find(x => string.Compare(x.File.FullName, e.FullPath, StringComparison.OrdinalIgnoreCase) == 0);
 						if (it != null) {
-							it.fl.Refresh();
+							it.File.Refresh();
 							it.UpdateIcon = it.UpdatePreview = true;
 							if (Commns.isInitialized)
 								Commns.ItemsC.ResetUpdate();
-							if (Commns.ItemsC.ActiveItems.Contains(it) || Commns.ItemsC.IsItemVisible(it.fl)) {
+							if (Commns.ItemsC.ActiveItems.Contains(it) || Commns.ItemsC.IsItemVisible(it.File)) {
 								// note: this could be part of createdChanged handler since CreatedChanged fires even in case of modified, not only created or both (race to UI)
 								lock (Commns.ItemsC.destinationDirectoryLocker) {
 									lock (Commns.ItemsC.deleteDirectoryLocker) {
 										// Paths still listed as a copy destination or a pending
 										// delete are only redrawn, because a full render would
 										// reflect an incomplete operation.
-										if (Commns.ItemsC.destinationDirectory.Exists(x => string.Compare(x, it.fl.FullName, StringComparison.OrdinalIgnoreCase) == 0) == false && Commns.ItemsC.deleteDirectory.Exists(x => string.Compare(x, it.fl.FullName, StringComparison.OrdinalIgnoreCase) == 0) == false) {
+										if (Commns.ItemsC.destinationDirectory.Exists(x => string.Compare(x, it.File.FullName, StringComparison.OrdinalIgnoreCase) == 0) == false && Commns.ItemsC.deleteDirectory.Exists(x => string.Compare(x, it.File.FullName, StringComparison.OrdinalIgnoreCase) == 0) == false) {
 											// A file opened less than 2 seconds ago is only
 											// redrawn, not fully re-rendered. This covers the
 											// write that opening a file can cause, which would
 											// otherwise re-render while the file is still opening.
-											if (string.Compare(it.fl.FullName, Commns.ItemsC.LastOpenedFilePath, StringComparison.OrdinalIgnoreCase) != 0 || (DateTime.Now - Commns.ItemsC.LastOpendFileTime).TotalSeconds > 2) {
+											if (string.Compare(it.File.FullName, Commns.ItemsC.LastOpenedFilePath, StringComparison.OrdinalIgnoreCase) != 0 || (DateTime.Now - Commns.ItemsC.LastOpendFileTime).TotalSeconds > 2) {
 												Commns.ItemsC.RequestRender(); // protected against file changed by activation but not yet fully opened
 											} else {
 												it.RaiseRedraw(Commns.ItemsC.Rendered[0].ClientRectangle);

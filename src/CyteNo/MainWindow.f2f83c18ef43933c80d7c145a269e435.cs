@@ -78,7 +78,7 @@ namespace CyteNo {
         // Any failure while enumerating leaves extrasList with the entries gathered so far and
         // shows an error notice instead.
         var item = new NotificationItem();
-        item.Text = StringResources.CannotReadRegistry;
+        item.Text = UiStrings.CannotReadRegistry;
         item.Icon = SystemIcons.Error;
         notifyBox.AddMessage(item);
       }
@@ -115,21 +115,21 @@ namespace CyteNo {
                                                                                                                          Where(FileExistsAt).Select(CreateToolStripItem).ToArray();
           }
         } catch { }
-        extrasMenu[1] = new FileTypeTile() {
+        extrasMenu[1] = new SystemImageMenuItem() {
           Image = ImageResources.RAM,
           SystemImageIndex = IconsCollection.FolderIconIndex,
-          Text = StringResources.Folder,
+          Text = UiStrings.Folder,
         };
-        extrasMenu[1].Click += NewFolderOpenSaveFileDialog_Click;
+        extrasMenu[1].Click += templatesCollectionButton_Click;
 
         for (int i = 0; i < extrasList.Count; i++) {
-          var specimen2 = new FileTypeTile();
+          var specimen2 = new SystemImageMenuItem();
           specimen2.Image = ImageResources.RAM;
           specimen2.Tag = extrasList[i].Extension;
           specimen2.SystemImageIndex = IconsCollection.GetIconIndex((string)specimen2.Tag, true);
           specimen2.Text = IconsCollection.GetFileTypeName(extrasList[i].Extension);
-          specimen2.Click += NewDocumentMenuExplorer_Click;
-          specimen2.MouseUp += specimenFile_MouseUp;
+          specimen2.Click += ShellNewClick;
+          specimen2.MouseUp += ShellNewClickMiddle;
           extrasMenu[i + 2] = specimen2;
         }
       }

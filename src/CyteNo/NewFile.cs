@@ -58,7 +58,7 @@ namespace CyteNo
             // Capacity is sized to the desk entries plus, for a dynamic collection, its entries,
             // since both lists may be appended to in the Load handler.
             destinationpaths.Capacity = Commns.MW.Desk.Collection.Count;
-            if (Commns.MW.CurrentCollection.Type == Types.Dynamic)
+            if (Commns.MW.CurrentCollection.Type == CollectionType.Normal)
                 destinationpaths.Capacity += Commns.MW.CurrentCollection.Collection.Count;
         }
 
@@ -70,7 +70,7 @@ namespace CyteNo
 
             //Desk should always have precedence
 
-            if (Commns.MW.CurrentCollection.Type == Types.Dynamic && Commns.MW.CurrentCollection.Collection.Count > 0)
+            if (Commns.MW.CurrentCollection.Type == CollectionType.Normal && Commns.MW.CurrentCollection.Collection.Count > 0)
             {
                 if (isFolder)
                 {
@@ -82,7 +82,7 @@ namespace CyteNo
                 {
                     foreach (MainWindow.DirInfo entry in Commns.MW.CurrentCollection.Collection)
                     {
-                        if (Commns.IsEntryInTheDesk(entry.Directory, Commns.MW.Desk) > -1)
+                        if (Commns.FindDirIndex(entry.Directory, Commns.MW.Desk) > -1)
                         {
                             destinationDropDown.SelectedIndex = 1;
                             break;
@@ -121,14 +121,14 @@ namespace CyteNo
 
             if (File.Exists(Commns.MW.CurrentCollection.DefaultPath + nameTextBox.Text + extension))
             {
-                nameTextBox.Text = Commns.AutoCompleteFileName(DestinationPath, nameTextBox.Text, extension);
+                nameTextBox.Text = Commns.GetNotExistingPath(DestinationPath, nameTextBox.Text, extension);
             }
 
             nameTextBox.Focus();
 
             if (Commns.MW.CurrentCollection != Commns.MW.Desk)
             {
-                if (Commns.MW.CurrentCollection.Type == Types.Dynamic)
+                if (Commns.MW.CurrentCollection.Type == CollectionType.Normal)
                 {
                     foreach (MainWindow.DirInfo entry in Commns.MW.CurrentCollection.Collection)
                     {
@@ -231,7 +231,7 @@ namespace CyteNo
                     switchToDeskCheckBox.Enabled = true;
             }
 
-            nameTextBox.Text = Commns.AutoCompleteFileName(DestinationPath, nameTextBox.Text, extension);
+            nameTextBox.Text = Commns.GetNotExistingPath(DestinationPath, nameTextBox.Text, extension);
 
             if (destinationDropDown.SelectedIndex == 0)
             {

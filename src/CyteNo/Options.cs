@@ -184,7 +184,7 @@ namespace CyteNo {
             #endregion
 
             // Runs after every setting above has been assigned, so it sees the complete new state.
-            Commns.ManageSettings();
+            Commns.RestartPropertiesSaveTimer();
 
             // The dialog is closed before the potentially long icon refresh over all items.
             Close();
@@ -213,7 +213,7 @@ namespace CyteNo {
                 Icon = SystemIcons.Information,
                 Text = UiStrings.RestartRequired
             };
-            Commns.MW.notifyBox.AddAltNoti(n);
+            Commns.MW.notifyBox.AddMessage(n);
         }
 
         void Options_Load(object sender,EventArgs e)

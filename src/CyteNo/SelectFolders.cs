@@ -31,7 +31,7 @@ namespace CyteNo {
 			if (cd == Commns.MW.Desk) {
 				DataGridViewComboBoxColumn dgvcbc = new DataGridViewComboBoxColumn();
 				dgvcbc.Items.AddRange(Commns.MW.Archive.Collection.Select(x => Path.GetFileName(x.Directory)).ToArray());
-				dgvcbc.HeaderText = StringResources.DefaultArchive;
+				dgvcbc.HeaderText = UiStrings.DefaultArchive;
 				int dd = dataGridView1.Columns.Add(dgvcbc);
 			}
 
@@ -244,20 +244,20 @@ namespace CyteNo {
 			dataGridView1.KeyDown += new KeyEventHandler(dataGridView1_KeyDown);
 			// Folder
 			Folder.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
-			Folder.HeaderText = StringResources.Folder;
+			Folder.HeaderText = UiStrings.Folder;
 			Folder.MinimumWidth = 300;
 			Folder.ReadOnly = true;
 			Folder.SortMode = DataGridViewColumnSortMode.NotSortable;
 			// ShowSubfolders
 			ShowSubfolders.AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells;
-			ShowSubfolders.HeaderText = StringResources.ShowSubfolders;
+			ShowSubfolders.HeaderText = UiStrings.ShowSubfolders;
 			ShowSubfolders.ReadOnly = true;
 			ShowSubfolders.Resizable = DataGridViewTriState.False;
 			ShowSubfolders.SortMode = DataGridViewColumnSortMode.NotSortable;
 			ShowSubfolders.Width = 82;
 			// Default
 			Default.AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells;
-			Default.HeaderText = StringResources.DefaultFolder;
+			Default.HeaderText = UiStrings.DefaultFolder;
 			Default.ReadOnly = true;
 			Default.Resizable = DataGridViewTriState.False;
 			Default.SortMode = DataGridViewColumnSortMode.NotSortable;
@@ -265,19 +265,19 @@ namespace CyteNo {
 			// addButton
 			addButton.AutoSize = true;
 			addButton.TabIndex = 1;
-			addButton.Text = StringResources.Add;
+			addButton.Text = UiStrings.Add;
 			addButton.UseVisualStyleBackColor = true;
 			addButton.Click += new EventHandler(addButton_Click);
 			// removeButton
 			removeButton.AutoSize = true;
 			removeButton.TabIndex = 2;
-			removeButton.Text = StringResources.Remove;
+			removeButton.Text = UiStrings.Remove;
 			removeButton.UseVisualStyleBackColor = true;
 			removeButton.Click += new EventHandler(removeButton_Click);
 			// changeButton
 			changeButton.AutoSize = true;
 			changeButton.TabIndex = 3;
-			changeButton.Text = StringResources.Change;
+			changeButton.Text = UiStrings.Change;
 			changeButton.UseVisualStyleBackColor = true;
 			changeButton.Click += new EventHandler(changeButton_Click);
 			// flp1
@@ -286,7 +286,7 @@ namespace CyteNo {
 			// mainFlowLayoutPanel
 			mainFlowLayoutPanel.Controls.AddRange(new Control[] { dataGridView1, flp1, buttonsFlowLayoutPanel });
 			// SelectFolders
-			this.Text = StringResources.SelectFolders;
+			this.Text = UiStrings.SelectFolders;
 			this.HelpRequested += new HelpEventHandler(SelectFolders_HelpRequested);
 			((System.ComponentModel.ISupportInitialize)dataGridView1).EndInit();
 			mainFlowLayoutPanel.ResumeLayout(false);

@@ -93,10 +93,10 @@ namespace CyteNo
             }
             tagsCheckedListbox.Size = new System.Drawing.Size(250, 200);
             clearButton.AutoSize = true;
-            clearButton.Text = App.StringResources.ClearAll;
+            clearButton.Text = App.UiStrings.ClearAll;
             clearButton.Click += clearButton_Click;
             mainFlowLayoutPanel.Controls.AddRange(new Control[] { tagsCheckedListbox, clearButton, buttonsFlowLayoutPanel });
-            Text = App.StringResources.SelectTags;
+            Text = App.UiStrings.SelectTags;
             HelpRequested += SelectTags_HelpRequested;
             ResumeLayout(false);
         }

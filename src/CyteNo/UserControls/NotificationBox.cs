@@ -350,6 +350,16 @@ namespace CyteNo.UserControls {
          AfterHide(this, null); //this.Height changes after hiding      
       }
 
+      internal static class NotificationType {
+         internal const int Warning = 12;
+      }
+
+      // AddTag and RemoveTag call it with 19, the type of the tag-event notice, before they change
+      // an item's tags; what it has to do is not clear.
+      internal void Notify(int type) {
+         throw new NotImplementedException("TODO");
+      }
+
       internal void ShowError(string message) {
          var n = new NotificationItem();
          n.Icon = SystemIcons.Error;
