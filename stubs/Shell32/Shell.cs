@@ -1,0 +1,152 @@
+// Stand-in for the Windows shell's Shell object (Shell32.Shell, IShellDispatch), which can't be
+// had here. NameSpace opens a folder, a zip file (Shell.Zip.cs) or the Recycle Bin
+// (Shell.RecycleBin.cs, the freedesktop Trash), through the Folder, FolderItem and FolderItems
+// interfaces of src/Shell32/Shell32.Api.cs. Work is done at once: CopyHere returns when done.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace Shell32
+{
+    public partial class Shell
+    {
+        /// <summary>
+        /// A folder path, a zip file, or the Recycle Bin (10 or its parsing name); null for
+        /// anything else, as the shell does.
+        /// </summary>
+        public Folder NameSpace(object vDir)
+        {
+            string path = vDir as string;
+            if (Equals(vDir, 10) || string.Equals(path, "::{645FF040-5081-101B-9F08-00AA002F954E}", StringComparison.OrdinalIgnoreCase))
+                return new RecycleBin();
+            if (path == null)
+                return null;
+            if (Directory.Exists(path))
+                return new DirectoryFolder(Path.GetFullPath(path));
+            if (ZipFolder.IsZip(path))
+                return new ZipFolder(Path.GetFullPath(path));
+            return null;
+        }
+
+        sealed class Item : FolderItem
+        {
+            internal string name;
+            internal string path;
+            internal bool folder;
+            internal bool fileSystem = true;
+            internal ZipFolder zip;
+            internal string originalFolder;
+            internal DateTime deleted;
+
+            internal static Item Of(string path)
+            {
+                return new Item { name = System.IO.Path.GetFileName(path), path = path, folder = Directory.Exists(path) };
+            }
+
+            public string Name
+            {
+                get { return name; }
+                set
+                {
+                    if (!fileSystem || originalFolder != null)
+                        throw new NotSupportedException();
+                    string renamed = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(path), value);
+                    if (folder)
+                        Directory.Move(path, renamed);
+                    else
+                        File.Move(path, renamed);
+                    name = value;
+                    path = renamed;
+                }
+            }
+
+            public string Path { get { return path; } }
+
+            public bool IsLink
+            {
+                get { return fileSystem && (File.GetAttributes(path) & FileAttributes.ReparsePoint) != 0; }
+            }
+
+            public bool IsFolder { get { return folder; } }
+
+            public bool IsFileSystem { get { return fileSystem; } }
+        }
+
+        sealed class ItemList : FolderItems
+        {
+            internal readonly List<Item> items;
+
+            internal ItemList(List<Item> items)
+            {
+                this.items = items;
+            }
+
+            public int Count { get { return items.Count; } }
+
+            public IEnumerator GetEnumerator()
+            {
+                return items.GetEnumerator();
+            }
+        }
+
+        abstract class FolderBase : Folder
+        {
+            protected abstract List<Item> List();
+
+            public FolderItems Items()
+            {
+                return new ItemList(List());
+            }
+
+            public FolderItem ParseName(string bName)
+            {
+                return List().FirstOrDefault(item => item.name == bName);
+            }
+
+            public abstract void CopyHere(object vItem, object vOptions);
+
+            public virtual string GetDetailsOf(object vItem, int iColumn)
+            {
+                return "";
+            }
+
+            /// <summary>The items that CopyHere was given: a path, an item or a list of items.</summary>
+            protected static IEnumerable<Item> Sources(object vItem)
+            {
+                if (vItem is ItemList)
+                    return ((ItemList)vItem).items;
+                if (vItem is string)
+                    return new[] { Item.Of(Path.GetFullPath((string)vItem)) };
+                return new[] { (Item)vItem };
+            }
+        }
+
+        sealed class DirectoryFolder : FolderBase
+        {
+            readonly string path;
+
+            internal DirectoryFolder(string path)
+            {
+                this.path = path;
+            }
+
+            protected override List<Item> List()
+            {
+                return Directory.GetFileSystemEntries(path).Select(Item.Of).ToList();
+            }
+
+            /// <summary>Unpacks items of a zip folder into this folder, replacing what is there.</summary>
+            public override void CopyHere(object vItem, object vOptions)
+            {
+                foreach (Item item in Sources(vItem))
+                {
+                    if (item.zip == null)
+                        throw new NotSupportedException();
+                    item.zip.Extract(item.name, path);
+                }
+            }
+        }
+    }
+}
