@@ -194,16 +194,3 @@ namespace App
         }
     }
 }
-
-namespace CyteNo
-{
-    public sealed partial class data
-    {
-        // The fields ItemListView.InitializeDatabase seeds the built-in entries (ids 0 to 3) with;
-        // the data table of the model has no such columns, so they are not stored.
-        public long DataID { get; set; }
-        public string Extension { get; set; }
-        public bool Template { get; set; }
-        public bool IsReminder { get; set; }
-    }
-}

@@ -260,7 +260,7 @@ namespace CyteNo
     [EdmEntityTypeAttribute(NamespaceName="TagsModel", Name="data")]
     [Serializable()]
     [DataContractAttribute(IsReference=true)]
-    public sealed partial class data : EntityObject
+    public sealed class data : EntityObject
     {
         #region Factory Method
     
