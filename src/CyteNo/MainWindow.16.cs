@@ -735,7 +735,7 @@ namespace CyteNo
             // pinCurrentItemsListToolStripMenuItem
             //
             pinCurrentItemsListToolStripMenuItem.Text = UiStrings.PinCurrentItemsList;
-            pinCurrentItemsListToolStripMenuItem.Click += CollectionMenuItemClick;
+            pinCurrentItemsListToolStripMenuItem.Click += OnPinnedItemClick;
             //
             // tagsContextMenuStrip
             //
