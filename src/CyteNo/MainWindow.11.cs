@@ -135,7 +135,7 @@ namespace CyteNo
                 // BackupItems.sdf before it is compacted.
                 if ((DateTime.Now - Properties.Settings.Default.LastDatabaseCompactTime).TotalDays > 15)
                 {
-                    File.Copy(Path.Combine(Commns.DatabasePath, "Items.sdf"), Path.Combine(Commns.DatabasePath, "BackupItems.sdf"), true);
+                    File.Copy(Path.Combine(Commns.DatabasePath, "data.ffs_db"), Path.Combine(Commns.DatabasePath, "BackupItems.sdf"), true);
                     lock (Commns.EOCLocker)
                     {
                         string cs;
@@ -146,7 +146,7 @@ namespace CyteNo
                             cs = context.Connection.ConnectionString;
                         }
                         SqlCeEngine engine = new SqlCeEngine(cs);
-                        engine.Compact("Items.sdf");
+                        engine.Compact("data.ffs_db");
                     }
                     Properties.Settings.Default.LastDatabaseCompactTime = DateTime.Now;
                 }

@@ -60,7 +60,7 @@ namespace CyteNo
                 Commns.DatabasePath = Commns.RoamingProfilePath;
             // Appends to the existing connection string, so this must run exactly once per process
             // or Data Source is repeated.
-            Commns.EntityConnectionString += @";Data Source=" + Path.Combine(Commns.DatabasePath, ImageResources.TagDBName) + ".sdf";
+            Commns.EntityConnectionString += @";Data Source=" + Path.Combine(Commns.DatabasePath, "data.ffs_db");
 
             Commns.DragImageList = new ImageList();
             // True on Windows 7 and later, which selects the system-style menu renderer. Vista and

@@ -1,3 +1,13 @@
+[assembly: global::System.Data.Objects.DataClasses.EdmSchemaAttribute()]
+#region EDM Relationship Metadata
+
+[assembly: global::System.Data.Objects.DataClasses.EdmRelationshipAttribute("TagsModel", "tag_join", "tags", global::System.Data.Metadata.Edm.RelationshipMultiplicity.One, typeof(global::CyteNo.TagRecord), "data", global::System.Data.Metadata.Edm.RelationshipMultiplicity.Many, typeof(global::CyteNo.data), true)]
+[assembly: global::System.Data.Objects.DataClasses.EdmRelationshipAttribute("TagsModel", "files_join", "files", global::System.Data.Metadata.Edm.RelationshipMultiplicity.One, typeof(global::CyteNo.files), "data", global::System.Data.Metadata.Edm.RelationshipMultiplicity.Many, typeof(global::CyteNo.data), true)]
+[assembly: global::System.Data.Objects.DataClasses.EdmRelationshipAttribute("TagsModel", "eventtimes", "data", global::System.Data.Metadata.Edm.RelationshipMultiplicity.ZeroOrOne, typeof(global::CyteNo.data), "CriticalTimes", global::System.Data.Metadata.Edm.RelationshipMultiplicity.Many, typeof(global::CyteNo.CriticalTimes), true)]
+[assembly: global::System.Data.Objects.DataClasses.EdmRelationshipAttribute("TagsModel", "FilesConnection", "files", global::System.Data.Metadata.Edm.RelationshipMultiplicity.One, typeof(global::CyteNo.files), "CustomOrder", global::System.Data.Metadata.Edm.RelationshipMultiplicity.Many, typeof(global::CyteNo.CustomOrder), true)]
+
+#endregion
+
 namespace CyteNo
 {
     using System;
@@ -369,6 +379,74 @@ namespace CyteNo
             }
         }
         private Nullable<global::System.Int32> _Frequency;
+    
+        [EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [DataMemberAttribute()]
+        public global::System.Int64 DataID
+        {
+            get
+            {
+                return _DataID;
+            }
+            set
+            {
+                ReportPropertyChanging("DataID");
+                _DataID = StructuralObject.SetValidValue(value);
+                ReportPropertyChanged("DataID");
+            }
+        }
+        private global::System.Int64 _DataID;
+    
+        [EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [DataMemberAttribute()]
+        public global::System.String Extension
+        {
+            get
+            {
+                return _Extension;
+            }
+            set
+            {
+                ReportPropertyChanging("Extension");
+                _Extension = StructuralObject.SetValidValue(value, true);
+                ReportPropertyChanged("Extension");
+            }
+        }
+        private global::System.String _Extension;
+    
+        [EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [DataMemberAttribute()]
+        public global::System.Boolean Template
+        {
+            get
+            {
+                return _Template;
+            }
+            set
+            {
+                ReportPropertyChanging("Template");
+                _Template = StructuralObject.SetValidValue(value);
+                ReportPropertyChanged("Template");
+            }
+        }
+        private global::System.Boolean _Template;
+    
+        [EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [DataMemberAttribute()]
+        public global::System.Boolean IsReminder
+        {
+            get
+            {
+                return _IsReminder;
+            }
+            set
+            {
+                ReportPropertyChanging("IsReminder");
+                _IsReminder = StructuralObject.SetValidValue(value);
+                ReportPropertyChanged("IsReminder");
+            }
+        }
+        private global::System.Boolean _IsReminder;
 
         #endregion
         #region Navigation Properties

@@ -1,0 +1,56 @@
+// Stand-in for Entity Framework 4's EntityConnection (System.Data.EntityClient), its exceptions
+// (System.Data) and its System.Data.Entity namespace. The connection only carries the connection
+// string: "provider=Mono.Data.Sqlite;Data Source=<database file>".
+namespace System.Data.EntityClient
+{
+    public sealed class EntityConnection
+    {
+        public EntityConnection(string connectionString)
+        {
+            ConnectionString = connectionString;
+        }
+
+        public string ConnectionString { get; private set; }
+    }
+}
+
+namespace System.Data
+{
+    /// <summary>The store could not be reached.</summary>
+    [Serializable]
+    public class EntityException : DataException
+    {
+        public EntityException()
+        {
+        }
+
+        public EntityException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+    }
+
+    /// <summary>A query failed in the store.</summary>
+    [Serializable]
+    public sealed class EntityCommandExecutionException : EntityException
+    {
+        public EntityCommandExecutionException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+    }
+
+    /// <summary>The model does not match its mapping; the stand-in has no mapping to fail.</summary>
+    [Serializable]
+    public sealed class MappingException : EntityException
+    {
+    }
+}
+
+namespace System.Data.Entity
+{
+    // The program only imports this namespace.
+    internal static class EntityNamespace
+    {
+    }
+}
