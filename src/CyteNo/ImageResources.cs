@@ -10,7 +10,6 @@ namespace CyteNo
     {
         internal const string CompanyName = "CyteNo";
         internal const string PathName = "Desk and Archive";
-        internal const string TagDBName = "data";
 
         internal static readonly Bitmap RAM = new Bitmap(16, 16);
         internal static readonly Bitmap application = new Bitmap(16, 16);
