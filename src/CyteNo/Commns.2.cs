@@ -204,11 +204,5 @@ namespace CyteNo
         {
             throw new NotImplementedException("TODO");
         }
-
-        // The normal form of a directory path, used to build a collection name (Handlers.7).
-        internal static string FormatPath(string path)
-        {
-            throw new NotImplementedException("TODO");
-        }
     }
 }
