@@ -629,21 +629,10 @@ namespace App {
         internal static readonly string DeleteZipOnExtract = StringLookup.Get (30145);
         internal static readonly string AddToClipboard = StringLookup.Get (30230);
 
-        // Separators and fixed values that the code names here but that are not in the string
-        // table.
-        internal static readonly string Comma = ", ";
-        internal static readonly string Space = " ";
-        /// <summary>
-        /// The start of a network path; DriveInfo is not asked about such paths.
-        /// </summary>
-        internal static readonly string ComputerRow = @"\\";
-        /// <summary>
-        /// Empties the history (the statistics table) for the Options dialog's Clear button.
-        /// </summary>
-        internal static readonly string DeleteContentTable = "DELETE FROM [statistics]";
-        /// <summary>
-        /// The help topic of the Options dialog; its name is not known.
-        /// </summary>
-        internal static readonly string OptionsHelpTopic = "";
+        internal static readonly string Comma = StringLookup.Get (30251);
+        internal static readonly string Space = StringLookup.Get (30258);
+        internal static readonly string ComputerRow = StringLookup.Get (30263);
+        internal static readonly string DeleteContentTable = StringLookup.Get (30270);
+        internal static readonly string OptionsHelpTopic = StringLookup.Get (30311);
   }
 }
