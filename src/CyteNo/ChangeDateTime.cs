@@ -22,6 +22,7 @@ namespace CyteNo
             picker.Value = time;
             mainFlowLayoutPanel.Controls.Add(picker);
             mainFlowLayoutPanel.Controls.Add(buttonsFlowLayoutPanel);
+            Text = App.UiStrings.SelectNewTime;
         }
 
         protected override void OK()

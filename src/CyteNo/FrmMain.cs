@@ -4,27 +4,37 @@ using System.Windows.Forms;
 namespace CyteNo
 {
     /// <summary>
-    /// A window of its own for one folder, into which the clipboard's items are pasted in the
-    /// background (the disk node's menu, MainWindow.13).
+    /// A window of its own for one folder, into which the clipboard's items are pasted (the disk
+    /// node's menu, MainWindow.13). It is made on a worker task and never shown; its handle is
+    /// created at once, since the caller Invokes on it.
     /// </summary>
     internal sealed class FrmMain : Form
     {
         internal readonly string Path;
         internal readonly FolderHandlers Handlers;
 
-        // Opens the folder window for the path (created on a worker task; its handle is needed
-        // for the Invoke that follows).
         internal FrmMain(string path)
         {
-            throw new NotImplementedException("TODO");
+            Path = path;
+            Handlers = new FolderHandlers(path);
+            CreateHandle();
         }
 
         internal sealed class FolderHandlers
         {
-            // Pastes the clipboard's items into the window's folder.
+            private readonly string path;
+
+            internal FolderHandlers(string path)
+            {
+                this.path = path;
+            }
+
+            /// <summary>
+            /// Pastes the clipboard's items into the window's folder.
+            /// </summary>
             internal void PasteShellObJ()
             {
-                throw new NotImplementedException("TODO");
+                CyteNo.Handlers.Paste(true, path);
             }
         }
     }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Text;
 using App;
 
 namespace CyteNo
@@ -105,10 +107,36 @@ namespace CyteNo
             }
 
             // Opens the mail program's new-mail window with the subject, the body and the added
-            // files attached (Simple MAPI); returns "" on success, else the error text to show.
+            // files attached, through the desktop's xdg-email, and waits until it is done as the
+            // mail dialog would; returns "" on success, else the error text to show.
             public string SendMailPopup(string subject, string body)
             {
-                throw new NotImplementedException("TODO");
+                var arguments = new StringBuilder();
+                if (subject.Length > 0)
+                    arguments.Append(" --subject ").Append(QuoteArgument(subject));
+                if (body.Length > 0)
+                    arguments.Append(" --body ").Append(QuoteArgument(body));
+                foreach (string file in files)
+                    arguments.Append(" --attach ").Append(QuoteArgument(file));
+                try
+                {
+                    // xdg-email writes why it failed on the error output it shares with the
+                    // program; its exit code only tells whether it did.
+                    using (Process process = Process.Start(new ProcessStartInfo("xdg-email", arguments.ToString().TrimStart()) { UseShellExecute = false }))
+                    {
+                        process.WaitForExit();
+                        return process.ExitCode == 0 ? "" : UiStrings.Error;
+                    }
+                }
+                catch (Exception e)
+                {
+                    return e.Message;
+                }
+            }
+
+            private static string QuoteArgument(string argument)
+            {
+                return "\"" + argument.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
             }
         }
     }

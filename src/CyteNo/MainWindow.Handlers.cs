@@ -330,7 +330,7 @@ namespace CyteNo
                 {
                     // The shell object has to be released here as well, because this early return
                     // skips the outer finally.
-                    int BurnBackLikeNothingHappens = Marshal.FinalReleaseComObject(shell);
+                    ReleaseComObject(shell);
 
                     ReportException(Ex, true);
 
@@ -434,11 +434,10 @@ namespace CyteNo
                 SetReadLockedState(ref ItemDs, false);
 
                 if (ZipFile_File != null)
-                    Marshal.FinalReleaseComObject(ZipFile_File);
-                int BurnBackLikeNothingHappens = 0;
+                    ReleaseComObject(ZipFile_File);
                 if (destinationDirectory != null)
-                    BurnBackLikeNothingHappens = Marshal.FinalReleaseComObject(destinationDirectory);
-                BurnBackLikeNothingHappens = Marshal.FinalReleaseComObject(shell);
+                    ReleaseComObject(destinationDirectory);
+                ReleaseComObject(shell);
 
                 if (ID_ZipFile != null)
                 {
