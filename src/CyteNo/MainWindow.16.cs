@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using CyteNo.Properties;
 
@@ -588,7 +589,7 @@ namespace CyteNo
             //
             // aboutToolStripMenuItem
             //
-            aboutToolStripMenuItem.Text = UiStrings.AboutWindowTitle.Replace(UiStrings.AboutWindowTitle.Split(' ')[1], string.Empty);
+            aboutToolStripMenuItem.Text = UiStrings.AboutWindowTitle.Replace(UiStrings.AboutWindowTitle.Split(' ').Last(), string.Empty);
             aboutToolStripMenuItem.Click += OnAboutClick;
             //
             // exitToolStripMenuItem1
