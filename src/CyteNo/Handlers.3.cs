@@ -468,7 +468,7 @@ namespace CyteNo
 
         }
 
-        static void ShowItemProperties(IDataObject data, ItemListView.FileItem item)
+        internal static void ShowItemProperties(IDataObject data, ItemListView.FileItem item)
         {
             try
             {

@@ -292,7 +292,7 @@ namespace CyteNo
         {
             Handlers.RunOnStaThread();
         }
-        private void SelectAllClick(object sender, EventArgs e)
+        internal void SelectAllClick(object sender, EventArgs e)
         {
             Handlers.ArchiveSelectedItems();
         }

@@ -517,7 +517,7 @@ namespace CyteNo
 			Handlers.HandleDragOver(sender, ref e);
 		}
 
-		private void HandleDragDrop(object sender, DragEventArgs e)
+		internal void HandleDragDrop(object sender, DragEventArgs e)
 		{
 			Commns.ItemsC.Dragging = null;
 			Commns.MW.folderDrop.Hide();

@@ -403,7 +403,6 @@ namespace CyteNo
 
             string[] DragFiles = (string[])e.Data.GetData(DataFormats.FileDrop);
             HistoryTreeNode node = (HistoryTreeNode)tvFolders.GetNodeAt(tvFolders.PointToClient(new Point(e.X, e.Y)));
-            // The node is kept for the drag menu handlers, OnMoveFilesClick and OnCopyFilesClick.
             rightClickedTVNodePermanent = rightClickedTVNode = node;   //for context menu.
 
             // A right-button drag shows a menu instead of dropping. Recycle, bookmarks and empty
@@ -475,15 +474,15 @@ namespace CyteNo
             }
         }
 
-        void OnMoveFilesClick(object sender, EventArgs e)
+        internal void OnMoveFilesClick(object sender, EventArgs e)
         {
-            Handlers.MoveItems(true, rightClickedTVNodePermanent.Collection.DefaultPath, DraggedFiles, false);
-            DraggedFiles = null;
+            Handlers.MoveItems(true, dragMenu.Destination, dragMenu.FilesToDrag, false);
+            dragMenu.FilesToDrag = null;
         }
-        void OnCopyFilesClick(object sender, EventArgs e)
+        internal void OnCopyFilesClick(object sender, EventArgs e)
         {
-            Handlers.MoveItems(false, rightClickedTVNodePermanent.Collection.DefaultPath, DraggedFiles, false);
-            DraggedFiles = null;
+            Handlers.MoveItems(false, dragMenu.Destination, dragMenu.FilesToDrag, false);
+            dragMenu.FilesToDrag = null;
         }
         void OnExitClick(object sender, EventArgs e)
         {
