@@ -71,7 +71,7 @@ namespace CyteNo
             throw new NotImplementedException("TODO");
         }
 
-        // Sends the path to the Recycle Bin (PrepareFilesAsync, the Properties button).
+        // Sends the path to the Recycle Bin (PrepareFilesAsync).
         internal static void MoveToCycleBin(string path)
         {
             throw new NotImplementedException("TODO");

@@ -204,7 +204,7 @@ namespace CyteNo
             hiddenItem = new ToolStripMenuItem(UiStrings.HiddenCapital, null, (sender, e) => Handlers.ApplyAttributesAsync(FileAttributes.Hidden, !hiddenItem.Checked));
             encryptedItem = new ToolStripMenuItem(UiStrings.EncryptedCapital, null, (sender, e) => Handlers.ApplyAttributesAsync(FileAttributes.Encrypted, !encryptedItem.Checked));
             propertiesToolStripDropDown.Items.AddRange(new ToolStripItem[] {
-                new ToolStripMenuItem(UiStrings.Properties, null, (sender, e) => Handlers.ShowItemProperties(new DataObject(DataFormats.FileDrop, (string[])Commns.FilesToData()), Commns.ItemsC.Focused ?? Commns.ItemsC.Selected[0])),
+                new ToolStripMenuItem(UiStrings.Properties, null, Commns.MW.ShowPropertiesClick),
                 new ToolStripSeparator(), hiddenItem, encryptedItem });
             propertiesToolStripDropDown.Opening += OnPropertiesOpening;
         }

@@ -372,9 +372,10 @@ namespace CyteNo
             Handlers.Delete(ModifierKeys == Keys.Shift || Commns.MW.CurrentCollection.Type == CollectionType.Recycle);
         }
 
-        private void ShowPropertiesClick(object sender, EventArgs e)
+        internal void ShowPropertiesClick(object sender, EventArgs e)
         {
-            Handlers.PrepareFilesAsync();
+            Handlers.SelectFocusedIfEmpty();
+            Handlers.ShowItemProperties(new DataObject(DataFormats.FileDrop, (string[])Commns.FilesToData()), Commns.ItemsC.Focused ?? Commns.ItemsC.Selected[0]);
         }
         private void OpenItemClick(object sender, EventArgs e)
         {
