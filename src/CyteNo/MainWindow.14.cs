@@ -82,7 +82,7 @@ namespace CyteNo {
 			// OnLaunchBarDragEnter). In that case each file is opened with the program stored in
 			// that item's Tag.
 			if (e.Effect == DragDropEffects.Move) {
-				string application = ((ToolStripMenuItem)launchBar.GetItemAt(launchBar.PointToClient(new Point(e.X, e.Y)))).Tag.ToString();
+				string application = ((ToolStripItem)launchBar.GetItemAt(launchBar.PointToClient(new Point(e.X, e.Y)))).Tag.ToString();
 				foreach (string file in files) {
 					// The path is quoted so that paths containing spaces reach the program as one
 					// argument.
