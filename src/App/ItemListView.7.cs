@@ -10,24 +10,38 @@ namespace App
 {
     internal sealed partial class ItemListView
     {
-        // Fills the tiles with the first items after the panel was laid out again
-        // (MainWindow.12, LayoutItems).
+        /// <summary>
+        /// Fills the tiles with the items from the first visible one after the panel was laid out
+        /// again (MainWindow.12, LayoutItems); the scroll range follows the new number of tiles.
+        /// </summary>
         internal void LoadFirstItems()
         {
-            throw new NotImplementedException("TODO");
+            if (Commns.MW.CurrentCollection == null)
+                return;
+            UpdateScrollBar();
+            RenderTiles();
         }
 
-        // Brings the tiles in line with changed tile metrics (MainWindow.12, after the tile sizes
-        // were recomputed).
+        /// <summary>
+        /// Renders all tiles again once the tile metrics changed and tiles were added, and wakes
+        /// the update loop for the icons and previews of the items they now show.
+        /// </summary>
         internal void InitializedRenderedTilesRound()
         {
-            throw new NotImplementedException("TODO");
+            LoadFirstItems();
+            ResetUpdate();
+            ContainingControl.Invalidate(true);
         }
 
-        // Focuses the item once a tile shows it, scrolling it into view first (MainWindow.12).
+        /// <summary>
+        /// Focuses the item, scrolling it into view first, and gives its tile the input focus.
+        /// </summary>
         internal void FocusOnTileRender(FileItem item)
         {
-            throw new NotImplementedException("TODO");
+            RevealItem(item);
+            ItemTile tile = item.RenderingControl;
+            if (tile != null)
+                tile.Focus();
         }
 
         internal abstract partial class FileItem
@@ -47,11 +61,18 @@ namespace App
             /// </summary>
             internal string FullNameDeleted;
 
-            // Whether a preview can be drawn for this item's format; the update loop loads
-            // previews only for such items (ItemListView.2).
+            /// <summary>
+            /// Whether a preview can be drawn for this item's format: folders always, files unless
+            /// their extension is in the BlockPreviews setting. The update loop loads previews
+            /// ahead only for such items (ItemListView.2).
+            /// </summary>
             internal bool FormatDrawable
             {
-                get { throw new NotImplementedException("TODO"); }
+                get
+                {
+                    return File is DirectoryInfo || !Array.Exists(Commns.ItemsC.blockedPreviews,
+                        extension => extension.Trim().Length > 0 && string.Equals(extension.Trim(), File.Extension, StringComparison.OrdinalIgnoreCase));
+                }
             }
 
             /// <summary>
@@ -127,10 +148,61 @@ namespace App
 
             internal string NameDeleted { get { return Path.GetFileName(FullNameDeleted); } }
 
-            // When the item was deleted (sorting of the Recycle Bin view).
+            private DateTime? dateDeleted;
+
+            /// <summary>
+            /// When the item was deleted (sorting of the Recycle Bin view), as the Recycle Bin's
+            /// detail column 2 tells it for the entry that File points at.
+            /// </summary>
             internal DateTime DateDeleted
             {
-                get { throw new NotImplementedException("TODO"); }
+                get
+                {
+                    if (dateDeleted == null)
+                    {
+                        DateTime date;
+                        lock (DeletionDates)
+                        {
+                            // One reading of the bin serves all entries; it is read again only
+                            // for an entry that came after it.
+                            if (!DeletionDates.TryGetValue(File.FullName, out date))
+                            {
+                                ReadDeletionDates();
+                                DeletionDates.TryGetValue(File.FullName, out date);
+                            }
+                        }
+                        dateDeleted = date;
+                    }
+                    return dateDeleted.Value;
+                }
+            }
+
+            internal override string DateString { get { return Commns.FormatDate(DateDeleted); } }
+
+            private static readonly Dictionary<string, DateTime> DeletionDates = new Dictionary<string, DateTime>(StringComparer.OrdinalIgnoreCase);
+
+            private static void ReadDeletionDates()
+            {
+                Shell32.Shell shell = null;
+                Shell32.Folder recycleBin = null;
+                try
+                {
+                    shell = new Shell32.Shell();
+                    recycleBin = shell.NameSpace(10);
+                    foreach (Shell32.FolderItem entry in recycleBin.Items())
+                    {
+                        DateTime date;
+                        if (DateTime.TryParse(recycleBin.GetDetailsOf(entry, 2), out date))
+                            DeletionDates[entry.Path] = date;
+                    }
+                }
+                catch
+                {
+                }
+                finally
+                {
+                    Commns.ReleaseComObject(shell, recycleBin);
+                }
             }
 
             internal override int MaxLength { get { return 255; } }
@@ -153,30 +225,81 @@ namespace App
         /// </summary>
         internal sealed class ItemHandler
         {
-            // Opens the item the plain way; Handlers.OpenPath falls back to it when the shell
-            // start fails.
+            /// <summary>
+            /// Opens the item the plain way: a folder as the view, a file with the program the
+            /// system opens it with. Handlers.OpenPath falls back to it, off the window's thread,
+            /// when the start with the edit verb fails.
+            /// </summary>
             internal void Open(FileItem item)
             {
-                throw new NotImplementedException("TODO");
+                if (item.File is DirectoryInfo)
+                    Commns.MW.BeginInvoke(new Action<FileItem>(OpenSelection), item);
+                else
+                    Commns.OpenItem(item.File.FullName);
             }
 
-            // Opens the item as part of a selection (Enter, double click): a folder becomes the
-            // view, a file starts and is recorded in the statistics.
+            /// <summary>
+            /// Opens the item as part of a selection (Enter, double click, the location bar): a
+            /// folder becomes the view, a file starts and is recorded in the statistics.
+            /// </summary>
             internal void OpenSelection(FileItem item)
             {
-                throw new NotImplementedException("TODO");
+                string path = item.File.FullName;
+                if (item.File is DirectoryInfo)
+                {
+                    Commns.MW.NewCurrentCollection(new MainWindow.CollectionDescriptor(path), false, false, false);
+                    return;
+                }
+                // The watchers take a change of this file within the next seconds for the
+                // opening itself (MainWindow.cs, OnItemChanged).
+                Commns.ItemsC.LastOpenedFilePath = path;
+                Commns.ItemsC.LastOpendFileTime = DateTime.Now;
+                Commns.OpenItem(path);
+                if (!(item is DeletedItem))
+                {
+                    Handlers.RecordStatisticAsync(Path.GetDirectoryName(path), Path.GetFileName(path), 1);
+                    item.StartIconLoad();
+                }
             }
 
-            // Runs the default command of the item (template menu, "edit as new item").
+            /// <summary>
+            /// Runs the default command of a template: asks for the name and place of a new
+            /// document, as the New menu does, copies the template there and opens the copy for
+            /// editing.
+            /// </summary>
             internal void ExecuteDefaultCommand(FileItem item)
             {
-                throw new NotImplementedException("TODO");
+                string extension = item.File.Extension;
+                string title = Path.GetFileNameWithoutExtension(item.File.Name);
+                using (NewFile nf = new NewFile(title + Localizer.GetString(197) + DateTime.Today.ToShortDateString().Replace("/", "-"), title, extension,
+                    Commns.SystemImageListSmall.Icon(Commns.SystemImageListSmall.IconIndex(item.File.FullName, false)), false))
+                {
+                    if (nf.ShowDialog() != System.Windows.Forms.DialogResult.OK || nf.name.Length == 0)
+                        return;
+                    string target = Path.Combine(nf.DestinationPath, nf.name + extension);
+                    // Set before the copy exists, so the list focuses it as soon as it appears.
+                    Commns.ItemsC.FileToBeFocused = target;
+                    try
+                    {
+                        File.Copy(item.File.FullName, target);
+                        File.SetLastWriteTime(target, DateTime.Now);
+                    }
+                    catch (Exception ex)
+                    {
+                        Commns.ReportException(ex);
+                        return;
+                    }
+                    Handlers.SetCreatedItems(new List<string> { target });
+                    Handlers.OpenPathAsync(target);
+                }
             }
 
-            // Opens the template file itself for editing.
+            /// <summary>
+            /// Opens the template file itself for editing.
+            /// </summary>
             internal void OpenTemplate(FileItem item)
             {
-                throw new NotImplementedException("TODO");
+                Handlers.OpenPathAsync(item.File.FullName);
             }
         }
 
@@ -249,6 +372,9 @@ namespace App
 
         private void OnTick(object sender, ElapsedEventArgs e)
         {
+            // A tick already queued when the timer stopped must not start the wink again.
+            if (!timer.Enabled)
+                return;
             step++;
             if (winks > 0 && step >= winks * StepsPerWink)
             {
