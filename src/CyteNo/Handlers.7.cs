@@ -223,7 +223,7 @@ namespace CyteNo
         {
             lock (createdItemsLocker)
             {
-                if (createdItems.Count > 0)
+                if (paths.Count > 0)
                 {
                     createdItems = paths;
 
