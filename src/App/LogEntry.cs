@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using CyteNo;
 namespace App {
 	/// <summary>
 	/// Holds one logged event about an item.
@@ -10,15 +12,34 @@ namespace App {
 		internal string ItemPath;
 		internal DateTime Time;
 
-		// Whether the event's tag makes it a reminder event; CheckTagEvents moves the item on to
-		// the tag's next tag for these and removes the tag for the others.
+		/// <summary>
+		/// Whether the event keeps its tag: the tag reminds, or switches the item to its next tag
+		/// when the event comes. CheckTagEvents moves these items on to the tag's next tag and
+		/// removes the tag of the others (the tags that remove themselves).
+		/// </summary>
 		internal bool Reminderyn {
-			get { throw new System.NotImplementedException("TODO"); }
+			get {
+				TagRecord tag = Tag;
+				return tag != null && (tag.reminder == true || tag.nexttagid > 0 && tag.autotagonevent == true);
+			}
 		}
 
-		// Whether the reminder is to be shown in the reminders list (CheckTagEvents).
+		/// <summary>
+		/// Whether the event's tag reminds, so that the event is shown in the reminders list.
+		/// </summary>
 		internal bool IsReminderOn {
-			get { throw new System.NotImplementedException("TODO"); }
+			get {
+				TagRecord tag = Tag;
+				return tag != null && tag.reminder == true;
+			}
+		}
+
+		// The tag of the event among Commns.Tags, null when it is gone; read under TagsLocker.
+		private TagRecord Tag {
+			get {
+				Tuple<TagRecord, int> tag = Commns.Tags.FirstOrDefault(t => t.Item1.id == Tagid);
+				return tag == null ? null : tag.Item1;
+			}
 		}
 	}
 }

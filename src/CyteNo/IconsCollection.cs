@@ -1,5 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
+using App;
+using Microsoft.Win32;
 
 namespace CyteNo
 {
@@ -21,44 +27,160 @@ namespace CyteNo
         /// </summary>
         internal static int FolderIconIndex;
 
+        /// <summary>
+        /// The UniqueIcons index of the icon shown for folders whose own icon is not known.
+        /// </summary>
+        private static int defaultFolderIndex;
+
+        private static readonly SystemImageList LargeIcons = new SystemImageList(SysImageListSize.largeIcons);
+        private static readonly object IconsLock = new object();
+
+        /// <summary>
+        /// The UniqueIcons index of each path asked for since the last Clear, and of each icon
+        /// source: the extension for most files, the path itself for folders and for the files
+        /// that carry their own icon.
+        /// </summary>
+        private static readonly Dictionary<string, int> PathIndices = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+        private static readonly Dictionary<string, int> SourceIndices = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+        private static readonly string[] OwnIconExtensions = { ".exe", ".ico", ".lnk", ".cur", ".ani", ".url" };
+
+        /// <summary>
+        /// The category of the extensions the registry tells nothing of, by the perceived types
+        /// that Windows gives them.
+        /// </summary>
+        private static readonly Dictionary<string, string[]> PerceivedTypes = new Dictionary<string, string[]>
+        {
+            { "image", new[] { ".bmp", ".dib", ".gif", ".jpg", ".jpeg", ".jpe", ".jfif", ".png", ".tif", ".tiff", ".ico", ".wmf", ".emf", ".webp" } },
+            { "audio", new[] { ".mp3", ".wav", ".wma", ".aac", ".m4a", ".flac", ".ogg", ".oga", ".opus", ".mid", ".midi", ".aif", ".aiff" } },
+            { "video", new[] { ".avi", ".mp4", ".m4v", ".mkv", ".mov", ".mpg", ".mpeg", ".wmv", ".webm", ".flv", ".3gp", ".ogv" } },
+            { "system", new[] { ".dll", ".sys", ".drv", ".ini", ".inf", ".cpl", ".ocx", ".msc" } },
+            { "compressed", new[] { ".zip", ".rar", ".7z", ".gz", ".tgz", ".tar", ".bz2", ".xz", ".cab", ".z" } },
+            { "application", new[] { ".exe", ".com", ".bat", ".cmd", ".msi", ".scr" } }
+        };
+
         // Empties the icon cache (MainWindow.3, on refresh); the default icons must stay usable.
         internal static void Clear()
         {
-            throw new NotImplementedException("TODO");
+            lock (IconsLock)
+            {
+                UniqueIcons.Images.Clear();
+                PathIndices.Clear();
+                SourceIndices.Clear();
+                LoadExtraIcons();
+            }
         }
 
-        // Loads the fixed icons into UniqueIcons and sets DefaultItemIndex and FolderIconIndex
-        // (MainWindow.6, InitializeLayout).
+        /// <summary>
+        /// Puts the default icons of a file and of a folder first in UniqueIcons, and finds the
+        /// folder icon of the system image list.
+        /// </summary>
         internal static void LoadExtraIcons()
         {
-            throw new NotImplementedException("TODO");
+            lock (IconsLock)
+            {
+                if (UniqueIcons.Images.Count > 0)
+                    return;
+                UniqueIcons.Images.Add(ImageResources.page);
+                DefaultItemIndex = 0;
+                UniqueIcons.Images.Add(ImageResources.folder);
+                defaultFolderIndex = 1;
+                FolderIconIndex = Commns.SystemImageListSmall.IconIndex(Path.GetTempPath(), true);
+            }
         }
 
-        // The icon index of a path; ItemListView.2 compares it with GetorSetIconIndex's index, the
-        // menus use it as the SystemImageIndex of a menu item.
+        /// <summary>
+        /// The system image list index of the path's icon (see SystemImageList.IconIndex).
+        /// </summary>
         internal static int GetIconIndex(string path, bool forceLoadFromDisk)
         {
-            throw new NotImplementedException("TODO");
+            return Commns.SystemImageListSmall.IconIndex(path, forceLoadFromDisk);
         }
 
-        // The UniqueIcons index of the path's icon, adding the icon when it is not there yet; Item2
-        // tells whether it was added now (ItemListView.2, UpdateItemIcon).
+        /// <summary>
+        /// The UniqueIcons index of the path's icon. Item2 is true the first time the path is
+        /// asked for since the last Clear: the item then takes the index. An icon that the system
+        /// image list does not give is the default of a file or a folder.
+        /// </summary>
         internal static Tuple<int, bool> GetorSetIconIndex(string path)
         {
-            throw new NotImplementedException("TODO");
+            lock (IconsLock)
+            {
+                int index;
+                if (PathIndices.TryGetValue(path, out index))
+                    return new Tuple<int, bool>(index, false);
+                LoadExtraIcons();
+                bool isFolder = Directory.Exists(path);
+                string extension = Path.GetExtension(path);
+                string source = isFolder || OwnIconExtensions.Contains(extension, StringComparer.OrdinalIgnoreCase) ? path : extension;
+                if (!SourceIndices.TryGetValue(source, out index))
+                {
+                    Icon icon = LargeIcons.Icon(LargeIcons.IconIndex(path, true));
+                    if (icon != null)
+                    {
+                        UniqueIcons.Images.Add(icon);
+                        index = UniqueIcons.Images.Count - 1;
+                    }
+                    else
+                        index = isFolder ? defaultFolderIndex : DefaultItemIndex;
+                    SourceIndices[source] = index;
+                }
+                PathIndices[path] = index;
+                return new Tuple<int, bool>(index, true);
+            }
         }
 
-        // The readable name of a file type (".txt" -> its type name), for menus and sorting.
+        /// <summary>
+        /// The readable name of a file type, from the registry as Windows keeps it (the class that
+        /// the extension names); the extension itself when the registry has none.
+        /// </summary>
         internal static string GetFileTypeName(string extension)
         {
-            throw new NotImplementedException("TODO");
+            if (extension.Length > 0)
+                using (RegistryKey extensionKey = Registry.ClassesRoot.OpenSubKey(extension))
+                {
+                    string className = extensionKey == null ? null : extensionKey.GetValue("") as string;
+                    if (!string.IsNullOrEmpty(className))
+                        using (RegistryKey classKey = Registry.ClassesRoot.OpenSubKey(className))
+                        {
+                            string typeName = classKey == null ? null : classKey.GetValue("") as string;
+                            if (!string.IsNullOrEmpty(typeName))
+                                return typeName;
+                        }
+                }
+            return extension;
         }
 
-        // The category of an extension: one of Commns.FileTypesArray (UiStrings.Images, Music,
-        // Videos, ...) or another name for uncategorised types.
+        /// <summary>
+        /// The category of an extension, one of the type filters of Commns.FileTypesArray: from
+        /// the extension's perceived type in the registry, else from the perceived types that
+        /// Windows gives the common extensions; "" for a type of no category.
+        /// </summary>
         internal static string GetMimeFromExtension(string extension)
         {
-            throw new NotImplementedException("TODO");
+            string perceivedType = null;
+            if (extension.Length > 0)
+                using (RegistryKey extensionKey = Registry.ClassesRoot.OpenSubKey(extension))
+                    if (extensionKey != null)
+                        perceivedType = extensionKey.GetValue("PerceivedType") as string;
+            if (perceivedType == null)
+                perceivedType = PerceivedTypes.FirstOrDefault(p => p.Value.Contains(extension, StringComparer.OrdinalIgnoreCase)).Key;
+            switch ((perceivedType ?? "").ToLowerInvariant())
+            {
+                case "image":
+                    return UiStrings.Images;
+                case "audio":
+                    return UiStrings.Music;
+                case "video":
+                    return UiStrings.Videos;
+                case "system":
+                    return UiStrings.System;
+                case "compressed":
+                    return UiStrings.Compressed;
+                case "application":
+                    return UiStrings.Applications;
+                default:
+                    return "";
+            }
         }
     }
 }

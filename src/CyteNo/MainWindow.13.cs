@@ -320,10 +320,10 @@ namespace CyteNo
         {
             RemindersPanel.Hide();
             reminderToolStripButton.Visible = false;
-            // Rows are walked from last to first, and each reminder is matched on the
-            // concatenation of item path and tag id.
+            // Rows are walked from last to first, and each reminder is matched on the data row
+            // (item path and tag) in the row's hidden cell.
             for (var i = remindersDataGridView.Rows.Count - 1; i >= 0; i -= 1)
-                DismissReminder(Commns.ItemsC.Reminders.First(p => p.ItemPath + p.Tagid == (remindersDataGridView.Rows[i].DataBoundItem as LogEntry).ItemPath + (remindersDataGridView.Rows[i].DataBoundItem as LogEntry).Tagid));
+                DismissReminder(Commns.ItemsC.Reminders.First(p => p.Dataid == (long)remindersDataGridView.Rows[i].Cells[4].Value));
         }
 
         private void ShowReminderLocation(object sender, EventArgs e)
@@ -363,9 +363,9 @@ namespace CyteNo
 
         internal void RemoveReminderRow(LogEntry reminder)
         {
-            // A row is matched on both item path and tag id, since one item can hold several
-            // reminder tags.
-            var rmd = remindersDataGridView.Rows.Cast<DataGridViewRow>().First(p => (p.DataBoundItem as LogEntry).ItemPath.Equals(reminder.ItemPath) & (p.DataBoundItem as LogEntry).Tagid.Equals(reminder.Tagid));
+            // A row is matched on its data row, item path and tag together, since one item can
+            // hold several reminder tags.
+            var rmd = remindersDataGridView.Rows.Cast<DataGridViewRow>().First(p => (long)p.Cells[4].Value == reminder.Dataid);
             remindersDataGridView.Rows.Remove(rmd);
             // Removing the last row also hides the toolbar button and the panel.
             if (remindersDataGridView.Rows.Count == 0)

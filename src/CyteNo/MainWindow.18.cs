@@ -310,7 +310,7 @@ namespace CyteNo
                 return false;
             return new DriveInfo(Path.GetPathRoot(path)).DriveType == DriveType.CDRom;
         }
-        internal static bool IsFilePath(string path)
+        private static bool IsFilePath(string path)
         {
             // GetAttributes throws for a path that does not exist, so callers need an existing
             // path.

@@ -177,7 +177,7 @@ namespace CyteNo
 
 			// This runs whether or not creation succeeded, marking the path as newly created
 			// whenever a file exists there.
-			if (IsFilePath(NewFile.FullName))
+			if (Commns.Exists(NewFile.FullName))
 			{
 				SetCreatedItems(new List<string> { NewFile.FullName });
 			}
@@ -531,7 +531,7 @@ namespace CyteNo
         {
 			// A file already sits at the target path. Return 2 means it is a listed item and the
 			// user has been notified; 3 means it is not in the list.
-			if (IsFilePath(newName))
+			if (Commns.Exists(newName))
 			{
 				if (string.Equals(givenName, newName, StringComparison.OrdinalIgnoreCase))
 				{

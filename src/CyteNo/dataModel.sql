@@ -63,7 +63,8 @@ CREATE TABLE [CustomOrder] (
 -- The built-in tags: bookmark, template, reminder (reminds when its time comes) and snooze
 -- (removes itself when its time comes, and keeps the item off the Desk until then). The titles
 -- are the markers that the program shows for UiStrings.Bookmark, Template, Reminder and Snooze.
-INSERT INTO [tags] ([id], [title], [index], [reminder], [snooze]) VALUES (0, '#28284', 0, 0, 0);
-INSERT INTO [tags] ([id], [title], [index], [reminder], [snooze]) VALUES (1, '#24636', 1, 0, 0);
-INSERT INTO [tags] ([id], [title], [index], [reminder], [snooze]) VALUES (2, '#29375', 2, 1, 0);
-INSERT INTO [tags] ([id], [title], [index], [reminder], [snooze]) VALUES (3, '#28301', 3, 0, 1);
+-- None switches to a next tag: nexttagid -1, as the tag editor stores it.
+INSERT INTO [tags] ([id], [title], [index], [reminder], [snooze], [nexttagid]) VALUES (0, '#28284', 0, 0, 0, -1);
+INSERT INTO [tags] ([id], [title], [index], [reminder], [snooze], [nexttagid]) VALUES (1, '#24636', 1, 0, 0, -1);
+INSERT INTO [tags] ([id], [title], [index], [reminder], [snooze], [nexttagid]) VALUES (2, '#29375', 2, 1, 0, -1);
+INSERT INTO [tags] ([id], [title], [index], [reminder], [snooze], [nexttagid]) VALUES (3, '#28301', 3, 0, 1, -1);

@@ -354,10 +354,17 @@ namespace CyteNo.UserControls {
          internal const int Warning = 12;
       }
 
-      // AddTag and RemoveTag call it with 19, the type of the tag-event notice, before they change
-      // an item's tags; what it has to do is not clear.
+      /// <summary>
+      /// Withdraws the messages of the type, which a change makes out of date: AddTag and
+      /// RemoveTag call it with 19, the type of the notice of a tag's coming event, before they
+      /// change an item's tags. Calls from other threads are marshalled to the UI thread.
+      /// </summary>
       internal void Notify(int type) {
-         throw new NotImplementedException("TODO");
+         if(InvokeRequired) {
+            Invoke(new Action<int>(Notify), type);
+            return;
+         }
+         RemoveByType(type);
       }
 
       internal void ShowError(string message) {
