@@ -130,7 +130,7 @@ namespace CyteNo
         }
 
         /// <summary>
-        /// Sends the path to the Recycle Bin.
+        /// Sends the path to the Recycle Bin (PrepareFilesAsync).
         /// </summary>
         internal static void MoveToCycleBin(string path)
         {
