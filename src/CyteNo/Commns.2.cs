@@ -47,11 +47,7 @@ namespace CyteNo
                     flags |= angle < 90 || angle >= 270 ? AW_HOR_POSITIVE : AW_HOR_NEGATIVE;
                 if (effect == Effect.Roll || effect == Effect.Slide)
                     flags |= angle > 0 && angle < 180 ? AW_VER_POSITIVE : angle > 180 ? AW_VER_NEGATIVE : 0;
-                try
-                {
-                    AnimateWindow(control.Handle, msec, flags);
-                }
-                catch (Exception) { }
+                AnimateWindow(control.Handle, msec, flags);
                 control.Visible = !control.Visible;
             }
         }
