@@ -32,13 +32,13 @@ namespace CyteNo {
 		private static bool HasTagId2(long tagId)
 		{
 			var data = tagId;
-			return Commns.Tags.Exists(t => t.Item2 == data);
+			return Commns.Tags.Exists(t => t.Item1.id == data);
 		}
 
 		private static bool HasTagValue(long tagId)
 		{
 			var data = tagId;
-			return Commns.Tags.Exists(t => t.Item2 == data);
+			return Commns.Tags.Exists(t => t.Item1.id == data);
 		}
 
 		private static string GetEntryFullName(App.ItemListView.FileItem entry)

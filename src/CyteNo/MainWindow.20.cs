@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using App;
 
@@ -97,88 +98,332 @@ namespace CyteNo
             return dirs.Where(Directory.Exists).SelectMany(dir => new DirectoryInfo(dir).EnumerateFileSystemInfos());
         }
 
-        // Creates the directory watchers (DirWatchers) of the current collection's directories,
-        // whose Deleted event goes to OnFolderChanged (MainWindow.3, building the view).
+        /// <summary>
+        /// Runs, under dirWatchLocker, when an earlier view's watcher task has filled the watcher
+        /// lists after RefreshCollectionView emptied them: those watchers are unhooked and
+        /// disposed, so that only the ones ResetWatchers makes next for dirs and files stay.
+        /// </summary>
         private void MakeDirWatchers(List<string> dirs, IEnumerable<FileSystemInfo> files)
         {
-            throw new NotImplementedException("TODO");
+            lock (watchersLocker)
+            {
+                foreach (FileSystemWatcher watcher in Watchers)
+                {
+                    watcher.Changed -= OnItemChanged;
+                    watcher.Created -= OnItemCreated;
+                    watcher.Deleted -= OnItemDeleted;
+                    watcher.Renamed -= OnItemRenamed;
+                    watcher.Dispose();
+                }
+                foreach (FileSystemWatcher watcher in DirWatchers)
+                {
+                    watcher.Deleted -= OnFolderChanged;
+                    watcher.Dispose();
+                }
+                Watchers.Clear();
+                DirWatchers.Clear();
+            }
         }
 
-        // Reads the Desk's items and tag data again after a start or a change (LoadHistoryAsync,
-        // on a worker task; the argument is 0 there).
+        /// <summary>
+        /// The first step at start (LoadHistoryAsync, on a worker task; the start passes 0): reads
+        /// the tags, ordered by their index, into Commns.Tags, which the Desk (DefaultDesk) and the
+        /// items' tags wait for; their counts follow in BuildTagTreeNodes. The Desk that
+        /// OnWindowLoaded holds back while refreshDesk is set is then let through.
+        /// </summary>
         private void ReloadDeskData(int mode)
         {
-            throw new NotImplementedException("TODO");
+            try
+            {
+                List<TagRecord> records;
+                lock (Commns.EOCLocker)
+                {
+                    using (var eoc = new EntityObjectContext(Commns.EntityConnectionString))
+                        records = eoc.tags.ToList();
+                }
+                lock (Commns.TagsLocker)
+                {
+                    Commns.Tags.Clear();
+                    Commns.Tags.AddRange(records.Select(CreateTagEntry).OrderBy(GetTagIndex));
+                }
+            }
+            finally
+            {
+                refreshDesk = false;
+            }
         }
 
-        // Loads the tags with their item counts from the database into Commns.Tags and builds a
-        // TAGS tree node for each (LoadHistoryAsync, on a worker task).
+        /// <summary>
+        /// Gives each tag in Commns.Tags its count of items (the data rows that link it to a file;
+        /// the rows that InitializeDatabase seeds have none) and builds the TAGS nodes
+        /// (LoadHistoryAsync, on a worker task). The first tag, the bookmark, has its own node
+        /// (bookmarksTreeNode), so tag node i stands for Commns.Tags[i + 1] (MoveNodeByOffset).
+        /// </summary>
         private HistoryTreeNode[] BuildTagTreeNodes()
         {
-            throw new NotImplementedException("TODO");
+            Dictionary<long, int> counts;
+            lock (Commns.EOCLocker)
+            {
+                using (var eoc = new EntityObjectContext(Commns.EntityConnectionString))
+                    counts = eoc.data.Where(row => row.files != null).GroupBy(row => row.tagid).ToDictionary(group => group.Key, group => group.Count());
+            }
+            lock (Commns.TagsLocker)
+            {
+                for (int i = 0; i < Commns.Tags.Count; i++)
+                {
+                    int count;
+                    counts.TryGetValue(Commns.Tags[i].Item1.id, out count);
+                    Commns.Tags[i] = new Tuple<TagRecord, int>(Commns.Tags[i].Item1, count);
+                }
+                return Commns.Tags.Skip(1).Select(FindNodeForTag).ToArray();
+            }
         }
 
-        // Puts the tag nodes under tagsTreeNode (LoadHistoryAsync, on the UI thread).
+        /// <summary>
+        /// Puts the tag nodes under tagsTreeNode, expanded as it was left (TagsExpanded), and lets
+        /// the file menu list the tags (LoadHistoryAsync, on the UI thread).
+        /// </summary>
         private void ApplyTagNodes(HistoryTreeNode[] nodes)
         {
-            throw new NotImplementedException("TODO");
+            tvFolders.SuspendLayout();
+            tagsTreeNode.Nodes.Clear();
+            tagsTreeNode.Nodes.AddRange(nodes);
+            if (Properties.Settings.Default.TagsExpanded)
+            {
+                // Expand moves the tree's TopNode, so it is put back as for pinned and history.
+                TreeNode topNode = tvFolders.TopNode;
+                tagsTreeNode.Expand();
+                tvFolders.TopNode = topNode;
+            }
+            tvFolders.ResumeLayout();
+            fileMenu.UpdateTagsInSideMenu(TaskScheduler.FromCurrentSynchronizationContext());
         }
 
-        // The TAGS tree node of a tag: its title with the item count, a Tag-kind node whose
-        // collection shows the tag's items.
+        /// <summary>
+        /// The TAGS node of a tag: named by the tag's id (EditTagOrCollection finds the tag by it),
+        /// its title with the item count, and a collection of the items that carry the tag. The
+        /// template tag's node uses templatesCollection, which cannot be moved or removed.
+        /// </summary>
         private HistoryTreeNode CreateTagTreeNode(Tuple<TagRecord, int> tag)
         {
-            throw new NotImplementedException("TODO");
+            var node = new HistoryTreeNode();
+            node.Name = tag.Item1.id.ToString();
+            node.Text = TagNodeText(tag);
+            node.Type = FolderNodeKind.Tag;
+            node.ContextMenuStrip = cmsTvFolder;
+            node.SelectedImageIndex = node.ImageIndex = 21;
+            if (tag.Item1.id == 1)
+                node.Collection = templatesCollection;
+            else
+                node.Collection = new CollectionDescriptor
+                {
+                    Type = CollectionType.Normal,
+                    Tags = new List<long> { tag.Item1.id },
+                    SortType = SortTypes.SmartSort,
+                    Name = tag.Item1.title
+                };
+            return node;
         }
 
-        // Deletes a tag (database, Commns.Tags, its node and its items' tags); the bool comes from
-        // the tag node's menu (MainWindow.14).
+        private static string TagNodeText(Tuple<TagRecord, int> tag)
+        {
+            return tag.Item1.title + StringLookup.GetString(1532) + tag.Item2 + StringLookup.GetString(1537);
+        }
+
+        /// <summary>
+        /// Deletes a tag: its links to items with their events and its row in the database, its
+        /// entry in Commns.Tags, the tag on the loaded items and, when removeNode is set, its node.
+        /// A view of the tag's items goes back to the Desk.
+        /// </summary>
         private void RemoveTag(long tagId, bool removeNode)
         {
-            throw new NotImplementedException("TODO");
+            try
+            {
+                lock (Commns.EOCLocker)
+                {
+                    using (var eoc = new EntityObjectContext(Commns.EntityConnectionString))
+                    {
+                        foreach (data row in eoc.data.Where(d => d.tagid == tagId).ToList())
+                        {
+                            foreach (CriticalTimes time in row.CriticalTimesEntries.ToList())
+                                eoc.CriticalTimes.DeleteObject(time);
+                            eoc.data.DeleteObject(row);
+                        }
+                        foreach (TagRecord record in eoc.tags.Where(t => t.id == tagId).ToList())
+                            eoc.tags.DeleteObject(record);
+                        eoc.SaveChanges();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Commns.ReportException(ex);
+                return;
+            }
+            lock (Commns.TagsLocker)
+                Commns.Tags.RemoveAll(tag => GetTagId(tag) == tagId);
+            lock (Commns.ItemsC.AllItemsLock)
+            {
+                foreach (ItemListView.FileItem item in Commns.ItemsC.AllItems)
+                    item.Tags.Remove(tagId);
+            }
+            if (removeNode)
+                tagsTreeNode.Nodes.RemoveByKey(tagId.ToString());
+            // The tags after it move up one place, and their index with them.
+            SaveTagOrder();
+            if (CurrentCollection.Tags.Contains(tagId))
+                NewCurrentCollection(Desk, false, false, false);
+            else
+                mainContainer.Panel2.Invalidate(true);
         }
 
-        // Stores the order of the TAGS nodes as the tags' index (after moving a tag node up or
-        // down).
+        /// <summary>
+        /// Stores the order of Commns.Tags, which MoveNodeByOffset has changed along with the tag
+        /// nodes, as the tags' index, in memory and in the database: a tag's index is its place in
+        /// the list, as EditTags and SelectTags read it.
+        /// </summary>
         private void SaveTagOrder()
         {
-            throw new NotImplementedException("TODO");
+            Dictionary<long, long> order = new Dictionary<long, long>();
+            lock (Commns.TagsLocker)
+            {
+                for (int i = 0; i < Commns.Tags.Count; i++)
+                {
+                    Commns.Tags[i].Item1.index = i;
+                    order[GetTagKey(Commns.Tags[i])] = i;
+                }
+            }
+            try
+            {
+                lock (Commns.EOCLocker)
+                {
+                    using (var eoc = new EntityObjectContext(Commns.EntityConnectionString))
+                    {
+                        foreach (TagRecord record in eoc.tags.ToList())
+                            if (order.ContainsKey(record.id) && record.index != order[record.id])
+                                record.index = order[record.id];
+                        eoc.SaveChanges();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Commns.ReportException(ex);
+            }
+            fileMenu.UpdateTagsInSideMenu(TaskScheduler.FromCurrentSynchronizationContext());
         }
 
-        // Shows a changed tag (name, colour) in its node, the menus and the tiles (EditTags).
+        /// <summary>
+        /// Takes over a tag that EditTags has changed (name, colour, events): Commns.Tags holds the
+        /// changed record, its node shows the new title, and the file menu and the tiles are drawn
+        /// again. A new tag is not listed yet; NewTagClick adds it afterwards.
+        /// </summary>
         internal void OnTagChanged(Tuple<TagRecord, int> tag)
         {
-            throw new NotImplementedException("TODO");
+            lock (Commns.TagsLocker)
+            {
+                int index = Commns.Tags.FindIndex(t => GetTagId(t) == tag.Item1.id);
+                if (index > -1)
+                {
+                    Commns.Tags[index] = new Tuple<TagRecord, int>(tag.Item1, Commns.Tags[index].Item2);
+                    tag = Commns.Tags[index];
+                }
+            }
+            TreeNode[] nodes = tagsTreeNode.Nodes.Find(tag.Item1.id.ToString(), false);
+            if (nodes.Length > 0)
+            {
+                var node = (HistoryTreeNode)nodes[0];
+                if (node.Collection != templatesCollection)
+                    node.Collection.Name = tag.Item1.title;
+                node.Text = TagNodeText(tag);
+            }
+            fileMenu.UpdateTagsInSideMenu(TaskScheduler.FromCurrentSynchronizationContext());
+            mainContainer.Panel2.Invalidate(true);
         }
 
-        // Shows the tag's new item count in its node (FileItem.AddTag / RemoveTag, any thread).
+        /// <summary>
+        /// Shows the tag's new item count in its node (FileItem.AddTag / RemoveTag, from any
+        /// thread).
+        /// </summary>
         internal void UpdateTagCount(Tuple<TagRecord, int> tag)
         {
-            throw new NotImplementedException("TODO");
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action<Tuple<TagRecord, int>>(UpdateTagCount), tag);
+                return;
+            }
+            TreeNode[] nodes = tagsTreeNode.Nodes.Find(tag.Item1.id.ToString(), false);
+            if (nodes.Length > 0)
+                nodes[0].Text = TagNodeText(tag);
         }
 
-        // Reads the tag events again after an event time was changed (Handlers.7).
+        /// <summary>
+        /// After the time of the event in Handlers.ChangesCriticalTimes was changed and saved
+        /// (Handlers.7, on a worker task): the event is read back, so that a later change starts
+        /// from the new time, and the due events are checked again, since it may now be due.
+        /// </summary>
         internal void UpdateChangeCriticalTimes()
         {
-            throw new NotImplementedException("TODO");
+            try
+            {
+                long id = Handlers.ChangesCriticalTimes.id;
+                lock (Commns.EOCLocker)
+                {
+                    using (var eoc = new EntityObjectContext(Commns.EntityConnectionString))
+                    {
+                        CriticalTimes changed = eoc.CriticalTimes.FirstOrDefault(c => c.id == id);
+                        if (changed != null)
+                            Handlers.ChangesCriticalTimes = changed;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Commns.ReportException(ex, false);
+            }
+            CheckTagEvents();
         }
 
-        // Deletes the statistics rows that are too old (a background task at start).
+        /// <summary>
+        /// Deletes the statistics rows whose last event is older than the longest period a view
+        /// reads (the Frequent view's 90 days; Recent reads 30). A background task at start.
+        /// </summary>
         private void PurgeOldStatistics()
         {
-            throw new NotImplementedException("TODO");
+            try
+            {
+                DateTime edgeTime = DateTime.Today.AddDays(-90);
+                lock (Commns.EOCLocker)
+                {
+                    using (var eoc = new EntityObjectContext(Commns.EntityConnectionString))
+                    {
+                        foreach (statistics old in eoc.statistics.Where(s => s.LastEventTime < edgeTime).ToList())
+                            eoc.statistics.DeleteObject(old);
+                        eoc.SaveChanges();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Commns.ReportException(ex, false);
+            }
         }
 
-        // Redraws the item list at once, on the UI thread (after a delete).
+        /// <summary>
+        /// Reads the current collection again at once, on the UI thread, after folders of it were
+        /// deleted (Handlers.DeleteItems).
+        /// </summary>
         internal void RefreshListviewNoThread()
         {
-            throw new NotImplementedException("TODO");
+            RefreshCollectionView(true);
         }
 
-        // Removes the launch-bar shortcuts and pinned entries that lead to a deleted path.
+        /// <summary>
+        /// A deleted template (tag 1) also leaves the New document menu (Handlers.DeleteItems).
+        /// </summary>
         internal void RemoveLinks(string path)
         {
-            throw new NotImplementedException("TODO");
+            RemoveNewDocumentMenuItem(path);
         }
 
         // Whether the filter (file types) button is pressed.
@@ -190,7 +435,7 @@ namespace CyteNo
         // Takes over the changed DeleteOnExtract setting (Options).
         internal void AssumeDelete()
         {
-            throw new NotImplementedException("TODO");
+            UpdateExtractButtonText();
         }
 
         // Takes over the changed MinimizeNotifications setting into the notice box (Options).
@@ -199,11 +444,11 @@ namespace CyteNo
             notifyBox.Minimized = Properties.Settings.Default.MinimizeNotifications;
         }
 
-        // Switches the notice box between its small and its full size (its close area, the
-        // VisibleChanged handler).
+        // Switches the notice box between its small and its full size when its EnforceLarge flag
+        // changed (a click on the small box, or the box hiding); LayoutNotifyBox reads the flag.
         internal void ToggleNotificationBox()
         {
-            throw new NotImplementedException("TODO");
+            LayoutNotifyBox();
         }
 
         /// <summary>
@@ -216,16 +461,20 @@ namespace CyteNo
                 form.ShowDialog();
         }
 
-        // Writes the number of chosen file types on the file-types button.
+        // The file-types button names the extension chosen in its menu, or asks for one.
         private void UpdateFileTypesButtonText()
         {
-            throw new NotImplementedException("TODO");
+            if (CurrentCollection != null && CurrentCollection.ActiveExtension.Length > 0)
+                fileTypesButton.Text = UiStrings.ShowOnly + ": " + CurrentCollection.ActiveExtension;
+            else
+                fileTypesButton.Text = UiStrings.SelectExactFileType;
         }
 
-        // Writes the extract button's text for the selected archive (extract here / to folder).
+        // The extract button says whether the archive is deleted after extracting
+        // (Settings.DeleteOnExtract).
         private void UpdateExtractButtonText()
         {
-            throw new NotImplementedException("TODO");
+            extractButton.Text = Properties.Settings.Default.DeleteOnExtract ? UiStrings.ExtractAndDelete : UiStrings.ExtractHere;
         }
 
         /// <summary>
@@ -236,17 +485,36 @@ namespace CyteNo
             return Application.OpenForms.OfType<FrmMain>().FirstOrDefault(form => string.Equals(form.Path, path, StringComparison.OrdinalIgnoreCase));
         }
 
-        // Scrolling the tiles: sets CurrentCollection.FirstVisibleControl from the scroll bar.
+        // Scrolling the tiles: CurrentCollection.FirstVisibleControl follows the scroll bar and
+        // moves the tiles.
         private void OnItemsScrollBarValueChanged(object sender, EventArgs e)
         {
-            throw new NotImplementedException("TODO");
+            if (CurrentCollection != null)
+                CurrentCollection.FirstVisibleControl = ItemsScrollBar.Value;
         }
 
-        // A file type chosen in the filter panel's list: sets CurrentCollection.FileTypeIndex or
-        // ActiveExtension and refilters.
+        /// <summary>
+        /// A type chosen in the filter panel's list: the first entry shows all types, the others
+        /// are entries of Commns.FileTypesArray (Folders the last one). A chosen extension is
+        /// dropped, and the items and the extension menu of the type are filtered again. The
+        /// selection that updateFileTypesListBoxContent makes while filling the list is skipped.
+        /// </summary>
         private void OnFileTypeSelectionChanged(object sender, EventArgs e)
         {
-            throw new NotImplementedException("TODO");
+            if (fileTypesListBoxProgramaticallyChanged)
+            {
+                fileTypesListBoxProgramaticallyChanged = false;
+                return;
+            }
+            if (CurrentCollection == null || fileTypesListBox.SelectedIndex < 0)
+                return;
+            int fileTypeIndex = fileTypesListBox.SelectedIndex == 0 ? -1 : Commns.FileTypesArray.IndexOf((string)fileTypesListBox.SelectedItem);
+            if (fileTypeIndex == CurrentCollection.FileTypeIndex && CurrentCollection.ActiveExtension.Length == 0)
+                return;
+            ClearFileTypeFilter();
+            CurrentCollection.FileTypeIndex = fileTypeIndex;
+            UpdateFileTypesButtonText();
+            Commns.ItemsC.QueueFilterRefresh(false, true, true, true, false);
         }
 
         private void ResetFileTypesKeyboardNavigation(object sender, EventArgs e)
@@ -254,34 +522,47 @@ namespace CyteNo
             fileTypesListBox.KeyboardNavigation = false;
         }
 
-        // Opens the file-type menu (fileTypeContextMenuStrip) under the file-types button.
+        // Opens the menu of the extensions (fileTypeContextMenuStrip) under the file-types button.
         private void OnFileTypesButtonClick(object sender, EventArgs e)
         {
-            throw new NotImplementedException("TODO");
+            fileTypeContextMenuStrip.Show(fileTypesButton, new Point(0, fileTypesButton.Height));
         }
 
-        // Applies the file types checked in the closed file-type menu.
+        // A rebuild of the extension menu that ApplyFileTypesMenuItems put off while the menu was
+        // open (updateFileTypesMenu) runs once it is closed.
         private void OnFileTypesMenuRefresh(object sender, ToolStripDropDownClosedEventArgs e)
         {
-            throw new NotImplementedException("TODO");
+            if (updateFileTypesMenu)
+            {
+                updateFileTypesMenu = false;
+                LoadFileTypesAsync(false);
+            }
         }
 
-        // The "show hidden files" box: stores Settings.Hidden and rebuilds the list.
+        // The "show hidden files" box: stores Settings.Hidden and filters the items again. The
+        // change that InitializeWindow makes itself is skipped.
         private void OnShowHiddenFilesCheckedChanged(object sender, EventArgs e)
         {
-            throw new NotImplementedException("TODO");
+            if (showHiddenFilesCheckBoxProgramaticallyChanged)
+            {
+                showHiddenFilesCheckBoxProgramaticallyChanged = false;
+                return;
+            }
+            Properties.Settings.Default.Hidden = showHiddenFilesCheckBox.Checked;
+            Commns.RestartPropertiesSaveTimer();
+            Commns.ItemsC.QueueFilterRefresh(false, false, true, false, true);
         }
 
-        // Closes the filter panel and clears the type filter.
         private void OnFilterPanelCloseClick(object sender, EventArgs e)
         {
-            throw new NotImplementedException("TODO");
+            FilterPanel.Hide();
         }
 
-        // Lays the tiles out again after the notice box changed its height (notifyBox.AfterHide).
+        // The tiles that the notice box covered before it shrank or hid are drawn again
+        // (notifyBox.AfterHide).
         private void HandleItemsLayout(object sender, EventArgs e)
         {
-            throw new NotImplementedException("TODO");
+            mainContainer.Panel2.Invalidate(new Rectangle(notifyBox.Left, notifyBox.Top, notifyBox.Width, Math.Max(notifyBox.Height, notifyBox.PreviousHeight)), true);
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Serialization;
+using App;
 
 namespace CyteNo
 {
@@ -14,6 +16,10 @@ namespace CyteNo
         public DateTime LastAccess = DateTime.Now;
         public bool isGrouped;
 
+        /// <summary>
+        /// The tab's node under HISTORY: it shows the current entry, and its children the older
+        /// entries, newest first (as MainWindow.CreateTabNode builds it).
+        /// </summary>
         [XmlIgnore]
         public HistoryTreeNode TreeNode;
 
@@ -41,31 +47,79 @@ namespace CyteNo
             LastAccess = DateTime.Now;
         }
 
-        // Records the collection now shown in this tab as its newest history entry, with a node
-        // for it under the tab's node (MainWindow.3, NewCurrentCollection).
+        /// <summary>
+        /// Records the collection now shown in this tab as its newest entry, so that back returns
+        /// to the one shown before. The same place shown again replaces its entry instead of
+        /// repeating it.
+        /// </summary>
         internal void ApplyCurrentCollection(MainWindow.CollectionDescriptor collection)
         {
-            throw new NotImplementedException("TODO");
+            LastAccess = DateTime.Now;
+            if (CurrentHistory == collection)
+            {
+                History[History.Count - 1] = collection;
+                CollectionHistory();
+            }
+            else
+                AddNewCollectionDescriptor(collection);
         }
 
-        // Puts a collection back at the end of the history, with its node (MainWindow.4,
-        // TrimBackHistory, moving entries back from the cumulation tab).
+        /// <summary>
+        /// Puts a collection at the end of the history. The entry that was current becomes the
+        /// first child of the tab's node, and the node shows the new one.
+        /// </summary>
         internal void AddNewCollectionDescriptor(MainWindow.CollectionDescriptor collection)
         {
-            throw new NotImplementedException("TODO");
+            if (CurrentHistory != null && TreeNode != null)
+                TreeNode.Nodes.Insert(0, CreateEntryNode(CurrentHistory));
+            History.Add(collection);
+            CollectionHistory();
         }
 
-        // Brings the tab's node texts and the collection of its node in line with the history
-        // after entries were cut off (MainWindow.4, TrimForwardHistory).
+        /// <summary>
+        /// Lets the tab's node show the current entry, after entries were added or cut off.
+        /// </summary>
         internal void CollectionHistory()
         {
-            throw new NotImplementedException("TODO");
+            if (TreeNode == null || CurrentHistory == null)
+                return;
+            TreeNode.Text = CurrentHistory.Name;
+            TreeNode.Collection = CurrentHistory;
         }
 
-        // Points the tab's node at the current history entry after one was removed (MainWindow.15).
+        /// <summary>
+        /// Builds the tab's node again from the entries that still lead somewhere. CleanInvalidHistory
+        /// calls it before it removes an entry whose folders are all gone (a folder list without
+        /// folders or tags), so such entries are left out already.
+        /// </summary>
         internal void UpdateParentNode()
         {
-            throw new NotImplementedException("TODO");
+            if (TreeNode == null)
+                return;
+            List<MainWindow.CollectionDescriptor> entries = History.Where(IsLiveEntry).ToList();
+            if (entries.Count == 0)
+                return;
+            TreeNode.Nodes.Clear();
+            for (int i = entries.Count - 2; i >= 0; i--)
+                TreeNode.Nodes.Add(CreateEntryNode(entries[i]));
+            TreeNode.Text = entries[entries.Count - 1].Name;
+            TreeNode.Collection = entries[entries.Count - 1];
+        }
+
+        private static bool IsLiveEntry(MainWindow.CollectionDescriptor collection)
+        {
+            return collection.Type != CollectionType.Normal || collection.Collection.Count > 0 || collection.Tags.Count > 0;
+        }
+
+        private static HistoryTreeNode CreateEntryNode(MainWindow.CollectionDescriptor collection)
+        {
+            var node = new HistoryTreeNode();
+            node.Collection = collection;
+            node.ContextMenuStrip = Commns.MW.cmsTvFolder;
+            node.SelectedImageIndex = node.ImageIndex = 20;
+            node.Text = collection.Name;
+            node.Type = FolderNodeKind.SubHistory;
+            return node;
         }
     }
 }
