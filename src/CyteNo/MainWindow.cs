@@ -152,13 +152,16 @@ namespace CyteNo
         
 		internal string DesktopPath {
 			get	{
-				return Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+				// Made where the system has not made the desktop folder.
+				return Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory)).FullName;
 			}
 		}
 		
 		internal string DesktopPathAllUsers {
 			get	{
-				return Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory);
+				// Where the system has no desktop shared by all users, the user's own stands for it.
+				string path = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory);
+				return path.Length > 0 ? path : DesktopPath;
 			}
 		}
 
