@@ -277,8 +277,11 @@ namespace CyteNo
                 if (remindersDataGridView.SelectedCells.Count == 0)
                 {
                     // With no cell selected the first row becomes selected; otherwise the
-                    // selection is widened to the whole row holding the current cell.
-                    remindersDataGridView.Rows[0].Selected = true;
+                    // selection is widened to the whole row holding the current cell. Mono
+                    // empties the selection for a moment while it moves the current cell, so the
+                    // first row is taken only when there is no current cell.
+                    if (remindersDataGridView.CurrentCell == null)
+                        remindersDataGridView.Rows[0].Selected = true;
                 }
                 else
                 {

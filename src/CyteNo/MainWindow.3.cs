@@ -107,7 +107,7 @@ namespace CyteNo
 									.OrderByDescending(
 										query =>
 										query.LastEventTime).Select(
-										query => query.From + Environment.NewLine + query.To).ToList();
+										query => Path.Combine(query.From, query.To)).ToList();
 							}
 						}
 						// This query is lazy and runs later, when the items are built. By then the
@@ -137,7 +137,7 @@ namespace CyteNo
 									.OrderByDescending(
 										query =>
 										query.Frequency).Select(
-										query => query.From + Environment.NewLine + query.To).ToList();
+										query => Path.Combine(query.From, query.To)).ToList();
 								// This is also lazy. The file checks run when the entries are
 								// enumerated after the lock is released, not inside the using
 								// block.
