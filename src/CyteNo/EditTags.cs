@@ -178,10 +178,8 @@ namespace CyteNo
 			TagToEdit.tagperiod = (byte)timePeriodComboBox.SelectedIndex;
 
 			if (nextTagCheckBox.Checked) {
-				// The chosen tag is found by matching its index to SelectedIndex + 1, which
-				// assumes tag indexes run from 1 in combo box order. That is not the same lookup
-				// as the id-based filtering used to fill the list.
-				lock (Commns.TagsLocker) TagToEdit.nexttagid = Commns.Tags.First(item => item.Item1.index == nextTagComboBox.SelectedIndex + 1).Item1.id;
+				// The chosen tag is taken from the list the combo box was filled from.
+				lock (Commns.TagsLocker) TagToEdit.nexttagid = Commns.Tags.Skip(1).Where(item => item.Item1.id != TagToEdit.id).OrderBy(item => item.Item1.index).ElementAt(nextTagComboBox.SelectedIndex).Item1.id;
 				TagToEdit.autotagonevent = autoNextTagComboBox.SelectedIndex == 1;
 			} else {
 				// A value of -1 marks that no automatic switch is set. When loading, only a
@@ -189,8 +187,7 @@ namespace CyteNo
 				TagToEdit.nexttagid = -1;
 			}
 
-			// EOCLocker serialises database access. TagsLocker is taken inside it, so any other
-			// code that takes both locks must use the same order to avoid deadlock.
+			// EOCLocker serialises database access.
 			lock (Commns.EOCLocker) {
 				using (var eoc = new EntityObjectContext(Commns.EntityConnectionString)) {
 					try
@@ -208,7 +205,7 @@ namespace CyteNo
 						DatabaseTag.tagperiod = TagToEdit.tagperiod;
 
 						if (nextTagCheckBox.Checked) {
-							lock (Commns.TagsLocker) DatabaseTag.nexttagid = Commns.Tags.First(item => item.Item1.index == nextTagComboBox.SelectedIndex + 1).Item1.id;
+							DatabaseTag.nexttagid = TagToEdit.nexttagid;
 							DatabaseTag.autotagonevent = autoNextTagComboBox.SelectedIndex == 1;
 						} else {
 							DatabaseTag.nexttagid = -1;

@@ -299,9 +299,7 @@ namespace CyteNo {
 
         /* Edit collection event */
         private void EditCollectionClick(object sender, EventArgs e) {
-            var ec = new SelectFolders(CurrentCollection);
-            DialogResult result = ec.ShowDialog();
-            ec.Dispose();
+            ShowEditCollectionDialog(CurrentCollection);
         }
 
         /* New document templates menu */

@@ -319,9 +319,7 @@ namespace CyteNo
             }
             else
             {
-                SelectFolders form = new SelectFolders(rightClickedTVNodePermanent.Collection);
-                DialogResult result = form.ShowDialog();
-                form.Dispose();
+                ShowEditCollectionDialog(rightClickedTVNodePermanent.Collection);
             }
         }
         #endregion

@@ -452,13 +452,30 @@ namespace CyteNo
         }
 
         /// <summary>
-        /// Lets the user edit the Archive's folders (the button of the notice that the default
-        /// archive changed).
+        /// Lets the user edit the Desk, whose folders' default archive changed (the button of the
+        /// notice that says so).
         /// </summary>
         private void ShowEditCollectionDialog()
         {
-            using (SelectFolders form = new SelectFolders(Archive))
-                form.ShowDialog();
+            ShowEditCollectionDialog(Desk);
+        }
+
+        /// <summary>
+        /// The collection editor (SelectFolders, whose buttons choose the included and the
+        /// excluded tags with SelectTags) works on a copy of the collection. On OK the copy takes
+        /// the collection's place in the settings and the sidebar, and is shown when the
+        /// collection was, as LookThroughFoldersClick does.
+        /// </summary>
+        private void ShowEditCollectionDialog(CollectionDescriptor collection)
+        {
+            var edited = new CollectionDescriptor(collection);
+            using (SelectFolders form = new SelectFolders(edited))
+                if (form.ShowDialog() != DialogResult.OK)
+                    return;
+            bool shown = collection == CurrentCollection;
+            ReplaceCollection(collection, edited);
+            if (shown)
+                NewCurrentCollection(edited, true, false, false);
         }
 
         // The file-types button names the extension chosen in its menu, or asks for one.

@@ -204,8 +204,10 @@ namespace CyteNo
                         if (i == j) { break; }
                         try
                         {
+                            // A folder already suggested is not added a second time.
                             if (item.To.Equals(Desk.DefaultPath, StringComparison.OrdinalIgnoreCase) ||
-                                item.To.Equals(Archive.DefaultPath, StringComparison.OrdinalIgnoreCase) || !Directory.Exists(item.To))
+                                item.To.Equals(Archive.DefaultPath, StringComparison.OrdinalIgnoreCase) || !Directory.Exists(item.To) ||
+                                dbResults.Exists(result => item.To.Equals(result.To, StringComparison.OrdinalIgnoreCase)))
                             { continue; }
 
                             ++i;

@@ -19,6 +19,8 @@ namespace CyteNo {
 		private Button addButton;
 		private Button removeButton;
 		private Button changeButton;
+		private Button tagsButton;
+		private Button excludedTagsButton;
 		private FolderBrowserDialog folderBrowserDialog;
 
 		public SelectFolders(MainWindow.CollectionDescriptor cd) {
@@ -153,6 +155,13 @@ namespace CyteNo {
 			}
 		}
 
+		// The tags whose items the collection shows besides its folders' (or, for the excluded
+		// ones, leaves out).
+		private void tagsButton_Click(object sender, EventArgs e) {
+			using (SelectTags form = new SelectTags(StartCollection, sender == excludedTagsButton))
+				form.ShowDialog(this);
+		}
+
 		private void changeButton_Click(object sender, EventArgs e) {
 			try {
 				// With no selected row the indexer throws; the browser then opens without a preset
@@ -195,6 +204,7 @@ namespace CyteNo {
 			StartCollection.Collection = d;
 			StartCollection.DefaultPath = defaultpath;
 
+			DialogResult = DialogResult.OK;
 			Close();
 		}
 
@@ -221,6 +231,8 @@ namespace CyteNo {
 			addButton = new Button();
 			removeButton = new Button();
 			changeButton = new Button();
+			tagsButton = new Button();
+			excludedTagsButton = new Button();
 			((System.ComponentModel.ISupportInitialize)dataGridView1).BeginInit();
 			mainFlowLayoutPanel.SuspendLayout();
 			folderBrowserDialog = new FolderBrowserDialog();
@@ -280,9 +292,21 @@ namespace CyteNo {
 			changeButton.Text = UiStrings.Change;
 			changeButton.UseVisualStyleBackColor = true;
 			changeButton.Click += new EventHandler(changeButton_Click);
+			// tagsButton
+			tagsButton.AutoSize = true;
+			tagsButton.TabIndex = 4;
+			tagsButton.Text = UiStrings.Tags;
+			tagsButton.UseVisualStyleBackColor = true;
+			tagsButton.Click += new EventHandler(tagsButton_Click);
+			// excludedTagsButton
+			excludedTagsButton.AutoSize = true;
+			excludedTagsButton.TabIndex = 5;
+			excludedTagsButton.Text = UiStrings.TagsExcluded;
+			excludedTagsButton.UseVisualStyleBackColor = true;
+			excludedTagsButton.Click += new EventHandler(tagsButton_Click);
 			// flp1
 			flp1.AutoSize = true;
-			flp1.Controls.AddRange(new Control[] { addButton, removeButton, changeButton });
+			flp1.Controls.AddRange(new Control[] { addButton, removeButton, changeButton, tagsButton, excludedTagsButton });
 			// mainFlowLayoutPanel
 			mainFlowLayoutPanel.Controls.AddRange(new Control[] { dataGridView1, flp1, buttonsFlowLayoutPanel });
 			// SelectFolders
