@@ -236,7 +236,10 @@ namespace App
                                         x.Icon = System.Drawing.SystemIcons.Information;
                                         x.ButtonDelegate = new Action(CyteNo.Handlers.ChangeCriticalTime);
                                         x.Type = 19;
-                                        Commns.MW.notifyBox.AddMessage(x);
+                                        // Handed to the window's thread without waiting: this
+                                        // thread holds EOCLocker, which that thread may be
+                                        // waiting for (a tag view being read).
+                                        Commns.MW.notifyBox.BeginInvoke(new Action<NotificationItem>(Commns.MW.notifyBox.AddMessage), x);
                                         // CheckTagEvents runs on a pool thread and is not awaited,
                                         // so it may run before or after the caller continues.
                                         var ri = Task.Factory.StartNew(() => { Commns.MW.CheckTagEvents(); });

@@ -267,9 +267,11 @@ internal abstract partial class FileItem {
         set {
             List<long> list = value;
             tags = list;
-            // Tags are persisted only for items whose ClipIcon is not None. The write runs on a
-            // background thread with no ordering against other saves except EOCLocker.
-            if ((ClipIcon != ClipIconKind.None)) {
+            // Tags are persisted only for an item whose state has been read (ClipIcon None): a
+            // restored item, or one whose rows are missing. The tags read into a new item, or
+            // set for the bookmarks and templates views, are not written back. The write runs on
+            // a background thread with no ordering against other saves except EOCLocker.
+            if ((ClipIcon == ClipIconKind.None)) {
                 Thread th = new Thread(new ThreadStart(SaveTags));
                 th.Start();
             }

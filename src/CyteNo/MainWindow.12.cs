@@ -498,7 +498,10 @@ namespace CyteNo
                 }
             }
             form.Dispose();
-            fileMenu.UpdateTagsInSideMenu(TaskScheduler.FromCurrentSynchronizationContext());
+            // The chain numbers its tags' places from the highest id; after a removed tag they
+            // are set to the tags' places in the list again, which SelectTags reads (this also
+            // updates the file menu).
+            SaveTagOrder();
         }
         private void BrowseFolderClick(object sender, EventArgs e)
         {

@@ -135,17 +135,16 @@ namespace CyteNo {
 			return Commns.CreateFileItem(info);
 		}
 
-		// The new item of the bookmarks view carries tag 0 until its tags are read. It is added to
-		// the item's list: setting the list would store it as the file's only tags.
 		private static void SetTagsToZero(App.ItemListView.FileItem entry)
 		{
-			entry.Tags.Add(0);
+			// Replaces any existing tags with a single tag id 0, dropping earlier tags.
+			entry.Tags = new List<long>() { 0 };
 		}
 
-		// The same for the templates view and tag 1.
 		private static void SetTagsToOne(App.ItemListView.FileItem entry)
 		{
-			entry.Tags.Add(1);
+			// Replaces any existing tags with a single tag id 1, dropping earlier tags.
+			entry.Tags = new List<long>() { 1 };
 		}
 
 		private bool IsOutsideLookThrough(DirInfo dirInfo)

@@ -463,8 +463,9 @@ namespace CyteNo
         /// <summary>
         /// The collection editor (SelectFolders, whose buttons choose the included and the
         /// excluded tags with SelectTags) works on a copy of the collection. On OK the copy takes
-        /// the collection's place in the settings and the sidebar, and is shown when the
-        /// collection was, as LookThroughFoldersClick does.
+        /// the collection's place in the settings and the sidebar, and is read again when the
+        /// collection is the one shown (a change of the subfolder setting alone leaves the two
+        /// equal for NewCurrentCollection).
         /// </summary>
         private void ShowEditCollectionDialog(CollectionDescriptor collection)
         {
@@ -475,7 +476,10 @@ namespace CyteNo
             bool shown = collection == CurrentCollection;
             ReplaceCollection(collection, edited);
             if (shown)
-                NewCurrentCollection(edited, true, false, false);
+            {
+                CurrentCollection = new CollectionDescriptor(edited);
+                RefreshCollectionView(true);
+            }
         }
 
         // The file-types button names the extension chosen in its menu, or asks for one.

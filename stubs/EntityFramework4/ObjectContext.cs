@@ -78,9 +78,6 @@ namespace System.Data.Objects
             {
                 using (SqliteTransaction transaction = connection.BeginTransaction())
                 {
-                    // As the entity framework orders the rows it writes, the foreign keys are
-                    // checked once all of them are written.
-                    Execute(connection, "PRAGMA defer_foreign_keys = ON");
                     int written = 0;
                     foreach (EntityObject entity in stored.Where(e => e.State == EntityState.Deleted))
                     {
@@ -363,9 +360,6 @@ namespace System.Data.Objects
                 try
                 {
                     connection.Open();
-                    // The store refuses a row whose foreign key names no row, as SQL Server
-                    // Compact does; SQLite checks them only when asked.
-                    Execute(connection, "PRAGMA foreign_keys = ON");
                 }
                 catch (Exception e)
                 {

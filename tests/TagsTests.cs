@@ -1,0 +1,526 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using CyteNo;
+using Xunit;
+
+namespace CyteNo.Tests
+{
+    /// <summary>
+    /// Collections and tags: pinned views, edited collections, statistics views, bookmarks, tags
+    /// of items, the tags window, tag views and reminders.
+    /// </summary>
+    [Collection("Program")]
+    public sealed class TagsTests : IDisposable
+    {
+        readonly ProgramFixture program;
+
+        public TagsTests(ProgramFixture program)
+        {
+            this.program = program;
+        }
+
+        MainWindow Window { get { return program.Window; } }
+
+        /// <summary>Leaves the window on the Desk, as the program starts.</summary>
+        public void Dispose()
+        {
+            program.Ui(() => Window.NewCurrentCollection(Window.Desk, false));
+        }
+
+        /// <summary>A new folder under the test home with the given files in it.</summary>
+        static string Folder(string name, params string[] files)
+        {
+            var folder = Path.Combine(ProgramFixture.Home, name);
+            Directory.CreateDirectory(folder);
+            foreach (var file in files) File.WriteAllText(Path.Combine(folder, file), file);
+            return folder;
+        }
+
+        static void Call(object target, Type type, string method, params object[] args)
+        {
+            type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        static T Field<T>(object target, string name)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+                if (field != null) return (T)field.GetValue(target);
+            }
+            throw new MissingFieldException(name);
+        }
+
+        /// <summary>Waits, off the window's thread, until the condition (a database read) holds.</summary>
+        static void Until(Func<bool> condition)
+        {
+            for (var end = DateTime.Now.AddSeconds(20); !condition(); Thread.Sleep(100))
+                Assert.True(DateTime.Now < end, "timed out");
+        }
+
+        /// <summary>The folder as the view, as a folder tile opens it; waits until its items are listed.</summary>
+        void Open(string folder)
+        {
+            var names = Directory.EnumerateFileSystemEntries(folder).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
+            program.Ui(() => Window.NewCurrentCollection(new MainWindow.CollectionDescriptor(folder), false));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(names) && Commns.ItemsC.Rendered.Count(t => t.Visible && t.Descriptor != null) == names.Length);
+        }
+
+        /// <summary>The full paths that the view lists.</summary>
+        string[] Listed()
+        {
+            return program.Ui(() => { lock (Commns.ItemsC.AllItemsLock) return Commns.ItemsC.ActiveItems.Select(i => i.File.FullName).ToArray(); });
+        }
+
+        /// <summary>A left press and click on the item's tile: on its star, or beside it (selects it).</summary>
+        void ClickTile(string path, bool star)
+        {
+            program.Ui(() =>
+            {
+                var tile = Commns.ItemsC.Rendered.First(t => t.Visible && t.Descriptor != null && t.Descriptor.File.FullName == path);
+                var r = Window.BookmarkRectangle;
+                var e = star ? new MouseEventArgs(MouseButtons.Left, 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0) : new MouseEventArgs(MouseButtons.Left, 1, tile.Width / 3, tile.Height / 2, 0);
+                Call(tile, typeof(Control), "OnMouseDown", e);
+                Call(tile, typeof(Control), "OnMouseUp", e);
+                Call(tile, typeof(Control), "OnMouseClick", e);
+            });
+        }
+
+        void Select(string path)
+        {
+            ClickTile(path, false);
+            program.WaitFor(() => Commns.ItemsC.Selected.Count == 1 && Commns.ItemsC.Selected[0].File.FullName == path);
+        }
+
+        /// <summary>A click on a sidebar node.</summary>
+        void ClickNode(TreeNode node)
+        {
+            program.Ui(() =>
+            {
+                Window.tvFolders.SelectedNode = node;
+                Call(Window.tvFolders, typeof(TreeView), "OnAfterSelect", new TreeViewEventArgs(node, TreeViewAction.ByMouse));
+            });
+        }
+
+        /// <summary>A right click on a sidebar node, which opens its menu.</summary>
+        void RightClick(TreeNode node)
+        {
+            Call(Window.tvFolders, typeof(TreeView), "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(node, MouseButtons.Right, 1, 0, 0));
+            node.ContextMenuStrip.Show(Window.tvFolders, 0, 0);
+            node.ContextMenuStrip.Close();
+        }
+
+        /// <summary>Opens the drop-down (which sets its entries up) and clicks the entry.</summary>
+        static void MenuClick(ToolStripDropDownItem owner, Func<ToolStripItem, bool> which)
+        {
+            owner.ShowDropDown();
+            var entry = owner.DropDownItems.Cast<ToolStripItem>().Last(which);
+            owner.HideDropDown();
+            entry.PerformClick();
+        }
+
+        /// <summary>Starts the action, which opens a modal dialog, and returns the dialog.</summary>
+        TForm Dialog<TForm>(Action action) where TForm : Form
+        {
+            int before = program.Ui(() => Application.OpenForms.OfType<TForm>().Count());
+            Window.BeginInvoke(action);
+            program.WaitFor(() => Application.OpenForms.OfType<TForm>().Count() > before && Application.OpenForms.OfType<TForm>().Last().Visible);
+            return program.Ui(() => Application.OpenForms.OfType<TForm>().Last());
+        }
+
+        static void Ok(Form form)
+        {
+            Field<Button>(form, "okButton").PerformClick();
+        }
+
+        /// <summary>Chooses a tag in the Tags drop-down of the commands bar for the selected item.</summary>
+        void Tag(string path, long tagId)
+        {
+            Select(path);
+            program.Ui(() => MenuClick(Window.tagsToolStripDropDownButton, e => (long)e.Tag == tagId));
+        }
+
+        long TagId(string title)
+        {
+            return program.Ui(() => { lock (Commns.TagsLocker) return Commns.Tags.Single(t => t.Item1.title == title).Item1.id; });
+        }
+
+        /// <summary>The stored tag links of the files in the folder, as "name:tag id".</summary>
+        static string[] Links(string folder)
+        {
+            lock (Commns.EOCLocker)
+                using (var db = new EntityObjectContext(Commns.EntityConnectionString))
+                    return db.data.ToList().Where(d => Path.GetDirectoryName(d.files.path) == folder).Select(d => Path.GetFileName(d.files.path) + ":" + d.tagid).OrderBy(l => l, StringComparer.Ordinal).ToArray();
+        }
+
+        static TagRecord StoredTag(long id)
+        {
+            lock (Commns.EOCLocker)
+                using (var db = new EntityObjectContext(Commns.EntityConnectionString))
+                    return db.tags.FirstOrDefault(t => t.id == id);
+        }
+
+        /// <summary>The events of the files in the folder, once there are so many, each made due a minute ago.</summary>
+        static void MakeDue(string folder, int count)
+        {
+            Until(() =>
+            {
+                lock (Commns.EOCLocker)
+                    using (var db = new EntityObjectContext(Commns.EntityConnectionString))
+                        return db.CriticalTimes.ToList().Count(c => Path.GetDirectoryName(c.DataItem.files.path) == folder) == count;
+            });
+            lock (Commns.EOCLocker)
+                using (var db = new EntityObjectContext(Commns.EntityConnectionString))
+                {
+                    foreach (var time in db.CriticalTimes.ToList().Where(c => Path.GetDirectoryName(c.DataItem.files.path) == folder))
+                        time.eventtime = DateTime.Now.AddMinutes(-1);
+                    db.SaveChanges();
+                }
+        }
+
+        int ReminderRows(string folder)
+        {
+            return program.Ui(() => Commns.ItemsC.Reminders.Count(r => Path.GetDirectoryName(r.ItemPath) == folder));
+        }
+
+        /// <summary>The folders of the pinned views among the given ones, in sidebar order, which the settings keep too.</summary>
+        string[] Pinned(params string[] among)
+        {
+            return program.Ui(() =>
+            {
+                var nodes = Window.pinnedTreeNode.Nodes.Cast<HistoryTreeNode>().Select(n => n.Collection.DefaultPath).Where(among.Contains).ToArray();
+                Assert.Equal(nodes, CyteNo.Properties.Settings.Default.NodeCollectionsRoaming.Select(c => c.DefaultPath).Where(among.Contains));
+                return nodes;
+            });
+        }
+
+        HistoryTreeNode PinnedNode(string folder)
+        {
+            return Window.pinnedTreeNode.Nodes.Cast<HistoryTreeNode>().Single(n => n.Collection.DefaultPath == folder);
+        }
+
+        void Pin()
+        {
+            program.Ui(() => MenuClick(Window.itemsToolStripButton, e => e == Window.pinToSidebarToolStripMenuItem));
+        }
+
+        [Fact]
+        public void PinnedViewsAreMovedAndUnpinnedInTheSidebar()
+        {
+            var one = Folder("PinOne", "a.txt");
+            var two = Folder("PinTwo", "b.txt");
+            Open(one);
+            Pin();
+            Open(two);
+            program.Ui(() =>
+            {
+                Window.panel2ContextMenuStrip.Show(Window.mainContainer.Panel2, 0, 0);
+                Window.panel2ContextMenuStrip.Close();
+                Window.pinToSidebarToolStripMenuItem1.PerformClick();
+            });
+            Assert.Equal(new[] { one, two }, Pinned(one, two));
+            program.Ui(() => { RightClick(PinnedNode(two)); Window.upToolStripMenuItem.PerformClick(); });
+            Assert.Equal(new[] { two, one }, Pinned(one, two));
+            program.Ui(() => { RightClick(PinnedNode(one)); Window.removeToolStripMenuItemTV.PerformClick(); });
+            Assert.Equal(new[] { two }, Pinned(one, two));
+        }
+
+        [Fact]
+        public void EditedFoldersOfAPinnedViewAreShownAndKept()
+        {
+            var folder = Folder("EditedView", "a.txt");
+            Directory.CreateDirectory(Path.Combine(folder, "Sub"));
+            Open(folder);
+            Pin();
+            var form = Dialog<SelectFolders>(() => MenuClick(Window.itemsToolStripButton, e => e == Window.editFoldersInCurrentViewToolStripMenuItem));
+            program.Ui(() =>
+            {
+                // The folder's "Show subfolders" box is cleared.
+                var mouse = new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0);
+                Call(Field<DataGridView>(form, "dataGridView1"), typeof(DataGridView), "OnCellMouseClick", new DataGridViewCellMouseEventArgs(1, 0, 5, 5, mouse));
+                Ok(form);
+            });
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "a.txt" }));
+            Assert.False(program.Ui(() => PinnedNode(folder).Collection.Collection.Single().IncludeDirectories));
+            Assert.Equal(new[] { folder }, Pinned(folder));
+        }
+
+        [Fact]
+        public void LookingThroughListsTheFilesOfTheSubfolders()
+        {
+            var folder = Folder("LookThrough", "a.txt");
+            Folder(Path.Combine("LookThrough", "Sub"), "deep.txt");
+            Open(folder);
+            program.Ui(() => MenuClick(Window.itemsToolStripButton, e => e == Window.lookThroughFoldersToolStripMenuItem));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "a.txt", "deep.txt" }));
+        }
+
+        [Fact]
+        public void OpenedFilesAreListedInRecentAndFrequent()
+        {
+            var folder = Folder("Opened", "once.cytenotest", "twice.cytenotest");
+            string once = Path.Combine(folder, "once.cytenotest"), twice = Path.Combine(folder, "twice.cytenotest");
+            Open(folder);
+            foreach (var path in new[] { once, twice, twice })
+            {
+                Select(path);
+                program.Ui(() =>
+                {
+                    var tile = Commns.ItemsC.Rendered.First(t => t.Visible && t.Descriptor != null && t.Descriptor.File.FullName == path);
+                    Call(tile, typeof(Control), "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, tile.Width / 3, tile.Height / 2, 0));
+                });
+            }
+            Until(() =>
+            {
+                lock (Commns.EOCLocker)
+                    using (var db = new EntityObjectContext(Commns.EntityConnectionString))
+                        return db.statistics.Any(s => s.From == folder && s.To == "twice.cytenotest" && s.Frequency == 2);
+            });
+            ClickNode(Window.recentTreeNode);
+            program.WaitFor(() => Listed().Contains(once) && Listed().Contains(twice));
+            ClickNode(Window.frequentTreeNode);
+            program.WaitFor(() => Listed().Contains(twice) && !Listed().Contains(once));
+        }
+
+        [Fact]
+        public void RecentAndFrequentNodesFollowTheStatisticsOption()
+        {
+            Func<bool> shown = () => program.Ui(() => Window.tvFolders.Nodes.Contains(Window.recentTreeNode) && Window.tvFolders.Nodes.Contains(Window.frequentTreeNode));
+            Assert.True(shown());
+            foreach (bool record in new[] { false, true })
+            {
+                var options = Dialog<Options>(() => Window.optionsToolStripMenuItem.PerformClick());
+                program.Ui(() => { Field<CheckBox>(options, "historyCheckBox").Checked = record; Ok(options); });
+                program.WaitFor(() => !options.Visible);
+                Assert.Equal(record, shown());
+            }
+        }
+
+        [Fact]
+        public void FolderThatItemsWereMovedToIsSuggestedOnce()
+        {
+            var from = Folder("MovedFrom", "m.txt");
+            var to = Folder("MovedTo");
+            Open(to);
+            Pin();
+            Open(from);
+            Select(Path.Combine(from, "m.txt"));
+            program.Ui(() => MenuClick(Window.cutButton, e => e.Tag is MainWindow.CollectionDescriptor && ((MainWindow.CollectionDescriptor)e.Tag).DefaultPath == to));
+            program.WaitFor(() => File.Exists(Path.Combine(to, "m.txt")) && program.ListedNames().Length == 0);
+            Open(to);
+            Open(from);
+            program.WaitFor(() => Window.contextualFoldersTreeNode.Nodes.Cast<HistoryTreeNode>().Count(n => n.Collection.DefaultPath == to) == 1);
+        }
+
+        [Fact]
+        public void StarredItemIsListedInBookmarksUntilItsStarIsCleared()
+        {
+            var folder = Folder("Starred", "a.txt", "b.txt");
+            string a = Path.Combine(folder, "a.txt"), b = Path.Combine(folder, "b.txt");
+            Open(folder);
+            ClickTile(a, true);
+            ClickNode(Window.bookmarksTreeNode);
+            program.WaitFor(() => Listed().Contains(a) && !Listed().Contains(b));
+            program.WaitFor(() => Commns.ItemsC.Rendered.Any(t => t.Visible && t.Descriptor != null && t.Descriptor.File.FullName == a));
+            ClickTile(a, true);
+            program.WaitFor(() => !Listed().Contains(a));
+            Until(() => Links(folder).Length == 0);
+        }
+
+        [Fact]
+        public void BookmarksViewKeepsTheOtherTagsOfItsItems()
+        {
+            var folder = Folder("StarredTemplate", "t.txt");
+            string t = Path.Combine(folder, "t.txt");
+            Open(folder);
+            Tag(t, 1);
+            ClickTile(t, true);
+            Until(() => Links(folder).SequenceEqual(new[] { "t.txt:0", "t.txt:1" }));
+            ClickNode(Window.bookmarksTreeNode);
+            program.WaitFor(() => Listed().Contains(t));
+            Thread.Sleep(1000);
+            Assert.Equal(new[] { "t.txt:0", "t.txt:1" }, Links(folder));
+        }
+
+        [Fact]
+        public void TagChosenInTheTagsMenuIsStoredAndCountedThenTakenOff()
+        {
+            var folder = Folder("Tagged", "c.txt");
+            string c = Path.Combine(folder, "c.txt");
+            Func<int> count = () => program.Ui(() => { lock (Commns.TagsLocker) return Commns.Tags.Single(x => x.Item1.id == 3).Item2; });
+            int before = count();
+            Open(folder);
+            Tag(c, 3);
+            Until(() => Links(folder).SequenceEqual(new[] { "c.txt:3" }));
+            Assert.Equal(before + 1, count());
+            Assert.Equal(StoredTag(3).title + App.StringLookup.GetString(1532) + (before + 1) + App.StringLookup.GetString(1537), program.Ui(() => Window.tagsTreeNode.Nodes["3"].Text));
+            Tag(c, 3);
+            Until(() => Links(folder).Length == 0);
+            Assert.Equal(before, count());
+        }
+
+        [Fact]
+        public void TagsWindowAddsRenamesMovesAndRemovesATag()
+        {
+            var form = Dialog<MainWindow.TagsForm>(() => MenuClick(Window.AppButton, e => e == Window.tagsToolStripMenuItem));
+            var edit = Dialog<EditTags>(() => Field<Button>(form, "newButton").PerformClick());
+            program.Ui(() => { Field<TextBox>(edit, "nameTextBox").Text = "errands"; Ok(edit); });
+            program.WaitFor(() => Commns.Tags.Any(x => x.Item1.title == "errands") && Field<ListBox>(form, "tagsListBox").SelectedItem as string == "errands");
+            long id = TagId("errands");
+            edit = Dialog<EditTags>(() => Field<Button>(form, "editButton").PerformClick());
+            program.Ui(() => { Field<TextBox>(edit, "nameTextBox").Text = "chores"; Ok(edit); });
+            program.WaitFor(() => Window.tagsTreeNode.Nodes[id.ToString()].Text.StartsWith("chores", StringComparison.Ordinal));
+            Assert.Equal("chores", StoredTag(id).title);
+
+            int place = program.Ui(() => Window.tagsTreeNode.Nodes.IndexOfKey(id.ToString()));
+            program.Ui(() => Field<Button>(form, "upButton").PerformClick());
+            Assert.Equal(place - 1, program.Ui(() => Window.tagsTreeNode.Nodes.IndexOfKey(id.ToString())));
+            // The stored order is the order of the tags in the sidebar (the bookmark tag first).
+            var order = program.Ui(() => new[] { 0L }.Concat(Window.tagsTreeNode.Nodes.Cast<TreeNode>().Select(n => long.Parse(n.Name))).ToArray());
+            lock (Commns.EOCLocker)
+                using (var db = new EntityObjectContext(Commns.EntityConnectionString))
+                    Assert.Equal(order, db.tags.ToList().OrderBy(x => x.index).Select(x => x.id));
+
+            program.Ui(() => Field<Button>(form, "removeButton").PerformClick());
+            Assert.False(program.Ui(() => Window.tagsTreeNode.Nodes.ContainsKey(id.ToString()) || Commns.Tags.Any(x => x.Item1.id == id)));
+            Assert.Null(StoredTag(id));
+            program.Ui(() => form.Close());
+        }
+
+        [Fact]
+        public void TagChainLinksItsTagsAndATagSwitchesToTheNextTagChosen()
+        {
+            AddChain("draft, review, done");
+            long draft = TagId("draft"), review = TagId("review"), done = TagId("done");
+            Assert.Equal(review, StoredTag(draft).nexttagid);
+            Assert.Equal(done, StoredTag(review).nexttagid);
+
+            // The draft tag is set to switch to the done tag instead.
+            program.Ui(() => RightClick(Window.tagsTreeNode.Nodes[draft.ToString()]));
+            var edit = Dialog<EditTags>(() => Window.editToolStripMenuItem.PerformClick());
+            program.Ui(() =>
+            {
+                var next = Field<ComboBox>(edit, "nextTagComboBox");
+                next.SelectedIndex = next.Items.IndexOf("done");
+                Ok(edit);
+            });
+            Until(() => StoredTag(draft).nexttagid == done);
+            Assert.Equal(done, program.Ui(() => Commns.Tags.Single(x => x.Item1.id == draft).Item1.nexttagid));
+        }
+
+        [Fact]
+        public void TagViewListsItsItemsAndAViewLeavesOutItsExcludedTags()
+        {
+            var folder = Folder("TagView", "a.txt", "b.txt");
+            string a = Path.Combine(folder, "a.txt"), b = Path.Combine(folder, "b.txt");
+            Open(folder);
+            Tag(a, 3);
+            ClickNode(program.Ui(() => Window.tagsTreeNode.Nodes["3"]));
+            program.WaitFor(() => Listed().Contains(a) && !Listed().Contains(b));
+
+            Open(folder);
+            string snooze = StoredTag(3).title;
+            var form = Dialog<SelectFolders>(() => MenuClick(Window.itemsToolStripButton, e => e == Window.editFoldersInCurrentViewToolStripMenuItem));
+            var tags = Dialog<SelectTags>(() => Field<Button>(form, "excludedTagsButton").PerformClick());
+            program.Ui(() =>
+            {
+                Field<CheckedListBox>(tags, "tagsCheckedListbox").SetItemChecked(Field<CheckedListBox>(tags, "tagsCheckedListbox").Items.IndexOf(snooze), true);
+                Ok(tags);
+            });
+            program.WaitFor(() => !tags.Visible);
+            program.Ui(() => Ok(form));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "b.txt" }));
+        }
+
+        void AddChain(string names)
+        {
+            program.Ui(() => RightClick(Window.tagsTreeNode));
+            var chain = Dialog<AddTagChain>(() => Window.addTagChainToolStripMenuItem.PerformClick());
+            program.Ui(() => { Field<TextBox>(chain, "enterTagsTextBox").Text = names; Ok(chain); });
+            string last = names.Split(',').Last().Trim();
+            program.WaitFor(() => Commns.Tags.Any(x => x.Item1.title == last) && Window.tagsTreeNode.Nodes.ContainsKey(Commns.Tags.Single(x => x.Item1.title == last).Item1.id.ToString()));
+        }
+
+        [Fact]
+        public void TagOfAChainAddedAfterARemovedTagCanBeIncludedInAView()
+        {
+            AddChain("gone, stays");
+            program.Ui(() => { RightClick(Window.tagsTreeNode.Nodes[TagId("gone").ToString()]); Window.removeToolStripMenuItemTV.PerformClick(); });
+            AddChain("kept");
+
+            var tagged = Folder("KeptItems", "k.txt");
+            var view = Folder("KeptView");
+            Open(tagged);
+            Tag(Path.Combine(tagged, "k.txt"), TagId("kept"));
+            Open(view);
+            var form = Dialog<SelectFolders>(() => MenuClick(Window.itemsToolStripButton, e => e == Window.editFoldersInCurrentViewToolStripMenuItem));
+            var tags = Dialog<SelectTags>(() => Field<Button>(form, "tagsButton").PerformClick());
+            program.Ui(() =>
+            {
+                Field<CheckedListBox>(tags, "tagsCheckedListbox").SetItemChecked(Field<CheckedListBox>(tags, "tagsCheckedListbox").Items.IndexOf("kept"), true);
+                Ok(tags);
+            });
+            program.WaitFor(() => !tags.Visible);
+            program.Ui(() => Ok(form));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "k.txt" }));
+        }
+
+        [Fact]
+        public void DueRemindersAreListedDismissedAndPostponedAndASnoozeEnds()
+        {
+            var folder = Folder("Reminders", "r1.txt", "r2.txt", "s.txt");
+            string r1 = Path.Combine(folder, "r1.txt"), r2 = Path.Combine(folder, "r2.txt"), s = Path.Combine(folder, "s.txt");
+            Open(folder);
+            Tag(r1, 2);
+            Tag(r2, 2);
+            Tag(s, 3);
+            Until(() => Links(folder).SequenceEqual(new[] { "r1.txt:2", "r2.txt:2", "s.txt:3" }));
+            MakeDue(folder, 3);
+            // What the window's minute timer runs.
+            Window.CheckTagEvents();
+            program.WaitFor(() => ReminderRows(folder) == 2 && Window.reminderToolStripButton.Available);
+            Until(() => Links(folder).SequenceEqual(new[] { "r1.txt:2", "r2.txt:2" }));
+
+            program.Ui(() => Window.reminderToolStripButton.PerformClick());
+            Assert.True(program.Ui(() => Window.RemindersPanel.Visible));
+            Action<string> chooseRow = name => program.Ui(() =>
+            {
+                var grid = Window.remindersDataGridView;
+                grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[0].Value == name).Cells[0];
+            });
+            chooseRow("r1.txt");
+            program.Ui(() => Window.dismissButton.PerformClick());
+            Until(() => Links(folder).SequenceEqual(new[] { "r2.txt:2" }));
+            Assert.Equal(1, ReminderRows(folder));
+
+            chooseRow("r2.txt");
+            var change = Dialog<ChangeDateTime>(() => Window.postponeButton.PerformClick());
+            var later = DateTime.Now.AddDays(2);
+            program.Ui(() => { Field<DateTimePicker>(change, "picker").Value = later; Ok(change); });
+            program.WaitFor(() => ReminderRows(folder) == 0);
+            lock (Commns.EOCLocker)
+                using (var db = new EntityObjectContext(Commns.EntityConnectionString))
+                    Assert.Equal(later.ToString("g"), db.CriticalTimes.ToList().Single(c => c.DataItem.files.path == r2).eventtime.Value.ToString("g"));
+        }
+
+        [Fact]
+        public void ReminderComesAfterItsFolderWasShownAgain()
+        {
+            var folder = Folder("ReminderKept", "k.txt");
+            Open(folder);
+            Tag(Path.Combine(folder, "k.txt"), 2);
+            Until(() => Links(folder).Length == 1);
+            // Showing the items again reads and stores their tags again.
+            Open(Folder("ReminderKeptElsewhere"));
+            Open(folder);
+            MakeDue(folder, 1);
+            Window.CheckTagEvents();
+            program.WaitFor(() => ReminderRows(folder) == 1);
+        }
+    }
+}
