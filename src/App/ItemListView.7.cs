@@ -281,7 +281,8 @@ namespace App
                     Commns.ItemsC.FileToBeFocused = target;
                     try
                     {
-                        File.Copy(item.File.FullName, target);
+                        // The New dialog has asked before an existing file is replaced.
+                        File.Copy(item.File.FullName, target, true);
                         File.SetLastWriteTime(target, DateTime.Now);
                     }
                     catch (Exception ex)

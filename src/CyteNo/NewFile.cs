@@ -155,7 +155,7 @@ namespace CyteNo
             {
                 // Asks before replacing an existing file; on No the name is selected so the user
                 // can type a new one straight away.
-                if (File.Exists(DestinationPath + nameTextBox.Text + extension))
+                if (File.Exists(Path.Combine(DestinationPath, nameTextBox.Text + extension)))
                 {
                     DialogResult dr = MessageBox.Show(UiStrings.OverwriteQuestion, UiStrings.OverwriteTitle,
                         MessageBoxButtons.YesNo, MessageBoxIcon.Question);
