@@ -33,18 +33,11 @@ namespace CyteNo
         [DllImport("shell32.dll")]
         private static extern int SHChangeNotifyRegister(IntPtr hwnd, ShellPathFormat fSources, ShellChangeEvents fEvents, int wMsg, int cEntries, ref ShellNotifyEntry pshcne);
 
-        [DllImport("shell32.dll")]
-        private static extern void SHChangeNotify(int wEventId, ShellChangeFlags uFlags, IntPtr dwItem1, IntPtr dwItem2);
-
-        private const int SHCNE_ASSOCCHANGED = 0x8000000;
-
         /// <summary>
-        /// Tells the shell that file associations changed, so it drops its cached icons.
+        /// Empties the Recycle Bin (SHEmptyRecycleBin); a null path means the bins of all drives.
         /// </summary>
-        private static void NotifyShellChange(IntPtr owner, string path, ShellChangeFlags flags)
-        {
-            SHChangeNotify(SHCNE_ASSOCCHANGED, flags, IntPtr.Zero, IntPtr.Zero);
-        }
+        [DllImport("shell32.dll", EntryPoint = "SHEmptyRecycleBinW", CharSet = CharSet.Unicode)]
+        private static extern int NotifyShellChange(IntPtr owner, string path, ShellChangeFlags flags);
 
         internal CollectionDescriptor CurrentCollection;
         internal CollectionDescriptor PreviousCollection;

@@ -1,0 +1,159 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using CyteNo;
+using Xunit;
+
+namespace CyteNo.Tests
+{
+    /// <summary>
+    /// File operations: the Recycle Bin, cut, copy and paste, the Archive, delete, rename, drag
+    /// and drop, undo and the watchers' live refresh.
+    /// </summary>
+    [Collection("Program")]
+    public sealed class FileOperationTests
+    {
+        readonly ProgramFixture program;
+
+        public FileOperationTests(ProgramFixture program)
+        {
+            this.program = program;
+            if (!traced) { traced = true; System.Diagnostics.Trace.AutoFlush = true; System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener("/tmp/cyteno-files-rs/trace.log")); }
+        }
+
+        static bool traced;
+        MainWindow Window { get { return program.Window; } }
+
+        static readonly string Trash = Path.Combine(ProgramFixture.Home, ".local", "share", "Trash");
+
+        /// <summary>A new folder under the test home with the given files in it.</summary>
+        static string Folder(string name, params string[] files)
+        {
+            var folder = Path.Combine(ProgramFixture.Home, name);
+            Directory.CreateDirectory(folder);
+            foreach (var file in files) File.WriteAllText(Path.Combine(folder, file), file);
+            return folder;
+        }
+
+        static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        /// <summary>Opens the folder as the program opens a folder it names (OpenFocusedFolder), and waits for its items.</summary>
+        void Open(string folder, params string[] names)
+        {
+            program.Ui(() => Window.NewCurrentCollection(new MainWindow.CollectionDescriptor(folder), false));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(names.OrderBy(n => n, StringComparer.Ordinal)));
+        }
+
+        /// <summary>Selects the listed items of these names, as a press on the first tile and Ctrl+presses on the others.</summary>
+        void Select(params string[] names)
+        {
+            program.Ui(() =>
+            {
+                var items = Commns.ItemsC.ActiveItems.Where(i => names.Contains(i.File.Name)).ToList();
+                Handlers.SelectOnly(items[0], true);
+                foreach (var item in items.Skip(1)) item.Selected = true;
+            });
+            program.WaitFor(() => Commns.ItemsC.Selected.Select(i => i.File.Name).OrderBy(n => n).SequenceEqual(names.OrderBy(n => n)));
+        }
+
+        /// <summary>Clicks a sidebar node, as the mouse does.</summary>
+        void ClickNode(TreeNode node)
+        {
+            program.Ui(() =>
+            {
+                Window.tvFolders.SelectedNode = node;
+                Call(Window, "OnFoldersAfterSelect", Window.tvFolders, new TreeViewEventArgs(node, TreeViewAction.ByMouse));
+            });
+        }
+
+        /// <summary>Presses the button of the shown notice of this type (100 is the undo notice).</summary>
+        void PressNotice(int type)
+        {
+            program.WaitFor(() => Messages().Any(m => m.Type == type && m.Button != null));
+            program.Ui(() => Messages().First(m => m.Type == type).Button.PerformClick());
+        }
+
+        System.Collections.Generic.List<App.NotificationItem> Messages()
+        {
+            return (System.Collections.Generic.List<App.NotificationItem>)typeof(CyteNo.UserControls.NotificationBox).GetField("Messages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window.notifyBox);
+        }
+
+        [Fact]
+        public void DeleteSendsToTheRecycleBinOrDeletesForGoodAfterOneWarning()
+        {
+            var folder = Folder("Delete", "binned.txt", "kept.txt", "nuked.txt");
+            Open(folder, "binned.txt", "kept.txt", "nuked.txt");
+            Select("binned.txt");
+            program.Ui(() => Window.DeleteButton.PerformButtonClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "kept.txt", "nuked.txt" }));
+            Assert.True(File.Exists(Path.Combine(Trash, "files", "binned.txt")));
+
+            program.Ui(() => CyteNo.Properties.Settings.Default.DeleteCompletlyWarningDisplayed = false);
+            Select("nuked.txt");
+            program.Ui(() => Window.fileMenu.deleteToolStripDropDown.Items[1].PerformClick());
+            program.WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == App.UiStrings.PermanentDeleteTitle));
+            program.Ui(() => Application.OpenForms.Cast<Form>().First(f => f.Text == App.UiStrings.PermanentDeleteTitle).Close());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "kept.txt" }));
+            Assert.False(File.Exists(Path.Combine(Trash, "files", "nuked.txt")));
+            Assert.True(program.Ui(() => CyteNo.Properties.Settings.Default.DeleteCompletlyWarningDisplayed));
+        }
+
+        [Fact]
+        public void RecycleBinListsOpensTheOriginalLocationRestoresAndEmpties()
+        {
+            var folder = Folder("Recycle", "back.txt", "lost.txt");
+            Open(folder, "back.txt", "lost.txt");
+            Select("back.txt", "lost.txt");
+            program.Ui(() => Window.DeleteButton.PerformButtonClick());
+            program.WaitFor(() => program.ListedNames().Length == 0);
+
+            ClickNode(program.Ui(() => Window.recycleTreeNode));
+            program.WaitFor(() => Window.CurrentCollection.Type == CollectionType.Recycle && program.ListedNames().Contains("back.txt") && program.ListedNames().Contains("lost.txt"));
+            Select("back.txt");
+            program.Ui(() => Window.openOriginalLocation.PerformClick());
+            program.WaitFor(() => Window.CurrentCollection.Collection.Count == 1 && Window.CurrentCollection.Collection[0].Directory == folder);
+
+            ClickNode(program.Ui(() => Window.recycleTreeNode));
+            program.WaitFor(() => Window.CurrentCollection.Type == CollectionType.Recycle && program.ListedNames().Contains("back.txt"));
+            Select("back.txt");
+            program.Ui(() => Window.restoreButton.PerformClick());
+            program.WaitFor(() => File.Exists(Path.Combine(folder, "back.txt")) && !program.ListedNames().Contains("back.txt"));
+
+            program.Ui(() =>
+            {
+                Call(Window, "OnFoldersNodeMouseClick", Window.tvFolders, new TreeNodeMouseClickEventArgs(Window.recycleTreeNode, MouseButtons.Right, 1, 0, 0));
+                Call(Window, "OnFolderContextMenuOpening", Window.cmsTvFolder, new System.ComponentModel.CancelEventArgs());
+                Window.emptyRecycleBinToolStripMenuItemTV.PerformClick();
+            });
+            Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(Trash, "files")));
+            Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(Trash, "info")));
+            program.WaitFor(() => program.ListedNames().Length == 0);
+        }
+
+        [Fact]
+        public void RecycledItemsUnusedFor90DaysArePurgedOncePerDay()
+        {
+            var folder = Folder("Purge", "old.txt", "recent.txt");
+            Open(folder, "old.txt", "recent.txt");
+            Select("old.txt", "recent.txt");
+            program.Ui(() => Window.DeleteButton.PerformButtonClick());
+            program.WaitFor(() => program.ListedNames().Length == 0);
+            File.SetLastAccessTime(Path.Combine(Trash, "files", "old.txt"), DateTime.Today.AddDays(-91));
+
+            program.Ui(() =>
+            {
+                CyteNo.Properties.Settings.Default.CheckOldRecycle = true;
+                CyteNo.Properties.Settings.Default.LastRecycleCheck = DateTime.Today.AddDays(-1);
+                Call(Window, "RefreshTabGrouping", Window.tabsGroupingTimer, EventArgs.Empty);
+            });
+            program.WaitFor(() => !File.Exists(Path.Combine(Trash, "files", "old.txt")) && !File.Exists(Path.Combine(Trash, "info", "old.txt.trashinfo")));
+            Assert.True(File.Exists(Path.Combine(Trash, "files", "recent.txt")));
+            program.WaitFor(() => CyteNo.Properties.Settings.Default.LastRecycleCheck == DateTime.Today);
+        }
+    }
+}
