@@ -47,6 +47,8 @@ namespace CyteNo.Tests
         {
             program.Ui(() => Window.NewCurrentCollection(new MainWindow.CollectionDescriptor(folder), false));
             program.WaitFor(() => program.ListedNames().SequenceEqual(names.OrderBy(n => n, StringComparer.Ordinal)));
+            // The view's watchers (J37) are made in the background after the items are listed.
+            program.WaitFor(() => ((System.Collections.Generic.List<FileSystemWatcher>)typeof(MainWindow).GetField("Watchers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window)).Any(w => w.Path == folder));
         }
 
         /// <summary>Selects the listed items of these names, as a press on the first tile and Ctrl+presses on the others.</summary>
@@ -154,6 +156,45 @@ namespace CyteNo.Tests
             program.WaitFor(() => !File.Exists(Path.Combine(Trash, "files", "old.txt")) && !File.Exists(Path.Combine(Trash, "info", "old.txt.trashinfo")));
             Assert.True(File.Exists(Path.Combine(Trash, "files", "recent.txt")));
             program.WaitFor(() => CyteNo.Properties.Settings.Default.LastRecycleCheck == DateTime.Today);
+        }
+    
+        [Fact]
+        public void CopyAndCutItemsPasteIntoAnotherFolder()
+        {
+            var source = Folder("PasteFrom", "copied.txt", "cut.txt");
+            var target = Folder("PasteTo");
+            Open(source, "copied.txt", "cut.txt");
+            Select("copied.txt");
+            program.Ui(() => Window.copyButton.PerformButtonClick());
+            Open(target);
+            program.WaitFor(() => Window.pasteButton.Enabled);
+            program.Ui(() => Window.pasteButton.PerformButtonClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "copied.txt" }));
+            Assert.True(File.Exists(Path.Combine(source, "copied.txt")));
+
+            Open(source, "copied.txt", "cut.txt");
+            Select("cut.txt");
+            program.Ui(() => Window.cutButton.PerformButtonClick());
+            Open(target, "copied.txt");
+            program.WaitFor(() => Window.pasteButton.Enabled);
+            program.Ui(() => Window.pasteButton.PerformButtonClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "copied.txt", "cut.txt" }));
+            Assert.False(File.Exists(Path.Combine(source, "cut.txt")));
+        }
+    
+        [Fact]
+        public void FilesCopiedByAnotherProgramArePastable()
+        {
+            var copied = Path.Combine(Folder("Clipboard", "outside.txt"), "outside.txt");
+            program.Ui(() =>
+            {
+                var data = new DataObject(DataFormats.FileDrop, new[] { copied });
+                data.SetData(App.StringLookup.GetString(1874), new MemoryStream(BitConverter.GetBytes(5)));
+                Clipboard.SetDataObject(data, true);
+                // Windows tells the clipboard viewers of the change; Mono does not.
+                Call(Window, "WndProc", Message.Create(Window.Handle, 0x308, IntPtr.Zero, IntPtr.Zero));
+            });
+            program.WaitFor(() => Commns.ItemsC.ClipboardItems.SequenceEqual(new[] { copied }) && !Commns.ItemsC.ClipboardCut && Window.pasteButton.Enabled);
         }
     }
 }

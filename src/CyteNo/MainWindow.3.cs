@@ -535,7 +535,7 @@ namespace CyteNo
 							MakeDirWatchers(dirs, files);
 						}
 						Monitor.Exit(dirWatchLocker);
-						ResetWatchers(files);
+						ResetWatchers(dirs);
 					}
 				);
 			}
