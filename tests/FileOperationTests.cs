@@ -196,5 +196,45 @@ namespace CyteNo.Tests
             });
             program.WaitFor(() => Commns.ItemsC.ClipboardItems.SequenceEqual(new[] { copied }) && !Commns.ItemsC.ClipboardCut && Window.pasteButton.Enabled);
         }
+    
+        [Fact]
+        public void CompleteMovesItemsToTheArchive()
+        {
+            var folder = Folder("Complete", "done.txt", "todo.txt");
+            var archive = program.Ui(() => Window.Archive.DefaultPath);
+            Open(folder, "done.txt", "todo.txt");
+            Select("done.txt");
+            program.Ui(() => Window.completeButton.PerformClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "todo.txt" }));
+            Assert.True(File.Exists(Path.Combine(archive, "done.txt")));
+
+            // A name the Archive holds already is first given a free one.
+            File.WriteAllText(Path.Combine(folder, "done.txt"), "again");
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "done.txt", "todo.txt" }));
+            Select("done.txt");
+            program.Ui(() => Window.completeButton.PerformClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "todo.txt" }));
+            Assert.Equal("again", File.ReadAllText(Path.Combine(archive, "done (2).txt")));
+        }
+    
+        [Fact]
+        public void UndoInTheAppMenuTakesBackTheLastOperationOnce()
+        {
+            var folder = Folder("Undo", "archived.txt", "stays.txt");
+            var archive = program.Ui(() => Window.Archive.DefaultPath);
+            Open(folder, "archived.txt", "stays.txt");
+            Select("archived.txt");
+            program.Ui(() => Window.completeButton.PerformClick());
+            program.WaitFor(() => File.Exists(Path.Combine(archive, "archived.txt")) && Handlers.UndoText == App.UiStrings.UndoArchive);
+
+            program.Ui(() => Call(Window, "UndoMenuOpening", Window.appMenuStrip, EventArgs.Empty));
+            Assert.Equal(App.UiStrings.UndoArchive, program.Ui(() => Window.undoToolStripMenuItem.Text));
+            program.Ui(() => Window.undoToolStripMenuItem.PerformClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "archived.txt", "stays.txt" }));
+            Assert.False(File.Exists(Path.Combine(archive, "archived.txt")));
+
+            program.Ui(() => Call(Window, "UndoMenuOpening", Window.appMenuStrip, EventArgs.Empty));
+            Assert.False(program.Ui(() => Window.undoToolStripMenuItem.Enabled));
+        }
     }
 }

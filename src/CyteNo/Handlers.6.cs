@@ -332,7 +332,7 @@ namespace CyteNo
             {
                 // Items are grouped by their original folder so that each folder gets a single
                 // move call.
-                string[] source = copiedItems.Where(p => Path.GetDirectoryName(p.Value) == dir).Select(GetRenameNewPath).ToArray();
+                string[] source = copiedItems.Where(p => Path.GetDirectoryName(p.Key) == dir).Select(GetRenameNewPath).ToArray();
                 if (inBackground)
                 {
                     try
