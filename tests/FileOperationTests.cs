@@ -73,11 +73,27 @@ namespace CyteNo.Tests
             });
         }
 
-        /// <summary>Presses the button of the shown notice of this type (100 is the undo notice).</summary>
-        void PressNotice(int type)
+        /// <summary>Presses the button with this text on a shown notice.</summary>
+        void PressNotice(string button)
         {
-            program.WaitFor(() => Messages().Any(m => m.Type == type && m.Button != null));
-            program.Ui(() => Messages().First(m => m.Type == type).Button.PerformClick());
+            program.WaitFor(() => Messages().Any(m => m.Button != null && m.Button.Text == button));
+            program.Ui(() => Messages().First(m => m.Button != null && m.Button.Text == button).Button.PerformClick());
+        }
+
+        static void Press(Control control, Keys key)
+        {
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyEventArgs(key) });
+        }
+
+        static T Database<T>(Func<EntityObjectContext, T> query)
+        {
+            lock (Commns.EOCLocker)
+                using (var context = new EntityObjectContext(Commns.EntityConnectionString))
+                {
+                    var result = query(context);
+                    context.SaveChanges();
+                    return result;
+                }
         }
 
         System.Collections.Generic.List<App.NotificationItem> Messages()
@@ -235,6 +251,35 @@ namespace CyteNo.Tests
 
             program.Ui(() => Call(Window, "UndoMenuOpening", Window.appMenuStrip, EventArgs.Empty));
             Assert.False(program.Ui(() => Window.undoToolStripMenuItem.Enabled));
+        }
+    
+        [Fact]
+        public void F2RenamesInPlaceMovesTheDatabaseRowsAndUndoes()
+        {
+            var folder = Folder("Rename", "old.txt", "other.txt");
+            var old = Path.Combine(folder, "old.txt");
+            var renamed = Path.Combine(folder, "new.txt");
+            Database(c => { c.files.AddObject(new files { path = old }); c.statistics.AddObject(new statistics { From = folder, To = "old.txt", OperationType = 1, LastEventTime = DateTime.Now, Frequency = 1 }); return 0; });
+            Open(folder, "old.txt", "other.txt");
+            Select("old.txt");
+
+            var box = program.Ui(() =>
+            {
+                Press(Window, Keys.F2);
+                return Commns.ItemsC.Focused.RenderingControl.Controls.OfType<TextBox>().Single();
+            });
+            program.Ui(() =>
+            {
+                box.Text = "new.txt";
+                Press(box, Keys.Enter);
+            });
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "new.txt", "other.txt" }));
+            Assert.True(File.Exists(renamed));
+            program.WaitFor(() => Database(c => c.files.Any(f => f.path == renamed) && c.statistics.Any(t => t.From == folder && t.To == "new.txt")));
+
+            PressNotice(App.UiStrings.Undo);
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "old.txt", "other.txt" }));
+            program.WaitFor(() => Database(c => c.files.Any(f => f.path == old)));
         }
     }
 }

@@ -117,7 +117,16 @@ namespace ShellLib
             {
                 if (File.Exists(target))
                     File.Delete(target);
-                File.Move(source, target);
+                // Directory.Move renames a file in one step, which watchers see as a rename;
+                // Mono's File.Move links and unlinks, seen as a create and a delete.
+                try
+                {
+                    Directory.Move(source, target);
+                }
+                catch (IOException)
+                {
+                    File.Move(source, target);
+                }
             }
             else if (Directory.Exists(target))
             {
