@@ -281,5 +281,70 @@ namespace CyteNo.Tests
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "old.txt", "other.txt" }));
             program.WaitFor(() => Database(c => c.files.Any(f => f.path == old)));
         }
+    
+        /// <summary>Drags the files over the control to the point (in its client area) and drops them there, as another program's drag would.</summary>
+        void Drop(Control control, System.Drawing.Point point, MouseButtons button, params string[] files)
+        {
+            program.Ui(() =>
+            {
+                var screen = control.PointToScreen(point);
+                var e = new DragEventArgs(new DataObject(DataFormats.FileDrop, files), 0, screen.X, screen.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
+                Call(control, "OnDragEnter", e);
+                // The button that started the drag, which the drag keeps (Control.MouseButtons can't be pressed here).
+                Commns.ItemsC.DragButton = button;
+                Call(control, "OnDragOver", e);
+                Call(control, "OnDragDrop", e);
+            });
+        }
+
+        [Fact]
+        public void FilesDroppedOnTheItemsMoveThereAndARightDropAsksMoveOrCopy()
+        {
+            var source = Folder("DragFrom", "moved.txt", "copied.txt");
+            var target = Folder("DragTo");
+            Open(target);
+            var below = program.Ui(() => new System.Drawing.Point(10, (Commns.ItemHeight + Commns.ItemSpacing) * Commns.ItemsC.Rendered.Count + 1));
+            Drop(program.Ui(() => Window.mainContainer.Panel2), below, MouseButtons.Left, Path.Combine(source, "moved.txt"));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "moved.txt" }));
+            Assert.False(File.Exists(Path.Combine(source, "moved.txt")));
+
+            Drop(program.Ui(() => Window.mainContainer.Panel2), below, MouseButtons.Right, Path.Combine(source, "copied.txt"));
+            program.WaitFor(() => Window.dragMenu.Visible);
+            program.Ui(() => Window.dragMenu.Items[1].PerformClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "copied.txt", "moved.txt" }));
+            Assert.True(File.Exists(Path.Combine(source, "copied.txt")));
+        }
+
+        [Fact]
+        public void ItemsDroppedOnTheRecycleBinNodeAreDeleted()
+        {
+            var folder = Folder("DragToBin", "dropped.txt", "kept.txt");
+            Open(folder, "dropped.txt", "kept.txt");
+            var node = program.Ui(() => Window.recycleTreeNode.Bounds);
+            Drop(program.Ui(() => Window.tvFolders), new System.Drawing.Point(node.X + 2, node.Y + node.Height / 2), MouseButtons.Left, Path.Combine(folder, "dropped.txt"));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "kept.txt" }));
+            Assert.True(File.Exists(Path.Combine(Trash, "files", "dropped.txt")));
+        }
+    
+        [Fact]
+        public void ChangesMadeByOtherProgramsShowInTheOpenFolder()
+        {
+            var folder = Folder("Live");
+            Open(folder);
+            File.WriteAllText(Path.Combine(folder, "made.txt"), "new");
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "made.txt" }));
+            Directory.Move(Path.Combine(folder, "made.txt"), Path.Combine(folder, "named.txt"));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "named.txt" }));
+            File.Delete(Path.Combine(folder, "named.txt"));
+            program.WaitFor(() => program.ListedNames().Length == 0);
+
+            var kept = Folder("LiveKept", "kept.txt");
+            Open(kept, "kept.txt");
+            var gone = Folder("LiveGone", "gone.txt");
+            Open(gone, "gone.txt");
+            // The open folder deleted: its tab goes back to the folder before it.
+            Directory.Delete(gone, true);
+            program.WaitFor(() => Window.CurrentCollection.Name == "LiveKept" && program.ListedNames().SequenceEqual(new[] { "kept.txt" }));
+        }
     }
 }
