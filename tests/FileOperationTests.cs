@@ -20,10 +20,8 @@ namespace CyteNo.Tests
         public FileOperationTests(ProgramFixture program)
         {
             this.program = program;
-            if (!traced) { traced = true; System.Diagnostics.Trace.AutoFlush = true; System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener("/tmp/cyteno-files-rs/trace.log")); }
         }
 
-        static bool traced;
         MainWindow Window { get { return program.Window; } }
 
         static readonly string Trash = Path.Combine(ProgramFixture.Home, ".local", "share", "Trash");
@@ -187,6 +185,11 @@ namespace CyteNo.Tests
             program.Ui(() => Window.pasteButton.PerformButtonClick());
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "copied.txt" }));
             Assert.True(File.Exists(Path.Combine(source, "copied.txt")));
+            // The notice's undo deletes the copy, and a second paste copies again.
+            PressNotice(App.UiStrings.Undo);
+            program.WaitFor(() => program.ListedNames().Length == 0);
+            program.Ui(() => Window.pasteButton.PerformButtonClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "copied.txt" }));
 
             Open(source, "copied.txt", "cut.txt");
             Select("cut.txt");
@@ -253,6 +256,18 @@ namespace CyteNo.Tests
             Assert.False(program.Ui(() => Window.undoToolStripMenuItem.Enabled));
         }
     
+        /// <summary>F2 on the focused item, the name typed into its box, and Enter.</summary>
+        void Rename(string name)
+        {
+            program.Ui(() =>
+            {
+                Press(Window, Keys.F2);
+                var box = Commns.ItemsC.Focused.RenderingControl.Controls.OfType<TextBox>().Single();
+                box.Text = name;
+                Press(box, Keys.Enter);
+            });
+        }
+
         [Fact]
         public void F2RenamesInPlaceMovesTheDatabaseRowsAndUndoes()
         {
@@ -263,16 +278,11 @@ namespace CyteNo.Tests
             Open(folder, "old.txt", "other.txt");
             Select("old.txt");
 
-            var box = program.Ui(() =>
-            {
-                Press(Window, Keys.F2);
-                return Commns.ItemsC.Focused.RenderingControl.Controls.OfType<TextBox>().Single();
-            });
-            program.Ui(() =>
-            {
-                box.Text = "new.txt";
-                Press(box, Keys.Enter);
-            });
+            // A name another item has is refused with a notice.
+            Rename("other.txt");
+            program.WaitFor(() => Messages().Any(m => m.Text == App.UiStrings.WrapHint(Path.Combine(folder, "other.txt"))));
+            Assert.Equal("old.txt", File.ReadAllText(old));
+            Rename("new.txt");
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "new.txt", "other.txt" }));
             Assert.True(File.Exists(renamed));
             program.WaitFor(() => Database(c => c.files.Any(f => f.path == renamed) && c.statistics.Any(t => t.From == folder && t.To == "new.txt")));
