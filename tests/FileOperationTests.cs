@@ -122,14 +122,21 @@ namespace CyteNo.Tests
         [Fact]
         public void RecycleBinListsOpensTheOriginalLocationRestoresAndEmpties()
         {
-            var folder = Folder("Recycle", "back.txt", "lost.txt");
-            Open(folder, "back.txt", "lost.txt");
-            Select("back.txt", "lost.txt");
+            var folder = Folder("Recycle", "back.txt", "lost.txt", "erased.txt");
+            Open(folder, "back.txt", "lost.txt", "erased.txt");
+            Select("back.txt", "lost.txt", "erased.txt");
             program.Ui(() => Window.DeleteButton.PerformButtonClick());
             program.WaitFor(() => program.ListedNames().Length == 0);
 
             ClickNode(program.Ui(() => Window.recycleTreeNode));
-            program.WaitFor(() => Window.CurrentCollection.Type == CollectionType.Recycle && program.ListedNames().Contains("back.txt") && program.ListedNames().Contains("lost.txt"));
+            program.WaitFor(() => Window.CurrentCollection.Type == CollectionType.Recycle && new[] { "back.txt", "lost.txt", "erased.txt" }.All(program.ListedNames().Contains));
+            // Deleting in the Recycle Bin deletes for good.
+            program.Ui(() => CyteNo.Properties.Settings.Default.DeleteCompletlyWarningDisplayed = true);
+            Select("erased.txt");
+            program.Ui(() => Window.DeleteButton.PerformButtonClick());
+            program.WaitFor(() => !program.ListedNames().Contains("erased.txt"));
+            Assert.False(File.Exists(Path.Combine(Trash, "files", "erased.txt")) || File.Exists(Path.Combine(Trash, "info", "erased.txt.trashinfo")));
+
             Select("back.txt");
             program.Ui(() => Window.openOriginalLocation.PerformClick());
             program.WaitFor(() => Window.CurrentCollection.Collection.Count == 1 && Window.CurrentCollection.Collection[0].Directory == folder);
