@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -46,7 +47,7 @@ namespace CyteNo.Tests
             program.Ui(() => Window.NewCurrentCollection(new MainWindow.CollectionDescriptor(folder), false));
             program.WaitFor(() => program.ListedNames().SequenceEqual(names.OrderBy(n => n, StringComparer.Ordinal)));
             // The view's watchers (J37) are made in the background after the items are listed.
-            program.WaitFor(() => ((System.Collections.Generic.List<FileSystemWatcher>)typeof(MainWindow).GetField("Watchers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window)).Any(w => w.Path == folder));
+            program.WaitFor(() => ((List<FileSystemWatcher>)typeof(MainWindow).GetField("Watchers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window)).Any(w => w.Path == folder));
         }
 
         /// <summary>Selects the listed items of these names, as a press on the first tile and Ctrl+presses on the others.</summary>
@@ -94,9 +95,9 @@ namespace CyteNo.Tests
                 }
         }
 
-        System.Collections.Generic.List<App.NotificationItem> Messages()
+        List<App.NotificationItem> Messages()
         {
-            return (System.Collections.Generic.List<App.NotificationItem>)typeof(CyteNo.UserControls.NotificationBox).GetField("Messages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window.notifyBox);
+            return (List<App.NotificationItem>)typeof(CyteNo.UserControls.NotificationBox).GetField("Messages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window.notifyBox);
         }
 
         [Fact]
