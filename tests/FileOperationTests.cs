@@ -121,7 +121,7 @@ namespace CyteNo.Tests
         }
 
         [Fact]
-        public void RecycleBinListsOpensTheOriginalLocationRestoresAndEmpties()
+        public void RecycleBinListsOpensTheOriginalLocationAndRestores()
         {
             var folder = Folder("Recycle", "back.txt", "lost.txt", "erased.txt");
             Open(folder, "back.txt", "lost.txt", "erased.txt");
@@ -147,16 +147,6 @@ namespace CyteNo.Tests
             Select("back.txt");
             program.Ui(() => Window.restoreButton.PerformClick());
             program.WaitFor(() => File.Exists(Path.Combine(folder, "back.txt")) && !program.ListedNames().Contains("back.txt"));
-
-            program.Ui(() =>
-            {
-                Call(Window, "OnFoldersNodeMouseClick", Window.tvFolders, new TreeNodeMouseClickEventArgs(Window.recycleTreeNode, MouseButtons.Right, 1, 0, 0));
-                Call(Window, "OnFolderContextMenuOpening", Window.cmsTvFolder, new System.ComponentModel.CancelEventArgs());
-                Window.emptyRecycleBinToolStripMenuItemTV.PerformClick();
-            });
-            Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(Trash, "files")));
-            Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(Trash, "info")));
-            program.WaitFor(() => program.ListedNames().Length == 0);
         }
 
         [Fact]

@@ -4,44 +4,22 @@
  * those DLL names with dllmap in src/App.config.
  * There is no Windows shell, theme engine or window manager behind it: every function does nothing
  * and returns the result Windows gives when the call does nothing or fails, so the program's own
- * failure paths run. StrCmpLogicalW, which cannot fail, compares for real, and SHEmptyRecycleBin
- * empties the freedesktop Trash, which is the Recycle Bin here.
+ * failure paths run. StrCmpLogicalW, which cannot fail, compares for real.
  */
-#define _XOPEN_SOURCE 500
-#include <ftw.h>
 #include <stdint.h>
-#include <stdio.h>
-#include <stdlib.h>
 
 typedef int32_t BOOL;
 typedef int32_t HRESULT;
 typedef uint16_t WCHAR;
 
 #define E_NOTIMPL ((HRESULT)0x80004001)
-#define E_FAIL ((HRESULT)0x80004005)
 
 /* uxtheme.dll */
 HRESULT SetWindowTheme(void *hwnd, const WCHAR *app, const WCHAR *idList) { return E_NOTIMPL; }
 
 /* shell32.dll */
 uint32_t SHChangeNotifyRegister(void *hwnd, int32_t sources, int32_t events, uint32_t msg, int32_t count, void *entries) { return 0; }
-
-/* The Trash ($XDG_DATA_HOME/Trash, else ~/.local/share/Trash) keeps its files/ and info/ folders,
-   emptied of everything in them. */
-static int removeEntry(const char *path, const struct stat *st, int type, struct FTW *at) { return at->level > 0 ? remove(path) : 0; }
-
-HRESULT SHEmptyRecycleBinW(void *hwnd, const WCHAR *rootPath, uint32_t flags)
-{
-    const char *data = getenv("XDG_DATA_HOME");
-    char path[4096];
-    int failed = 0;
-    for (int i = 0; i < 2; i++) {
-        if (data && *data) snprintf(path, sizeof path, "%s/Trash/%s", data, i ? "info" : "files");
-        else snprintf(path, sizeof path, "%s/.local/share/Trash/%s", getenv("HOME"), i ? "info" : "files");
-        failed |= nftw(path, removeEntry, 16, FTW_DEPTH | FTW_PHYS) != 0;
-    }
-    return failed ? E_FAIL : 0;
-}
+HRESULT SHEmptyRecycleBinW(void *hwnd, const WCHAR *rootPath, uint32_t flags) { return E_NOTIMPL; }
 void *SHGetFileInfo(const void *path, uint32_t attributes, void *info, uint32_t size, uint32_t flags) { return 0; }
 void *SHGetFileInfoA(const void *path, uint32_t attributes, void *info, uint32_t size, uint32_t flags) { return 0; }
 void *SHGetFileInfoW(const void *path, uint32_t attributes, void *info, uint32_t size, uint32_t flags) { return 0; }
