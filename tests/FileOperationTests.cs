@@ -1,0 +1,358 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using CyteNo;
+using Xunit;
+
+namespace CyteNo.Tests
+{
+    /// <summary>
+    /// File operations: the Recycle Bin, cut, copy and paste, the Archive, delete, rename, drag
+    /// and drop, undo and the watchers' live refresh.
+    /// </summary>
+    [Collection("Program")]
+    public sealed class FileOperationTests
+    {
+        readonly ProgramFixture program;
+
+        public FileOperationTests(ProgramFixture program)
+        {
+            this.program = program;
+        }
+
+        MainWindow Window { get { return program.Window; } }
+
+        static readonly string Trash = Path.Combine(ProgramFixture.Home, ".local", "share", "Trash");
+
+        /// <summary>A new folder under the test home with the given files in it.</summary>
+        static string Folder(string name, params string[] files)
+        {
+            var folder = Path.Combine(ProgramFixture.Home, name);
+            Directory.CreateDirectory(folder);
+            foreach (var file in files) File.WriteAllText(Path.Combine(folder, file), file);
+            return folder;
+        }
+
+        static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        /// <summary>Opens the folder as the program opens a folder it names (OpenFocusedFolder), and waits for its items.</summary>
+        void Open(string folder, params string[] names)
+        {
+            program.Ui(() => Window.NewCurrentCollection(new MainWindow.CollectionDescriptor(folder), false));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(names.OrderBy(n => n, StringComparer.Ordinal)));
+            // The view's watchers (J37) are made in the background after the items are listed.
+            program.WaitFor(() => ((List<FileSystemWatcher>)typeof(MainWindow).GetField("Watchers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window)).Any(w => w.Path == folder));
+        }
+
+        /// <summary>Selects the listed items of these names, as a press on the first tile and Ctrl+presses on the others.</summary>
+        void Select(params string[] names)
+        {
+            program.Ui(() =>
+            {
+                var items = Commns.ItemsC.ActiveItems.Where(i => names.Contains(i.File.Name)).ToList();
+                Handlers.SelectOnly(items[0], true);
+                foreach (var item in items.Skip(1)) item.Selected = true;
+            });
+            program.WaitFor(() => Commns.ItemsC.Selected.Select(i => i.File.Name).OrderBy(n => n).SequenceEqual(names.OrderBy(n => n)));
+        }
+
+        /// <summary>Clicks a sidebar node, as the mouse does.</summary>
+        void ClickNode(TreeNode node)
+        {
+            program.Ui(() =>
+            {
+                Window.tvFolders.SelectedNode = node;
+                Call(Window, "OnFoldersAfterSelect", Window.tvFolders, new TreeViewEventArgs(node, TreeViewAction.ByMouse));
+            });
+        }
+
+        /// <summary>Presses the button with this text on a shown notice.</summary>
+        void PressNotice(string button)
+        {
+            program.WaitFor(() => Messages().Any(m => m.Button != null && m.Button.Text == button));
+            program.Ui(() => Messages().First(m => m.Button != null && m.Button.Text == button).Button.PerformClick());
+        }
+
+        static void Press(Control control, Keys key)
+        {
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyEventArgs(key) });
+        }
+
+        static T Database<T>(Func<EntityObjectContext, T> query)
+        {
+            lock (Commns.EOCLocker)
+                using (var context = new EntityObjectContext(Commns.EntityConnectionString))
+                {
+                    var result = query(context);
+                    context.SaveChanges();
+                    return result;
+                }
+        }
+
+        List<App.NotificationItem> Messages()
+        {
+            return (List<App.NotificationItem>)typeof(CyteNo.UserControls.NotificationBox).GetField("Messages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window.notifyBox);
+        }
+
+        [Fact]
+        public void DeleteSendsToTheRecycleBinOrDeletesForGoodAfterOneWarning()
+        {
+            var folder = Folder("Delete", "binned.txt", "kept.txt", "nuked.txt");
+            Open(folder, "binned.txt", "kept.txt", "nuked.txt");
+            Select("binned.txt");
+            program.Ui(() => Window.DeleteButton.PerformButtonClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "kept.txt", "nuked.txt" }));
+            Assert.True(File.Exists(Path.Combine(Trash, "files", "binned.txt")));
+
+            program.Ui(() => CyteNo.Properties.Settings.Default.DeleteCompletlyWarningDisplayed = false);
+            Select("nuked.txt");
+            program.Ui(() => Window.fileMenu.deleteToolStripDropDown.Items[1].PerformClick());
+            program.WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == App.UiStrings.PermanentDeleteTitle));
+            program.Ui(() => Application.OpenForms.Cast<Form>().First(f => f.Text == App.UiStrings.PermanentDeleteTitle).Close());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "kept.txt" }));
+            Assert.False(File.Exists(Path.Combine(Trash, "files", "nuked.txt")));
+            Assert.True(program.Ui(() => CyteNo.Properties.Settings.Default.DeleteCompletlyWarningDisplayed));
+        }
+
+        [Fact]
+        public void RecycleBinListsOpensTheOriginalLocationAndRestores()
+        {
+            var folder = Folder("Recycle", "back.txt", "lost.txt", "erased.txt");
+            Open(folder, "back.txt", "lost.txt", "erased.txt");
+            Select("back.txt", "lost.txt", "erased.txt");
+            program.Ui(() => Window.DeleteButton.PerformButtonClick());
+            program.WaitFor(() => program.ListedNames().Length == 0);
+
+            ClickNode(program.Ui(() => Window.recycleTreeNode));
+            program.WaitFor(() => Window.CurrentCollection.Type == CollectionType.Recycle && new[] { "back.txt", "lost.txt", "erased.txt" }.All(program.ListedNames().Contains));
+            // Deleting in the Recycle Bin deletes for good.
+            program.Ui(() => CyteNo.Properties.Settings.Default.DeleteCompletlyWarningDisplayed = true);
+            Select("erased.txt");
+            program.Ui(() => Window.DeleteButton.PerformButtonClick());
+            program.WaitFor(() => !program.ListedNames().Contains("erased.txt"));
+            Assert.False(File.Exists(Path.Combine(Trash, "files", "erased.txt")) || File.Exists(Path.Combine(Trash, "info", "erased.txt.trashinfo")));
+
+            Select("back.txt");
+            program.Ui(() => Window.openOriginalLocation.PerformClick());
+            program.WaitFor(() => Window.CurrentCollection.Collection.Count == 1 && Window.CurrentCollection.Collection[0].Directory == folder);
+
+            ClickNode(program.Ui(() => Window.recycleTreeNode));
+            program.WaitFor(() => Window.CurrentCollection.Type == CollectionType.Recycle && program.ListedNames().Contains("back.txt"));
+            Select("back.txt");
+            program.Ui(() => Window.restoreButton.PerformClick());
+            program.WaitFor(() => File.Exists(Path.Combine(folder, "back.txt")) && !program.ListedNames().Contains("back.txt"));
+        }
+
+        [Fact]
+        public void RecycledItemsUnusedFor90DaysArePurgedOncePerDay()
+        {
+            var folder = Folder("Purge", "old.txt", "recent.txt");
+            Open(folder, "old.txt", "recent.txt");
+            Select("old.txt", "recent.txt");
+            program.Ui(() => Window.DeleteButton.PerformButtonClick());
+            program.WaitFor(() => program.ListedNames().Length == 0);
+            File.SetLastAccessTime(Path.Combine(Trash, "files", "old.txt"), DateTime.Today.AddDays(-91));
+
+            program.Ui(() =>
+            {
+                CyteNo.Properties.Settings.Default.CheckOldRecycle = true;
+                CyteNo.Properties.Settings.Default.LastRecycleCheck = DateTime.Today.AddDays(-1);
+                Call(Window, "RefreshTabGrouping", Window.tabsGroupingTimer, EventArgs.Empty);
+            });
+            program.WaitFor(() => !File.Exists(Path.Combine(Trash, "files", "old.txt")) && !File.Exists(Path.Combine(Trash, "info", "old.txt.trashinfo")));
+            Assert.True(File.Exists(Path.Combine(Trash, "files", "recent.txt")));
+            program.WaitFor(() => CyteNo.Properties.Settings.Default.LastRecycleCheck == DateTime.Today);
+        }
+    
+        [Fact]
+        public void CopyAndCutItemsPasteIntoAnotherFolder()
+        {
+            var source = Folder("PasteFrom", "copied.txt", "cut.txt");
+            var target = Folder("PasteTo");
+            Open(source, "copied.txt", "cut.txt");
+            Select("copied.txt");
+            program.Ui(() => Window.copyButton.PerformButtonClick());
+            Open(target);
+            program.WaitFor(() => Window.pasteButton.Enabled);
+            program.Ui(() => Window.pasteButton.PerformButtonClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "copied.txt" }));
+            Assert.True(File.Exists(Path.Combine(source, "copied.txt")));
+            // The notice's undo deletes the copy, and a second paste copies again.
+            PressNotice(App.UiStrings.Undo);
+            program.WaitFor(() => program.ListedNames().Length == 0);
+            program.Ui(() => Window.pasteButton.PerformButtonClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "copied.txt" }));
+
+            Open(source, "copied.txt", "cut.txt");
+            Select("cut.txt");
+            program.Ui(() => Window.cutButton.PerformButtonClick());
+            Open(target, "copied.txt");
+            program.WaitFor(() => Window.pasteButton.Enabled);
+            program.Ui(() => Window.pasteButton.PerformButtonClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "copied.txt", "cut.txt" }));
+            Assert.False(File.Exists(Path.Combine(source, "cut.txt")));
+        }
+    
+        [Fact]
+        public void FilesCopiedByAnotherProgramArePastable()
+        {
+            var copied = Path.Combine(Folder("Clipboard", "outside.txt"), "outside.txt");
+            program.Ui(() =>
+            {
+                var data = new DataObject(DataFormats.FileDrop, new[] { copied });
+                data.SetData(App.StringLookup.GetString(1874), new MemoryStream(BitConverter.GetBytes(5)));
+                Clipboard.SetDataObject(data, true);
+                // Windows tells the clipboard viewers of the change; Mono does not.
+                Call(Window, "WndProc", Message.Create(Window.Handle, 0x308, IntPtr.Zero, IntPtr.Zero));
+            });
+            program.WaitFor(() => Commns.ItemsC.ClipboardItems.SequenceEqual(new[] { copied }) && !Commns.ItemsC.ClipboardCut && Window.pasteButton.Enabled);
+        }
+    
+        [Fact]
+        public void CompleteMovesItemsToTheArchive()
+        {
+            var folder = Folder("Complete", "done.txt", "todo.txt");
+            var archive = program.Ui(() => Window.Archive.DefaultPath);
+            Open(folder, "done.txt", "todo.txt");
+            Select("done.txt");
+            program.Ui(() => Window.completeButton.PerformClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "todo.txt" }));
+            Assert.True(File.Exists(Path.Combine(archive, "done.txt")));
+
+            // A name the Archive holds already is first given a free one.
+            File.WriteAllText(Path.Combine(folder, "done.txt"), "again");
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "done.txt", "todo.txt" }));
+            Select("done.txt");
+            program.Ui(() => Window.completeButton.PerformClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "todo.txt" }));
+            Assert.Equal("again", File.ReadAllText(Path.Combine(archive, "done (2).txt")));
+        }
+    
+        [Fact]
+        public void UndoInTheAppMenuTakesBackTheLastOperationOnce()
+        {
+            var folder = Folder("Undo", "archived.txt", "stays.txt");
+            var archive = program.Ui(() => Window.Archive.DefaultPath);
+            Open(folder, "archived.txt", "stays.txt");
+            Select("archived.txt");
+            program.Ui(() => Window.completeButton.PerformClick());
+            program.WaitFor(() => File.Exists(Path.Combine(archive, "archived.txt")) && Handlers.UndoText == App.UiStrings.UndoArchive);
+
+            program.Ui(() => Call(Window, "UndoMenuOpening", Window.appMenuStrip, EventArgs.Empty));
+            Assert.Equal(App.UiStrings.UndoArchive, program.Ui(() => Window.undoToolStripMenuItem.Text));
+            program.Ui(() => Window.undoToolStripMenuItem.PerformClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "archived.txt", "stays.txt" }));
+            Assert.False(File.Exists(Path.Combine(archive, "archived.txt")));
+
+            program.Ui(() => Call(Window, "UndoMenuOpening", Window.appMenuStrip, EventArgs.Empty));
+            Assert.False(program.Ui(() => Window.undoToolStripMenuItem.Enabled));
+        }
+    
+        /// <summary>F2 on the focused item, the name typed into its box, and Enter.</summary>
+        void Rename(string name)
+        {
+            program.Ui(() =>
+            {
+                Press(Window, Keys.F2);
+                var box = Commns.ItemsC.Focused.RenderingControl.Controls.OfType<TextBox>().Single();
+                box.Text = name;
+                Press(box, Keys.Enter);
+            });
+        }
+
+        [Fact]
+        public void F2RenamesInPlaceMovesTheDatabaseRowsAndUndoes()
+        {
+            var folder = Folder("Rename", "old.txt", "other.txt");
+            var old = Path.Combine(folder, "old.txt");
+            var renamed = Path.Combine(folder, "new.txt");
+            Database(c => { c.files.AddObject(new files { path = old }); c.statistics.AddObject(new statistics { From = folder, To = "old.txt", OperationType = 1, LastEventTime = DateTime.Now, Frequency = 1 }); return 0; });
+            Open(folder, "old.txt", "other.txt");
+            Select("old.txt");
+
+            // A name another item has is refused with a notice.
+            Rename("other.txt");
+            program.WaitFor(() => Messages().Any(m => m.Text == App.UiStrings.WrapHint(Path.Combine(folder, "other.txt"))));
+            Assert.Equal("old.txt", File.ReadAllText(old));
+            Rename("new.txt");
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "new.txt", "other.txt" }));
+            Assert.True(File.Exists(renamed));
+            program.WaitFor(() => Database(c => c.files.Any(f => f.path == renamed) && c.statistics.Any(t => t.From == folder && t.To == "new.txt")));
+
+            PressNotice(App.UiStrings.Undo);
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "old.txt", "other.txt" }));
+            program.WaitFor(() => Database(c => c.files.Any(f => f.path == old)));
+        }
+    
+        /// <summary>Drags the files over the control to the point (in its client area) and drops them there, as another program's drag would.</summary>
+        void Drop(Control control, System.Drawing.Point point, MouseButtons button, params string[] files)
+        {
+            program.Ui(() =>
+            {
+                var screen = control.PointToScreen(point);
+                var e = new DragEventArgs(new DataObject(DataFormats.FileDrop, files), 0, screen.X, screen.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
+                Call(control, "OnDragEnter", e);
+                // The button that started the drag, which the drag keeps (Control.MouseButtons can't be pressed here).
+                Commns.ItemsC.DragButton = button;
+                Call(control, "OnDragOver", e);
+                Call(control, "OnDragDrop", e);
+            });
+        }
+
+        [Fact]
+        public void FilesDroppedOnTheItemsMoveThereAndARightDropAsksMoveOrCopy()
+        {
+            var source = Folder("DragFrom", "moved.txt", "copied.txt");
+            var target = Folder("DragTo");
+            Open(target);
+            var below = program.Ui(() => new System.Drawing.Point(10, (Commns.ItemHeight + Commns.ItemSpacing) * Commns.ItemsC.Rendered.Count + 1));
+            Drop(program.Ui(() => Window.mainContainer.Panel2), below, MouseButtons.Left, Path.Combine(source, "moved.txt"));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "moved.txt" }));
+            Assert.False(File.Exists(Path.Combine(source, "moved.txt")));
+
+            Drop(program.Ui(() => Window.mainContainer.Panel2), below, MouseButtons.Right, Path.Combine(source, "copied.txt"));
+            program.WaitFor(() => Window.dragMenu.Visible);
+            program.Ui(() => Window.dragMenu.Items[1].PerformClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "copied.txt", "moved.txt" }));
+            Assert.True(File.Exists(Path.Combine(source, "copied.txt")));
+        }
+
+        [Fact]
+        public void ItemsDroppedOnTheRecycleBinNodeAreDeleted()
+        {
+            var folder = Folder("DragToBin", "dropped.txt", "kept.txt");
+            Open(folder, "dropped.txt", "kept.txt");
+            var node = program.Ui(() => Window.recycleTreeNode.Bounds);
+            Drop(program.Ui(() => Window.tvFolders), new System.Drawing.Point(node.X + 2, node.Y + node.Height / 2), MouseButtons.Left, Path.Combine(folder, "dropped.txt"));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "kept.txt" }));
+            Assert.True(File.Exists(Path.Combine(Trash, "files", "dropped.txt")));
+        }
+    
+        [Fact]
+        public void ChangesMadeByOtherProgramsShowInTheOpenFolder()
+        {
+            var folder = Folder("Live");
+            Open(folder);
+            File.WriteAllText(Path.Combine(folder, "made.txt"), "new");
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "made.txt" }));
+            Directory.Move(Path.Combine(folder, "made.txt"), Path.Combine(folder, "named.txt"));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "named.txt" }));
+            File.Delete(Path.Combine(folder, "named.txt"));
+            program.WaitFor(() => program.ListedNames().Length == 0);
+
+            var kept = Folder("LiveKept", "kept.txt");
+            Open(kept, "kept.txt");
+            var gone = Folder("LiveGone", "gone.txt");
+            Open(gone, "gone.txt");
+            // The open folder deleted: its tab goes back to the folder before it.
+            Directory.Delete(gone, true);
+            program.WaitFor(() => Window.CurrentCollection.Name == "LiveKept" && program.ListedNames().SequenceEqual(new[] { "kept.txt" }));
+        }
+    }
+}
