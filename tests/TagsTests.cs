@@ -138,6 +138,12 @@ namespace CyteNo.Tests
             Field<Button>(form, "okButton").PerformClick();
         }
 
+        /// <summary>Waits until the dialogs of the type are closed and done with.</summary>
+        void Closed<TForm>() where TForm : Form
+        {
+            program.WaitFor(() => !Application.OpenForms.OfType<TForm>().Any());
+        }
+
         /// <summary>Chooses a tag in the Tags drop-down of the commands bar for the selected item.</summary>
         void Tag(string path, long tagId)
         {
@@ -263,8 +269,11 @@ namespace CyteNo.Tests
         [Fact]
         public void OpenedFilesAreListedInRecentAndFrequent()
         {
-            var folder = Folder("Opened", "once.cytenotest", "twice.cytenotest");
+            // Empty files, which no program of the desktop opens.
+            var folder = Folder("Opened");
             string once = Path.Combine(folder, "once.cytenotest"), twice = Path.Combine(folder, "twice.cytenotest");
+            File.WriteAllBytes(once, new byte[0]);
+            File.WriteAllBytes(twice, new byte[0]);
             Open(folder);
             foreach (var path in new[] { once, twice, twice })
             {
@@ -296,7 +305,7 @@ namespace CyteNo.Tests
             {
                 var options = Dialog<Options>(() => Window.optionsToolStripMenuItem.PerformClick());
                 program.Ui(() => { Field<CheckBox>(options, "historyCheckBox").Checked = record; Ok(options); });
-                program.WaitFor(() => !options.Visible);
+                Closed<Options>();
                 Assert.Equal(record, shown());
             }
         }
@@ -335,16 +344,16 @@ namespace CyteNo.Tests
         [Fact]
         public void BookmarksViewKeepsTheOtherTagsOfItsItems()
         {
-            var folder = Folder("StarredTemplate", "t.txt");
+            var folder = Folder("StarredSnoozed", "t.txt");
             string t = Path.Combine(folder, "t.txt");
             Open(folder);
-            Tag(t, 1);
+            Tag(t, 3);
             ClickTile(t, true);
-            Until(() => Links(folder).SequenceEqual(new[] { "t.txt:0", "t.txt:1" }));
+            Until(() => Links(folder).SequenceEqual(new[] { "t.txt:0", "t.txt:3" }));
             ClickNode(Window.bookmarksTreeNode);
             program.WaitFor(() => Listed().Contains(t));
             Thread.Sleep(1000);
-            Assert.Equal(new[] { "t.txt:0", "t.txt:1" }, Links(folder));
+            Assert.Equal(new[] { "t.txt:0", "t.txt:3" }, Links(folder));
         }
 
         [Fact]
@@ -370,11 +379,14 @@ namespace CyteNo.Tests
             var form = Dialog<MainWindow.TagsForm>(() => MenuClick(Window.AppButton, e => e == Window.tagsToolStripMenuItem));
             var edit = Dialog<EditTags>(() => Field<Button>(form, "newButton").PerformClick());
             program.Ui(() => { Field<TextBox>(edit, "nameTextBox").Text = "errands"; Ok(edit); });
-            program.WaitFor(() => Commns.Tags.Any(x => x.Item1.title == "errands") && Field<ListBox>(form, "tagsListBox").SelectedItem as string == "errands");
+            Closed<EditTags>();
+            program.WaitFor(() => Field<ListBox>(form, "tagsListBox").SelectedItem as string == "errands");
             long id = TagId("errands");
             edit = Dialog<EditTags>(() => Field<Button>(form, "editButton").PerformClick());
             program.Ui(() => { Field<TextBox>(edit, "nameTextBox").Text = "chores"; Ok(edit); });
-            program.WaitFor(() => Window.tagsTreeNode.Nodes[id.ToString()].Text.StartsWith("chores", StringComparison.Ordinal));
+            Closed<EditTags>();
+            program.WaitFor(() => Field<ListBox>(form, "tagsListBox").SelectedItem as string == "chores");
+            Assert.StartsWith("chores", program.Ui(() => Window.tagsTreeNode.Nodes[id.ToString()].Text));
             Assert.Equal("chores", StoredTag(id).title);
 
             int place = program.Ui(() => Window.tagsTreeNode.Nodes.IndexOfKey(id.ToString()));
@@ -390,6 +402,7 @@ namespace CyteNo.Tests
             Assert.False(program.Ui(() => Window.tagsTreeNode.Nodes.ContainsKey(id.ToString()) || Commns.Tags.Any(x => x.Item1.id == id)));
             Assert.Null(StoredTag(id));
             program.Ui(() => form.Close());
+            Closed<MainWindow.TagsForm>();
         }
 
         [Fact]
@@ -432,7 +445,7 @@ namespace CyteNo.Tests
                 Field<CheckedListBox>(tags, "tagsCheckedListbox").SetItemChecked(Field<CheckedListBox>(tags, "tagsCheckedListbox").Items.IndexOf(snooze), true);
                 Ok(tags);
             });
-            program.WaitFor(() => !tags.Visible);
+            Closed<SelectTags>();
             program.Ui(() => Ok(form));
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "b.txt" }));
         }
@@ -465,7 +478,7 @@ namespace CyteNo.Tests
                 Field<CheckedListBox>(tags, "tagsCheckedListbox").SetItemChecked(Field<CheckedListBox>(tags, "tagsCheckedListbox").Items.IndexOf("kept"), true);
                 Ok(tags);
             });
-            program.WaitFor(() => !tags.Visible);
+            Closed<SelectTags>();
             program.Ui(() => Ok(form));
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "k.txt" }));
         }
