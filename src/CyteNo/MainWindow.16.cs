@@ -49,7 +49,7 @@ namespace CyteNo
             tsBack = new System.Windows.Forms.ToolStripButton();
             tsForward = new System.Windows.Forms.ToolStripButton();
             historyContextMenuStrip = new System.Windows.Forms.ContextMenuStrip(components);
-            locationBarToolStrip = new System.Windows.Forms.ToolStripTextBox();
+            locationBarToolStrip = new LocationBarTextBox();
             clearButton = new System.Windows.Forms.ToolStripButton();
             goButton = new System.Windows.Forms.ToolStripButton();
             itemsToolStripButton = new System.Windows.Forms.ToolStripDropDownButton();

@@ -29,12 +29,27 @@ namespace CyteNo
     /// </summary>
     internal static class Constants
     {
-        internal const string backSlash = "\\";
+        // The path separator of the system the program runs on ("\\" on Windows).
+        internal static readonly string backSlash = Path.DirectorySeparatorChar.ToString();
         internal const string twoDotsSpace = ":";
         internal const string lnkExtension = ".lnk";
         // Meant to match the start of a drive path ("C:"); one string can't stand for every drive
         // letter, so the empty string lets every path through.
         internal const string letterWithColon = "";
+    }
+
+    /// <summary>
+    /// The location bar. Setting Text from code raises TextChanged once, as on Windows; Mono's
+    /// ToolStripTextBox raises it twice (from its text box and from the item), and the second time
+    /// the bar's handler no longer sees the flag that marks the change as made by code.
+    /// </summary>
+    internal sealed class LocationBarTextBox : ToolStripTextBox
+    {
+        public override string Text
+        {
+            get { return base.Text; }
+            set { TextBox.Text = value; }
+        }
     }
 
     /// <summary>
