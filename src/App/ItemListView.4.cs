@@ -150,11 +150,12 @@ namespace App
                                     fileString = item.File.Name;
                                 else
                                     fileString = ((DeletedItem)item).NameDeleted;
-                                if (!terms.Any(p => fileString == p))
+                                if (!terms.Any(p => fileString.IndexOf(p, StringComparison.OrdinalIgnoreCase) < 0))
                                 {
-                                    // Rank items whose name starts with the first term first, then
-                                    // single-term word matches, then the rest. The order from
-                                    // sorting is kept inside each rank.
+                                    // Only names that hold every term are kept. Rank items whose
+                                    // name starts with the first term first, then single-term
+                                    // word matches, then the rest. The order from sorting is kept
+                                    // inside each rank.
                                     if (fileString.StartsWith(terms.First(), StringComparison.OrdinalIgnoreCase))
                                         startMatches.Add(item);
                                     else if (terms.Count() == 1 && Regex.IsMatch(fileString, Regex.Escape(StringLookup.c7471228cff18e4396d62cfe6abadbc18(5075) + terms.First()), RegexOptions.IgnoreCase))

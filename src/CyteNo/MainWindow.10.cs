@@ -223,7 +223,7 @@ namespace CyteNo {
                 // Text holding a backslash, a two-character drive such as "C:", or exactly "%%" is
                 // read as a path and not as a filter, so any filter still active is cleared once
                 // and the items refreshed.
-                if (locationBarToolStrip.Text.Contains("\\")
+                if (locationBarToolStrip.Text.Contains(Constants.backSlash)
                     || (locationBarToolStrip.Text.Length == 2 && locationBarToolStrip.Text.EndsWith(":", StringComparison.Ordinal))
                     || String.Equals("%%", locationBarToolStrip.Text, StringComparison.Ordinal)) {
                     if (Commns.ItemsC.FilterString.Length != 0) {
@@ -245,7 +245,7 @@ namespace CyteNo {
 
             if (locationBarToolStrip.Text == UiStrings.DefaultLocationbarText) {
                 clearButton.Visible = goButton.Visible = false;
-            } else if (goButton.Visible != locationBarToolStrip.Text.Contains("\\")
+            } else if (goButton.Visible != locationBarToolStrip.Text.Contains(Constants.backSlash)
                 || (locationBarToolStrip.Text.Length == 2 && locationBarToolStrip.Text.EndsWith(":", StringComparison.Ordinal))
                 || clearButton.Visible != locationBarToolStrip.Text.Length > 0) {
 
@@ -253,7 +253,7 @@ namespace CyteNo {
                 // visibility and the location bar is resized; the matching call with true below
                 // turns drawing back on, and the Invalidate then repaints everything in one pass.
                 int disable = Commns.SendMessage(mainToolbar.Handle, 0x0B, false, 0);
-                goButton.Visible = locationBarToolStrip.Text.Contains("\\") || (locationBarToolStrip.Text.Length == 2 && locationBarToolStrip.Text.EndsWith(":", StringComparison.Ordinal));
+                goButton.Visible = locationBarToolStrip.Text.Contains(Constants.backSlash) || (locationBarToolStrip.Text.Length == 2 && locationBarToolStrip.Text.EndsWith(":", StringComparison.Ordinal));
                 clearButton.Visible = locationBarToolStrip.Text.Length > 0;
                 ClearPlaceholderStyle();
                 ResizeLocationBar();
