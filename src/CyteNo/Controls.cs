@@ -25,6 +25,55 @@ namespace CyteNo
     /// </summary>
     internal sealed class FolderTreeView : TreeView
     {
+        private bool nodeRightClickRaised;
+
+        /// <summary>
+        /// When the selected node is removed, Windows selects its next sibling, or else its parent;
+        /// Mono selects the next node shown, which after a last child lies outside its parent (as
+        /// the network node after a drive's folders, that asks for a folder when selected). Here
+        /// the selection goes to the parent then, as on Windows.
+        /// </summary>
+        protected override void OnBeforeSelect(TreeViewCancelEventArgs e)
+        {
+            TreeNode removed = SelectedNode;
+            if (e.Action == TreeViewAction.Unknown && removed != null && removed.Parent != null && !removed.Parent.Nodes.Contains(removed)
+                && e.Node != removed.Parent && (e.Node == null || e.Node.Parent != removed.Parent))
+            {
+                e.Cancel = true;
+                SelectedNode = removed.Parent;
+                return;
+            }
+            base.OnBeforeSelect(e);
+        }
+
+        /// <summary>
+        /// For a right click, Windows raises NodeMouseClick, then shows the node's menu, whose
+        /// items act on the node that the click recorded, then raises MouseUp. Mono shows the menu
+        /// first (WM_CONTEXTMENU comes before the mouse-up that raises NodeMouseClick), so the
+        /// click is raised here before the menu, and not again after it.
+        /// </summary>
+        protected override void WndProc(ref Message m)
+        {
+            if (m.Msg == 0x7B && m.LParam.ToInt32() != -1)
+            {
+                Point point = PointToClient(new Point((short)m.LParam.ToInt32(), m.LParam.ToInt32() >> 16));
+                TreeNode node = GetNodeAt(point);
+                if (node != null)
+                {
+                    base.OnNodeMouseClick(new TreeNodeMouseClickEventArgs(node, MouseButtons.Right, 1, point.X, point.Y));
+                    nodeRightClickRaised = true;
+                }
+            }
+            base.WndProc(ref m);
+        }
+
+        protected override void OnNodeMouseClick(TreeNodeMouseClickEventArgs e)
+        {
+            if (nodeRightClickRaised && e.Button == MouseButtons.Right)
+                nodeRightClickRaised = false;
+            else
+                base.OnNodeMouseClick(e);
+        }
     }
 
     /// <summary>
