@@ -1,0 +1,238 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
+using App;
+using CyteNo;
+using CyteNo.UserControls;
+using Xunit;
+
+namespace CyteNo.Tests
+{
+    /// <summary>
+    /// Navigation: the location bar, the filter text, the sidebar, back and forward, tabs, the
+    /// built-in views, refresh and the window's keys.
+    /// </summary>
+    [Collection("Program")]
+    public sealed class NavigationTests
+    {
+        readonly ProgramFixture program;
+
+        public NavigationTests(ProgramFixture program)
+        {
+            this.program = program;
+        }
+
+        MainWindow Window { get { return program.Window; } }
+
+        /// <summary>A new folder under the test home with the given files in it.</summary>
+        static string Folder(string name, params string[] files)
+        {
+            var folder = Path.Combine(ProgramFixture.Home, name);
+            Directory.CreateDirectory(folder);
+            foreach (var file in files) File.WriteAllText(Path.Combine(folder, file), file);
+            return folder;
+        }
+
+        /// <summary>A key pressed in the control, as its window would get it.</summary>
+        static void Press(Control control, Keys key)
+        {
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyEventArgs(key) });
+        }
+
+        /// <summary>A mouse click on the control at the point, as its window would get it.</summary>
+        static void Click(Control control, Point point, bool right = false)
+        {
+            var wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
+            var position = (IntPtr)((point.Y << 16) | point.X);
+            foreach (int message in right ? new[] { 0x204, 0x205 } : new[] { 0x201, 0x202 })
+                wndProc.Invoke(control, new object[] { Message.Create(control.Handle, message, (IntPtr)(message % 2 == 1 ? 0 : right ? 2 : 1), position) });
+        }
+
+        /// <summary>Clicks the sidebar node.</summary>
+        void ClickNode(Func<TreeNode> node, bool right = false)
+        {
+            program.Ui(() => { var n = node(); Window.tvFolders.TopNode = Window.tvFolders.Nodes[0]; n.EnsureVisible(); Click(Window.tvFolders, new Point(n.Bounds.X + 2, n.Bounds.Y + n.Bounds.Height / 2), right); });
+        }
+
+        /// <summary>A key pressed in the window, as its key preview gets it.</summary>
+        void Key(Keys key)
+        {
+            program.Ui(() => Press(Window, key));
+        }
+
+        /// <summary>Types the text into the location bar and presses Enter (J1).</summary>
+        void Go(string text)
+        {
+            program.Ui(() =>
+            {
+                Window.locationBarToolStrip.Focus();
+                Window.locationBarToolStrip.Text = text;
+                Press(Window.locationBarToolStrip.TextBox, Keys.Enter);
+            });
+        }
+
+        string Current { get { return program.Ui(() => Window.CurrentCollection.Collection.Count == 1 ? Window.CurrentCollection.Collection[0].Directory : Window.CurrentCollection.Name); } }
+
+        [Fact]
+        public void LocationBarOpensTheTypedFolder()
+        {
+            var folder = Folder("LocationBar", "a.txt", "b.txt");
+            Go(folder);
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "a.txt", "b.txt" }));
+            Assert.Equal(folder, Current);
+            // A path that leads nowhere leaves the view and warns.
+            Go(Path.Combine(folder, "missing"));
+            Assert.Equal(folder, Current);
+            var notices = (System.Collections.IEnumerable)typeof(NotificationBox).GetField("Messages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window.notifyBox);
+            Assert.Contains(UiStrings.ItemNotExist, program.Ui(() => notices.Cast<NotificationItem>().Select(n => n.Text).ToList()));
+        }
+
+        [Fact]
+        public void TypedTextFiltersTheListAndClearingShowsAllAgain()
+        {
+            Go(Folder("Filter", "report.txt", "notes.txt", "reply.doc"));
+            program.WaitFor(() => program.ListedNames().Length == 3);
+            // A key typed in the list starts the text in the location bar.
+            program.Ui(() => Commns.ItemsC.Rendered[0].Focus());
+            program.WaitFor(() => Commns.ItemsC.Rendered[0].Focused);
+            program.Ui(() => typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Window, new object[] { new KeyPressEventArgs('r') }));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "reply.doc", "report.txt" }));
+            Assert.True(program.Ui(() => Window.locationBarToolStrip.Focused));
+            program.Ui(() => Window.locationBarToolStrip.TextBox.Text = "rep txt");
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "report.txt" }));
+            program.Ui(() => Window.clearButton.PerformClick());
+            program.WaitFor(() => program.ListedNames().Length == 3);
+        }
+
+        [Fact]
+        public void SidebarNodesOpenTheirCollections()
+        {
+            var folder = Folder("Sidebar");
+            Go(Folder(Path.Combine("Sidebar", "Inner"), "a.txt"));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "a.txt" }));
+            // The path of the folder stands under its drive in the sidebar.
+            ClickNode(() => Window.disksTreeNode.Nodes[0].Nodes.Cast<HistoryTreeNode>().Single(n => n.Text == "Sidebar"));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Inner" }));
+            Assert.Equal(folder, Current);
+            ClickNode(() => Window.archiveTreeNode);
+            program.WaitFor(() => Window.CurrentCollection == Window.Archive);
+            Assert.Same(program.Ui(() => Window.archiveTreeNode), program.Ui(() => Window.tvFolders.SelectedNode));
+        }
+
+        [Fact]
+        public void BackAndForwardReturnToThePlacesBefore()
+        {
+            var parent = Folder("BackForward", "top.txt");
+            Go(parent);
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "top.txt" }));
+            Go(Folder(Path.Combine("BackForward", "Child"), "inner.txt"));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "inner.txt" }));
+            // The child opened in a tab of its own: back goes to the tab before.
+            program.Ui(() => Window.tsBack.PerformClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Child", "top.txt" }));
+            Assert.Equal(parent, Current);
+            // A folder opened from the bookmarks stays in their tab: back and forward move in it.
+            ClickNode(() => Window.bookmarksTreeNode);
+            program.WaitFor(() => Window.CurrentCollection == Window.bookmarksCollection);
+            Go(parent);
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Child", "top.txt" }));
+            program.Ui(() => Window.tsBack.PerformClick());
+            program.WaitFor(() => Window.CurrentCollection == Window.bookmarksCollection);
+            program.Ui(() => Window.tsForward.PerformClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Child", "top.txt" }));
+            // The history menu lists the tab's places.
+            program.Ui(() => Window.historyContextMenuStrip.Items.Cast<ToolStripItem>().First(i => 0.Equals(i.Tag)).PerformClick());
+            program.WaitFor(() => Window.CurrentCollection == Window.bookmarksCollection);
+        }
+
+        [Fact]
+        public void FoldersOpenInTabsThatSwitchAndClose()
+        {
+            var first = Folder("TabOne", "one.txt");
+            Go(first);
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "one.txt" }));
+            var tab = program.Ui(() => Window.SelectedTab);
+            Go(Folder("TabTwo", "two.txt"));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "two.txt" }));
+            Assert.NotSame(tab, program.Ui(() => Window.SelectedTab));
+            ClickNode(() => tab.TreeNode);
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "one.txt" }));
+            Assert.Same(tab, program.Ui(() => Window.SelectedTab));
+            ClickNode(() => tab.TreeNode, true);
+            program.WaitFor(() => Window.cmsTvFolder.Visible && Window.removeToolStripMenuItemTV.Visible);
+            program.Ui(() => Window.removeToolStripMenuItemTV.PerformClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "two.txt" }));
+            Assert.False(program.Ui(() => Window.Tabs.Contains(tab) || Window.tabbedHistoryTreeNode.Nodes.Contains(tab.TreeNode)));
+        }
+
+        [Fact]
+        public void IdleTabsAreGroupedUnderOldAndThenClosed()
+        {
+            var tabs = Enumerable.Range(0, 8).Select(i =>
+            {
+                Go(Folder("Idle" + i, i + ".txt"));
+                program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { i + ".txt" }));
+                return program.Ui(() => Window.SelectedTab);
+            }).ToList();
+            program.Ui(() =>
+            {
+                tabs[0].LastAccess = DateTime.Now.AddDays(-1);
+                tabs[1].LastAccess = DateTime.Now.AddMinutes(-40);
+                typeof(Timer).GetMethod("OnTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Window.tabsGroupingTimer, new object[] { EventArgs.Empty });
+            });
+            Assert.True(program.Ui(() => tabs[1].isGrouped && Window.OldHistoryTreeNode.Nodes.Contains(tabs[1].TreeNode) && Window.tabbedHistoryTreeNode.Nodes.Contains(Window.OldHistoryTreeNode)));
+            Assert.False(program.Ui(() => Window.Tabs.Contains(tabs[0]) || tabs.Skip(2).Any(t => t.isGrouped)));
+        }
+
+        [Fact]
+        public void BuiltInViewsListTheArchiveBookmarksAndTemplates()
+        {
+            var archive = program.Ui(() => Window.Archive.DefaultPath);
+            Directory.CreateDirectory(archive);
+            File.WriteAllText(Path.Combine(archive, "done.txt"), "");
+            var folder = Folder("BuiltIn", "marked.txt", "form.txt");
+            program.Ui(() => Commns.CreateFileItem(Path.Combine(folder, "marked.txt")).AddTag(0L));
+            program.Ui(() => Commns.CreateFileItem(Path.Combine(folder, "form.txt")).AddTag(1L));
+            Key(Keys.A | Keys.Control | Keys.Shift);
+            program.WaitFor(() => program.ListedNames().Contains("done.txt"));
+            Assert.True(program.Ui(() => Window.CurrentCollection == Window.Archive));
+            ClickNode(() => Window.bookmarksTreeNode);
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "marked.txt" }));
+            ClickNode(() => Window.tagsTreeNode.Nodes.Cast<HistoryTreeNode>().First(n => n.Collection == Window.templatesCollection));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "form.txt" }));
+            Key(Keys.BrowserHome);
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Reports", "notes.txt", "plan.csv" }));
+        }
+
+        [Fact]
+        public void RefreshReadsTheFolderAgainAndClearsTheSelection()
+        {
+            var folder = Folder("Refresh", "a.txt");
+            Go(folder);
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "a.txt" }));
+            program.Ui(() => Commns.ItemsC.ActiveItems[0].Selected = true);
+            File.WriteAllText(Path.Combine(folder, "b.txt"), "");
+            Key(Keys.F5);
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "a.txt", "b.txt" }));
+            Assert.Empty(program.Ui(() => Commns.ItemsC.Selected.ToList()));
+        }
+
+        [Fact]
+        public void TabMovesTheFocusBetweenItemsAndSidebar()
+        {
+            Go(Folder("Focus", "a.txt"));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "a.txt" }));
+            program.Ui(() => Commns.ItemsC.Rendered[0].Focus());
+            program.WaitFor(() => Commns.ItemsC.Rendered[0].Focused);
+            var processCmdKey = typeof(MainWindow).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True(program.Ui(() => (bool)processCmdKey.Invoke(Window, new object[] { new Message(), Keys.Tab })));
+            program.WaitFor(() => Window.tvFolders.Focused);
+            program.Ui(() => processCmdKey.Invoke(Window, new object[] { new Message(), Keys.Tab | Keys.Shift }));
+            program.WaitFor(() => Commns.ItemsC.Rendered[0].Focused);
+        }
+    }
+}
