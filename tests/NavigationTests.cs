@@ -156,7 +156,8 @@ namespace CyteNo.Tests
             Go(first);
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "one.txt" }));
             var tab = program.Ui(() => Window.SelectedTab);
-            Go(Folder("TabTwo", "two.txt"));
+            var second = Folder("TabTwo", "two.txt");
+            Go(second);
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "two.txt" }));
             Assert.NotSame(tab, program.Ui(() => Window.SelectedTab));
             ClickNode(() => tab.TreeNode);
@@ -167,6 +168,10 @@ namespace CyteNo.Tests
             program.Ui(() => Window.removeToolStripMenuItemTV.PerformClick());
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "two.txt" }));
             Assert.False(program.Ui(() => Window.Tabs.Contains(tab) || Window.tabbedHistoryTreeNode.Nodes.Contains(tab.TreeNode)));
+            // The tabs kept for the next start follow.
+            var kept = program.Ui(() => CyteNo.Properties.Settings.Default.LastTabs.Select(t => t.CurrentHistory.DefaultPath).ToList());
+            Assert.Contains(second, kept);
+            Assert.DoesNotContain(first, kept);
         }
 
         [Fact]
@@ -202,7 +207,7 @@ namespace CyteNo.Tests
             Assert.True(program.Ui(() => Window.CurrentCollection == Window.Archive));
             ClickNode(() => Window.bookmarksTreeNode);
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "marked.txt" }));
-            ClickNode(() => Window.tagsTreeNode.Nodes.Cast<HistoryTreeNode>().First(n => n.Collection == Window.templatesCollection));
+            program.Ui(() => Window.editTemplatesToolStripMenuItem.PerformClick());
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "form.txt" }));
             Key(Keys.BrowserHome);
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Reports", "notes.txt", "plan.csv" }));
