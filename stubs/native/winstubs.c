@@ -19,7 +19,7 @@ HRESULT SetWindowTheme(void *hwnd, const WCHAR *app, const WCHAR *idList) { retu
 
 /* shell32.dll */
 uint32_t SHChangeNotifyRegister(void *hwnd, int32_t sources, int32_t events, uint32_t msg, int32_t count, void *entries) { return 0; }
-void SHChangeNotify(int32_t eventId, uint32_t flags, void *item1, void *item2) { }
+HRESULT SHEmptyRecycleBinW(void *hwnd, const WCHAR *rootPath, uint32_t flags) { return E_NOTIMPL; }
 void *SHGetFileInfo(const void *path, uint32_t attributes, void *info, uint32_t size, uint32_t flags) { return 0; }
 void *SHGetFileInfoA(const void *path, uint32_t attributes, void *info, uint32_t size, uint32_t flags) { return 0; }
 void *SHGetFileInfoW(const void *path, uint32_t attributes, void *info, uint32_t size, uint32_t flags) { return 0; }
