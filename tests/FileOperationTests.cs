@@ -328,7 +328,7 @@ namespace CyteNo.Tests
         {
             var folder = Folder("DragToBin", "dropped.txt", "kept.txt");
             Open(folder, "dropped.txt", "kept.txt");
-            var node = program.Ui(() => Window.recycleTreeNode.Bounds);
+            var node = program.Ui(() => { Window.recycleTreeNode.EnsureVisible(); return Window.recycleTreeNode.Bounds; });
             Drop(program.Ui(() => Window.tvFolders), new System.Drawing.Point(node.X + 2, node.Y + node.Height / 2), MouseButtons.Left, Path.Combine(folder, "dropped.txt"));
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "kept.txt" }));
             Assert.True(File.Exists(Path.Combine(Trash, "files", "dropped.txt")));

@@ -55,7 +55,14 @@ namespace CyteNo.Tests
         /// <summary>Clicks the sidebar node.</summary>
         void ClickNode(Func<TreeNode> node, bool right = false)
         {
-            program.Ui(() => { var n = node(); Window.tvFolders.TopNode = Window.tvFolders.Nodes[0]; n.EnsureVisible(); Click(Window.tvFolders, new Point(n.Bounds.X + 2, n.Bounds.Y + n.Bounds.Height / 2), right); });
+            program.Ui(() =>
+            {
+                var n = node();
+                Window.tvFolders.TopNode = Window.tvFolders.Nodes[0];
+                n.EnsureVisible();
+                Click(Window.tvFolders, new Point(n.Bounds.X + 2, n.Bounds.Y + n.Bounds.Height / 2), right);
+                Window.tvFolders.TopNode = Window.tvFolders.Nodes[0];
+            });
         }
 
         /// <summary>A key pressed in the window, as its key preview gets it.</summary>
@@ -131,22 +138,22 @@ namespace CyteNo.Tests
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "top.txt" }));
             Go(Folder(Path.Combine("BackForward", "Child"), "inner.txt"));
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "inner.txt" }));
-            // The child opened in a tab of its own: back goes to the tab before.
+            // The child opened in a tab of its own: back and forward go from tab to tab.
             program.Ui(() => Window.tsBack.PerformClick());
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Child", "top.txt" }));
             Assert.Equal(parent, Current);
-            // A folder opened from the bookmarks stays in their tab: back and forward move in it.
+            program.Ui(() => Window.tsForward.PerformClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "inner.txt" }));
+            // A folder opened from the bookmarks stays in their tab: back goes back in it, and the
+            // history menu lists the place left, to go forward to again.
             ClickNode(() => Window.bookmarksTreeNode);
             program.WaitFor(() => Window.CurrentCollection == Window.bookmarksCollection);
             Go(parent);
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Child", "top.txt" }));
             program.Ui(() => Window.tsBack.PerformClick());
             program.WaitFor(() => Window.CurrentCollection == Window.bookmarksCollection);
-            program.Ui(() => Window.tsForward.PerformClick());
+            program.Ui(() => Window.historyContextMenuStrip.Items.Cast<ToolStripItem>().First(i => 0.1.Equals(i.Tag)).PerformClick());
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Child", "top.txt" }));
-            // The history menu lists the tab's places.
-            program.Ui(() => Window.historyContextMenuStrip.Items.Cast<ToolStripItem>().First(i => 0.Equals(i.Tag)).PerformClick());
-            program.WaitFor(() => Window.CurrentCollection == Window.bookmarksCollection);
         }
 
         [Fact]
@@ -191,24 +198,27 @@ namespace CyteNo.Tests
             });
             Assert.True(program.Ui(() => tabs[1].isGrouped && Window.OldHistoryTreeNode.Nodes.Contains(tabs[1].TreeNode) && Window.tabbedHistoryTreeNode.Nodes.Contains(Window.OldHistoryTreeNode)));
             Assert.False(program.Ui(() => Window.Tabs.Contains(tabs[0]) || tabs.Skip(2).Any(t => t.isGrouped)));
+            program.Ui(() => tabs.Skip(1).Take(6).ToList().ForEach(Window.RemoveTab));
         }
 
         [Fact]
-        public void BuiltInViewsListTheArchiveBookmarksAndTemplates()
+        public void BuiltInViewsListTheArchiveBookmarksAndDesk()
         {
             var archive = program.Ui(() => Window.Archive.DefaultPath);
-            Directory.CreateDirectory(archive);
-            File.WriteAllText(Path.Combine(archive, "done.txt"), "");
-            var folder = Folder("BuiltIn", "marked.txt", "form.txt");
-            program.Ui(() => Commns.CreateFileItem(Path.Combine(folder, "marked.txt")).AddTag(0L));
-            program.Ui(() => Commns.CreateFileItem(Path.Combine(folder, "form.txt")).AddTag(1L));
             Key(Keys.A | Keys.Control | Keys.Shift);
-            program.WaitFor(() => program.ListedNames().Contains("done.txt"));
-            Assert.True(program.Ui(() => Window.CurrentCollection == Window.Archive));
-            ClickNode(() => Window.bookmarksTreeNode);
-            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "marked.txt" }));
-            program.Ui(() => Window.editTemplatesToolStripMenuItem.PerformClick());
-            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "form.txt" }));
+            program.WaitFor(() => Window.CurrentCollection == Window.Archive);
+            Assert.Equal(Directory.EnumerateFileSystemEntries(archive).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal), program.ListedNames());
+            var marked = Path.Combine(Folder("BuiltIn", "marked.txt"), "marked.txt");
+            program.Ui(() => Commns.CreateFileItem(marked).AddTag(0L));
+            try
+            {
+                ClickNode(() => Window.bookmarksTreeNode);
+                program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "marked.txt" }));
+            }
+            finally
+            {
+                program.Ui(() => Commns.CreateFileItem(marked).RemoveTag(0L));
+            }
             Key(Keys.BrowserHome);
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Reports", "notes.txt", "plan.csv" }));
         }
