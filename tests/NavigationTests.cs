@@ -91,6 +91,15 @@ namespace CyteNo.Tests
             Go(folder);
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "a.txt", "b.txt" }));
             Assert.Equal(folder, Current);
+            // Text that is no path opens the first item it filters.
+            Folder(Path.Combine("LocationBar", "Inner"));
+            Go(ProgramFixture.Home);
+            program.WaitFor(() => program.ListedNames().Contains("LocationBar"));
+            program.Ui(() => Window.locationBarToolStrip.TextBox.Text = "locationb");
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "LocationBar" }));
+            program.Ui(() => Press(Window.locationBarToolStrip.TextBox, Keys.Enter));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Inner", "a.txt", "b.txt" }));
+            Assert.Equal(folder, Current);
             // A path that leads nowhere leaves the view and warns.
             Go(Path.Combine(folder, "missing"));
             Assert.Equal(folder, Current);
