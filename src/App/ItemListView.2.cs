@@ -98,15 +98,15 @@ namespace App
                             if (Focused != null) { if (Focused.RenderingControl != null) { if (Focused.ClipIcon == ClipIconKind.NotLoaded) { updtype = 1; } else if (Focused.UpdateIcon) { updtype = 2; } else if (Focused.UpdatePreview) { updtype = 3; } if (updtype > 0) { item = Focused; } } }
                         if (item == null)
                         {
-                            var tile = Rendered.Find(l => l.Descriptor.ClipIcon == ClipIconKind.NotLoaded);
+                            var tile = Rendered.Find(l => l.Descriptor != null && l.Descriptor.ClipIcon == ClipIconKind.NotLoaded);
                             if (tile != null) { updtype = 1; }
                             else
                             {
-                                tile = Rendered.Find(l => l.Descriptor.UpdateIcon);
+                                tile = Rendered.Find(l => l.Descriptor != null && l.Descriptor.UpdateIcon);
                                 if (tile != null) { updtype = 2; }
                                 else
                                 {
-                                    tile = Rendered.Find(l => l.Descriptor.UpdatePreview); 
+                                    tile = Rendered.Find(l => l.Descriptor != null && l.Descriptor.UpdatePreview); 
                                     if (tile != null) { updtype = 3; }
                                 }
                             }
