@@ -10,7 +10,7 @@ using Xunit;
 namespace CyteNo.Tests
 {
     [Collection("Program")]
-    public sealed class ViewTests
+    public sealed class ViewTests : IDisposable
     {
         readonly ProgramFixture program;
 
@@ -21,6 +21,12 @@ namespace CyteNo.Tests
         }
 
         MainWindow Window { get { return program.Window; } }
+
+        /// <summary>Each test leaves the window on the Desk, where the program starts.</summary>
+        public void Dispose()
+        {
+            program.Ui(() => Window.NewCurrentCollection(Window.Desk, false, false, false));
+        }
 
         static string Folder(string name, params string[] files)
         {
@@ -65,8 +71,8 @@ namespace CyteNo.Tests
             Go(folder, "a.txt", "b.txt", "c.txt", "d");
             program.Ui(() => Window.dateModifiedToolStripMenuItem.PerformClick());
             program.WaitFor(() => Order().SequenceEqual(new[] { "b.txt", "c.txt", "d", "a.txt" }));
-            program.WaitFor(() => Commns.ItemsC.ActiveItems[0].BeginningOfSection == DateRange.Today);
-            Console.WriteLine(string.Join(",", program.Ui(() => Commns.ItemsC.ActiveItems.Select(i => i.BeginningOfSection.ToString()).ToArray())));
+            // Date headers: the newest item starts Today, the one of 400 days ago a section of last year or older.
+            program.WaitFor(() => Commns.ItemsC.ActiveItems[0].BeginningOfSection == DateRange.Today && Commns.ItemsC.ActiveItems[3].BeginningOfSection >= DateRange.LastYear);
             program.Ui(() => Window.sizeToolStripMenuItem.PerformClick());
             program.WaitFor(() => Order().SequenceEqual(new[] { "a.txt", "c.txt", "b.txt", "d" }));
             program.Ui(() => Window.nameToolStripMenuItem.PerformClick());
@@ -81,14 +87,14 @@ namespace CyteNo.Tests
             Go(folder, "a.txt", "b.png", "c.zip", "d");
             program.Ui(() => Window.filterToolStripButton.PerformClick());
             program.WaitFor(() => Window.FilterPanel.Visible && Window.fileTypesListBox.Items.Contains(UiStrings.Images));
-            Console.WriteLine(string.Join("|", program.Ui(() => Window.fileTypesListBox.Items.Cast<string>().ToArray())));
             program.Ui(() => Window.fileTypesListBox.SelectedItem = UiStrings.Images);
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "b.png" }));
             program.Ui(() => Window.fileTypesListBox.SelectedIndex = 0);
             program.WaitFor(() => program.ListedNames().Length == 4);
+            // The extensions of all types are listed in the menu of the file-types button.
+            program.WaitFor(() => Window.fileTypeContextMenuStrip.Items.Count == 3);
             program.Ui(() => Window.fileTypesButton.PerformClick());
             program.WaitFor(() => Window.fileTypeContextMenuStrip.Visible);
-            Console.WriteLine(string.Join("|", program.Ui(() => Window.fileTypeContextMenuStrip.Items.Cast<ToolStripItem>().Select(i => i.Tag + "=" + i.Text).ToArray())));
             program.Ui(() => Window.fileTypeContextMenuStrip.Items.Cast<ToolStripItem>().First(i => (string)i.Tag == ".ZIP").PerformClick());
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "c.zip" }));
             program.Ui(() => Window.fileTypeContextMenuStrip.Items.Cast<ToolStripItem>().First(i => (string)i.Tag == ".ZIP").PerformClick());
@@ -113,6 +119,71 @@ namespace CyteNo.Tests
             program.WaitFor(() => Window.statusText.Text.EndsWith("3 " + UiStrings.Items + " " + UiStrings.Selected) && Window.statusText.Checked);
             program.Ui(() => { Window.itemsToolStripButton.ShowDropDown(); Window.selectAllToolStripMenuItem.PerformClick(); });
             program.WaitFor(() => Window.statusText.Text == "3 " + UiStrings.Items && !Window.DeleteButton.Enabled && !Window.copyButton.Enabled);
+        }
+
+        [Fact]
+        public void TilesShowPreviewsAndFollowTheScrollBar()
+        {
+            var names = Enumerable.Range(10, 80).Select(i => "f" + i + ".txt").ToArray();
+            var folder = Folder("Tiles", names);
+            Directory.CreateDirectory(Path.Combine(folder, "a", "inner"));
+            File.WriteAllText(Path.Combine(folder, "f10.txt"), "first line\r\nsecond");
+            Go(folder, names.Concat(new[] { "a" }).ToArray());
+            program.Ui(() => Window.nameToolStripMenuItem.PerformClick());
+            program.WaitFor(() => Order()[1] == "f10.txt");
+            // The update loop loads the previews of the tiles: a text file's first lines, a folder's items.
+            program.WaitFor(() => "first line\r\nsecond".Equals(Tile("f10.txt").Descriptor.Preview));
+            program.WaitFor(() => (Tile("a").Descriptor.Preview as System.Collections.Generic.List<ItemListView.FileSortKey>)?.Count == 1);
+            // The pool's tiles take the items from the scroll bar's position, one step or a jump.
+            program.Ui(() => Window.ItemsScrollBar.Value = 10);
+            program.WaitFor(() => Commns.ItemsC.Rendered[0].Descriptor.File.Name == "f19.txt");
+            program.Ui(() => Window.ItemsScrollBar.Value = 11);
+            program.WaitFor(() => Commns.ItemsC.Rendered[0].Descriptor.File.Name == "f20.txt" && Commns.ItemsC.Rendered[1].Descriptor.File.Name == "f21.txt");
+            program.Ui(() => Window.ItemsScrollBar.Value = 10);
+            program.WaitFor(() => Commns.ItemsC.Rendered[0].Descriptor.File.Name == "f19.txt" && Commns.ItemsC.Rendered[1].Descriptor.File.Name == "f20.txt");
+            // The tiles are highlighted while the item panel has the focus.
+            program.Ui(() => Window.locationBarToolStrip.Focus());
+            program.WaitFor(() => Commns.ItemsC.Rendered.All(t => t.BackColor == System.Drawing.SystemColors.Control));
+            program.Ui(() => Commns.ItemsC.Rendered[0].Focus());
+            program.WaitFor(() => Commns.ItemsC.Rendered.All(t => t.BackColor == Commns.MouseOverColor));
+        }
+
+        [Fact]
+        public void NoticesOfferTheirButtonRunOutAndMinimise()
+        {
+            var box = Window.notifyBox;
+            Action<int, int> click = (x, y) => program.Ui(() =>
+            {
+                var at = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
+                Raise(box, "OnMouseMove", at);
+                Raise(box, "OnMouseDown", at);
+                Raise(box, "OnMouseUp", at);
+            });
+            bool clicked = false;
+            var notice = program.Ui(() => new NotificationItem { Text = "a", ButtonText = "b", ButtonDelegate = () => clicked = true });
+            program.Ui(() =>
+            {
+                box.ClearMessages();
+                CyteNo.Properties.Settings.Default.MinimizeNotifications = true;
+                Window.SetMinimizeNotifications();
+                box.AddMessage(notice);
+            });
+            Assert.True(program.Ui(() => box.Visible && box.Minimized && !box.Controls.Contains(notice.Button)));
+            // A click on the small box shows it large, with its notices and their buttons.
+            click(30, 30);
+            Assert.True(program.Ui(() => box.Visible && !box.Minimized && box.Controls.Contains(notice.Button)));
+            program.Ui(() => notice.Button.PerformClick());
+            Assert.True(clicked);
+            Assert.True(program.Ui(() => !box.Visible && box.Minimized));
+            // A notice goes when its time is out.
+            notice = program.Ui(() => new NotificationItem { Text = "c" });
+            program.Ui(() => { notice.Timer.Interval = 200; box.AddMessage(notice); });
+            program.WaitFor(() => !box.Visible && notice.isDisposed);
+            // The close button clears all notices.
+            program.Ui(() => { box.AddMessage(new NotificationItem { Text = "d" }); box.AddMessage(new NotificationItem { Text = "e" }); });
+            click(program.Ui(() => box.Width) - 8, 8);
+            Assert.False(program.Ui(() => box.Visible));
+            program.Ui(() => CyteNo.Properties.Settings.Default.MinimizeNotifications = false);
         }
     }
 }

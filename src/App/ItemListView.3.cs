@@ -199,11 +199,10 @@ namespace App
 
                                             int length = reader.Read(chars, 0, CyteNo.Properties.Settings.Default.PreviewLength - 1);
 
-                                            // Control characters are stripped first, so any CR in
-                                            // the result has already been removed before the
-                                            // Replace runs. For example, "ab\rc\0\0" becomes
-                                            // "abc".
-                                            descriptor.Preview = new string(chars.Where(c => !char.IsControl(c)).ToArray()).Replace(((char)13).ToString(), "\r\n").Trim();
+                                            // Control characters other than CR are stripped, and
+                                            // each CR then ends a line. For example, "ab\r\nc\0\0"
+                                            // becomes "ab\r\nc".
+                                            descriptor.Preview = new string(chars.Where(c => !char.IsControl(c) || c == (char)13).ToArray()).Replace(((char)13).ToString(), "\r\n").Trim();
                                             chars = null;
                                         }
                                     }

@@ -246,10 +246,11 @@ namespace CyteNo.UserControls {
          }
       }
       /// <summary>
-      /// Any mouse up clears all messages, whether or not the press began on the close button.
+      /// A mouse up after a press on the close button clears all messages.
       /// </summary>
       private void NotificationBox_MouseUp(object sender, MouseEventArgs e) {
-         ClearMessages();
+         if(isMouseClicked)
+            ClearMessages();
       }
       internal void RemoveByType(int type) { RemoveByType(new int[] { type }); }
       internal void RemoveByType(int[] type) {
