@@ -42,6 +42,26 @@ namespace CyteNo.Tests
             typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
         }
 
+        /// <summary>The control of the form with the text, at any depth.</summary>
+        static T Find<T>(Control parent, string text) where T : Control
+        {
+            foreach (Control control in parent.Controls)
+            {
+                if (control is T && control.Text == text) return (T)control;
+                var inner = Find<T>(control, text);
+                if (inner != null) return inner;
+            }
+            return null;
+        }
+
+        /// <summary>Starts the menu item's modal dialog and waits for it to open.</summary>
+        T Open<T>(ToolStripItem item) where T : Form
+        {
+            program.Window.BeginInvoke(new Action(item.PerformClick));
+            program.WaitFor(() => Application.OpenForms.OfType<T>().Any());
+            return program.Ui(() => Application.OpenForms.OfType<T>().First());
+        }
+
         ItemTile Tile(string name)
         {
             return Commns.ItemsC.Rendered.First(t => t.Visible && t.Descriptor != null && t.Descriptor.File.Name == name);
@@ -184,6 +204,57 @@ namespace CyteNo.Tests
             click(program.Ui(() => box.Width) - 8, 8);
             Assert.False(program.Ui(() => box.Visible));
             program.Ui(() => CyteNo.Properties.Settings.Default.MinimizeNotifications = false);
+        }
+
+        [Fact]
+        public void ToolbarsToggleAndTheSplitterIsKept()
+        {
+            var settings = CyteNo.Properties.Settings.Default;
+            program.Ui(() => Window.commandsBarToolStripMenuItem.PerformClick());
+            Assert.True(program.Ui(() => !Window.commandsToolbar.Visible && !settings.ContextToolbarVisible && !Window.commandsBarToolStripMenuItem1.Checked
+                && Window.filterToolStripButton.Owner == Window.mainToolbar && Window.reminderToolStripButton.Owner == Window.mainToolbar));
+            program.Ui(() => Window.commandsBarToolStripMenuItem1.PerformClick());
+            Assert.True(program.Ui(() => Window.commandsToolbar.Visible && settings.ContextToolbarVisible && Window.commandsBarToolStripMenuItem.Checked
+                && Window.filterToolStripButton.Owner == Window.commandsToolbar && Window.commandsToolbar.Items[Window.commandsToolbar.Items.Count - 1] == Window.statusText));
+            bool launchBar = program.Ui(() => Window.launchBar.Visible);
+            program.Ui(() => Window.launchBarToolStipMenuItem.PerformClick());
+            Assert.True(program.Ui(() => Window.launchBar.Visible == !launchBar && settings.LaunchBarVisible == !launchBar && Window.launchBarToolStipMenuItem1.Checked == !launchBar));
+            program.Ui(() => Window.launchBarToolStipMenuItem.PerformClick());
+            Assert.Equal(launchBar, program.Ui(() => Window.launchBar.Visible));
+            program.Ui(() => Window.mainContainer.SplitterDistance += 20);
+            Assert.Equal(program.Ui(() => (int)(Window.mainContainer.SplitterDistance / Commns.DpiXratio)), settings.SplitterPosition);
+        }
+
+        [Fact]
+        public void OptionsAreTakenOverAndSaved()
+        {
+            var settings = CyteNo.Properties.Settings.Default;
+            var options = Open<Options>(Window.optionsToolStripMenuItem);
+            program.Ui(() =>
+            {
+                Find<CheckBox>(options, UiStrings.DeleteZipOnExtract).Checked = true;
+                Find<CheckBox>(options, UiStrings.AlwaysMinimizeNotifications).Checked = true;
+                Find<Button>(options, UiStrings.OK).PerformClick();
+            });
+            program.WaitFor(() => !options.Visible);
+            Assert.True(program.Ui(() => settings.DeleteOnExtract && settings.MinimizeNotifications && Window.notifyBox.Minimized && Window.extractButton.Text == UiStrings.ExtractAndDelete));
+            // The changed settings are saved a moment later: a new reading of them has the values.
+            program.WaitFor(() => new CyteNo.Properties.Settings().DeleteOnExtract);
+            program.Ui(() => { settings.DeleteOnExtract = settings.MinimizeNotifications = false; Window.AssumeDelete(); Window.SetMinimizeNotifications(); });
+        }
+
+        [Fact]
+        public void DeviceChangeRefreshesTheDrivesNode()
+        {
+            var root = program.Ui(() => Window.disksTreeNode.Nodes.Cast<TreeNode>().First(n => n.Name == "/"));
+            program.Ui(() => root.Remove());
+            // The system's message that a volume arrived (DBT_DEVICEARRIVAL, a volume's header).
+            var header = System.Runtime.InteropServices.Marshal.AllocHGlobal(12);
+            System.Runtime.InteropServices.Marshal.WriteInt32(header, 4, 2);
+            program.Ui(() => typeof(MainWindow).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Window, new object[] { Message.Create(Window.Handle, 0x219, (IntPtr)0x8000, header) }));
+            // The drive's node is back, with a node for each of its folders.
+            program.WaitFor(() => Window.disksTreeNode.Nodes.Cast<TreeNode>().Any(n => n.Name == "/" && n.Nodes.ContainsKey("/tmp")));
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(header);
         }
     }
 }

@@ -82,9 +82,7 @@ namespace CyteNo {
             disksTreeNode.Nodes.Insert(i, tn);
             if (expand) {
               disksTreeNode.ExpandAll();
-              // i is captured by the closure and changes as the loop continues, so the node loaded
-              // may differ from the one inserted.
-              Task.Factory.StartNew(() => (disksTreeNode.Nodes[i] as HistoryTreeNode).LoadFolders());
+              Task.Factory.StartNew(() => tn.LoadFolders());
             }
             lock (driveWatchersLocker)
               if (!DriveWatchers.Exists(path =>
