@@ -39,7 +39,7 @@ namespace CyteNo.Tests
         /// <summary>Calls the control's On... method, as its window does for the event.</summary>
         static void Raise(Control control, string method, EventArgs e)
         {
-            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
+            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
         }
 
         /// <summary>The control of the form with the text, at any depth.</summary>
@@ -119,8 +119,11 @@ namespace CyteNo.Tests
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "c.zip" }));
             program.Ui(() => Window.fileTypeContextMenuStrip.Items.Cast<ToolStripItem>().First(i => (string)i.Tag == ".ZIP").PerformClick());
             program.WaitFor(() => program.ListedNames().Length == 4);
-            program.Ui(() => Window.showHiddenFilesCheckBox.Checked = true);
-            program.WaitFor(() => program.ListedNames().Contains(".h.txt"));
+            // Selecting all while the hidden file is left out gives a notice whose button clears the filters.
+            program.Ui(() => { Window.notifyBox.ClearMessages(); Window.statusText.PerformClick(); });
+            program.Ui(() => { Raise(Window.notifyBox, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 30, 30, 0)); Raise(Window.notifyBox, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 30, 30, 0)); });
+            program.Ui(() => Find<Button>(Window.notifyBox, UiStrings.ClearAllFilters).PerformClick());
+            program.WaitFor(() => program.ListedNames().Contains(".h.txt") && Window.showHiddenFilesCheckBox.Checked);
             program.Ui(() => Window.showHiddenFilesCheckBox.Checked = false);
             program.WaitFor(() => !program.ListedNames().Contains(".h.txt"));
             program.Ui(() => Window.filterPanelCloseButton.PerformClick());
@@ -255,6 +258,29 @@ namespace CyteNo.Tests
             // The drive's node is back, with a node for each of its folders.
             program.WaitFor(() => Window.disksTreeNode.Nodes.Cast<TreeNode>().Any(n => n.Name == "/" && n.Nodes.ContainsKey("/tmp")));
             System.Runtime.InteropServices.Marshal.FreeHGlobal(header);
+        }
+
+        [Fact]
+        public void ClosingSavesTheSettingsAndCompactsTheDatabase()
+        {
+            program.Ui(() => Window.launchBarToolStipMenuItem.PerformClick());
+            bool launchBar = program.Ui(() => Window.launchBar.Visible);
+            // What the window does once it is closed (Exit, Alt+F4), without ending the program here.
+            program.Ui(() => Raise(Window, "OnFormClosed", new FormClosedEventArgs(CloseReason.UserClosing)));
+            var saved = new CyteNo.Properties.Settings();
+            Assert.Equal(launchBar, saved.LaunchBarVisible);
+            Assert.Equal(DateTime.Today, saved.LastDatabaseCompactTime.Date);
+            Assert.True(File.Exists(Path.Combine(Commns.DatabasePath, "BackupItems.sdf")));
+            program.Ui(() => Window.launchBarToolStipMenuItem.PerformClick());
+        }
+
+        [Fact]
+        public void AboutBoxShowsTheVersion()
+        {
+            var about = Open<AboutBox>(Window.aboutToolStripMenuItem);
+            Assert.NotNull(program.Ui(() => Find<Label>(about, typeof(MainWindow).Assembly.GetName().Version.ToString())));
+            program.Ui(() => Find<Button>(about, UiStrings.OK).PerformClick());
+            program.WaitFor(() => !Application.OpenForms.OfType<AboutBox>().Any());
         }
     }
 }

@@ -149,6 +149,7 @@ namespace CyteNo
                         engine.Compact("data.ffs_db");
                     }
                     Properties.Settings.Default.LastDatabaseCompactTime = DateTime.Now;
+                    Properties.Settings.Default.Save();
                 }
                 else
                 {

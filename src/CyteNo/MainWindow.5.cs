@@ -339,6 +339,7 @@ namespace CyteNo
 						}
 					}
 				}
+				Properties.Settings.Default.LastUpdateCheck = DateTime.Today;
 				Commns.RestartPropertiesSaveTimer();
 				schemaDT.Dispose();
 			}
