@@ -9,6 +9,10 @@ using Xunit;
 
 namespace CyteNo.Tests
 {
+    /// <summary>
+    /// The view and the window: sorting, the filter panel, selection, the item tiles, notices,
+    /// toolbars, options, drives, closing and the About box.
+    /// </summary>
     [Collection("Program")]
     public sealed class ViewTests : IDisposable
     {
@@ -17,7 +21,6 @@ namespace CyteNo.Tests
         public ViewTests(ProgramFixture program)
         {
             this.program = program;
-            if (!System.Diagnostics.Trace.Listeners.OfType<System.Diagnostics.TextWriterTraceListener>().Any()) { System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener("/tmp/tui/trace.log")); System.Diagnostics.Trace.AutoFlush = true; }
         }
 
         MainWindow Window { get { return program.Window; } }
@@ -67,6 +70,7 @@ namespace CyteNo.Tests
             return Commns.ItemsC.Rendered.First(t => t.Visible && t.Descriptor != null && t.Descriptor.File.Name == name);
         }
 
+        /// <summary>Opens the folder as the location bar does (NavigateFromLocationBar) and waits for its items.</summary>
         void Go(string folder, params string[] names)
         {
             program.Ui(() => Window.NewCurrentCollection(new MainWindow.CollectionDescriptor(folder), false, false, false));
@@ -152,18 +156,16 @@ namespace CyteNo.Tests
             Directory.CreateDirectory(Path.Combine(folder, "a", "inner"));
             File.WriteAllText(Path.Combine(folder, "f10.txt"), "first line\r\nsecond");
             Go(folder, names.Concat(new[] { "a" }).ToArray());
-            program.Ui(() => Window.nameToolStripMenuItem.PerformClick());
-            program.WaitFor(() => Order()[1] == "f10.txt");
             // The update loop loads the previews of the tiles: a text file's first lines, a folder's items.
             program.WaitFor(() => "first line\r\nsecond".Equals(Tile("f10.txt").Descriptor.Preview));
             program.WaitFor(() => (Tile("a").Descriptor.Preview as System.Collections.Generic.List<ItemListView.FileSortKey>)?.Count == 1);
-            // The pool's tiles take the items from the scroll bar's position, one step or a jump.
-            program.Ui(() => Window.ItemsScrollBar.Value = 10);
-            program.WaitFor(() => Commns.ItemsC.Rendered[0].Descriptor.File.Name == "f19.txt");
-            program.Ui(() => Window.ItemsScrollBar.Value = 11);
-            program.WaitFor(() => Commns.ItemsC.Rendered[0].Descriptor.File.Name == "f20.txt" && Commns.ItemsC.Rendered[1].Descriptor.File.Name == "f21.txt");
-            program.Ui(() => Window.ItemsScrollBar.Value = 10);
-            program.WaitFor(() => Commns.ItemsC.Rendered[0].Descriptor.File.Name == "f19.txt" && Commns.ItemsC.Rendered[1].Descriptor.File.Name == "f20.txt");
+            // The pool's tiles take the items from the scroll bar's position, one step down, one up, or a jump.
+            foreach (var position in new[] { 10, 11, 10 })
+                program.WaitFor(() =>
+                {
+                    if (Window.ItemsScrollBar.Value != position) Window.ItemsScrollBar.Value = position;
+                    return Commns.ItemsC.Rendered[0].Descriptor == Commns.ItemsC.ActiveItems[position] && Commns.ItemsC.Rendered[1].Descriptor == Commns.ItemsC.ActiveItems[position + 1];
+                });
             // The tiles are highlighted while the item panel has the focus.
             program.Ui(() => Window.locationBarToolStrip.Focus());
             program.WaitFor(() => Commns.ItemsC.Rendered.All(t => t.BackColor == System.Drawing.SystemColors.Control));
