@@ -239,13 +239,23 @@ namespace CyteNo.Tests
             {
                 Find<CheckBox>(options, UiStrings.DeleteZipOnExtract).Checked = true;
                 Find<CheckBox>(options, UiStrings.AlwaysMinimizeNotifications).Checked = true;
+                Find<CheckBox>(options, UiStrings.RecordHistory).Checked = false;
                 Find<Button>(options, UiStrings.OK).PerformClick();
             });
             program.WaitFor(() => !options.Visible);
             Assert.True(program.Ui(() => settings.DeleteOnExtract && settings.MinimizeNotifications && Window.notifyBox.Minimized && Window.extractButton.Text == UiStrings.ExtractAndDelete));
+            // Without the history the sidebar has no Recent and Frequent nodes.
+            Assert.True(program.Ui(() => !settings.RecordStatistics && !Window.tvFolders.Nodes.Contains(Window.recentTreeNode) && !Window.tvFolders.Nodes.Contains(Window.frequentTreeNode)));
             // The changed settings are saved a moment later: a new reading of them has the values.
             program.WaitFor(() => new CyteNo.Properties.Settings().DeleteOnExtract);
-            program.Ui(() => { settings.DeleteOnExtract = settings.MinimizeNotifications = false; Window.AssumeDelete(); Window.SetMinimizeNotifications(); });
+            program.Ui(() =>
+            {
+                settings.DeleteOnExtract = settings.MinimizeNotifications = false;
+                settings.RecordStatistics = true;
+                Window.AssumeDelete();
+                Window.SetMinimizeNotifications();
+                Window.UpdateStatisticsNodes();
+            });
         }
 
         [Fact]

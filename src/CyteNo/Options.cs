@@ -137,6 +137,7 @@ namespace CyteNo {
 
             if (Properties.Settings.Default.RecordStatistics != historyCheckBox.Checked) {
                 Properties.Settings.Default.RecordStatistics = historyCheckBox.Checked;
+                Commns.MW.UpdateStatisticsNodes();
             }
 
             #endregion
