@@ -36,6 +36,8 @@ namespace CyteNo.Tests
                 context.ExecuteStoreCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dataModel.sql")));
 
             CyteNo.Properties.Settings.Default.Desk = new MainWindow.CollectionDescriptor(DeskFolder);
+            // Checked for updates today, so a test run asks no server.
+            CyteNo.Properties.Settings.Default.LastUpdateCheck = DateTime.Today;
             CyteNo.Properties.Settings.Default.Save();
 
             var main = typeof(MainWindow).Assembly.GetType("App.ApplicationStartup").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
