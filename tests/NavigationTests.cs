@@ -28,10 +28,10 @@ namespace CyteNo.Tests
 
         MainWindow Window { get { return program.Window; } }
 
-        /// <summary>A new folder under the test home with the given files in it.</summary>
+        /// <summary>A new folder under the test home with the given files in it (named apart from other tests' folders).</summary>
         static string Folder(string name, params string[] files)
         {
-            var folder = Path.Combine(ProgramFixture.Home, name);
+            var folder = Path.Combine(ProgramFixture.Home, "Nav" + name);
             Directory.CreateDirectory(folder);
             foreach (var file in files) File.WriteAllText(Path.Combine(folder, file), file);
             return folder;
@@ -94,9 +94,9 @@ namespace CyteNo.Tests
             // Text that is no path opens the first item it filters.
             Folder(Path.Combine("LocationBar", "Inner"));
             Go(ProgramFixture.Home);
-            program.WaitFor(() => program.ListedNames().Contains("LocationBar"));
-            program.Ui(() => Window.locationBarToolStrip.TextBox.Text = "locationb");
-            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "LocationBar" }));
+            program.WaitFor(() => program.ListedNames().Contains("NavLocationBar"));
+            program.Ui(() => Window.locationBarToolStrip.TextBox.Text = "navlocationb");
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "NavLocationBar" }));
             program.Ui(() => Press(Window.locationBarToolStrip.TextBox, Keys.Enter));
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Inner", "a.txt", "b.txt" }));
             Assert.Equal(folder, Current);
@@ -131,7 +131,7 @@ namespace CyteNo.Tests
             Go(Folder(Path.Combine("Sidebar", "Inner"), "a.txt"));
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "a.txt" }));
             // The path of the folder stands under its drive in the sidebar.
-            ClickNode(() => Window.disksTreeNode.Nodes[0].Nodes.Cast<HistoryTreeNode>().Single(n => n.Text == "Sidebar"));
+            ClickNode(() => Window.disksTreeNode.Nodes[0].Nodes.Cast<HistoryTreeNode>().Single(n => n.Text == "NavSidebar"));
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Inner" }));
             Assert.Equal(folder, Current);
             ClickNode(() => Window.archiveTreeNode);
