@@ -223,9 +223,9 @@ namespace CyteNo {
                 return;
             }
             if (!locationBarProgramaticallyChanged && Commns.ItemsC != null) {
-                // Text holding a backslash, a two-character drive such as "C:", or exactly "%%" is
-                // read as a path and not as a filter, so any filter still active is cleared once
-                // and the items refreshed.
+                // Text holding a path separator, a two-character drive such as "C:", or exactly
+                // "%%" is read as a path and not as a filter, so any filter still active is cleared
+                // once and the items refreshed.
                 if (locationBarToolStrip.Text.Contains(Constants.backSlash)
                     || (locationBarToolStrip.Text.Length == 2 && locationBarToolStrip.Text.EndsWith(":", StringComparison.Ordinal))
                     || String.Equals("%%", locationBarToolStrip.Text, StringComparison.Ordinal)) {
