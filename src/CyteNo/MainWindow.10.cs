@@ -214,12 +214,9 @@ namespace CyteNo {
                 locationBarToolStrip.Focus();
             }
             // An empty box with no active filter has nothing to undo; the flag is still reset so
-            // the next user edit is not mistaken for a programmatic one. Mono also raises this
-            // event for the emptied box while OnLocationBarLeave2 sets the text, after the box
-            // lost the focus: the flag is kept then for the change that follows.
+            // the next user edit is not mistaken for a programmatic one.
             if (locationBarToolStrip.Text.Length == 0 && Commns.ItemsC.FilterString.Length == 0) {
-                if (locationBarToolStrip.Focused)
-                    locationBarProgramaticallyChanged = false;
+                locationBarProgramaticallyChanged = false;
                 return;
             }
             if (!locationBarProgramaticallyChanged && Commns.ItemsC != null) {
