@@ -138,8 +138,9 @@ namespace CyteNo
 		{
 			List<DirInfo> dirs = new List<DirInfo>() { new DirInfo(DesktopPath, true) };
 			IEnumerable<FileSystemInfo> fsis = new DirectoryInfo(DesktopPathAllUsers).EnumerateFileSystemInfos();
-			// The all-users desktop is added only when it has no visible entries.
-			if (!fsis.Any(IsVisibleAndNotHidden))
+			// The all-users desktop is added only when it has no visible entries, and not a second
+			// time where the user's own desktop stands for it.
+			if (!fsis.Any(IsVisibleAndNotHidden) && DesktopPathAllUsers != DesktopPath)
 				dirs.Add(new DirInfo(DesktopPathAllUsers, true));
 			CollectionDescriptor result = new CollectionDescriptor(dirs, DesktopPath, UiStrings.Desk, SortTypes.DateModified, false, -1);
 			result.Collection.ForEach(ApplyDefaultArchive);
