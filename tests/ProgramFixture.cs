@@ -28,12 +28,10 @@ namespace CyteNo.Tests
             File.WriteAllText(Path.Combine(DeskFolder, "notes.txt"), "first line");
             File.WriteAllText(Path.Combine(DeskFolder, "plan.csv"), "a,b");
 
-            // The database that a first start copies from beside the program, made from its schema.
+            // The database as a first start leaves it, copied from beside the program.
             var database = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ImageResources.CompanyName, ImageResources.PathName, "data.ffs_db");
             Directory.CreateDirectory(Path.GetDirectoryName(database));
-            File.WriteAllBytes(database, new byte[0]);
-            using (var context = new EntityObjectContext("provider=Mono.Data.Sqlite;Data Source=" + database))
-                context.ExecuteStoreCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dataModel.sql")));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.ffs_db"), database);
 
             CyteNo.Properties.Settings.Default.Desk = new MainWindow.CollectionDescriptor(DeskFolder);
             // Checked for updates today, so a test run asks no server.
