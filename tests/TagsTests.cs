@@ -350,10 +350,17 @@ namespace CyteNo.Tests
             Tag(t, 3);
             ClickTile(t, true);
             Until(() => Links(folder).SequenceEqual(new[] { "t.txt:0", "t.txt:3" }));
-            ClickNode(Window.bookmarksTreeNode);
-            program.WaitFor(() => Listed().Contains(t));
-            Thread.Sleep(1000);
-            Assert.Equal(new[] { "t.txt:0", "t.txt:3" }, Links(folder));
+            try
+            {
+                ClickNode(Window.bookmarksTreeNode);
+                program.WaitFor(() => Listed().Contains(t));
+                Thread.Sleep(1000);
+                Assert.Equal(new[] { "t.txt:0", "t.txt:3" }, Links(folder));
+            }
+            finally
+            {
+                program.Ui(() => Commns.CreateFileItem(t).RemoveTag(0L));
+            }
         }
 
         [Fact]
