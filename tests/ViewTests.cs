@@ -246,8 +246,9 @@ namespace CyteNo.Tests
             Assert.True(program.Ui(() => settings.DeleteOnExtract && settings.MinimizeNotifications && Window.notifyBox.Minimized && Window.extractButton.Text == UiStrings.ExtractAndDelete));
             // Without the history the sidebar has no Recent and Frequent nodes.
             Assert.True(program.Ui(() => !settings.RecordStatistics && !Window.tvFolders.Nodes.Contains(Window.recentTreeNode) && !Window.tvFolders.Nodes.Contains(Window.frequentTreeNode)));
-            // The changed settings are saved a moment later: a new reading of them has the values.
-            program.WaitFor(() => new CyteNo.Properties.Settings().DeleteOnExtract);
+            // The changed settings are saved a moment later: a new reading of them has the values
+            // (a reading while the file is being written finds it unfinished).
+            program.WaitFor(() => { try { return new CyteNo.Properties.Settings().DeleteOnExtract; } catch (System.Configuration.ConfigurationErrorsException) { return false; } });
             program.Ui(() =>
             {
                 settings.DeleteOnExtract = settings.MinimizeNotifications = false;
