@@ -101,6 +101,18 @@ namespace CyteNo.Tests
         }
 
         [Fact]
+        public void PropertiesLeaveTheItemsWhereTheyAre()
+        {
+            var folder = Folder("Properties", "shown.txt");
+            Open(folder, "shown.txt");
+            Select("shown.txt");
+            program.Ui(() => Window.propertiesButton.PerformButtonClick());
+            System.Threading.Thread.Sleep(1000);
+            Assert.True(File.Exists(Path.Combine(folder, "shown.txt")));
+            Assert.Equal(new[] { "shown.txt" }, program.ListedNames());
+        }
+
+        [Fact]
         public void DeleteSendsToTheRecycleBinOrDeletesForGoodAfterOneWarning()
         {
             var folder = Folder("Delete", "binned.txt", "kept.txt", "nuked.txt");
