@@ -1,6 +1,9 @@
 // Stand-in for Entity Framework 4's EntityConnection (System.Data.EntityClient), its exceptions
 // (System.Data) and its System.Data.Entity namespace. The connection only carries the connection
 // string: "provider=Mono.Data.Sqlite;Data Source=<database file>".
+using System.Data.Common;
+using Mono.Data.Sqlite;
+
 namespace System.Data.EntityClient
 {
     public sealed class EntityConnection
@@ -8,9 +11,21 @@ namespace System.Data.EntityClient
         public EntityConnection(string connectionString)
         {
             ConnectionString = connectionString;
+            StoreConnectionString = ToStore(connectionString);
         }
 
         public string ConnectionString { get; private set; }
+
+        /// <summary>The SQLite connection string for the file that the Data Source names.</summary>
+        internal string StoreConnectionString { get; private set; }
+
+        internal static string ToStore(string connectionString)
+        {
+            var given = new DbConnectionStringBuilder { ConnectionString = connectionString };
+            object file;
+            given.TryGetValue("Data Source", out file);
+            return new SqliteConnectionStringBuilder { DataSource = file as string, FailIfMissing = true }.ConnectionString;
+        }
     }
 }
 
@@ -50,7 +65,4 @@ namespace System.Data
 namespace System.Data.Entity
 {
     // The program only imports this namespace.
-    internal static class EntityNamespace
-    {
-    }
 }

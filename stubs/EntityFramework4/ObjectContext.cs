@@ -4,7 +4,6 @@
 // Tables and columns are the entity set and property names; a navigation property follows the
 // foreign key that the store's schema declares between the two tables.
 using System.Collections.Generic;
-using System.Data.Common;
 using System.Data.EntityClient;
 using System.Data.Objects.DataClasses;
 using System.Globalization;
@@ -310,12 +309,14 @@ namespace System.Data.Objects
                 {
                     using (SqliteCommand command = Command(connection, commandText, parameters))
                     using (SqliteDataReader reader = command.ExecuteReader())
+                    {
+                        PropertyInfo[] properties = Enumerable.Range(0, reader.FieldCount).Select(i => type.GetProperty(reader.GetName(i))).ToArray();
                         while (reader.Read())
                         {
                             object row = Activator.CreateInstance(type);
-                            for (int i = 0; i < reader.FieldCount; i++)
+                            for (int i = 0; i < properties.Length; i++)
                             {
-                                PropertyInfo property = type.GetProperty(reader.GetName(i));
+                                PropertyInfo property = properties[i];
                                 object value = reader.GetValue(i);
                                 Type valueType = property == null ? null : Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
                                 if (property == null || !property.CanWrite || (value is DBNull && valueType == property.PropertyType && valueType.IsValueType))
@@ -324,6 +325,7 @@ namespace System.Data.Objects
                             }
                             rows.Add(row);
                         }
+                    }
                 }
                 catch (SqliteException e)
                 {
@@ -351,10 +353,7 @@ namespace System.Data.Objects
         {
             if (Disposed)
                 throw new ObjectDisposedException(GetType().Name);
-            var given = new DbConnectionStringBuilder { ConnectionString = Connection.ConnectionString };
-            object file;
-            given.TryGetValue("Data Source", out file);
-            var connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = file as string, FailIfMissing = true }.ConnectionString);
+            var connection = new SqliteConnection(Connection.StoreConnectionString);
             using (connection)
             {
                 try

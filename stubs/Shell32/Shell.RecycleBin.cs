@@ -16,7 +16,7 @@ namespace Shell32
             protected override List<Item> List()
             {
                 var items = new List<Item>();
-                string trash = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Trash");
+                string trash = ShellLib.ShellFileOperation.TrashFolder;
                 if (!Directory.Exists(Path.Combine(trash, "info")))
                     return items;
                 foreach (string info in Directory.GetFiles(Path.Combine(trash, "info"), "*.trashinfo"))

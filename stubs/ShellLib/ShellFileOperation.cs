@@ -160,7 +160,7 @@ namespace ShellLib
             ForgetTrashInfo(path);
         }
 
-        static string TrashFolder
+        internal static string TrashFolder
         {
             get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Trash"); }
         }

@@ -1,21 +1,18 @@
 // Stand-in for SQL Server Compact's SqlCeEngine (System.Data.SqlServerCe), which doesn't exist
 // here: the database is the SQLite file named by the connection string's Data Source, and Compact
 // is SQLite's VACUUM on that file.
-using System.Data.Common;
+using System.Data.EntityClient;
 using Mono.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
     public sealed class SqlCeEngine
     {
-        readonly string dataSource;
+        readonly string store;
 
         public SqlCeEngine(string connectionString)
         {
-            var builder = new DbConnectionStringBuilder { ConnectionString = connectionString };
-            object file;
-            builder.TryGetValue("Data Source", out file);
-            dataSource = file as string;
+            store = EntityConnection.ToStore(connectionString);
         }
 
         /// <summary>
@@ -23,7 +20,7 @@ namespace System.Data.SqlServerCe
         /// </summary>
         public void Compact(string connectionString)
         {
-            using (var connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = dataSource, FailIfMissing = true }.ConnectionString))
+            using (var connection = new SqliteConnection(store))
             {
                 connection.Open();
                 using (var command = new SqliteCommand("VACUUM", connection))

@@ -70,8 +70,6 @@ namespace Microsoft.WindowsAPICodePack.Shell
     /// <summary>A Windows library: none exists here, so Load fails.</summary>
     public sealed class ShellLibrary : ShellContainer, IEnumerable<ShellFileSystemFolder>
     {
-        readonly List<ShellFileSystemFolder> folders = new List<ShellFileSystemFolder>();
-
         ShellLibrary(string name) : base(name)
         {
         }
@@ -83,12 +81,12 @@ namespace Microsoft.WindowsAPICodePack.Shell
 
         public string DefaultSaveFolder
         {
-            get { return folders.Count > 0 ? folders[0].ParsingName : null; }
+            get { return null; }
         }
 
         public new IEnumerator<ShellFileSystemFolder> GetEnumerator()
         {
-            return folders.GetEnumerator();
+            return Enumerable.Empty<ShellFileSystemFolder>().GetEnumerator();
         }
     }
 }

@@ -21,8 +21,6 @@ HRESULT SetWindowTheme(void *hwnd, const WCHAR *app, const WCHAR *idList) { retu
 uint32_t SHChangeNotifyRegister(void *hwnd, int32_t sources, int32_t events, uint32_t msg, int32_t count, void *entries) { return 0; }
 HRESULT SHEmptyRecycleBinW(void *hwnd, const WCHAR *rootPath, uint32_t flags) { return E_NOTIMPL; }
 void *SHGetFileInfo(const void *path, uint32_t attributes, void *info, uint32_t size, uint32_t flags) { return 0; }
-void *SHGetFileInfoA(const void *path, uint32_t attributes, void *info, uint32_t size, uint32_t flags) { return 0; }
-void *SHGetFileInfoW(const void *path, uint32_t attributes, void *info, uint32_t size, uint32_t flags) { return 0; }
 HRESULT SHMultiFileProperties(void *dataObject, uint32_t flags) { return E_NOTIMPL; }
 
 /* comctl32.dll */
@@ -32,7 +30,6 @@ BOOL ImageList_Draw(void *imageList, int32_t index, void *hdc, int32_t x, int32_
 /* user32.dll */
 intptr_t SendMessage(void *hwnd, uint32_t msg, intptr_t wParam, intptr_t lParam) { return 0; }
 void *SetClipboardViewer(void *hwnd) { return 0; }
-BOOL ChangeClipboardChain(void *hwnd, void *next) { return 0; }
 BOOL ShowWindow(void *hwnd, int32_t command) { return 0; }
 BOOL SetForegroundWindow(void *hwnd) { return 0; }
 BOOL AnimateWindow(void *hwnd, uint32_t time, uint32_t flags) { return 0; }
@@ -50,7 +47,7 @@ int32_t StrCmpLogicalW(const WCHAR *a, const WCHAR *b)
 {
     while (*a && *b) {
         if (digit(*a) && digit(*b)) {
-            const WCHAR *ea = a, *eb = b;
+            const WCHAR *ea, *eb;
             while (*a == '0') a++;
             while (*b == '0') b++;
             ea = a; eb = b;
