@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
 using App;
-using ShellLib;
 
 namespace CyteNo
 {
@@ -44,9 +43,10 @@ namespace CyteNo
                     flags |= AW_ACTIVATE;
                 angle %= 360;
                 if (effect == Effect.Roll || effect == Effect.Slide)
+                {
                     flags |= angle < 90 || angle >= 270 ? AW_HOR_POSITIVE : AW_HOR_NEGATIVE;
-                if (effect == Effect.Roll || effect == Effect.Slide)
                     flags |= angle > 0 && angle < 180 ? AW_VER_POSITIVE : angle > 180 ? AW_VER_NEGATIVE : 0;
+                }
                 AnimateWindow(control.Handle, msec, flags);
                 control.Visible = !control.Visible;
             }
@@ -90,7 +90,7 @@ namespace CyteNo
         {
             Handlers.SelectFocusedIfEmpty();
             if (ItemsC.Selected.Count > 0)
-                CutCopy(cut, ItemsC.Selected.Select(s => s.File.FullName).ToArray());
+                CutCopy(cut, FilesToData());
         }
 
         /// <summary>
@@ -123,18 +123,6 @@ namespace CyteNo
                     item.ClipIcon = ClipIconKind.Null;
             ItemsC.ResetUpdate();
             MW.GlobalSelectedChanged();
-        }
-
-        /// <summary>
-        /// Sends the path to the Recycle Bin (PrepareFilesAsync).
-        /// </summary>
-        internal static void MoveToCycleBin(string path)
-        {
-            ShellFileOperation operation = new ShellFileOperation();
-            operation.Operation = ShellFileOperation.FileOperations.FO_DELETE;
-            operation.OperationFlags = ShellFileOperation.ShellFileOperationFlags.FOF_ALLOWUNDO;
-            operation.SourceFiles = new string[] { path };
-            operation.DoOperation();
         }
 
         /// <summary>

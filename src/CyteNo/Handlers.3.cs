@@ -443,31 +443,6 @@ namespace CyteNo
 
         }
 
-        internal static void PrepareFilesAsync()
-        {
-            SelectFocusedIfEmpty();
-
-            var data = Commns.FilesToData();
-
-            // The items are resolved from data captured on the calling thread, and then sent to
-            // the recycle bin on a worker thread. Any failure is shown through the exception
-            // dialog.
-            Task.Factory.StartNew((Action)(() =>
-            {
-                try
-                {
-                    foreach (var fandD in FilesAndDirectories.Get(data, true))
-                        Commns.MoveToCycleBin(fandD.File.FullName);
-                }
-                catch (System.Exception exc)
-                {
-                    Commns.ReportException(exc);
-                }
-
-            }));
-
-        }
-
         internal static void ShowItemProperties(IDataObject data, ItemListView.FileItem item)
         {
             try

@@ -18,9 +18,10 @@ namespace CyteNo
         internal static ImageList UniqueIcons = new ImageList();
 
         /// <summary>
-        /// The UniqueIcons index of the icon shown for items whose own icon is not known.
+        /// The UniqueIcons index of the icon shown for items whose own icon is not known (the
+        /// first that LoadExtraIcons adds).
         /// </summary>
-        internal static int DefaultItemIndex;
+        internal const int DefaultItemIndex = 0;
 
         /// <summary>
         /// The system image list index of the folder icon.
@@ -28,9 +29,10 @@ namespace CyteNo
         internal static int FolderIconIndex;
 
         /// <summary>
-        /// The UniqueIcons index of the icon shown for folders whose own icon is not known.
+        /// The UniqueIcons index of the icon shown for folders whose own icon is not known (the
+        /// second that LoadExtraIcons adds).
         /// </summary>
-        private static int defaultFolderIndex;
+        private const int defaultFolderIndex = 1;
 
         private static readonly SystemImageList LargeIcons = new SystemImageList(SysImageListSize.largeIcons);
         private static readonly object IconsLock = new object();
@@ -81,9 +83,7 @@ namespace CyteNo
                 if (UniqueIcons.Images.Count > 0)
                     return;
                 UniqueIcons.Images.Add(ImageResources.page);
-                DefaultItemIndex = 0;
                 UniqueIcons.Images.Add(ImageResources.folder);
-                defaultFolderIndex = 1;
                 FolderIconIndex = Commns.SystemImageListSmall.IconIndex(Path.GetTempPath(), true);
             }
         }

@@ -15,7 +15,6 @@ using System.Windows.Forms.VisualStyles;
 using System.Collections.Concurrent;
 using System.Xml.Serialization;
 using App;
-using App;
 namespace CyteNo
 {
     public sealed partial class MainWindow : Form
@@ -373,7 +372,7 @@ namespace CyteNo
         internal void ShowPropertiesClick(object sender, EventArgs e)
         {
             Handlers.SelectFocusedIfEmpty();
-            Handlers.ShowItemProperties(new DataObject(DataFormats.FileDrop, (string[])Commns.FilesToData()), Commns.ItemsC.Focused ?? Commns.ItemsC.Selected[0]);
+            Handlers.ShowItemProperties(new DataObject(DataFormats.FileDrop, Commns.FilesToData()), Commns.ItemsC.Focused ?? Commns.ItemsC.Selected[0]);
         }
         private void OpenItemClick(object sender, EventArgs e)
         {

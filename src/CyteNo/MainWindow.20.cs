@@ -72,7 +72,7 @@ namespace CyteNo
             tvFoldersKeyboardNavigation, updateFileTypesMenu;
 
         private Point tvFoldersDragPoint;
-        private string[] filenames, DraggedFiles;
+        private string[] filenames;
         private IntPtr nextClipboardViewer;
         private object dirWatchLocker = new object();
         private List<FileSystemWatcher> Watchers;
@@ -322,10 +322,9 @@ namespace CyteNo
                     tag = Commns.Tags[index];
                 }
             }
-            TreeNode[] nodes = tagsTreeNode.Nodes.Find(tag.Item1.id.ToString(), false);
-            if (nodes.Length > 0)
+            HistoryTreeNode node = FindTagNode(tag);
+            if (node != null)
             {
-                var node = (HistoryTreeNode)nodes[0];
                 if (node.Collection != templatesCollection)
                     node.Collection.Name = tag.Item1.title;
                 node.Text = TagNodeText(tag);
@@ -345,9 +344,17 @@ namespace CyteNo
                 BeginInvoke(new Action<Tuple<TagRecord, int>>(UpdateTagCount), tag);
                 return;
             }
-            TreeNode[] nodes = tagsTreeNode.Nodes.Find(tag.Item1.id.ToString(), false);
-            if (nodes.Length > 0)
-                nodes[0].Text = TagNodeText(tag);
+            HistoryTreeNode node = FindTagNode(tag);
+            if (node != null)
+                node.Text = TagNodeText(tag);
+        }
+
+        /// <summary>
+        /// The TAGS node of the tag, or null (the tag has none).
+        /// </summary>
+        internal HistoryTreeNode FindTagNode(Tuple<TagRecord, int> tag)
+        {
+            return (HistoryTreeNode)tagsTreeNode.Nodes[tag.Item1.id.ToString()];
         }
 
         /// <summary>
@@ -431,10 +438,11 @@ namespace CyteNo
             UpdateExtractButtonText();
         }
 
-        // Takes over the changed MinimizeNotifications setting into the notice box (Options).
+        // Takes over the changed MinimizeNotifications setting into the notice box (Options);
+        // LayoutNotifyBox reads the setting.
         internal void SetMinimizeNotifications()
         {
-            notifyBox.Minimized = Properties.Settings.Default.MinimizeNotifications;
+            LayoutNotifyBox();
         }
 
         // Switches the notice box between its small and its full size when its EnforceLarge flag

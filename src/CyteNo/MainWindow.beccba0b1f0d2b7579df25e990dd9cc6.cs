@@ -6,7 +6,6 @@ using System.IO;
 using System.Drawing;
 using System.Threading.Tasks;
 using App;
-using App;
 
 namespace CyteNo {
   public sealed partial class MainWindow {

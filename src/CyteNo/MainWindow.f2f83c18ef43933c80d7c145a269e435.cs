@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.IO;
 using App;
-using App;
 
 namespace CyteNo {
   public partial class MainWindow : Form {

@@ -158,25 +158,6 @@ namespace CyteNo
             return ((FileInfo)y.File).Length.CompareTo(((FileInfo)x.File).Length);
         }
     }
-
-    /// <summary>
-    /// Turns what Commns.FilesToData took (the selected paths) back into items.
-    /// </summary>
-    internal static class FilesAndDirectories
-    {
-        internal static IEnumerable<ItemListView.FileItem> Get(object data, bool existingOnly)
-        {
-            foreach (string path in (string[])data)
-            {
-                if (existingOnly && !Commns.Exists(path))
-                    continue;
-                ItemListView.FileItem item;
-                lock (Commns.ItemsC.AllItemsLock)
-                    item = Commns.ItemsC.AllItems.Find(i => string.Equals(i.File.FullName, path, StringComparison.OrdinalIgnoreCase));
-                yield return item ?? Commns.CreateFileItem(path);
-            }
-        }
-    }
 }
 
 namespace CyteNo.Codes
