@@ -150,7 +150,7 @@ namespace App
                                     fileString = item.File.Name;
                                 else
                                     fileString = ((DeletedItem)item).NameDeleted;
-                                if (!terms.Any(p => fileString.IndexOf(p, StringComparison.OrdinalIgnoreCase) < 0))
+                                if (terms.All(p => fileString.IndexOf(p, StringComparison.OrdinalIgnoreCase) >= 0))
                                 {
                                     // Only names that hold every term are kept. Rank items whose
                                     // name starts with the first term first, then single-term

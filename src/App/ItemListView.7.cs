@@ -191,9 +191,11 @@ namespace App
                     recycleBin = shell.NameSpace(10);
                     foreach (Shell32.FolderItem entry in recycleBin.Items())
                     {
+                        // An entry whose date can't be read keeps the empty date, so that it
+                        // doesn't make the bin be read again.
                         DateTime date;
-                        if (DateTime.TryParse(recycleBin.GetDetailsOf(entry, 2), out date))
-                            DeletionDates[entry.Path] = date;
+                        DateTime.TryParse(recycleBin.GetDetailsOf(entry, 2), out date);
+                        DeletionDates[entry.Path] = date;
                     }
                 }
                 catch

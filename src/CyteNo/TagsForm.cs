@@ -78,21 +78,13 @@ namespace CyteNo
             }
 
             /// <summary>
-            /// The TAGS node of the tag, or null (the tag has none).
-            /// </summary>
-            private HistoryTreeNode FindTagNode(Tuple<TagRecord, int> tag)
-            {
-                return (HistoryTreeNode)Commns.MW.tagsTreeNode.Nodes[tag.Item1.id.ToString()];
-            }
-
-            /// <summary>
             /// Offers what the TAGS node's menu offers for the tag's node: every tag can be edited,
             /// and the nodes other than the templates one can be removed and moved.
             /// </summary>
             private void UpdateButtons()
             {
                 int index = tagsListBox.SelectedIndex;
-                HistoryTreeNode node = index < 0 ? null : FindTagNode(tags[index]);
+                HistoryTreeNode node = index < 0 ? null : Commns.MW.FindTagNode(tags[index]);
                 bool changeable = node != null && node.Collection != Commns.MW.templatesCollection;
                 int nodeIndex = changeable ? node.Parent.Nodes.IndexOf(node) : -1;
                 editButton.Enabled = index >= 0;
@@ -116,7 +108,7 @@ namespace CyteNo
             private void MoveSelectedTag(int offset)
             {
                 int index = tagsListBox.SelectedIndex;
-                Commns.MW.rightClickedTVNodePermanent = FindTagNode(tags[index]);
+                Commns.MW.rightClickedTVNodePermanent = Commns.MW.FindTagNode(tags[index]);
                 Commns.MW.MoveNodeByOffset(offset);
                 FillList(index + offset);
             }
