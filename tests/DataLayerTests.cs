@@ -19,8 +19,8 @@ namespace CyteNo.Tests
         public DataLayerTests()
         {
             connection = "provider=Mono.Data.Sqlite;Data Source=" + file;
-            using (var context = new EntityObjectContext(connection))
-                context.ExecuteStoreCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dataModel.sql")));
+            // The database that the build makes from the program's schema (dataModel.sql).
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.ffs_db"), file, true);
         }
 
         public void Dispose()

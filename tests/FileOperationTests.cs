@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using CyteNo;
 using Xunit;
+using static CyteNo.Tests.ProgramFixture;
 
 namespace CyteNo.Tests
 {
@@ -27,25 +28,10 @@ namespace CyteNo.Tests
 
         static readonly string Trash = Path.Combine(ProgramFixture.Home, ".local", "share", "Trash");
 
-        /// <summary>A new folder under the test home with the given files in it.</summary>
-        static string Folder(string name, params string[] files)
-        {
-            var folder = Path.Combine(ProgramFixture.Home, name);
-            Directory.CreateDirectory(folder);
-            foreach (var file in files) File.WriteAllText(Path.Combine(folder, file), file);
-            return folder;
-        }
-
-        static object Call(object target, string method, params object[] args)
-        {
-            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(target, args);
-        }
-
-        /// <summary>Opens the folder as the program opens a folder it names (OpenFocusedFolder), and waits for its items.</summary>
+        /// <summary>Opens the folder as the program opens a folder it names (OpenFocusedFolder), and waits for its items and its watchers.</summary>
         void Open(string folder, params string[] names)
         {
-            program.Ui(() => Window.NewCurrentCollection(new MainWindow.CollectionDescriptor(folder), false));
-            program.WaitFor(() => program.ListedNames().SequenceEqual(names.OrderBy(n => n, StringComparer.Ordinal)));
+            program.Open(folder, names);
             // The view's watchers (J37) are made in the background after the items are listed.
             program.WaitFor(() => ((List<FileSystemWatcher>)typeof(MainWindow).GetField("Watchers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window)).Any(w => w.Path == folder));
         }
@@ -62,42 +48,11 @@ namespace CyteNo.Tests
             program.WaitFor(() => Commns.ItemsC.Selected.Select(i => i.File.Name).OrderBy(n => n).SequenceEqual(names.OrderBy(n => n)));
         }
 
-        /// <summary>Clicks a sidebar node, as the mouse does.</summary>
-        void ClickNode(TreeNode node)
-        {
-            program.Ui(() =>
-            {
-                Window.tvFolders.SelectedNode = node;
-                Call(Window, "OnFoldersAfterSelect", Window.tvFolders, new TreeViewEventArgs(node, TreeViewAction.ByMouse));
-            });
-        }
-
         /// <summary>Presses the button with this text on a shown notice.</summary>
         void PressNotice(string button)
         {
-            program.WaitFor(() => Messages().Any(m => m.Button != null && m.Button.Text == button));
-            program.Ui(() => Messages().First(m => m.Button != null && m.Button.Text == button).Button.PerformClick());
-        }
-
-        static void Press(Control control, Keys key)
-        {
-            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyEventArgs(key) });
-        }
-
-        static T Database<T>(Func<EntityObjectContext, T> query)
-        {
-            lock (Commns.EOCLocker)
-                using (var context = new EntityObjectContext(Commns.EntityConnectionString))
-                {
-                    var result = query(context);
-                    context.SaveChanges();
-                    return result;
-                }
-        }
-
-        List<App.NotificationItem> Messages()
-        {
-            return (List<App.NotificationItem>)typeof(CyteNo.UserControls.NotificationBox).GetField("Messages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window.notifyBox);
+            program.WaitFor(() => program.Messages().Any(m => m.Button != null && m.Button.Text == button));
+            program.Ui(() => program.Messages().First(m => m.Button != null && m.Button.Text == button).Button.PerformClick());
         }
 
         [Fact]
@@ -141,7 +96,7 @@ namespace CyteNo.Tests
             program.Ui(() => Window.DeleteButton.PerformButtonClick());
             program.WaitFor(() => program.ListedNames().Length == 0);
 
-            ClickNode(program.Ui(() => Window.recycleTreeNode));
+            program.ClickNode(program.Ui(() => Window.recycleTreeNode));
             program.WaitFor(() => Window.CurrentCollection.Type == CollectionType.Recycle && new[] { "back.txt", "lost.txt", "erased.txt" }.All(program.ListedNames().Contains));
             // Deleting in the Recycle Bin deletes for good.
             program.Ui(() => CyteNo.Properties.Settings.Default.DeleteCompletlyWarningDisplayed = true);
@@ -154,7 +109,7 @@ namespace CyteNo.Tests
             program.Ui(() => Window.openOriginalLocation.PerformClick());
             program.WaitFor(() => Window.CurrentCollection.Collection.Count == 1 && Window.CurrentCollection.Collection[0].Directory == folder);
 
-            ClickNode(program.Ui(() => Window.recycleTreeNode));
+            program.ClickNode(program.Ui(() => Window.recycleTreeNode));
             program.WaitFor(() => Window.CurrentCollection.Type == CollectionType.Recycle && program.ListedNames().Contains("back.txt"));
             Select("back.txt");
             program.Ui(() => Window.restoreButton.PerformClick());
@@ -290,7 +245,7 @@ namespace CyteNo.Tests
 
             // A name another item has is refused with a notice.
             Rename("other.txt");
-            program.WaitFor(() => Messages().Any(m => m.Text == App.UiStrings.WrapHint(Path.Combine(folder, "other.txt"))));
+            program.WaitFor(() => program.Messages().Any(m => m.Text == App.UiStrings.WrapHint(Path.Combine(folder, "other.txt"))));
             Assert.Equal("old.txt", File.ReadAllText(old));
             Rename("new.txt");
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "new.txt", "other.txt" }));

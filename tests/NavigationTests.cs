@@ -2,13 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Drawing;
-using System.Reflection;
 using System.Windows.Forms;
-using Timer = System.Windows.Forms.Timer;
 using App;
 using CyteNo;
-using CyteNo.UserControls;
 using Xunit;
+using static CyteNo.Tests.ProgramFixture;
 
 namespace CyteNo.Tests
 {
@@ -31,25 +29,15 @@ namespace CyteNo.Tests
         /// <summary>A new folder under the test home with the given files in it (named apart from other tests' folders).</summary>
         static string Folder(string name, params string[] files)
         {
-            var folder = Path.Combine(ProgramFixture.Home, "Nav" + name);
-            Directory.CreateDirectory(folder);
-            foreach (var file in files) File.WriteAllText(Path.Combine(folder, file), file);
-            return folder;
-        }
-
-        /// <summary>A key pressed in the control, as its window would get it.</summary>
-        static void Press(Control control, Keys key)
-        {
-            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyEventArgs(key) });
+            return ProgramFixture.Folder("Nav" + name, files);
         }
 
         /// <summary>A mouse click on the control at the point, as its window would get it.</summary>
         static void Click(Control control, Point point, bool right = false)
         {
-            var wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
             var position = (IntPtr)((point.Y << 16) | point.X);
             foreach (int message in right ? new[] { 0x204, 0x205 } : new[] { 0x201, 0x202 })
-                wndProc.Invoke(control, new object[] { Message.Create(control.Handle, message, (IntPtr)(message % 2 == 1 ? 0 : right ? 2 : 1), position) });
+                Call(control, "WndProc", Message.Create(control.Handle, message, (IntPtr)(message % 2 == 1 ? 0 : right ? 2 : 1), position));
         }
 
         /// <summary>Clicks the sidebar node.</summary>
@@ -103,8 +91,7 @@ namespace CyteNo.Tests
             // A path that leads nowhere leaves the view and warns.
             Go(Path.Combine(folder, "missing"));
             Assert.Equal(folder, Current);
-            var notices = (System.Collections.IEnumerable)typeof(NotificationBox).GetField("Messages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window.notifyBox);
-            Assert.Contains(UiStrings.ItemNotExist, program.Ui(() => notices.Cast<NotificationItem>().Select(n => n.Text).ToList()));
+            Assert.Contains(UiStrings.ItemNotExist, program.Ui(() => program.Messages().Select(n => n.Text).ToList()));
         }
 
         [Fact]
@@ -115,7 +102,7 @@ namespace CyteNo.Tests
             // A key typed in the list starts the text in the location bar.
             program.Ui(() => Commns.ItemsC.Rendered[0].Focus());
             program.WaitFor(() => Commns.ItemsC.Rendered[0].Focused);
-            program.Ui(() => typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Window, new object[] { new KeyPressEventArgs('r') }));
+            program.Ui(() => Call(Window, "OnKeyPress", new KeyPressEventArgs('r')));
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "reply.doc", "report.txt" }));
             Assert.True(program.Ui(() => Window.locationBarToolStrip.Focused));
             program.Ui(() => Window.locationBarToolStrip.TextBox.Text = "rep txt");
@@ -203,7 +190,7 @@ namespace CyteNo.Tests
             {
                 tabs[0].LastAccess = DateTime.Now.AddDays(-1);
                 tabs[1].LastAccess = DateTime.Now.AddMinutes(-40);
-                typeof(Timer).GetMethod("OnTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Window.tabsGroupingTimer, new object[] { EventArgs.Empty });
+                Call(Window.tabsGroupingTimer, "OnTick", EventArgs.Empty);
             });
             Assert.True(program.Ui(() => tabs[1].isGrouped && Window.OldHistoryTreeNode.Nodes.Contains(tabs[1].TreeNode) && Window.tabbedHistoryTreeNode.Nodes.Contains(Window.OldHistoryTreeNode)));
             Assert.False(program.Ui(() => Window.Tabs.Contains(tabs[0]) || tabs.Skip(2).Any(t => t.isGrouped)));
@@ -252,10 +239,9 @@ namespace CyteNo.Tests
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "a.txt" }));
             program.Ui(() => Commns.ItemsC.Rendered[0].Focus());
             program.WaitFor(() => Commns.ItemsC.Rendered[0].Focused);
-            var processCmdKey = typeof(MainWindow).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance);
-            Assert.True(program.Ui(() => (bool)processCmdKey.Invoke(Window, new object[] { new Message(), Keys.Tab })));
+            Assert.True(program.Ui(() => (bool)Call(Window, "ProcessCmdKey", new Message(), Keys.Tab)));
             program.WaitFor(() => Window.tvFolders.Focused);
-            program.Ui(() => processCmdKey.Invoke(Window, new object[] { new Message(), Keys.Tab | Keys.Shift }));
+            program.Ui(() => Call(Window, "ProcessCmdKey", new Message(), Keys.Tab | Keys.Shift));
             program.WaitFor(() => Commns.ItemsC.Rendered[0].Focused);
         }
     }

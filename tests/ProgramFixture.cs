@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -62,22 +63,82 @@ namespace CyteNo.Tests
         /// <summary>Waits until the condition, checked on the window's thread, holds.</summary>
         public void WaitFor(Func<bool> condition, int milliseconds = 20000)
         {
-            var end = DateTime.Now.AddMilliseconds(milliseconds);
-            while (true)
+            Until(() =>
             {
-                bool done;
-                try { done = Commns.MW != null && Commns.MW.IsHandleCreated ? Ui(condition) : false; }
-                catch (InvalidOperationException) { done = false; }
-                if (done) return;
+                try { return Commns.MW != null && Commns.MW.IsHandleCreated ? Ui(condition) : false; }
+                catch (InvalidOperationException) { return false; }
+            }, milliseconds);
+        }
+
+        /// <summary>Waits, off the window's thread, until the condition (a database read, say) holds.</summary>
+        public static void Until(Func<bool> condition, int milliseconds = 20000)
+        {
+            for (var end = DateTime.Now.AddMilliseconds(milliseconds); !condition(); Thread.Sleep(100))
                 Assert.True(DateTime.Now < end, "timed out");
-                Thread.Sleep(100);
-            }
         }
 
         /// <summary>The names of the items the current view lists.</summary>
         public string[] ListedNames()
         {
             return Ui(() => { lock (Commns.ItemsC.AllItemsLock) return Commns.ItemsC.ActiveItems.Select(i => i.File.Name).OrderBy(n => n, StringComparer.Ordinal).ToArray(); });
+        }
+
+        /// <summary>Opens the folder as the program opens a folder it names (OpenFocusedFolder), and waits until it lists these names.</summary>
+        public void Open(string folder, params string[] names)
+        {
+            Ui(() => Window.NewCurrentCollection(new MainWindow.CollectionDescriptor(folder), false));
+            WaitFor(() => ListedNames().SequenceEqual(names.OrderBy(n => n, StringComparer.Ordinal)));
+        }
+
+        /// <summary>Clicks a sidebar node, as the mouse does.</summary>
+        public void ClickNode(TreeNode node)
+        {
+            Ui(() =>
+            {
+                Window.tvFolders.SelectedNode = node;
+                Call(Window, "OnFoldersAfterSelect", Window.tvFolders, new TreeViewEventArgs(node, TreeViewAction.ByMouse));
+            });
+        }
+
+        /// <summary>The notices that the notice box holds.</summary>
+        internal List<App.NotificationItem> Messages()
+        {
+            return (List<App.NotificationItem>)typeof(CyteNo.UserControls.NotificationBox).GetField("Messages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window.notifyBox);
+        }
+
+        /// <summary>A new folder under the test home with the given entries in it (an entry ending in / is a folder, any other a file).</summary>
+        public static string Folder(string name, params string[] entries)
+        {
+            var folder = Path.Combine(Home, name);
+            Directory.CreateDirectory(folder);
+            foreach (var entry in entries)
+                if (entry.EndsWith("/")) Directory.CreateDirectory(Path.Combine(folder, entry));
+                else File.WriteAllText(Path.Combine(folder, entry), entry);
+            return folder;
+        }
+
+        /// <summary>Calls the target's method of this name, hidden or not (an On... method as its window does for the event).</summary>
+        public static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        /// <summary>A key pressed in the control, as its window would get it.</summary>
+        public static void Press(Control control, Keys key)
+        {
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyEventArgs(key) });
+        }
+
+        /// <summary>Runs the query on the program's database, under its lock, and saves what it changed.</summary>
+        public static T Database<T>(Func<EntityObjectContext, T> query)
+        {
+            lock (Commns.EOCLocker)
+                using (var context = new EntityObjectContext(Commns.EntityConnectionString))
+                {
+                    var result = query(context);
+                    context.SaveChanges();
+                    return result;
+                }
         }
 
         public void Dispose()

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -7,6 +6,7 @@ using System.Threading;
 using System.Windows.Forms;
 using CyteNo;
 using Xunit;
+using static CyteNo.Tests.ProgramFixture;
 
 namespace CyteNo.Tests
 {
@@ -32,20 +32,6 @@ namespace CyteNo.Tests
             program.Ui(() => Window.NewCurrentCollection(Window.Desk, false));
         }
 
-        /// <summary>A new folder under the test home with the given files in it.</summary>
-        static string Folder(string name, params string[] files)
-        {
-            var folder = Path.Combine(ProgramFixture.Home, name);
-            Directory.CreateDirectory(folder);
-            foreach (var file in files) File.WriteAllText(Path.Combine(folder, file), file);
-            return folder;
-        }
-
-        static void Call(object target, Type type, string method, params object[] args)
-        {
-            type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
-        }
-
         static T Field<T>(object target, string name)
         {
             for (var type = target.GetType(); type != null; type = type.BaseType)
@@ -56,18 +42,11 @@ namespace CyteNo.Tests
             throw new MissingFieldException(name);
         }
 
-        /// <summary>Waits, off the window's thread, until the condition (a database read) holds.</summary>
-        static void Until(Func<bool> condition)
-        {
-            for (var end = DateTime.Now.AddSeconds(20); !condition(); Thread.Sleep(100))
-                Assert.True(DateTime.Now < end, "timed out");
-        }
-
         /// <summary>The folder as the view, as a folder tile opens it; waits until its items are listed.</summary>
         void Open(string folder)
         {
             var names = Directory.EnumerateFileSystemEntries(folder).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
-            program.Ui(() => Window.NewCurrentCollection(new MainWindow.CollectionDescriptor(folder), false));
+            program.Open(folder, names);
             program.WaitFor(() => program.ListedNames().SequenceEqual(names) && Commns.ItemsC.Rendered.Count(t => t.Visible && t.Descriptor != null) == names.Length);
         }
 
@@ -85,9 +64,9 @@ namespace CyteNo.Tests
                 var tile = Commns.ItemsC.Rendered.First(t => t.Visible && t.Descriptor != null && t.Descriptor.File.FullName == path);
                 var r = Window.BookmarkRectangle;
                 var e = star ? new MouseEventArgs(MouseButtons.Left, 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0) : new MouseEventArgs(MouseButtons.Left, 1, tile.Width / 3, tile.Height / 2, 0);
-                Call(tile, typeof(Control), "OnMouseDown", e);
-                Call(tile, typeof(Control), "OnMouseUp", e);
-                Call(tile, typeof(Control), "OnMouseClick", e);
+                Call(tile, "OnMouseDown", e);
+                Call(tile, "OnMouseUp", e);
+                Call(tile, "OnMouseClick", e);
             });
         }
 
@@ -97,20 +76,10 @@ namespace CyteNo.Tests
             program.WaitFor(() => Commns.ItemsC.Selected.Count == 1 && Commns.ItemsC.Selected[0].File.FullName == path);
         }
 
-        /// <summary>A click on a sidebar node.</summary>
-        void ClickNode(TreeNode node)
-        {
-            program.Ui(() =>
-            {
-                Window.tvFolders.SelectedNode = node;
-                Call(Window.tvFolders, typeof(TreeView), "OnAfterSelect", new TreeViewEventArgs(node, TreeViewAction.ByMouse));
-            });
-        }
-
         /// <summary>A right click on a sidebar node, which opens its menu.</summary>
         void RightClick(TreeNode node)
         {
-            Call(Window.tvFolders, typeof(TreeView), "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(node, MouseButtons.Right, 1, 0, 0));
+            Call(Window.tvFolders, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(node, MouseButtons.Right, 1, 0, 0));
             node.ContextMenuStrip.Show(Window.tvFolders, 0, 0);
             node.ContextMenuStrip.Close();
         }
@@ -159,34 +128,24 @@ namespace CyteNo.Tests
         /// <summary>The stored tag links of the files in the folder, as "name:tag id".</summary>
         static string[] Links(string folder)
         {
-            lock (Commns.EOCLocker)
-                using (var db = new EntityObjectContext(Commns.EntityConnectionString))
-                    return db.data.ToList().Where(d => Path.GetDirectoryName(d.files.path) == folder).Select(d => Path.GetFileName(d.files.path) + ":" + d.tagid).OrderBy(l => l, StringComparer.Ordinal).ToArray();
+            return Database(db => db.data.ToList().Where(d => Path.GetDirectoryName(d.files.path) == folder).Select(d => Path.GetFileName(d.files.path) + ":" + d.tagid).OrderBy(l => l, StringComparer.Ordinal).ToArray());
         }
 
         static TagRecord StoredTag(long id)
         {
-            lock (Commns.EOCLocker)
-                using (var db = new EntityObjectContext(Commns.EntityConnectionString))
-                    return db.tags.FirstOrDefault(t => t.id == id);
+            return Database(db => db.tags.FirstOrDefault(t => t.id == id));
         }
 
         /// <summary>The events of the files in the folder, once there are so many, each made due a minute ago.</summary>
         static void MakeDue(string folder, int count)
         {
-            Until(() =>
+            Until(() => Database(db => db.CriticalTimes.ToList().Count(c => Path.GetDirectoryName(c.DataItem.files.path) == folder) == count));
+            Database(db =>
             {
-                lock (Commns.EOCLocker)
-                    using (var db = new EntityObjectContext(Commns.EntityConnectionString))
-                        return db.CriticalTimes.ToList().Count(c => Path.GetDirectoryName(c.DataItem.files.path) == folder) == count;
+                foreach (var time in db.CriticalTimes.ToList().Where(c => Path.GetDirectoryName(c.DataItem.files.path) == folder))
+                    time.eventtime = DateTime.Now.AddMinutes(-1);
+                return 0;
             });
-            lock (Commns.EOCLocker)
-                using (var db = new EntityObjectContext(Commns.EntityConnectionString))
-                {
-                    foreach (var time in db.CriticalTimes.ToList().Where(c => Path.GetDirectoryName(c.DataItem.files.path) == folder))
-                        time.eventtime = DateTime.Now.AddMinutes(-1);
-                    db.SaveChanges();
-                }
         }
 
         int ReminderRows(string folder)
@@ -248,7 +207,7 @@ namespace CyteNo.Tests
             {
                 // The folder's "Show subfolders" box is cleared.
                 var mouse = new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0);
-                Call(Field<DataGridView>(form, "dataGridView1"), typeof(DataGridView), "OnCellMouseClick", new DataGridViewCellMouseEventArgs(1, 0, 5, 5, mouse));
+                Call(Field<DataGridView>(form, "dataGridView1"), "OnCellMouseClick", new DataGridViewCellMouseEventArgs(1, 0, 5, 5, mouse));
                 Ok(form);
             });
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "a.txt" }));
@@ -281,18 +240,13 @@ namespace CyteNo.Tests
                 program.Ui(() =>
                 {
                     var tile = Commns.ItemsC.Rendered.First(t => t.Visible && t.Descriptor != null && t.Descriptor.File.FullName == path);
-                    Call(tile, typeof(Control), "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, tile.Width / 3, tile.Height / 2, 0));
+                    Call(tile, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, tile.Width / 3, tile.Height / 2, 0));
                 });
             }
-            Until(() =>
-            {
-                lock (Commns.EOCLocker)
-                    using (var db = new EntityObjectContext(Commns.EntityConnectionString))
-                        return db.statistics.Any(s => s.From == folder && s.To == "twice.cytenotest" && s.Frequency == 2);
-            });
-            ClickNode(Window.recentTreeNode);
+            Until(() => Database(db => db.statistics.Any(s => s.From == folder && s.To == "twice.cytenotest" && s.Frequency == 2)));
+            program.ClickNode(Window.recentTreeNode);
             program.WaitFor(() => Listed().Contains(once) && Listed().Contains(twice));
-            ClickNode(Window.frequentTreeNode);
+            program.ClickNode(Window.frequentTreeNode);
             program.WaitFor(() => Listed().Contains(twice) && !Listed().Contains(once));
         }
 
@@ -307,6 +261,7 @@ namespace CyteNo.Tests
                 program.Ui(() => { Field<CheckBox>(options, "historyCheckBox").Checked = record; Ok(options); });
                 Closed<Options>();
                 Assert.Equal(record, shown());
+                Assert.Equal(record, program.Ui(() => CyteNo.Properties.Settings.Default.RecordStatistics));
             }
         }
 
@@ -333,7 +288,7 @@ namespace CyteNo.Tests
             string a = Path.Combine(folder, "a.txt"), b = Path.Combine(folder, "b.txt");
             Open(folder);
             ClickTile(a, true);
-            ClickNode(Window.bookmarksTreeNode);
+            program.ClickNode(Window.bookmarksTreeNode);
             program.WaitFor(() => Listed().Contains(a) && !Listed().Contains(b));
             program.WaitFor(() => Commns.ItemsC.Rendered.Any(t => t.Visible && t.Descriptor != null && t.Descriptor.File.FullName == a));
             ClickTile(a, true);
@@ -352,7 +307,7 @@ namespace CyteNo.Tests
             Until(() => Links(folder).SequenceEqual(new[] { "t.txt:0", "t.txt:3" }));
             try
             {
-                ClickNode(Window.bookmarksTreeNode);
+                program.ClickNode(Window.bookmarksTreeNode);
                 program.WaitFor(() => Listed().Contains(t));
                 Thread.Sleep(1000);
                 Assert.Equal(new[] { "t.txt:0", "t.txt:3" }, Links(folder));
@@ -401,9 +356,7 @@ namespace CyteNo.Tests
             Assert.Equal(place - 1, program.Ui(() => Window.tagsTreeNode.Nodes.IndexOfKey(id.ToString())));
             // The stored order is the order of the tags in the sidebar (the bookmark tag first).
             var order = program.Ui(() => new[] { 0L }.Concat(Window.tagsTreeNode.Nodes.Cast<TreeNode>().Select(n => long.Parse(n.Name))).ToArray());
-            lock (Commns.EOCLocker)
-                using (var db = new EntityObjectContext(Commns.EntityConnectionString))
-                    Assert.Equal(order, db.tags.ToList().OrderBy(x => x.index).Select(x => x.id));
+            Assert.Equal(order, Database(db => db.tags.ToList().OrderBy(x => x.index).Select(x => x.id).ToArray()));
 
             program.Ui(() => Field<Button>(form, "removeButton").PerformClick());
             Assert.False(program.Ui(() => Window.tagsTreeNode.Nodes.ContainsKey(id.ToString()) || Commns.Tags.Any(x => x.Item1.id == id)));
@@ -440,21 +393,27 @@ namespace CyteNo.Tests
             string a = Path.Combine(folder, "a.txt"), b = Path.Combine(folder, "b.txt");
             Open(folder);
             Tag(a, 3);
-            ClickNode(program.Ui(() => Window.tagsTreeNode.Nodes["3"]));
+            program.ClickNode(program.Ui(() => Window.tagsTreeNode.Nodes["3"]));
             program.WaitFor(() => Listed().Contains(a) && !Listed().Contains(b));
 
             Open(folder);
             string snooze = StoredTag(3).title;
+            CheckViewTag("excludedTagsButton", snooze);
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "b.txt" }));
+        }
+
+        /// <summary>Edits the folders of the current view: in the tags window of the button the tag is checked, and both windows are confirmed.</summary>
+        void CheckViewTag(string button, string tag)
+        {
             var form = Dialog<SelectFolders>(() => MenuClick(Window.itemsToolStripButton, e => e == Window.editFoldersInCurrentViewToolStripMenuItem));
-            var tags = Dialog<SelectTags>(() => Field<Button>(form, "excludedTagsButton").PerformClick());
+            var tags = Dialog<SelectTags>(() => Field<Button>(form, button).PerformClick());
             program.Ui(() =>
             {
-                Field<CheckedListBox>(tags, "tagsCheckedListbox").SetItemChecked(Field<CheckedListBox>(tags, "tagsCheckedListbox").Items.IndexOf(snooze), true);
+                Field<CheckedListBox>(tags, "tagsCheckedListbox").SetItemChecked(Field<CheckedListBox>(tags, "tagsCheckedListbox").Items.IndexOf(tag), true);
                 Ok(tags);
             });
             Closed<SelectTags>();
             program.Ui(() => Ok(form));
-            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "b.txt" }));
         }
 
         void AddChain(string names)
@@ -478,15 +437,7 @@ namespace CyteNo.Tests
             Open(tagged);
             Tag(Path.Combine(tagged, "k.txt"), TagId("kept"));
             Open(view);
-            var form = Dialog<SelectFolders>(() => MenuClick(Window.itemsToolStripButton, e => e == Window.editFoldersInCurrentViewToolStripMenuItem));
-            var tags = Dialog<SelectTags>(() => Field<Button>(form, "tagsButton").PerformClick());
-            program.Ui(() =>
-            {
-                Field<CheckedListBox>(tags, "tagsCheckedListbox").SetItemChecked(Field<CheckedListBox>(tags, "tagsCheckedListbox").Items.IndexOf("kept"), true);
-                Ok(tags);
-            });
-            Closed<SelectTags>();
-            program.Ui(() => Ok(form));
+            CheckViewTag("tagsButton", "kept");
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "k.txt" }));
         }
 
@@ -523,9 +474,7 @@ namespace CyteNo.Tests
             var later = DateTime.Now.AddDays(2);
             program.Ui(() => { Field<DateTimePicker>(change, "picker").Value = later; Ok(change); });
             program.WaitFor(() => ReminderRows(folder) == 0);
-            lock (Commns.EOCLocker)
-                using (var db = new EntityObjectContext(Commns.EntityConnectionString))
-                    Assert.Equal(later.ToString("g"), db.CriticalTimes.ToList().Single(c => c.DataItem.files.path == r2).eventtime.Value.ToString("g"));
+            Assert.Equal(later.ToString("g"), Database(db => db.CriticalTimes.ToList().Single(c => c.DataItem.files.path == r2).eventtime.Value.ToString("g")));
         }
 
         [Fact]

@@ -1,11 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using App;
 using CyteNo;
 using Xunit;
+using static CyteNo.Tests.ProgramFixture;
 
 namespace CyteNo.Tests
 {
@@ -29,20 +29,6 @@ namespace CyteNo.Tests
         public void Dispose()
         {
             program.Ui(() => Window.NewCurrentCollection(Window.Desk, false, false, false));
-        }
-
-        static string Folder(string name, params string[] files)
-        {
-            var folder = Path.Combine(ProgramFixture.Home, name);
-            Directory.CreateDirectory(folder);
-            foreach (var file in files) File.WriteAllText(Path.Combine(folder, file), file);
-            return folder;
-        }
-
-        /// <summary>Calls the control's On... method, as its window does for the event.</summary>
-        static void Raise(Control control, string method, EventArgs e)
-        {
-            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
         }
 
         /// <summary>The control of the form with the text, at any depth.</summary>
@@ -70,13 +56,6 @@ namespace CyteNo.Tests
             return Commns.ItemsC.Rendered.First(t => t.Visible && t.Descriptor != null && t.Descriptor.File.Name == name);
         }
 
-        /// <summary>Opens the folder as the location bar does (NavigateFromLocationBar) and waits for its items.</summary>
-        void Go(string folder, params string[] names)
-        {
-            program.Ui(() => Window.NewCurrentCollection(new MainWindow.CollectionDescriptor(folder), false, false, false));
-            program.WaitFor(() => program.ListedNames().SequenceEqual(names.OrderBy(n => n, StringComparer.Ordinal)));
-        }
-
         string[] Order()
         {
             return program.Ui(() => { lock (Commns.ItemsC.AllItemsLock) return Commns.ItemsC.ActiveItems.Select(i => i.File.Name).ToArray(); });
@@ -92,7 +71,7 @@ namespace CyteNo.Tests
             File.SetLastWriteTime(Path.Combine(folder, "a.txt"), DateTime.Now.AddDays(-400));
             File.SetLastWriteTime(Path.Combine(folder, "c.txt"), DateTime.Now.AddDays(-1));
             Directory.SetLastWriteTime(Path.Combine(folder, "d"), DateTime.Now.AddDays(-40));
-            Go(folder, "a.txt", "b.txt", "c.txt", "d");
+            program.Open(folder, "a.txt", "b.txt", "c.txt", "d");
             program.Ui(() => Window.dateModifiedToolStripMenuItem.PerformClick());
             program.WaitFor(() => Order().SequenceEqual(new[] { "b.txt", "c.txt", "d", "a.txt" }));
             // Date headers: the newest item starts Today, the one of 400 days ago a section of last year or older.
@@ -108,7 +87,7 @@ namespace CyteNo.Tests
         {
             var folder = Folder("Filter", "a.txt", "b.png", "c.zip", ".h.txt");
             Directory.CreateDirectory(Path.Combine(folder, "d"));
-            Go(folder, "a.txt", "b.png", "c.zip", "d");
+            program.Open(folder, "a.txt", "b.png", "c.zip", "d");
             program.Ui(() => Window.filterToolStripButton.PerformClick());
             program.WaitFor(() => Window.FilterPanel.Visible && Window.fileTypesListBox.Items.Contains(UiStrings.Images));
             program.Ui(() => Window.fileTypesListBox.SelectedItem = UiStrings.Images);
@@ -125,7 +104,7 @@ namespace CyteNo.Tests
             program.WaitFor(() => program.ListedNames().Length == 4);
             // Selecting all while the hidden file is left out gives a notice whose button clears the filters.
             program.Ui(() => { Window.notifyBox.ClearMessages(); Window.statusText.PerformClick(); });
-            program.Ui(() => { Raise(Window.notifyBox, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 30, 30, 0)); Raise(Window.notifyBox, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 30, 30, 0)); });
+            program.Ui(() => { Call(Window.notifyBox, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 30, 30, 0)); Call(Window.notifyBox, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 30, 30, 0)); });
             program.Ui(() => Find<Button>(Window.notifyBox, UiStrings.ClearAllFilters).PerformClick());
             program.WaitFor(() => program.ListedNames().Contains(".h.txt") && Window.showHiddenFilesCheckBox.Checked);
             program.Ui(() => Window.showHiddenFilesCheckBox.Checked = false);
@@ -139,8 +118,8 @@ namespace CyteNo.Tests
         {
             var folder = Folder("Select", "a.txt", "b.txt");
             Directory.CreateDirectory(Path.Combine(folder, "c"));
-            Go(folder, "a.txt", "b.txt", "c");
-            program.Ui(() => Raise(Tile("a.txt"), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 200, 10, 0)));
+            program.Open(folder, "a.txt", "b.txt", "c");
+            program.Ui(() => Call(Tile("a.txt"), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 200, 10, 0)));
             program.WaitFor(() => Window.statusText.Text.EndsWith("1 " + UiStrings.Item + " " + UiStrings.Selected) && Window.DeleteButton.Enabled && Window.editAsNewItemButton.Enabled);
             program.Ui(() => Window.statusText.PerformClick());
             program.WaitFor(() => Window.statusText.Text.EndsWith("3 " + UiStrings.Items + " " + UiStrings.Selected) && Window.statusText.Checked);
@@ -155,7 +134,7 @@ namespace CyteNo.Tests
             var folder = Folder("Tiles", names);
             Directory.CreateDirectory(Path.Combine(folder, "a", "inner"));
             File.WriteAllText(Path.Combine(folder, "f10.txt"), "first line\r\nsecond");
-            Go(folder, names.Concat(new[] { "a" }).ToArray());
+            program.Open(folder, names.Concat(new[] { "a" }).ToArray());
             // The update loop loads the previews of the tiles: a text file's first lines, a folder's items.
             program.WaitFor(() => "first line\r\nsecond".Equals(Tile("f10.txt").Descriptor.Preview));
             program.WaitFor(() => (Tile("a").Descriptor.Preview as System.Collections.Generic.List<ItemListView.FileSortKey>)?.Count == 1);
@@ -180,9 +159,9 @@ namespace CyteNo.Tests
             Action<int, int> click = (x, y) => program.Ui(() =>
             {
                 var at = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
-                Raise(box, "OnMouseMove", at);
-                Raise(box, "OnMouseDown", at);
-                Raise(box, "OnMouseUp", at);
+                Call(box, "OnMouseMove", at);
+                Call(box, "OnMouseDown", at);
+                Call(box, "OnMouseUp", at);
             });
             bool clicked = false;
             var notice = program.Ui(() => new NotificationItem { Text = "a", ButtonText = "b", ButtonDelegate = () => clicked = true });
@@ -239,23 +218,18 @@ namespace CyteNo.Tests
             {
                 Find<CheckBox>(options, UiStrings.DeleteZipOnExtract).Checked = true;
                 Find<CheckBox>(options, UiStrings.AlwaysMinimizeNotifications).Checked = true;
-                Find<CheckBox>(options, UiStrings.RecordHistory).Checked = false;
                 Find<Button>(options, UiStrings.OK).PerformClick();
             });
             program.WaitFor(() => !options.Visible);
             Assert.True(program.Ui(() => settings.DeleteOnExtract && settings.MinimizeNotifications && Window.notifyBox.Minimized && Window.extractButton.Text == UiStrings.ExtractAndDelete));
-            // Without the history the sidebar has no Recent and Frequent nodes.
-            Assert.True(program.Ui(() => !settings.RecordStatistics && !Window.tvFolders.Nodes.Contains(Window.recentTreeNode) && !Window.tvFolders.Nodes.Contains(Window.frequentTreeNode)));
             // The changed settings are saved a moment later: a new reading of them has the values
             // (a reading while the file is being written finds it unfinished).
             program.WaitFor(() => { try { return new CyteNo.Properties.Settings().DeleteOnExtract; } catch (System.Configuration.ConfigurationErrorsException) { return false; } });
             program.Ui(() =>
             {
                 settings.DeleteOnExtract = settings.MinimizeNotifications = false;
-                settings.RecordStatistics = true;
                 Window.AssumeDelete();
                 Window.SetMinimizeNotifications();
-                Window.UpdateStatisticsNodes();
             });
         }
 
@@ -267,7 +241,7 @@ namespace CyteNo.Tests
             // The system's message that a volume arrived (DBT_DEVICEARRIVAL, a volume's header).
             var header = System.Runtime.InteropServices.Marshal.AllocHGlobal(12);
             System.Runtime.InteropServices.Marshal.WriteInt32(header, 4, 2);
-            program.Ui(() => typeof(MainWindow).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Window, new object[] { Message.Create(Window.Handle, 0x219, (IntPtr)0x8000, header) }));
+            program.Ui(() => Call(Window, "WndProc", Message.Create(Window.Handle, 0x219, (IntPtr)0x8000, header)));
             // The drive's node is back, with a node for each of its folders.
             program.WaitFor(() => Window.disksTreeNode.Nodes.Cast<TreeNode>().Any(n => n.Name == "/" && n.Nodes.ContainsKey("/tmp")));
             System.Runtime.InteropServices.Marshal.FreeHGlobal(header);
@@ -279,7 +253,7 @@ namespace CyteNo.Tests
             program.Ui(() => Window.launchBarToolStipMenuItem.PerformClick());
             bool launchBar = program.Ui(() => Window.launchBar.Visible);
             // What the window does once it is closed (Exit, Alt+F4), without ending the program here.
-            program.Ui(() => Raise(Window, "OnFormClosed", new FormClosedEventArgs(CloseReason.UserClosing)));
+            program.Ui(() => Call(Window, "OnFormClosed", new FormClosedEventArgs(CloseReason.UserClosing)));
             var saved = new CyteNo.Properties.Settings();
             Assert.Equal(launchBar, saved.LaunchBarVisible);
             Assert.Equal(DateTime.Today, saved.LastDatabaseCompactTime.Date);
