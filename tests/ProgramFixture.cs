@@ -90,6 +90,25 @@ namespace CyteNo.Tests
             WaitFor(() => ListedNames().SequenceEqual(names.OrderBy(n => n, StringComparer.Ordinal)));
         }
 
+        /// <summary>Starts the action, which opens a modal dialog, and returns the dialog once it is shown.</summary>
+        public T Dialog<T>(Action action) where T : Form
+        {
+            var before = Ui(() => Application.OpenForms.OfType<T>().ToList());
+            Window.BeginInvoke(action);
+            WaitFor(() =>
+            {
+                var forms = Application.OpenForms.OfType<T>().ToList();
+                return forms.Count > before.Count && forms.Last().Visible && forms.Last() != Window && !before.Contains(forms.Last());
+            });
+            return Ui(() => Application.OpenForms.OfType<T>().Last());
+        }
+
+        /// <summary>Waits until the dialogs of the type are closed and done with.</summary>
+        public void Closed<T>() where T : Form
+        {
+            WaitFor(() => !Application.OpenForms.OfType<T>().Any());
+        }
+
         /// <summary>Clicks a sidebar node, as the mouse does.</summary>
         public void ClickNode(TreeNode node)
         {

@@ -93,24 +93,9 @@ namespace CyteNo.Tests
             entry.PerformClick();
         }
 
-        /// <summary>Starts the action, which opens a modal dialog, and returns the dialog.</summary>
-        TForm Dialog<TForm>(Action action) where TForm : Form
-        {
-            int before = program.Ui(() => Application.OpenForms.OfType<TForm>().Count());
-            Window.BeginInvoke(action);
-            program.WaitFor(() => Application.OpenForms.OfType<TForm>().Count() > before && Application.OpenForms.OfType<TForm>().Last().Visible);
-            return program.Ui(() => Application.OpenForms.OfType<TForm>().Last());
-        }
-
         static void Ok(Form form)
         {
             Field<Button>(form, "okButton").PerformClick();
-        }
-
-        /// <summary>Waits until the dialogs of the type are closed and done with.</summary>
-        void Closed<TForm>() where TForm : Form
-        {
-            program.WaitFor(() => !Application.OpenForms.OfType<TForm>().Any());
         }
 
         /// <summary>Chooses a tag in the Tags drop-down of the commands bar for the selected item.</summary>
@@ -202,7 +187,7 @@ namespace CyteNo.Tests
             Directory.CreateDirectory(Path.Combine(folder, "Sub"));
             Open(folder);
             Pin();
-            var form = Dialog<SelectFolders>(() => MenuClick(Window.itemsToolStripButton, e => e == Window.editFoldersInCurrentViewToolStripMenuItem));
+            var form = program.Dialog<SelectFolders>(() => MenuClick(Window.itemsToolStripButton, e => e == Window.editFoldersInCurrentViewToolStripMenuItem));
             program.Ui(() =>
             {
                 // The folder's "Show subfolders" box is cleared.
@@ -257,9 +242,9 @@ namespace CyteNo.Tests
             Assert.True(shown());
             foreach (bool record in new[] { false, true })
             {
-                var options = Dialog<Options>(() => Window.optionsToolStripMenuItem.PerformClick());
+                var options = program.Dialog<Options>(() => Window.optionsToolStripMenuItem.PerformClick());
                 program.Ui(() => { Field<CheckBox>(options, "historyCheckBox").Checked = record; Ok(options); });
-                Closed<Options>();
+                program.Closed<Options>();
                 Assert.Equal(record, shown());
                 Assert.Equal(record, program.Ui(() => CyteNo.Properties.Settings.Default.RecordStatistics));
             }
@@ -338,15 +323,15 @@ namespace CyteNo.Tests
         [Fact]
         public void TagsWindowAddsRenamesMovesAndRemovesATag()
         {
-            var form = Dialog<MainWindow.TagsForm>(() => MenuClick(Window.AppButton, e => e == Window.tagsToolStripMenuItem));
-            var edit = Dialog<EditTags>(() => Field<Button>(form, "newButton").PerformClick());
+            var form = program.Dialog<MainWindow.TagsForm>(() => MenuClick(Window.AppButton, e => e == Window.tagsToolStripMenuItem));
+            var edit = program.Dialog<EditTags>(() => Field<Button>(form, "newButton").PerformClick());
             program.Ui(() => { Field<TextBox>(edit, "nameTextBox").Text = "errands"; Ok(edit); });
-            Closed<EditTags>();
+            program.Closed<EditTags>();
             program.WaitFor(() => Field<ListBox>(form, "tagsListBox").SelectedItem as string == "errands");
             long id = TagId("errands");
-            edit = Dialog<EditTags>(() => Field<Button>(form, "editButton").PerformClick());
+            edit = program.Dialog<EditTags>(() => Field<Button>(form, "editButton").PerformClick());
             program.Ui(() => { Field<TextBox>(edit, "nameTextBox").Text = "chores"; Ok(edit); });
-            Closed<EditTags>();
+            program.Closed<EditTags>();
             program.WaitFor(() => Field<ListBox>(form, "tagsListBox").SelectedItem as string == "chores");
             Assert.StartsWith("chores", program.Ui(() => Window.tagsTreeNode.Nodes[id.ToString()].Text));
             Assert.Equal("chores", StoredTag(id).title);
@@ -362,7 +347,7 @@ namespace CyteNo.Tests
             Assert.False(program.Ui(() => Window.tagsTreeNode.Nodes.ContainsKey(id.ToString()) || Commns.Tags.Any(x => x.Item1.id == id)));
             Assert.Null(StoredTag(id));
             program.Ui(() => form.Close());
-            Closed<MainWindow.TagsForm>();
+            program.Closed<MainWindow.TagsForm>();
         }
 
         [Fact]
@@ -375,7 +360,7 @@ namespace CyteNo.Tests
 
             // The draft tag is set to switch to the done tag instead.
             program.Ui(() => RightClick(Window.tagsTreeNode.Nodes[draft.ToString()]));
-            var edit = Dialog<EditTags>(() => Window.editToolStripMenuItem.PerformClick());
+            var edit = program.Dialog<EditTags>(() => Window.editToolStripMenuItem.PerformClick());
             program.Ui(() =>
             {
                 var next = Field<ComboBox>(edit, "nextTagComboBox");
@@ -405,21 +390,21 @@ namespace CyteNo.Tests
         /// <summary>Edits the folders of the current view: in the tags window of the button the tag is checked, and both windows are confirmed.</summary>
         void CheckViewTag(string button, string tag)
         {
-            var form = Dialog<SelectFolders>(() => MenuClick(Window.itemsToolStripButton, e => e == Window.editFoldersInCurrentViewToolStripMenuItem));
-            var tags = Dialog<SelectTags>(() => Field<Button>(form, button).PerformClick());
+            var form = program.Dialog<SelectFolders>(() => MenuClick(Window.itemsToolStripButton, e => e == Window.editFoldersInCurrentViewToolStripMenuItem));
+            var tags = program.Dialog<SelectTags>(() => Field<Button>(form, button).PerformClick());
             program.Ui(() =>
             {
                 Field<CheckedListBox>(tags, "tagsCheckedListbox").SetItemChecked(Field<CheckedListBox>(tags, "tagsCheckedListbox").Items.IndexOf(tag), true);
                 Ok(tags);
             });
-            Closed<SelectTags>();
+            program.Closed<SelectTags>();
             program.Ui(() => Ok(form));
         }
 
         void AddChain(string names)
         {
             program.Ui(() => RightClick(Window.tagsTreeNode));
-            var chain = Dialog<AddTagChain>(() => Window.addTagChainToolStripMenuItem.PerformClick());
+            var chain = program.Dialog<AddTagChain>(() => Window.addTagChainToolStripMenuItem.PerformClick());
             program.Ui(() => { Field<TextBox>(chain, "enterTagsTextBox").Text = names; Ok(chain); });
             string last = names.Split(',').Last().Trim();
             program.WaitFor(() => Commns.Tags.Any(x => x.Item1.title == last) && Window.tagsTreeNode.Nodes.ContainsKey(Commns.Tags.Single(x => x.Item1.title == last).Item1.id.ToString()));
@@ -470,7 +455,7 @@ namespace CyteNo.Tests
             Assert.Equal(1, ReminderRows(folder));
 
             chooseRow("r2.txt");
-            var change = Dialog<ChangeDateTime>(() => Window.postponeButton.PerformClick());
+            var change = program.Dialog<ChangeDateTime>(() => Window.postponeButton.PerformClick());
             var later = DateTime.Now.AddDays(2);
             program.Ui(() => { Field<DateTimePicker>(change, "picker").Value = later; Ok(change); });
             program.WaitFor(() => ReminderRows(folder) == 0);

@@ -43,14 +43,6 @@ namespace CyteNo.Tests
             return null;
         }
 
-        /// <summary>Starts the menu item's modal dialog and waits for it to open.</summary>
-        T Open<T>(ToolStripItem item) where T : Form
-        {
-            program.Window.BeginInvoke(new Action(item.PerformClick));
-            program.WaitFor(() => Application.OpenForms.OfType<T>().Any());
-            return program.Ui(() => Application.OpenForms.OfType<T>().First());
-        }
-
         ItemTile Tile(string name)
         {
             return Commns.ItemsC.Rendered.First(t => t.Visible && t.Descriptor != null && t.Descriptor.File.Name == name);
@@ -213,7 +205,7 @@ namespace CyteNo.Tests
         public void OptionsAreTakenOverAndSaved()
         {
             var settings = CyteNo.Properties.Settings.Default;
-            var options = Open<Options>(Window.optionsToolStripMenuItem);
+            var options = program.Dialog<Options>(Window.optionsToolStripMenuItem.PerformClick);
             program.Ui(() =>
             {
                 Find<CheckBox>(options, UiStrings.DeleteZipOnExtract).Checked = true;
@@ -264,10 +256,10 @@ namespace CyteNo.Tests
         [Fact]
         public void AboutBoxShowsTheVersion()
         {
-            var about = Open<AboutBox>(Window.aboutToolStripMenuItem);
+            var about = program.Dialog<AboutBox>(Window.aboutToolStripMenuItem.PerformClick);
             Assert.NotNull(program.Ui(() => Find<Label>(about, typeof(MainWindow).Assembly.GetName().Version.ToString())));
             program.Ui(() => Find<Button>(about, UiStrings.OK).PerformClick());
-            program.WaitFor(() => !Application.OpenForms.OfType<AboutBox>().Any());
+            program.Closed<AboutBox>();
         }
     }
 }
