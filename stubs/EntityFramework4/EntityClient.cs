@@ -11,21 +11,16 @@ namespace System.Data.EntityClient
         public EntityConnection(string connectionString)
         {
             ConnectionString = connectionString;
-            StoreConnectionString = ToStore(connectionString);
+            var given = new DbConnectionStringBuilder { ConnectionString = connectionString };
+            object file;
+            given.TryGetValue("Data Source", out file);
+            StoreConnectionString = new SqliteConnectionStringBuilder { DataSource = file as string, FailIfMissing = true }.ConnectionString;
         }
 
         public string ConnectionString { get; private set; }
 
         /// <summary>The SQLite connection string for the file that the Data Source names.</summary>
         internal string StoreConnectionString { get; private set; }
-
-        internal static string ToStore(string connectionString)
-        {
-            var given = new DbConnectionStringBuilder { ConnectionString = connectionString };
-            object file;
-            given.TryGetValue("Data Source", out file);
-            return new SqliteConnectionStringBuilder { DataSource = file as string, FailIfMissing = true }.ConnectionString;
-        }
     }
 }
 

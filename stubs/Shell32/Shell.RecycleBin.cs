@@ -50,8 +50,6 @@ namespace Shell32
             public override string GetDetailsOf(object vItem, int iColumn)
             {
                 var item = (Item)vItem;
-                if (iColumn == 0)
-                    return item.name;
                 if (iColumn == 1)
                     return item.originalFolder;
                 if (iColumn == 2)

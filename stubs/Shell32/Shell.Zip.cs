@@ -51,23 +51,22 @@ namespace Shell32
                         int slash = name.IndexOf('/');
                         string top = slash < 0 ? name : name.Substring(0, slash);
                         if (top.Length > 0 && !items.Any(item => item.name == top))
-                            items.Add(new Item { name = top, path = Path.Combine(path, top), folder = slash >= 0, fileSystem = false, zip = this });
+                            items.Add(new Item { name = top, path = Path.Combine(path, top), folder = slash >= 0, zip = this });
                     }
                 }
                 return items;
             }
 
-            /// <summary>Packs files and folders, replacing entries of the same name.</summary>
+            /// <summary>Packs the file or folder at the path vItem, replacing entries of the same name.</summary>
             public override void CopyHere(object vItem, object vOptions)
             {
+                string source = Path.GetFullPath((string)vItem);
+                string name = Path.GetFileName(source);
                 using (var archive = new ZipArchive(new FileStream(path, FileMode.Open, FileAccess.ReadWrite), ZipArchiveMode.Update))
                 {
-                    foreach (Item item in Sources(vItem))
-                    {
-                        foreach (var entry in archive.Entries.Where(e => EntryName(e) == item.name || EntryName(e).StartsWith(item.name + "/", StringComparison.Ordinal)).ToList())
-                            entry.Delete();
-                        Pack(archive, item.path, item.name);
-                    }
+                    foreach (var entry in archive.Entries.Where(e => EntryName(e) == name || EntryName(e).StartsWith(name + "/", StringComparison.Ordinal)).ToList())
+                        entry.Delete();
+                    Pack(archive, source, name);
                 }
             }
 

@@ -35,7 +35,6 @@ namespace Shell32
             internal string name;
             internal string path;
             internal bool folder;
-            internal bool fileSystem = true;
             internal ZipFolder zip;
             internal string originalFolder;
             internal DateTime deleted;
@@ -48,35 +47,24 @@ namespace Shell32
             public string Name
             {
                 get { return name; }
-                set
-                {
-                    if (!fileSystem || originalFolder != null)
-                        throw new NotSupportedException();
-                    string renamed = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(path), value);
-                    if (folder)
-                        Directory.Move(path, renamed);
-                    else
-                        File.Move(path, renamed);
-                    name = value;
-                    path = renamed;
-                }
+                set { throw new NotSupportedException(); }
             }
 
             public string Path { get { return path; } }
 
             public bool IsLink
             {
-                get { return fileSystem && (File.GetAttributes(path) & FileAttributes.ReparsePoint) != 0; }
+                get { throw new NotSupportedException(); }
             }
 
             public bool IsFolder { get { return folder; } }
 
-            public bool IsFileSystem { get { return fileSystem; } }
+            public bool IsFileSystem { get { return zip == null; } }
         }
 
         sealed class ItemList : FolderItems
         {
-            internal readonly List<Item> items;
+            readonly List<Item> items;
 
             internal ItemList(List<Item> items)
             {
@@ -111,16 +99,6 @@ namespace Shell32
             {
                 return "";
             }
-
-            /// <summary>The items that CopyHere was given: a path, an item or a list of items.</summary>
-            protected static IEnumerable<Item> Sources(object vItem)
-            {
-                if (vItem is ItemList)
-                    return ((ItemList)vItem).items;
-                if (vItem is string)
-                    return new[] { Item.Of(Path.GetFullPath((string)vItem)) };
-                return new[] { (Item)vItem };
-            }
         }
 
         sealed class DirectoryFolder : FolderBase
@@ -137,15 +115,13 @@ namespace Shell32
                 return Directory.GetFileSystemEntries(path).Select(Item.Of).ToList();
             }
 
-            /// <summary>Unpacks items of a zip folder into this folder, replacing what is there.</summary>
+            /// <summary>Unpacks an item of a zip folder into this folder, replacing what is there.</summary>
             public override void CopyHere(object vItem, object vOptions)
             {
-                foreach (Item item in Sources(vItem))
-                {
-                    if (item.zip == null)
-                        throw new NotSupportedException();
-                    item.zip.Extract(item.name, path);
-                }
+                var item = (Item)vItem;
+                if (item.zip == null)
+                    throw new NotSupportedException();
+                item.zip.Extract(item.name, path);
             }
         }
     }

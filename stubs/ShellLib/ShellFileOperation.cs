@@ -36,8 +36,7 @@ namespace ShellLib
         public string[] DestFiles;
 
         /// <summary>
-        /// Runs the operation on every source. As many destinations as sources pair one to one
-        /// (each a full target path); otherwise DestFiles[0] is the folder that receives them.
+        /// Runs the operation on every source; DestFiles[i] is the full target path of SourceFiles[i].
         /// Returns false when any item failed.
         /// </summary>
         public bool DoOperation()
@@ -61,8 +60,7 @@ namespace ShellLib
                             Remove(source);
                         continue;
                     }
-                    string target = Path.GetFullPath(DestFiles.Length == SourceFiles.Length
-                        ? DestFiles[i] : Path.Combine(DestFiles[0], Path.GetFileName(source)));
+                    string target = Path.GetFullPath(DestFiles[i]);
                     if (string.Equals(source, target, StringComparison.Ordinal))
                         continue;
                     if (target.StartsWith(source + Path.DirectorySeparatorChar, StringComparison.Ordinal))
@@ -181,7 +179,7 @@ namespace ShellLib
             {
                 string candidate = n == 1 ? name : name + "." + n;
                 string candidateInfo = Path.Combine(info, candidate + ".trashinfo");
-                if (File.Exists(Path.Combine(files, candidate)) || Directory.Exists(Path.Combine(files, candidate)) || File.Exists(candidateInfo))
+                if (File.Exists(Path.Combine(files, candidate)) || Directory.Exists(Path.Combine(files, candidate)))
                     continue;
                 try
                 {

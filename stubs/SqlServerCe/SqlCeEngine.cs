@@ -1,18 +1,17 @@
 // Stand-in for SQL Server Compact's SqlCeEngine (System.Data.SqlServerCe), which doesn't exist
 // here: the database is the SQLite file named by the connection string's Data Source, and Compact
 // is SQLite's VACUUM on that file.
-using System.Data.EntityClient;
-using Mono.Data.Sqlite;
+using System.Data.Objects;
 
 namespace System.Data.SqlServerCe
 {
     public sealed class SqlCeEngine
     {
-        readonly string store;
+        readonly string connectionString;
 
         public SqlCeEngine(string connectionString)
         {
-            store = EntityConnection.ToStore(connectionString);
+            this.connectionString = connectionString;
         }
 
         /// <summary>
@@ -20,12 +19,8 @@ namespace System.Data.SqlServerCe
         /// </summary>
         public void Compact(string connectionString)
         {
-            using (var connection = new SqliteConnection(store))
-            {
-                connection.Open();
-                using (var command = new SqliteCommand("VACUUM", connection))
-                    command.ExecuteNonQuery();
-            }
+            using (var context = new ObjectContext(this.connectionString, null))
+                context.ExecuteStoreCommand("VACUUM");
         }
     }
 }

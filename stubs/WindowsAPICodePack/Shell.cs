@@ -1,7 +1,6 @@
 // Stand-in for the Windows API Code Pack's shell objects (Microsoft.WindowsAPICodePack.Shell),
-// which can't be had here: file-system folders and files by their parsing name. Windows libraries
-// and other virtual shell folders ("::{...}") don't exist here, so opening one fails as it does
-// where a library is missing.
+// which can't be had here. Windows libraries and other virtual shell folders ("::{...}") don't
+// exist here, so opening one fails as it does where a library is missing.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,18 +15,13 @@ namespace Microsoft.WindowsAPICodePack.Shell
 
         public string Name { get; private set; }
 
-        internal ShellObject(string parsingName)
+        internal ShellObject()
         {
-            ParsingName = parsingName;
-            Name = Path.GetFileName(parsingName);
         }
 
+        /// <summary>The program only asks for virtual folders ("::{...}"), and none exists here.</summary>
         public static ShellObject FromParsingName(string parsingName)
         {
-            if (Directory.Exists(parsingName))
-                return new ShellFileSystemFolder(Path.GetFullPath(parsingName));
-            if (File.Exists(parsingName))
-                return new ShellObject(Path.GetFullPath(parsingName));
             throw new FileNotFoundException(null, parsingName);
         }
 
@@ -38,13 +32,9 @@ namespace Microsoft.WindowsAPICodePack.Shell
 
     public abstract class ShellContainer : ShellObject, IEnumerable<ShellObject>
     {
-        internal ShellContainer(string parsingName) : base(parsingName)
-        {
-        }
-
         public IEnumerator<ShellObject> GetEnumerator()
         {
-            return Directory.GetFileSystemEntries(ParsingName).Select(FromParsingName).GetEnumerator();
+            return Enumerable.Empty<ShellObject>().GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -55,25 +45,11 @@ namespace Microsoft.WindowsAPICodePack.Shell
 
     public abstract class ShellFolder : ShellContainer
     {
-        internal ShellFolder(string parsingName) : base(parsingName)
-        {
-        }
-    }
-
-    public class ShellFileSystemFolder : ShellFolder
-    {
-        internal ShellFileSystemFolder(string parsingName) : base(parsingName)
-        {
-        }
     }
 
     /// <summary>A Windows library: none exists here, so Load fails.</summary>
-    public sealed class ShellLibrary : ShellContainer, IEnumerable<ShellFileSystemFolder>
+    public sealed class ShellLibrary : ShellContainer
     {
-        ShellLibrary(string name) : base(name)
-        {
-        }
-
         public static ShellLibrary Load(string libraryName, bool isReadOnly)
         {
             throw new FileNotFoundException(null, libraryName);
@@ -82,11 +58,6 @@ namespace Microsoft.WindowsAPICodePack.Shell
         public string DefaultSaveFolder
         {
             get { return null; }
-        }
-
-        public new IEnumerator<ShellFileSystemFolder> GetEnumerator()
-        {
-            return Enumerable.Empty<ShellFileSystemFolder>().GetEnumerator();
         }
     }
 }
