@@ -12,11 +12,10 @@ namespace CyteNo
     {
         private readonly DateTimePicker picker = new DateTimePicker();
 
-        internal DateTime Time;
+        internal DateTime Time { get { return picker.Value; } }
 
         internal ChangeDateTime(DateTime time)
         {
-            Time = time;
             picker.Format = DateTimePickerFormat.Custom;
             picker.CustomFormat = CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern;
             picker.Value = time;
@@ -27,7 +26,6 @@ namespace CyteNo
 
         protected override void OK()
         {
-            Time = picker.Value;
             DialogResult = DialogResult.OK;
             Close();
         }

@@ -183,7 +183,8 @@ namespace CyteNo
             box.BringToFront();
             box.Focus();
             // A file's extension stays out of the selection, as in Explorer.
-            box.Select(0, isFolder || Path.GetFileNameWithoutExtension(box.Text).Length == 0 ? box.TextLength : Path.GetFileNameWithoutExtension(box.Text).Length);
+            int stem = Path.GetFileNameWithoutExtension(box.Text).Length;
+            box.Select(0, isFolder || stem == 0 ? box.TextLength : stem);
         }
 
         /// <summary>

@@ -302,6 +302,13 @@ namespace CyteNo
         // pinning, unpinning or reordering).
         internal void RefreshPinnedItems()
         {
+            RefreshPinnedItems(folderMenus);
+        }
+
+        // Rebuilds the folder entries of the given menus, each enabled where its folder can be
+        // reached now.
+        private void RefreshPinnedItems(IEnumerable<Tuple<ToolStripDropDownMenu, int, Action<MainWindow.CollectionDescriptor>>> menus)
+        {
             MainWindow mw = Commns.MW;
             var collections = new List<MainWindow.CollectionDescriptor> { mw.Desk, mw.Archive };
             if (Settings.Default.NodeCollectionsRoaming != null)
@@ -309,7 +316,7 @@ namespace CyteNo
             collections.RemoveAll(collection => collection == null || collection.DefaultPath.Length == 0);
             if (mw.Archive != null)
                 archiveFolderItem.Text = UiStrings.SelectFolderFromArchive;
-            foreach (var folderMenu in folderMenus)
+            foreach (var folderMenu in menus)
             {
                 ToolStripDropDownMenu menu = folderMenu.Item1;
                 Action<MainWindow.CollectionDescriptor> act = folderMenu.Item3;
@@ -317,10 +324,9 @@ namespace CyteNo
                 while (menu.Items.Count > folderMenu.Item2)
                     menu.Items[folderMenu.Item2].Dispose();
                 foreach (MainWindow.CollectionDescriptor collection in collections)
-                    menu.Items.Add(new ToolStripMenuItem(collection.Name, null, (sender, e) => act((MainWindow.CollectionDescriptor)((ToolStripItem)sender).Tag)) { Tag = collection });
+                    menu.Items.Add(new ToolStripMenuItem(collection.Name, null, (sender, e) => act((MainWindow.CollectionDescriptor)((ToolStripItem)sender).Tag)) { Tag = collection, Enabled = Directory.Exists(collection.DefaultPath) });
                 menu.ResumeLayout();
             }
-            SetCollectionProps();
         }
 
         // Rebuilds the tag entries from Commns.Tags; the scheduler is the UI thread's.
@@ -397,7 +403,7 @@ namespace CyteNo
         private void OnFolderMenuOpening(object sender, CancelEventArgs e)
         {
             // Unpinning and replacing a pinned collection do not tell this menu.
-            RefreshPinnedItems();
+            RefreshPinnedItems(folderMenus.Where(folderMenu => folderMenu.Item1 == sender));
         }
 
         private void OnCutOpening(object sender, CancelEventArgs e)

@@ -135,19 +135,17 @@ namespace CyteNo
         /// </summary>
         internal static string GetFileTypeName(string extension)
         {
-            if (extension.Length > 0)
-                using (RegistryKey extensionKey = Registry.ClassesRoot.OpenSubKey(extension))
-                {
-                    string className = extensionKey == null ? null : extensionKey.GetValue("") as string;
-                    if (!string.IsNullOrEmpty(className))
-                        using (RegistryKey classKey = Registry.ClassesRoot.OpenSubKey(className))
-                        {
-                            string typeName = classKey == null ? null : classKey.GetValue("") as string;
-                            if (!string.IsNullOrEmpty(typeName))
-                                return typeName;
-                        }
-                }
-            return extension;
+            string typeName = ClassesRootValue(ClassesRootValue(extension, ""), "");
+            return string.IsNullOrEmpty(typeName) ? extension : typeName;
+        }
+
+        /// <summary>The string value of a key under HKEY_CLASSES_ROOT; null where there is none.</summary>
+        static string ClassesRootValue(string key, string name)
+        {
+            if (string.IsNullOrEmpty(key))
+                return null;
+            using (RegistryKey registryKey = Registry.ClassesRoot.OpenSubKey(key))
+                return registryKey == null ? null : registryKey.GetValue(name) as string;
         }
 
         /// <summary>
@@ -157,13 +155,8 @@ namespace CyteNo
         /// </summary>
         internal static string GetMimeFromExtension(string extension)
         {
-            string perceivedType = null;
-            if (extension.Length > 0)
-                using (RegistryKey extensionKey = Registry.ClassesRoot.OpenSubKey(extension))
-                    if (extensionKey != null)
-                        perceivedType = extensionKey.GetValue("PerceivedType") as string;
-            if (perceivedType == null)
-                perceivedType = PerceivedTypes.FirstOrDefault(p => p.Value.Contains(extension, StringComparer.OrdinalIgnoreCase)).Key;
+            string perceivedType = ClassesRootValue(extension, "PerceivedType")
+                ?? PerceivedTypes.FirstOrDefault(p => p.Value.Contains(extension, StringComparer.OrdinalIgnoreCase)).Key;
             switch ((perceivedType ?? "").ToLowerInvariant())
             {
                 case "image":

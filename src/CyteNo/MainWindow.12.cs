@@ -498,8 +498,7 @@ namespace CyteNo
             }
             form.Dispose();
             // The chain numbers its tags' places from the highest id; after a removed tag they
-            // are set to the tags' places in the list again, which SelectTags reads (this also
-            // updates the file menu).
+            // are set to the tags' places in the list again, which SelectTags reads.
             SaveTagOrder();
         }
         private void BrowseFolderClick(object sender, EventArgs e)

@@ -303,13 +303,13 @@ namespace CyteNo
             {
                 Commns.ReportException(ex);
             }
-            fileMenu.UpdateTagsInSideMenu(TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         /// <summary>
         /// Takes over a tag that EditTags has changed (name, colour, events): Commns.Tags holds the
-        /// changed record, its node shows the new title, and the file menu and the tiles are drawn
-        /// again. A new tag is not listed yet; NewTagClick adds it afterwards.
+        /// changed record, its node shows the new title, and the tiles are drawn again (the
+        /// file menu's Tags drop-down builds its entries as it opens). A new tag is not listed
+        /// yet; NewTagClick adds it afterwards.
         /// </summary>
         internal void OnTagChanged(Tuple<TagRecord, int> tag)
         {
@@ -329,7 +329,6 @@ namespace CyteNo
                     node.Collection.Name = tag.Item1.title;
                 node.Text = TagNodeText(tag);
             }
-            fileMenu.UpdateTagsInSideMenu(TaskScheduler.FromCurrentSynchronizationContext());
             mainContainer.Panel2.Invalidate(true);
         }
 

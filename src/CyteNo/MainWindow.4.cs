@@ -140,7 +140,7 @@ namespace CyteNo
 			IEnumerable<FileSystemInfo> fsis = new DirectoryInfo(DesktopPathAllUsers).EnumerateFileSystemInfos();
 			// The all-users desktop is added only when it has no visible entries, and not a second
 			// time where the user's own desktop stands for it.
-			if (!fsis.Any(IsVisibleAndNotHidden) && DesktopPathAllUsers != DesktopPath)
+			if (DesktopPathAllUsers != DesktopPath && !fsis.Any(IsVisibleAndNotHidden))
 				dirs.Add(new DirInfo(DesktopPathAllUsers, true));
 			CollectionDescriptor result = new CollectionDescriptor(dirs, DesktopPath, UiStrings.Desk, SortTypes.DateModified, false, -1);
 			result.Collection.ForEach(ApplyDefaultArchive);

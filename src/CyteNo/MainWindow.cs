@@ -150,10 +150,11 @@ namespace CyteNo
 			locationBarToolStrip.Font = new System.Drawing.Font(locationBarToolStrip.Font, FontStyle.Regular);
         }
         
+		string desktopPath;
 		internal string DesktopPath {
 			get	{
-				// Made where the system has not made the desktop folder.
-				return Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory)).FullName;
+				// Made, once, where the system has not made the desktop folder.
+				return desktopPath ?? (desktopPath = Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory)).FullName);
 			}
 		}
 		
