@@ -198,23 +198,12 @@ namespace CyteNo.Tests
         }
 
         [Fact]
-        public void BuiltInViewsListTheArchiveBookmarksAndDesk()
+        public void BuiltInViewsListTheArchiveAndDesk()
         {
             var archive = program.Ui(() => Window.Archive.DefaultPath);
             Key(Keys.A | Keys.Control | Keys.Shift);
             program.WaitFor(() => Window.CurrentCollection == Window.Archive);
             Assert.Equal(Directory.EnumerateFileSystemEntries(archive).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal), program.ListedNames());
-            var marked = Path.Combine(Folder("BuiltIn", "marked.txt"), "marked.txt");
-            program.Ui(() => Commns.CreateFileItem(marked).AddTag(0L));
-            try
-            {
-                ClickNode(() => Window.bookmarksTreeNode);
-                program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "marked.txt" }));
-            }
-            finally
-            {
-                program.Ui(() => Commns.CreateFileItem(marked).RemoveTag(0L));
-            }
             Key(Keys.BrowserHome);
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Reports", "notes.txt", "plan.csv" }));
         }

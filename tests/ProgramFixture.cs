@@ -18,23 +18,23 @@ namespace CyteNo.Tests
     public sealed class ProgramFixture : IDisposable
     {
         public static readonly string Home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-        public readonly string DeskFolder = Path.Combine(Home, "Work");
         readonly Thread ui;
 
         public ProgramFixture()
         {
+            var deskFolder = Path.Combine(Home, "Work");
             foreach (var entry in Directory.Exists(Home) ? new DirectoryInfo(Home).GetFileSystemInfos() : new FileSystemInfo[0])
                 if (entry is DirectoryInfo) ((DirectoryInfo)entry).Delete(true); else entry.Delete();
-            Directory.CreateDirectory(Path.Combine(DeskFolder, "Reports"));
-            File.WriteAllText(Path.Combine(DeskFolder, "notes.txt"), "first line");
-            File.WriteAllText(Path.Combine(DeskFolder, "plan.csv"), "a,b");
+            Directory.CreateDirectory(Path.Combine(deskFolder, "Reports"));
+            File.WriteAllText(Path.Combine(deskFolder, "notes.txt"), "first line");
+            File.WriteAllText(Path.Combine(deskFolder, "plan.csv"), "a,b");
 
             // The database as a first start leaves it, copied from beside the program.
             var database = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ImageResources.CompanyName, ImageResources.PathName, "data.ffs_db");
             Directory.CreateDirectory(Path.GetDirectoryName(database));
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.ffs_db"), database);
 
-            CyteNo.Properties.Settings.Default.Desk = new MainWindow.CollectionDescriptor(DeskFolder);
+            CyteNo.Properties.Settings.Default.Desk = new MainWindow.CollectionDescriptor(deskFolder);
             // Checked for updates today, so a test run asks no server.
             CyteNo.Properties.Settings.Default.LastUpdateCheck = DateTime.Today;
             CyteNo.Properties.Settings.Default.Save();
@@ -90,6 +90,21 @@ namespace CyteNo.Tests
             WaitFor(() => ListedNames().SequenceEqual(names.OrderBy(n => n, StringComparer.Ordinal)));
         }
 
+        /// <summary>Opens the folder with all its entries, and waits until it is the view and each entry has its visible tile.</summary>
+        public string Show(string folder)
+        {
+            var names = Directory.GetFileSystemEntries(folder).Select(Path.GetFileName).ToArray();
+            Open(folder, names);
+            WaitFor(() => Window.CurrentCollection.DefaultPath == folder && Commns.ItemsC.Rendered.Count(t => t.Visible && t.Descriptor != null) == names.Length);
+            return folder;
+        }
+
+        /// <summary>The visible tile that shows the item of this name, or null.</summary>
+        internal static ItemTile Tile(string name)
+        {
+            return Commns.ItemsC.Rendered.FirstOrDefault(t => t.Visible && t.Descriptor != null && t.Descriptor.File.Name == name);
+        }
+
         /// <summary>Starts the action, which opens a modal dialog, and returns the dialog once it is shown.</summary>
         public T Dialog<T>(Action action) where T : Form
         {
@@ -98,7 +113,7 @@ namespace CyteNo.Tests
             WaitFor(() =>
             {
                 var forms = Application.OpenForms.OfType<T>().ToList();
-                return forms.Count > before.Count && forms.Last().Visible && forms.Last() != Window && !before.Contains(forms.Last());
+                return forms.Count > before.Count && forms.Last().Visible && !before.Contains(forms.Last());
             });
             return Ui(() => Application.OpenForms.OfType<T>().Last());
         }
@@ -107,6 +122,21 @@ namespace CyteNo.Tests
         public void Closed<T>() where T : Form
         {
             WaitFor(() => !Application.OpenForms.OfType<T>().Any());
+        }
+
+        /// <summary>Presses the dialog's OK button (its accept button).</summary>
+        public static void Ok(Form form)
+        {
+            ((Button)form.AcceptButton).PerformClick();
+        }
+
+        /// <summary>Opens the drop-down (which sets its entries up) and clicks the entry.</summary>
+        public static void MenuClick(ToolStripDropDownItem owner, Func<ToolStripItem, bool> which)
+        {
+            owner.ShowDropDown();
+            var entry = owner.DropDownItems.Cast<ToolStripItem>().Last(which);
+            owner.HideDropDown();
+            entry.PerformClick();
         }
 
         /// <summary>Clicks a sidebar node, as the mouse does.</summary>

@@ -32,22 +32,10 @@ namespace CyteNo.Tests
             program.Ui(() => Window.NewCurrentCollection(Window.Desk, false));
         }
 
+        /// <summary>A field that the target's own class declares (each one used here is).</summary>
         static T Field<T>(object target, string name)
         {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-                if (field != null) return (T)field.GetValue(target);
-            }
-            throw new MissingFieldException(name);
-        }
-
-        /// <summary>The folder as the view, as a folder tile opens it; waits until its items are listed.</summary>
-        void Open(string folder)
-        {
-            var names = Directory.EnumerateFileSystemEntries(folder).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
-            program.Open(folder, names);
-            program.WaitFor(() => program.ListedNames().SequenceEqual(names) && Commns.ItemsC.Rendered.Count(t => t.Visible && t.Descriptor != null) == names.Length);
+            return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(target);
         }
 
         /// <summary>The full paths that the view lists.</summary>
@@ -56,12 +44,18 @@ namespace CyteNo.Tests
             return program.Ui(() => { lock (Commns.ItemsC.AllItemsLock) return Commns.ItemsC.ActiveItems.Select(i => i.File.FullName).ToArray(); });
         }
 
+        /// <summary>The visible tile that shows the item at the path, or null.</summary>
+        static ItemTile TileAt(string path)
+        {
+            return Commns.ItemsC.Rendered.FirstOrDefault(t => t.Visible && t.Descriptor != null && t.Descriptor.File.FullName == path);
+        }
+
         /// <summary>A left press and click on the item's tile: on its star, or beside it (selects it).</summary>
         void ClickTile(string path, bool star)
         {
             program.Ui(() =>
             {
-                var tile = Commns.ItemsC.Rendered.First(t => t.Visible && t.Descriptor != null && t.Descriptor.File.FullName == path);
+                var tile = TileAt(path);
                 var r = Window.BookmarkRectangle;
                 var e = star ? new MouseEventArgs(MouseButtons.Left, 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0) : new MouseEventArgs(MouseButtons.Left, 1, tile.Width / 3, tile.Height / 2, 0);
                 Call(tile, "OnMouseDown", e);
@@ -82,20 +76,6 @@ namespace CyteNo.Tests
             Call(Window.tvFolders, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(node, MouseButtons.Right, 1, 0, 0));
             node.ContextMenuStrip.Show(Window.tvFolders, 0, 0);
             node.ContextMenuStrip.Close();
-        }
-
-        /// <summary>Opens the drop-down (which sets its entries up) and clicks the entry.</summary>
-        static void MenuClick(ToolStripDropDownItem owner, Func<ToolStripItem, bool> which)
-        {
-            owner.ShowDropDown();
-            var entry = owner.DropDownItems.Cast<ToolStripItem>().Last(which);
-            owner.HideDropDown();
-            entry.PerformClick();
-        }
-
-        static void Ok(Form form)
-        {
-            Field<Button>(form, "okButton").PerformClick();
         }
 
         /// <summary>Chooses a tag in the Tags drop-down of the commands bar for the selected item.</summary>
@@ -164,9 +144,9 @@ namespace CyteNo.Tests
         {
             var one = Folder("PinOne", "a.txt");
             var two = Folder("PinTwo", "b.txt");
-            Open(one);
+            program.Show(one);
             Pin();
-            Open(two);
+            program.Show(two);
             program.Ui(() =>
             {
                 Window.panel2ContextMenuStrip.Show(Window.mainContainer.Panel2, 0, 0);
@@ -185,7 +165,7 @@ namespace CyteNo.Tests
         {
             var folder = Folder("EditedView", "a.txt");
             Directory.CreateDirectory(Path.Combine(folder, "Sub"));
-            Open(folder);
+            program.Show(folder);
             Pin();
             var form = program.Dialog<SelectFolders>(() => MenuClick(Window.itemsToolStripButton, e => e == Window.editFoldersInCurrentViewToolStripMenuItem));
             program.Ui(() =>
@@ -205,7 +185,7 @@ namespace CyteNo.Tests
         {
             var folder = Folder("LookThrough", "a.txt");
             Folder(Path.Combine("LookThrough", "Sub"), "deep.txt");
-            Open(folder);
+            program.Show(folder);
             program.Ui(() => MenuClick(Window.itemsToolStripButton, e => e == Window.lookThroughFoldersToolStripMenuItem));
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "a.txt", "deep.txt" }));
         }
@@ -218,13 +198,13 @@ namespace CyteNo.Tests
             string once = Path.Combine(folder, "once.cytenotest"), twice = Path.Combine(folder, "twice.cytenotest");
             File.WriteAllBytes(once, new byte[0]);
             File.WriteAllBytes(twice, new byte[0]);
-            Open(folder);
+            program.Show(folder);
             foreach (var path in new[] { once, twice, twice })
             {
                 Select(path);
                 program.Ui(() =>
                 {
-                    var tile = Commns.ItemsC.Rendered.First(t => t.Visible && t.Descriptor != null && t.Descriptor.File.FullName == path);
+                    var tile = TileAt(path);
                     Call(tile, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, tile.Width / 3, tile.Height / 2, 0));
                 });
             }
@@ -255,14 +235,14 @@ namespace CyteNo.Tests
         {
             var from = Folder("MovedFrom", "m.txt");
             var to = Folder("MovedTo");
-            Open(to);
+            program.Show(to);
             Pin();
-            Open(from);
+            program.Show(from);
             Select(Path.Combine(from, "m.txt"));
             program.Ui(() => MenuClick(Window.cutButton, e => e.Tag is MainWindow.CollectionDescriptor && ((MainWindow.CollectionDescriptor)e.Tag).DefaultPath == to));
             program.WaitFor(() => File.Exists(Path.Combine(to, "m.txt")) && program.ListedNames().Length == 0);
-            Open(to);
-            Open(from);
+            program.Show(to);
+            program.Show(from);
             program.WaitFor(() => Window.contextualFoldersTreeNode.Nodes.Cast<HistoryTreeNode>().Count(n => n.Collection.DefaultPath == to) == 1);
         }
 
@@ -271,11 +251,11 @@ namespace CyteNo.Tests
         {
             var folder = Folder("Starred", "a.txt", "b.txt");
             string a = Path.Combine(folder, "a.txt"), b = Path.Combine(folder, "b.txt");
-            Open(folder);
+            program.Show(folder);
             ClickTile(a, true);
             program.ClickNode(Window.bookmarksTreeNode);
             program.WaitFor(() => Listed().Contains(a) && !Listed().Contains(b));
-            program.WaitFor(() => Commns.ItemsC.Rendered.Any(t => t.Visible && t.Descriptor != null && t.Descriptor.File.FullName == a));
+            program.WaitFor(() => TileAt(a) != null);
             ClickTile(a, true);
             program.WaitFor(() => !Listed().Contains(a));
             Until(() => Links(folder).Length == 0);
@@ -286,7 +266,7 @@ namespace CyteNo.Tests
         {
             var folder = Folder("StarredSnoozed", "t.txt");
             string t = Path.Combine(folder, "t.txt");
-            Open(folder);
+            program.Show(folder);
             Tag(t, 3);
             ClickTile(t, true);
             Until(() => Links(folder).SequenceEqual(new[] { "t.txt:0", "t.txt:3" }));
@@ -310,7 +290,7 @@ namespace CyteNo.Tests
             string c = Path.Combine(folder, "c.txt");
             Func<int> count = () => program.Ui(() => { lock (Commns.TagsLocker) return Commns.Tags.Single(x => x.Item1.id == 3).Item2; });
             int before = count();
-            Open(folder);
+            program.Show(folder);
             Tag(c, 3);
             Until(() => Links(folder).SequenceEqual(new[] { "c.txt:3" }));
             Assert.Equal(before + 1, count());
@@ -376,12 +356,12 @@ namespace CyteNo.Tests
         {
             var folder = Folder("TagView", "a.txt", "b.txt");
             string a = Path.Combine(folder, "a.txt"), b = Path.Combine(folder, "b.txt");
-            Open(folder);
+            program.Show(folder);
             Tag(a, 3);
             program.ClickNode(program.Ui(() => Window.tagsTreeNode.Nodes["3"]));
             program.WaitFor(() => Listed().Contains(a) && !Listed().Contains(b));
 
-            Open(folder);
+            program.Show(folder);
             string snooze = StoredTag(3).title;
             CheckViewTag("excludedTagsButton", snooze);
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "b.txt" }));
@@ -419,9 +399,9 @@ namespace CyteNo.Tests
 
             var tagged = Folder("KeptItems", "k.txt");
             var view = Folder("KeptView");
-            Open(tagged);
+            program.Show(tagged);
             Tag(Path.Combine(tagged, "k.txt"), TagId("kept"));
-            Open(view);
+            program.Show(view);
             CheckViewTag("tagsButton", "kept");
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "k.txt" }));
         }
@@ -431,7 +411,7 @@ namespace CyteNo.Tests
         {
             var folder = Folder("Reminders", "r1.txt", "r2.txt", "s.txt");
             string r1 = Path.Combine(folder, "r1.txt"), r2 = Path.Combine(folder, "r2.txt"), s = Path.Combine(folder, "s.txt");
-            Open(folder);
+            program.Show(folder);
             Tag(r1, 2);
             Tag(r2, 2);
             Tag(s, 3);
@@ -466,12 +446,12 @@ namespace CyteNo.Tests
         public void ReminderComesAfterItsFolderWasShownAgain()
         {
             var folder = Folder("ReminderKept", "k.txt");
-            Open(folder);
+            program.Show(folder);
             Tag(Path.Combine(folder, "k.txt"), 2);
             Until(() => Links(folder).Length == 1);
             // Showing the items again reads and stores their tags again.
-            Open(Folder("ReminderKeptElsewhere"));
-            Open(folder);
+            program.Show(Folder("ReminderKeptElsewhere"));
+            program.Show(folder);
             MakeDue(folder, 1);
             Window.CheckTagEvents();
             program.WaitFor(() => ReminderRows(folder) == 1);

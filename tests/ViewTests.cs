@@ -43,9 +43,16 @@ namespace CyteNo.Tests
             return null;
         }
 
-        ItemTile Tile(string name)
+        /// <summary>A left click on the notice box at the point: the mouse moved there, pressed and let go.</summary>
+        void ClickNotices(int x, int y)
         {
-            return Commns.ItemsC.Rendered.First(t => t.Visible && t.Descriptor != null && t.Descriptor.File.Name == name);
+            program.Ui(() =>
+            {
+                var at = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
+                Call(Window.notifyBox, "OnMouseMove", at);
+                Call(Window.notifyBox, "OnMouseDown", at);
+                Call(Window.notifyBox, "OnMouseUp", at);
+            });
         }
 
         string[] Order()
@@ -96,7 +103,7 @@ namespace CyteNo.Tests
             program.WaitFor(() => program.ListedNames().Length == 4);
             // Selecting all while the hidden file is left out gives a notice whose button clears the filters.
             program.Ui(() => { Window.notifyBox.ClearMessages(); Window.statusText.PerformClick(); });
-            program.Ui(() => { Call(Window.notifyBox, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 30, 30, 0)); Call(Window.notifyBox, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 30, 30, 0)); });
+            ClickNotices(30, 30);
             program.Ui(() => Find<Button>(Window.notifyBox, UiStrings.ClearAllFilters).PerformClick());
             program.WaitFor(() => program.ListedNames().Contains(".h.txt") && Window.showHiddenFilesCheckBox.Checked);
             program.Ui(() => Window.showHiddenFilesCheckBox.Checked = false);
@@ -128,8 +135,8 @@ namespace CyteNo.Tests
             File.WriteAllText(Path.Combine(folder, "f10.txt"), "first line\r\nsecond");
             program.Open(folder, names.Concat(new[] { "a" }).ToArray());
             // The update loop loads the previews of the tiles: a text file's first lines, a folder's items.
-            program.WaitFor(() => "first line\r\nsecond".Equals(Tile("f10.txt").Descriptor.Preview));
-            program.WaitFor(() => (Tile("a").Descriptor.Preview as System.Collections.Generic.List<ItemListView.FileSortKey>)?.Count == 1);
+            program.WaitFor(() => "first line\r\nsecond".Equals(Tile("f10.txt")?.Descriptor.Preview));
+            program.WaitFor(() => (Tile("a")?.Descriptor.Preview as System.Collections.Generic.List<ItemListView.FileSortKey>)?.Count == 1);
             // The pool's tiles take the items from the scroll bar's position, one step down, one up, or a jump.
             foreach (var position in new[] { 10, 11, 10 })
                 program.WaitFor(() =>
@@ -148,13 +155,6 @@ namespace CyteNo.Tests
         public void NoticesOfferTheirButtonRunOutAndMinimise()
         {
             var box = Window.notifyBox;
-            Action<int, int> click = (x, y) => program.Ui(() =>
-            {
-                var at = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
-                Call(box, "OnMouseMove", at);
-                Call(box, "OnMouseDown", at);
-                Call(box, "OnMouseUp", at);
-            });
             bool clicked = false;
             var notice = program.Ui(() => new NotificationItem { Text = "a", ButtonText = "b", ButtonDelegate = () => clicked = true });
             program.Ui(() =>
@@ -166,7 +166,7 @@ namespace CyteNo.Tests
             });
             Assert.True(program.Ui(() => box.Visible && box.Minimized && !box.Controls.Contains(notice.Button)));
             // A click on the small box shows it large, with its notices and their buttons.
-            click(30, 30);
+            ClickNotices(30, 30);
             Assert.True(program.Ui(() => box.Visible && !box.Minimized && box.Controls.Contains(notice.Button)));
             program.Ui(() => notice.Button.PerformClick());
             Assert.True(clicked);
@@ -177,7 +177,7 @@ namespace CyteNo.Tests
             program.WaitFor(() => !box.Visible && notice.isDisposed);
             // The close button clears all notices.
             program.Ui(() => { box.AddMessage(new NotificationItem { Text = "d" }); box.AddMessage(new NotificationItem { Text = "e" }); });
-            click(program.Ui(() => box.Width) - 8, 8);
+            ClickNotices(program.Ui(() => box.Width) - 8, 8);
             Assert.False(program.Ui(() => box.Visible));
             program.Ui(() => CyteNo.Properties.Settings.Default.MinimizeNotifications = false);
         }
@@ -210,9 +210,9 @@ namespace CyteNo.Tests
             {
                 Find<CheckBox>(options, UiStrings.DeleteZipOnExtract).Checked = true;
                 Find<CheckBox>(options, UiStrings.AlwaysMinimizeNotifications).Checked = true;
-                Find<Button>(options, UiStrings.OK).PerformClick();
+                Ok(options);
             });
-            program.WaitFor(() => !options.Visible);
+            program.Closed<Options>();
             Assert.True(program.Ui(() => settings.DeleteOnExtract && settings.MinimizeNotifications && Window.notifyBox.Minimized && Window.extractButton.Text == UiStrings.ExtractAndDelete));
             // The changed settings are saved a moment later: a new reading of them has the values
             // (a reading while the file is being written finds it unfinished).
@@ -258,7 +258,7 @@ namespace CyteNo.Tests
         {
             var about = program.Dialog<AboutBox>(Window.aboutToolStripMenuItem.PerformClick);
             Assert.NotNull(program.Ui(() => Find<Label>(about, typeof(MainWindow).Assembly.GetName().Version.ToString())));
-            program.Ui(() => Find<Button>(about, UiStrings.OK).PerformClick());
+            program.Ui(() => Ok(about));
             program.Closed<AboutBox>();
         }
     }
