@@ -88,6 +88,28 @@ namespace CyteNo.Tests
         }
 
         [Fact]
+        public void DeletingATaggedItemDeletesItsTagLinksAndTheirEvents()
+        {
+            var folder = Folder("DeleteTagged", "tagged.txt", "other.txt");
+            var path = Path.Combine(folder, "tagged.txt");
+            Open(folder, "other.txt", "tagged.txt");
+            // The reminder and the snooze tag chosen in the Tags drop-down: a link with an event for each.
+            foreach (var tag in new[] { 2L, 3L })
+            {
+                Select("tagged.txt");
+                program.Ui(() => MenuClick(Window.tagsToolStripDropDownButton, e => (long)e.Tag == tag));
+            }
+            Until(() => Database(db => db.data.ToList().Where(d => d.files.path == path).Select(d => d.tagid + ":" + d.CriticalTimesEntries.Count()).OrderBy(l => l, StringComparer.Ordinal).SequenceEqual(new[] { "2:1", "3:1" })));
+            var links = Database(db => db.data.ToList().Where(d => d.files.path == path).Select(d => (long?)d.id).ToArray());
+            Assert.Equal(2, Database(db => db.CriticalTimes.ToList().Count(c => links.Contains(c.dataid) && c.DataItem.files.path == path)));
+
+            Select("tagged.txt");
+            program.Ui(() => Window.DeleteButton.PerformButtonClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "other.txt" }));
+            Until(() => Database(db => !db.data.ToList().Any(d => links.Contains(d.id)) && !db.CriticalTimes.ToList().Any(c => links.Contains(c.dataid))));
+        }
+
+        [Fact]
         public void RecycleBinListsOpensTheOriginalLocationAndRestores()
         {
             var folder = Folder("Recycle", "back.txt", "lost.txt", "erased.txt");
