@@ -118,7 +118,7 @@ namespace CyteNo.Tests
             Go(Folder(Path.Combine("Sidebar", "Inner"), "a.txt"));
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "a.txt" }));
             // The path of the folder stands under its drive in the sidebar.
-            ClickNode(() => Window.disksTreeNode.Nodes[0].Nodes.Cast<HistoryTreeNode>().Single(n => n.Text == "NavSidebar"));
+            ClickNode(() => Window.disksTreeNode.Nodes["/"].Nodes.Cast<HistoryTreeNode>().Single(n => n.Text == "NavSidebar"));
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Inner" }));
             Assert.Equal(folder, Current);
             ClickNode(() => Window.archiveTreeNode);

@@ -18,6 +18,10 @@ namespace CyteNo.Tests
     public sealed class ProgramFixture : IDisposable
     {
         public static readonly string Home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+        // The desktop's program for text files and mail links (through xdg-open and xdg-email):
+        // it writes how it was started and what it was given to this file.
+        public static readonly string Opened = Path.Combine(Home, "opened.log");
+        public static readonly string Opener = Path.Combine(Home, "opener");
         readonly Thread ui;
 
         public ProgramFixture()
@@ -28,6 +32,12 @@ namespace CyteNo.Tests
             Directory.CreateDirectory(Path.Combine(deskFolder, "Reports"));
             File.WriteAllText(Path.Combine(deskFolder, "notes.txt"), "first line");
             File.WriteAllText(Path.Combine(deskFolder, "plan.csv"), "a,b");
+            File.WriteAllText(Opener, "#!/bin/sh\necho \"$0 $@\" >> " + Opened + "\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Opener).WaitForExit();
+            Directory.CreateDirectory(Path.Combine(Home, ".local/share/applications"));
+            File.WriteAllText(Path.Combine(Home, ".local/share/applications/opener.desktop"), "[Desktop Entry]\nType=Application\nName=Opener\nExec=" + Opener + " %u\n");
+            Directory.CreateDirectory(Path.Combine(Home, ".config"));
+            File.WriteAllText(Path.Combine(Home, ".config/mimeapps.list"), "[Default Applications]\ntext/plain=opener.desktop\nx-scheme-handler/mailto=opener.desktop\n");
 
             // The database as a first start leaves it, copied from beside the program.
             var database = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ImageResources.CompanyName, ImageResources.PathName, "data.ffs_db");
@@ -192,7 +202,7 @@ namespace CyteNo.Tests
 
         public void Dispose()
         {
-            try { Ui(() => Window.Close()); } catch (Exception) { }
+            try { Window.BeginInvoke(new Action(Window.Close)); } catch (Exception) { }
             ui.Join(10000);
         }
     }

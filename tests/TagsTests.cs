@@ -193,7 +193,7 @@ namespace CyteNo.Tests
         [Fact]
         public void OpenedFilesAreListedInRecentAndFrequent()
         {
-            // Empty files, which no program of the desktop opens.
+            // Empty files, which the desktop opens as text, with the fixture's opener.
             var folder = Folder("Opened");
             string once = Path.Combine(folder, "once.cytenotest"), twice = Path.Combine(folder, "twice.cytenotest");
             File.WriteAllBytes(once, new byte[0]);

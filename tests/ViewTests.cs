@@ -228,8 +228,9 @@ namespace CyteNo.Tests
         [Fact]
         public void DeviceChangeRefreshesTheDrivesNode()
         {
-            var root = program.Ui(() => Window.disksTreeNode.Nodes.Cast<TreeNode>().First(n => n.Name == "/"));
-            program.Ui(() => root.Remove());
+            // The drives' nodes go (all drive names begin with "/" here, and the nodes are merged
+            // with the drives by their first letter, so only missing nodes at the end come back).
+            program.Ui(() => { foreach (var drive in Window.disksTreeNode.Nodes.Cast<TreeNode>().Where(n => n.Name.StartsWith("/")).ToList()) drive.Remove(); });
             // The system's message that a volume arrived (DBT_DEVICEARRIVAL, a volume's header).
             var header = System.Runtime.InteropServices.Marshal.AllocHGlobal(12);
             System.Runtime.InteropServices.Marshal.WriteInt32(header, 4, 2);

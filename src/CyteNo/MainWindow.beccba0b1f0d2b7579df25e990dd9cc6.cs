@@ -45,9 +45,10 @@ namespace CyteNo {
       var drivesWatcherRequired = new List<string>();
       lock (driveWatchersLocker) {
         // Watchers whose path minus its last character equals the drives collection path are
-        // removed and disposed before the merge.
+        // removed and disposed before the merge; the drives node has no collection, and then
+        // none is.
         var matching = DriveWatchers.FindAll(path =>
-          path.Path.Remove(path.Path.Length - 1) == disksTreeNode.Collection.DefaultPath
+          path.Path.Remove(path.Path.Length - 1) == disksTreeNode.Collection?.DefaultPath
         );
         foreach (var match in matching) {
           DriveWatchers.Remove(match);
