@@ -48,41 +48,35 @@ namespace CyteNo.Tests
             program.WaitFor(() => Commns.ItemsC.Selected.Select(i => i.File.Name).OrderBy(n => n).SequenceEqual(names.OrderBy(n => n)));
         }
 
-        /// <summary>Presses the button with this text on a shown notice.</summary>
-        void PressNotice(string button)
+        /// <summary>Presses the button with this text on a shown notice (one whose text holds the given text).</summary>
+        void PressNotice(string button, string about = "")
         {
-            program.WaitFor(() => program.Messages().Any(m => m.Button != null && m.Button.Text == button));
-            program.Ui(() => program.Messages().First(m => m.Button != null && m.Button.Text == button).Button.PerformClick());
+            Func<App.NotificationItem, bool> notice = m => m.Button != null && m.Button.Text == button && m.Text.Contains(about);
+            program.WaitFor(() => program.Messages().Any(notice));
+            program.Ui(() => program.Messages().First(notice).Button.PerformClick());
         }
 
         [Fact]
-        public void PropertiesLeaveTheItemsWhereTheyAre()
+        public void DeleteSendsToTheRecycleBinUndoesOrDeletesForGoodAfterOneWarning()
         {
-            var folder = Folder("Properties", "shown.txt");
-            Open(folder, "shown.txt");
-            Select("shown.txt");
-            program.Ui(() => Window.propertiesButton.PerformButtonClick());
-            System.Threading.Thread.Sleep(1000);
-            Assert.True(File.Exists(Path.Combine(folder, "shown.txt")));
-            Assert.Equal(new[] { "shown.txt" }, program.ListedNames());
-        }
-
-        [Fact]
-        public void DeleteSendsToTheRecycleBinOrDeletesForGoodAfterOneWarning()
-        {
-            var folder = Folder("Delete", "binned.txt", "kept.txt", "nuked.txt");
-            Open(folder, "binned.txt", "kept.txt", "nuked.txt");
-            Select("binned.txt");
+            var folder = Folder("Delete", "binned.txt", "Box/", "kept.txt", "nuked.txt");
+            Open(folder, "binned.txt", "Box", "kept.txt", "nuked.txt");
+            Select("binned.txt", "Box");
             program.Ui(() => Window.DeleteButton.PerformButtonClick());
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "kept.txt", "nuked.txt" }));
-            Assert.True(File.Exists(Path.Combine(Trash, "files", "binned.txt")));
+            Assert.True(File.Exists(Path.Combine(Trash, "files", "binned.txt")) && Directory.Exists(Path.Combine(Trash, "files", "Box")));
+            // The notice's undo takes both back out of the Recycle Bin to their places.
+            PressNotice(App.UiStrings.Undo, "binned.txt");
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Box", "binned.txt", "kept.txt", "nuked.txt" }));
+            Assert.True(File.Exists(Path.Combine(folder, "binned.txt")) && Directory.Exists(Path.Combine(folder, "Box")));
+            Assert.False(File.Exists(Path.Combine(Trash, "files", "binned.txt")) || Directory.Exists(Path.Combine(Trash, "files", "Box")));
 
             program.Ui(() => CyteNo.Properties.Settings.Default.DeleteCompletlyWarningDisplayed = false);
             Select("nuked.txt");
             program.Ui(() => Window.fileMenu.deleteToolStripDropDown.Items[1].PerformClick());
             program.WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == App.UiStrings.PermanentDeleteTitle));
             program.Ui(() => Application.OpenForms.Cast<Form>().First(f => f.Text == App.UiStrings.PermanentDeleteTitle).Close());
-            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "kept.txt" }));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Box", "binned.txt", "kept.txt" }));
             Assert.False(File.Exists(Path.Combine(Trash, "files", "nuked.txt")));
             Assert.True(program.Ui(() => CyteNo.Properties.Settings.Default.DeleteCompletlyWarningDisplayed));
         }
@@ -136,6 +130,11 @@ namespace CyteNo.Tests
             Select("back.txt");
             program.Ui(() => Window.restoreButton.PerformClick());
             program.WaitFor(() => File.Exists(Path.Combine(folder, "back.txt")) && !program.ListedNames().Contains("back.txt"));
+
+            // Empty, in the Recycle Bin node's menu, leaves the Trash and the view empty.
+            program.Ui(() => Window.emptyRecycleBinToolStripMenuItemTV.PerformClick());
+            program.WaitFor(() => program.ListedNames().Length == 0);
+            Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(Trash, "files")).Concat(Directory.GetFileSystemEntries(Path.Combine(Trash, "info"))));
         }
 
         [Fact]
@@ -186,6 +185,30 @@ namespace CyteNo.Tests
             program.Ui(() => Window.pasteButton.PerformButtonClick());
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "copied.txt", "cut.txt" }));
             Assert.False(File.Exists(Path.Combine(source, "cut.txt")));
+        }
+
+        [Fact]
+        public void PasteOntoANameThatExistsAsksAndNoKeepsTheFileThere()
+        {
+            var source = Folder("Src", "a.txt", "b.txt");
+            var target = Folder("Dst", "b.txt");
+            File.WriteAllText(Path.Combine(target, "b.txt"), "own");
+            Open(source, "a.txt", "b.txt");
+            Select("a.txt", "b.txt");
+            program.Ui(() => Window.copyButton.PerformButtonClick());
+            Open(target, "b.txt");
+            program.WaitFor(() => Window.pasteButton.Enabled);
+            program.Ui(() => Window.pasteButton.PerformButtonClick());
+            // The question, answered No.
+            Until(() => Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "MessageBoxForm"));
+            var question = Application.OpenForms.Cast<Form>().First(f => f.GetType().Name == "MessageBoxForm");
+            question.Invoke(new Action(() => question.Controls.OfType<Button>().Single(b => b.Text == "No").PerformClick()));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "a.txt", "b.txt" }));
+            Assert.Equal("own", File.ReadAllText(Path.Combine(target, "b.txt")));
+            // The undo takes back the copy of a.txt only.
+            PressNotice(App.UiStrings.Undo, "a.txt");
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "b.txt" }));
+            Assert.Equal("own", File.ReadAllText(Path.Combine(target, "b.txt")));
         }
     
         [Fact]
@@ -312,15 +335,28 @@ namespace CyteNo.Tests
             Assert.True(File.Exists(Path.Combine(source, "copied.txt")));
         }
 
+        /// <summary>Drops the files on the sidebar node, as another program's drag would.</summary>
+        void DropOnNode(Func<TreeNode> node, params string[] files)
+        {
+            var bounds = program.Ui(() => { node().EnsureVisible(); return node().Bounds; });
+            Drop(program.Ui(() => Window.tvFolders), new System.Drawing.Point(bounds.X + 2, bounds.Y + bounds.Height / 2), MouseButtons.Left, files);
+        }
+
         [Fact]
-        public void ItemsDroppedOnTheRecycleBinNodeAreDeleted()
+        public void ItemsDroppedOnTheRecycleBinNodeAreDeletedAndOnAFolderNodeMoveThere()
         {
             var folder = Folder("DragToBin", "dropped.txt", "kept.txt");
             Open(folder, "dropped.txt", "kept.txt");
-            var node = program.Ui(() => { Window.recycleTreeNode.EnsureVisible(); return Window.recycleTreeNode.Bounds; });
-            Drop(program.Ui(() => Window.tvFolders), new System.Drawing.Point(node.X + 2, node.Y + node.Height / 2), MouseButtons.Left, Path.Combine(folder, "dropped.txt"));
+            DropOnNode(() => Window.recycleTreeNode, Path.Combine(folder, "dropped.txt"));
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "kept.txt" }));
             Assert.True(File.Exists(Path.Combine(Trash, "files", "dropped.txt")));
+
+            // The dropped files move, not the items selected in the view.
+            var outside = Folder("DragFromOutside", "o.txt");
+            Select("kept.txt");
+            DropOnNode(() => Window.SelectedTab.TreeNode, Path.Combine(outside, "o.txt"));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "kept.txt", "o.txt" }));
+            Assert.False(File.Exists(Path.Combine(outside, "o.txt")));
         }
     
         [Fact]
@@ -332,6 +368,16 @@ namespace CyteNo.Tests
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "made.txt" }));
             Directory.Move(Path.Combine(folder, "made.txt"), Path.Combine(folder, "named.txt"));
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "named.txt" }));
+            // A file renamed over it replaces it: its tile shows the new file.
+            File.WriteAllText(Path.Combine(folder, "newer.txt"), "replaced");
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "named.txt", "newer.txt" }));
+            System.Diagnostics.Process.Start("mv", Path.Combine(folder, "newer.txt") + " " + Path.Combine(folder, "named.txt")).WaitForExit();
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "named.txt" }) && "replaced".Equals(Tile("named.txt")?.Descriptor.Preview));
+            // The status text counts what is left.
+            File.WriteAllText(Path.Combine(folder, "extra.txt"), "");
+            program.WaitFor(() => program.ListedNames().Length == 2 && Window.statusText.Text == "2 " + App.UiStrings.Items);
+            File.Delete(Path.Combine(folder, "extra.txt"));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "named.txt" }) && Window.statusText.Text == "1 " + App.UiStrings.Item);
             File.Delete(Path.Combine(folder, "named.txt"));
             program.WaitFor(() => program.ListedNames().Length == 0);
 

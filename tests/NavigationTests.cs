@@ -32,14 +32,6 @@ namespace CyteNo.Tests
             return ProgramFixture.Folder("Nav" + name, files);
         }
 
-        /// <summary>A mouse click on the control at the point, as its window would get it.</summary>
-        static void Click(Control control, Point point, bool right = false)
-        {
-            var position = (IntPtr)((point.Y << 16) | point.X);
-            foreach (int message in right ? new[] { 0x204, 0x205 } : new[] { 0x201, 0x202 })
-                Call(control, "WndProc", Message.Create(control.Handle, message, (IntPtr)(message % 2 == 1 ? 0 : right ? 2 : 1), position));
-        }
-
         /// <summary>Clicks the sidebar node.</summary>
         void ClickNode(Func<TreeNode> node, bool right = false)
         {
@@ -150,6 +142,33 @@ namespace CyteNo.Tests
             program.WaitFor(() => Window.CurrentCollection == Window.bookmarksCollection);
             program.Ui(() => Window.historyContextMenuStrip.Items.Cast<ToolStripItem>().First(i => 0.1.Equals(i.Tag)).PerformClick());
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Child", "top.txt" }));
+        }
+
+        [Fact]
+        public void BackAndForwardKeysDoNothingWithNowhereToGo()
+        {
+            var folder = Folder("Nowhere", "a.txt");
+            Go(folder);
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "a.txt" }));
+            // The other tabs closed: this one, with one place, is all there is, and back would go
+            // back inside it, as on a first start.
+            program.Ui(() =>
+            {
+                Window.Tabs.Where(t => t != Window.SelectedTab).ToList().ForEach(Window.RemoveTab);
+                Window.UpdateBackForwardButtons();
+                typeof(MainWindow).GetField("backToTab", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Window, false);
+            });
+            Assert.False(program.Ui(() => Window.tsBack.Enabled || Window.tsForward.Enabled));
+            program.Ui(() =>
+            {
+                Commns.ItemsC.Rendered[0].Focus();
+                Press(Window, Keys.Back);
+                Window.locationBarToolStrip.Focus();
+                Call(Window, "ProcessCmdKey", new Message(), Keys.Left | Keys.Alt);
+                Call(Window, "ProcessCmdKey", new Message(), Keys.Right | Keys.Alt);
+            });
+            Assert.Equal(folder, Current);
+            Assert.Equal(new[] { "a.txt" }, program.ListedNames());
         }
 
         [Fact]

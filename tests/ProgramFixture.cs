@@ -182,6 +182,14 @@ namespace CyteNo.Tests
             return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(target, args);
         }
 
+        /// <summary>A mouse click on the control at the point, as its window would get it.</summary>
+        public static void Click(Control control, System.Drawing.Point point, bool right = false)
+        {
+            var position = (IntPtr)((point.Y << 16) | point.X);
+            foreach (int message in right ? new[] { 0x204, 0x205 } : new[] { 0x201, 0x202 })
+                Call(control, "WndProc", Message.Create(control.Handle, message, (IntPtr)(message % 2 == 1 ? 0 : right ? 2 : 1), position));
+        }
+
         /// <summary>A key pressed in the control, as its window would get it.</summary>
         public static void Press(Control control, Keys key)
         {

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using CyteNo;
 using Xunit;
@@ -32,6 +35,10 @@ namespace CyteNo.Tests
         public void FirstStartMakesItsDataFolderAndDatabaseFromTheShippedOne()
         {
             var home = Path.Combine(ProgramFixture.Home, "FirstStart");
+            // The update check of a first start asks this machine, where nothing answers: the
+            // setting in the program's config file points it there.
+            var config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CyteNo.exe.config");
+            File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), "<value>http[^<]*</value>", "<value>http://127.0.0.1:9/</value>"));
             var start = new ProcessStartInfo("mono", "CyteNo.exe") { WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory, UseShellExecute = false };
             start.EnvironmentVariables["HOME"] = home;
             start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
@@ -68,6 +75,45 @@ namespace CyteNo.Tests
             Assert.Equal(4, seeded.Select(d => d.id).Distinct().Count());
             // The seeded rows have no file: the Bookmarks view's query gets a null path from them.
             Assert.Equal(new string[] { null }, bookmarked);
+        }
+
+        [Fact]
+        public void UpdateCheckShowsANoticeForANewerVersionOnly()
+        {
+            // The update server's stand-in, served on this machine, and the setting pointed at it.
+            var served = Path.Combine(ProgramFixture.Home, "UpdateServer");
+            Directory.CreateDirectory(served);
+            foreach (var file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UpdateServer")))
+                File.Copy(file, Path.Combine(served, Path.GetFileName(file)), true);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            using (var server = Process.Start(new ProcessStartInfo("python3", "-m http.server " + port + " --bind 127.0.0.1 --directory " + served) { UseShellExecute = false }))
+                try
+                {
+                    ProgramFixture.Until(() => { try { using (new TcpClient("127.0.0.1", port)) return true; } catch (SocketException) { return false; } });
+                    CyteNo.Properties.Settings.Default["UpdateServer"] = "http://127.0.0.1:" + port + "/";
+                    Func<int> notices = () => program.Messages().Count(m => m.Button != null && m.Button.Text == App.UiStrings.Download);
+                    int before = program.Ui(notices);
+
+                    // The program's own version: no notice.
+                    var version = typeof(MainWindow).Assembly.GetName().Version;
+                    var latest = Path.Combine(served, "latest.info");
+                    var newer = File.ReadAllText(latest);
+                    File.WriteAllText(latest, Regex.Replace(Regex.Replace(newer, "<Platform>[0-9]+<", "<Platform>" + version.Major + "<"), "<PlatformMinor>[0-9]+<", "<PlatformMinor>" + version.Minor + "<"));
+                    ProgramFixture.Call(program.Window, "CheckForUpdates");
+                    Assert.Equal(before, program.Ui(notices));
+
+                    // The newer version of the stand-in: the notice with its download button.
+                    File.WriteAllText(latest, newer);
+                    ProgramFixture.Call(program.Window, "CheckForUpdates");
+                    Assert.Equal(before + 1, program.Ui(notices));
+                }
+                finally
+                {
+                    server.Kill();
+                }
         }
     }
 }

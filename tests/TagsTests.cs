@@ -70,12 +70,11 @@ namespace CyteNo.Tests
             program.WaitFor(() => Commns.ItemsC.Selected.Count == 1 && Commns.ItemsC.Selected[0].File.FullName == path);
         }
 
-        /// <summary>A right click on a sidebar node, which opens its menu.</summary>
+        /// <summary>A right click on a sidebar node, as the mouse gives it, which opens its menu.</summary>
         void RightClick(TreeNode node)
         {
-            Call(Window.tvFolders, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(node, MouseButtons.Right, 1, 0, 0));
-            node.ContextMenuStrip.Show(Window.tvFolders, 0, 0);
-            node.ContextMenuStrip.Close();
+            node.EnsureVisible();
+            Click(Window.tvFolders, new System.Drawing.Point(node.Bounds.X + 2, node.Bounds.Y + node.Bounds.Height / 2), true);
         }
 
         /// <summary>Chooses a tag in the Tags drop-down of the commands bar for the selected item.</summary>
@@ -181,13 +180,13 @@ namespace CyteNo.Tests
         }
 
         [Fact]
-        public void LookingThroughListsTheFilesOfTheSubfolders()
+        public void LookingThroughListsTheMp3FilesOfTheSubfolders()
         {
-            var folder = Folder("LookThrough", "a.txt");
-            Folder(Path.Combine("LookThrough", "Sub"), "deep.txt");
+            var folder = Folder("LookThrough", "a.mp3", "a.txt");
+            Folder(Path.Combine("LookThrough", "Sub"), "deep.mp3", "deep.txt");
             program.Show(folder);
             program.Ui(() => MenuClick(Window.itemsToolStripButton, e => e == Window.lookThroughFoldersToolStripMenuItem));
-            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "a.txt", "deep.txt" }));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "a.mp3", "deep.mp3" }));
         }
 
         [Fact]

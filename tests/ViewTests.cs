@@ -133,9 +133,11 @@ namespace CyteNo.Tests
             var folder = Folder("Tiles", names);
             Directory.CreateDirectory(Path.Combine(folder, "a", "inner"));
             File.WriteAllText(Path.Combine(folder, "f10.txt"), "first line\r\nsecond");
-            program.Open(folder, names.Concat(new[] { "a" }).ToArray());
-            // The update loop loads the previews of the tiles: a text file's first lines, a folder's items.
+            using (var image = new System.Drawing.Bitmap(40, 30)) image.Save(Path.Combine(folder, "b.png"), System.Drawing.Imaging.ImageFormat.Png);
+            program.Open(folder, names.Concat(new[] { "a", "b.png" }).ToArray());
+            // The update loop loads the previews of the tiles: a text file's first lines, an image's size, a folder's items.
             program.WaitFor(() => "first line\r\nsecond".Equals(Tile("f10.txt")?.Descriptor.Preview));
+            program.WaitFor(() => "40 x 30\r\n".Equals(Tile("b.png")?.Descriptor.Preview));
             program.WaitFor(() => (Tile("a")?.Descriptor.Preview as System.Collections.Generic.List<ItemListView.FileSortKey>)?.Count == 1);
             // The pool's tiles take the items from the scroll bar's position, one step down, one up, or a jump.
             foreach (var position in new[] { 10, 11, 10 })
@@ -228,15 +230,21 @@ namespace CyteNo.Tests
         [Fact]
         public void DeviceChangeRefreshesTheDrivesNode()
         {
-            // The drives' nodes go (all drive names begin with "/" here, and the nodes are merged
-            // with the drives by their first letter, so only missing nodes at the end come back).
-            program.Ui(() => { foreach (var drive in Window.disksTreeNode.Nodes.Cast<TreeNode>().Where(n => n.Name.StartsWith("/")).ToList()) drive.Remove(); });
+            // The drives' nodes before: the node of "/" is gone, and a drive that is no longer
+            // mounted has its node among them, in the order of the names.
+            var drives = program.Ui(() => Window.disksTreeNode.Nodes.Cast<TreeNode>().Where(n => n.Name.StartsWith("/")).Select(n => n.Name).ToList());
+            program.Ui(() =>
+            {
+                Window.disksTreeNode.Nodes.RemoveByKey("/");
+                Window.disksTreeNode.Nodes.Insert(drives.Count(d => string.CompareOrdinal(d, "/gone") < 0) - 1, new HistoryTreeNode { Name = "/gone", Collection = new MainWindow.CollectionDescriptor("/gone") });
+            });
             // The system's message that a volume arrived (DBT_DEVICEARRIVAL, a volume's header).
             var header = System.Runtime.InteropServices.Marshal.AllocHGlobal(12);
             System.Runtime.InteropServices.Marshal.WriteInt32(header, 4, 2);
             program.Ui(() => Call(Window, "WndProc", Message.Create(Window.Handle, 0x219, (IntPtr)0x8000, header)));
-            // The drive's node is back, with a node for each of its folders.
+            // The drive's node is back, with a node for each of its folders, and the gone drive's node is taken off.
             program.WaitFor(() => Window.disksTreeNode.Nodes.Cast<TreeNode>().Any(n => n.Name == "/" && n.Nodes.ContainsKey("/tmp")));
+            Assert.Equal(drives, program.Ui(() => Window.disksTreeNode.Nodes.Cast<TreeNode>().Where(n => n.Name.StartsWith("/")).Select(n => n.Name).ToList()));
             System.Runtime.InteropServices.Marshal.FreeHGlobal(header);
         }
 

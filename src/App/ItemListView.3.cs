@@ -74,7 +74,7 @@ namespace App
                                     Shell32.FolderItem item = null;
                                     try
                                     {
-                                        sh = (Shell32.Shell)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("13709620-C279-11CE-A49E-444553540000")));
+                                        sh = new Shell32.Shell();
                                         folder = sh.NameSpace(System.IO.Path.GetDirectoryName(fname));
                                         item = folder.ParseName(System.IO.Path.GetFileName(fname));
                                         // The shell's detail column numbers differ between system
@@ -113,7 +113,7 @@ namespace App
                                     Shell32.FolderItem item = null;
                                     try
                                     {
-                                        sh = (Shell32.Shell)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("13709620-C279-11CE-A49E-444553540000")));
+                                        sh = new Shell32.Shell();
                                         folder = sh.NameSpace(System.IO.Path.GetDirectoryName(fname));
                                         item = folder.ParseName(System.IO.Path.GetFileName(fname));
                                         if (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor == 1)
@@ -150,7 +150,7 @@ namespace App
                                     Shell32.FolderItem item = null;
                                     try
                                     {
-                                        sh = (Shell32.Shell)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("13709620-C279-11CE-A49E-444553540000")));
+                                        sh = new Shell32.Shell();
                                         folder = sh.NameSpace(System.IO.Path.GetDirectoryName(fname));
                                         item = folder.ParseName(System.IO.Path.GetFileName(fname));
                                         if (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor == 1)
@@ -221,12 +221,12 @@ namespace App
                     else
                     {
                         #region infolder
-                        Shell32.Shell sh = (Shell32.Shell)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("13709620-C279-11CE-A49E-444553540000")));
+                        Shell32.Shell sh = new Shell32.Shell();
                         Shell32.Folder folder = null;
                         StringBuilder sb = new StringBuilder();
                         try
                         {
-                            sh = (Shell32.Shell)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("13709620-C279-11CE-A49E-444553540000")));
+                            sh = new Shell32.Shell();
                             folder = sh.NameSpace(fname);
                             Shell32.FolderItems items = folder.Items();
 

@@ -18,22 +18,22 @@ namespace CyteNo
         /// </summary>
         internal static class Util
         {
-            internal enum Effect { Roll, Slide, Center, Blend }
+            internal enum Effect { Roll }
 
             private const int AW_HOR_POSITIVE = 0x1, AW_HOR_NEGATIVE = 0x2, AW_VER_POSITIVE = 0x4, AW_VER_NEGATIVE = 0x8;
-            private const int AW_CENTER = 0x10, AW_HIDE = 0x10000, AW_ACTIVATE = 0x20000, AW_SLIDE = 0x40000, AW_BLEND = 0x80000;
+            private const int AW_HIDE = 0x10000, AW_ACTIVATE = 0x20000;
 
             [DllImport("user32.dll")]
             private static extern bool AnimateWindow(IntPtr hWnd, int time, int flags);
 
             /// <summary>
             /// Shows a hidden control or hides a shown one with the effect, over msec milliseconds;
-            /// angle gives the direction of a roll or slide in degrees (0 = left to right, 90 = top
-            /// to bottom).
+            /// angle gives the direction of the roll in degrees (0 = left to right, 90 = top to
+            /// bottom).
             /// </summary>
             internal static void Animate(Control control, Effect effect, int msec, int angle)
             {
-                int flags = effect == Effect.Slide ? AW_SLIDE : effect == Effect.Center ? AW_CENTER : effect == Effect.Blend ? AW_BLEND : 0;
+                int flags = 0;
                 if (control.Visible)
                 {
                     flags |= AW_HIDE;
@@ -42,11 +42,8 @@ namespace CyteNo
                 else if (control.TopLevelControl == control)
                     flags |= AW_ACTIVATE;
                 angle %= 360;
-                if (effect == Effect.Roll || effect == Effect.Slide)
-                {
-                    flags |= angle < 90 || angle >= 270 ? AW_HOR_POSITIVE : AW_HOR_NEGATIVE;
-                    flags |= angle > 0 && angle < 180 ? AW_VER_POSITIVE : angle > 180 ? AW_VER_NEGATIVE : 0;
-                }
+                flags |= angle < 90 || angle >= 270 ? AW_HOR_POSITIVE : AW_HOR_NEGATIVE;
+                flags |= angle > 0 && angle < 180 ? AW_VER_POSITIVE : angle > 180 ? AW_VER_NEGATIVE : 0;
                 AnimateWindow(control.Handle, msec, flags);
                 control.Visible = !control.Visible;
             }

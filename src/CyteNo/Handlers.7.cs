@@ -43,9 +43,9 @@ namespace CyteNo
                         Shell32.Folder recycleBin = null;
                         try
                         {
-                            objShell = (Shell32.Shell)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid(StringLookup.GetString(229))));
+                            objShell = new Shell32.Shell();
                             {
-                                recycleBin = objShell.NameSpace(StringLookup.GetString(302));
+                                recycleBin = objShell.NameSpace(10);
 
                                 //cycle through each object in the namespace
                                 foreach (Shell32.FolderItem fi in recycleBin.Items())

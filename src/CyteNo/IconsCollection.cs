@@ -44,7 +44,7 @@ namespace CyteNo
         /// </summary>
         private static readonly Dictionary<string, int> PathIndices = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         private static readonly Dictionary<string, int> SourceIndices = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-        private static readonly string[] OwnIconExtensions = { ".exe", ".ico", ".lnk", ".cur", ".ani", ".url" };
+        private static readonly string[] OwnIconExtensions = { ".exe", ".ico", StringLookup.Get(220), ".cur", ".ani", ".url" };
 
         /// <summary>
         /// The category of the extensions the registry tells nothing of, by the perceived types
@@ -56,7 +56,7 @@ namespace CyteNo
             { "audio", new[] { ".mp3", ".wav", ".wma", ".aac", ".m4a", ".flac", ".ogg", ".oga", ".opus", ".mid", ".midi", ".aif", ".aiff" } },
             { "video", new[] { ".avi", ".mp4", ".m4v", ".mkv", ".mov", ".mpg", ".mpeg", ".wmv", ".webm", ".flv", ".3gp", ".ogv" } },
             { "system", new[] { ".dll", ".sys", ".drv", ".ini", ".inf", ".cpl", ".ocx", ".msc" } },
-            { "compressed", new[] { ".zip", ".rar", ".7z", ".gz", ".tgz", ".tar", ".bz2", ".xz", ".cab", ".z" } },
+            { "compressed", new[] { StringLookup.SafeString(1523), ".rar", ".7z", ".gz", ".tgz", ".tar", ".bz2", ".xz", ".cab", ".z" } },
             { "application", new[] { ".exe", ".com", ".bat", ".cmd", ".msi", ".scr" } }
         };
 
@@ -155,7 +155,7 @@ namespace CyteNo
         /// </summary>
         internal static string GetMimeFromExtension(string extension)
         {
-            string perceivedType = ClassesRootValue(extension, "PerceivedType")
+            string perceivedType = ClassesRootValue(extension, App.Localizer.GetString(30622))
                 ?? PerceivedTypes.FirstOrDefault(p => p.Value.Contains(extension, StringComparer.OrdinalIgnoreCase)).Key;
             switch ((perceivedType ?? "").ToLowerInvariant())
             {

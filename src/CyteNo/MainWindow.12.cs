@@ -310,7 +310,7 @@ namespace CyteNo
                 lock (Commns.TagsLocker)
                 {
                     // First throws if no tag id matches the clicked node's name.
-                    TagToEdit = Commns.Tags.First<Tuple<TagRecord, int>>(tag => tag.Item1.id.ToString() == rightClickedTVNode.Name);
+                    TagToEdit = Commns.Tags.First<Tuple<TagRecord, int>>(tag => tag.Item1.id.ToString() == rightClickedTVNodePermanent.Name);
                 }
                 EditTags form = new EditTags(TagToEdit);
                 DialogResult result = form.ShowDialog();

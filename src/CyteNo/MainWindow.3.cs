@@ -167,7 +167,7 @@ namespace CyteNo
 									{
 										// Plain folders are read directly. In look-through mode, a
 										// folder that includes subdirectories is instead searched
-										// recursively for its files, and only when it does not
+										// recursively for mp3 files, and only when it does not
 										// contain another listed folder. This avoids listing the
 										// same files twice.
 										if (!CurrentCollection.LookingThrough || (CurrentCollection.LookingThrough && !di.IncludeDirectories &&
@@ -187,7 +187,7 @@ namespace CyteNo
 										{
 											if (!CurrentCollection.Collection.Exists(query => Commns.IsInDirectory(query.Directory, di.Directory)))
 											{
-												fileSystems.Add(new DirectoryInfo(di.Directory).EnumerateFiles("*.*",
+												fileSystems.Add(new DirectoryInfo(di.Directory).EnumerateFiles("*.mp3",
 													SearchOption.AllDirectories));
 											}
 										}

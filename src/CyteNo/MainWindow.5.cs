@@ -271,12 +271,12 @@ namespace CyteNo
 			{
 				string url;
 				var schemaDT = new DataTable();
-				url = @"http://www.updates.example/CyteNoUpdates/latest.info";
+				url = Properties.Settings.Default.UpdateServer + "latest.info";
 				using (var wb = new WebClient())
 				{
 					try
 					{
-						using (var ms = new MemoryStream(wb.DownloadData(new Uri(@"http://www.updates.example/CyteNoUpdates/versionsSchema.xsd"))))
+						using (var ms = new MemoryStream(wb.DownloadData(new Uri(Properties.Settings.Default.UpdateServer + "versionsSchema.xsd"))))
 							schemaDT.ReadXmlSchema(ms);
 					
 						using (var ms = new MemoryStream(wb.DownloadData(url)))

@@ -349,7 +349,8 @@ namespace CyteNo
 			else if(e.KeyCode==Keys.Back&&!locationBarToolStrip.Focused&&Commns.ItemsC.Renamed==null)
 			{
 				// Backspace navigates back unless the location bar has focus, where it edits text.
-				NavigateBack(false);
+				if(tsBack.Enabled)
+					NavigateBack(false);
 			}
 			else if(e.KeyCode == Keys.Right && Control.ModifierKeys==Keys.Alt)
 			{

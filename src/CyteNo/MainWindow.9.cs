@@ -438,7 +438,7 @@ namespace CyteNo
                 }
             }
             else if (node != null)
-                Handlers.MoveItems(e.Effect != DragDropEffects.Copy, node.Collection.DefaultPath);
+                Handlers.MoveItems(e.Effect != DragDropEffects.Copy, node.Collection.DefaultPath, DragFiles);
             else
             {
                 // Dropping on empty space pins the current selection as a new collection. Its

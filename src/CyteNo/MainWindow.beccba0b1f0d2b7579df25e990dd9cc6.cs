@@ -12,7 +12,7 @@ namespace CyteNo {
 
     /// <summary>
     /// Records network drives whose short root path prefixes the Personal folder, keyed by
-    /// lower-case root, then returns only ready drives.
+    /// lower-case root, then returns only ready drives, ordered by their lower-case names.
     /// </summary>
     List<DriveInfo> LoadDrives () {
       var disks = DriveInfo.GetDrives();
@@ -23,7 +23,7 @@ namespace CyteNo {
           NetworkDisks.Add(disk.RootDirectory.FullName.ToLower(), Commns.ShortWindowsPath(disk.RootDirectory.FullName).ToLower());
       lock (Commns.MyDocumentDrivesLocker)
         Commns.MyDocumentDrives = NetworkDisks;
-      return disks.Where(IsDriveReady).ToList();
+      return disks.Where(IsDriveReady).OrderBy(disk => disk.Name.ToLower(), StringComparer.Ordinal).ToList();
     }
 
     private void RefreshDisks (bool expand = false) {
@@ -58,11 +58,11 @@ namespace CyteNo {
         }
       }
       var i = 0;
-      // Merges the sorted drive list into the existing child nodes by first letter of the name,
+      // Merges the sorted drive list into the existing child nodes by name,
       // inserting new drives and removing vanished ones in one pass.
       while (i < disks.Count() || i < disksTreeNode.Nodes.Count - (networkTreeAdded ? 0 : 1)) {
         if (disks.Count() > disksTreeNode.Nodes.Count - (networkTreeAdded ? 0 : 1) && i >= disksTreeNode.Nodes.Count - (networkTreeAdded ? 0 : 1) ||
-                      disks.Count() > i && disks[i].Name.ToLower().ToCharArray()[0] < ((HistoryTreeNode)disksTreeNode.Nodes[i]).Collection.DefaultPath.ToLower().ToCharArray()[0]) {
+                      disks.Count() > i && string.CompareOrdinal(disks[i].Name.ToLower(), ((HistoryTreeNode)disksTreeNode.Nodes[i]).Collection.DefaultPath.ToLower()) < 0) {
           // A drive not ready is dropped from the list and the index stepped back so the same
           // position is compared again.
           if (disks[i].IsReady) {
@@ -97,7 +97,7 @@ namespace CyteNo {
           }
         }
         else if (disks.Count() < disksTreeNode.Nodes.Count - (networkTreeAdded ? 0 : 1) && i >= disks.Count() ||
-                          disks.Count() > i && disks[i].Name.ToLower().ToCharArray()[0] > ((HistoryTreeNode)disksTreeNode.Nodes[i]).Collection.DefaultPath.ToLower().ToCharArray()[0]) {
+                          disks.Count() > i && string.CompareOrdinal(disks[i].Name.ToLower(), ((HistoryTreeNode)disksTreeNode.Nodes[i]).Collection.DefaultPath.ToLower()) > 0) {
           // Selection is cleared first so the tree does not keep a removed node selected.
           if (tvFolders.SelectedNode == disksTreeNode.Nodes[i])
             tvFolders.SelectedNode = null;

@@ -181,11 +181,13 @@ namespace CyteNo
         	}
         	// history navigation with Alt + Left / Alt + Right while location bar focused
         	if (locationBarToolStrip.Focused == true && keyData == (Keys.Left | Keys.Alt)) {
-				NavigateBack(false);
+				if (tsBack.Enabled)
+					NavigateBack(false);
 				return true;
 			}
         	if (locationBarToolStrip.Focused == true && keyData == (Keys.Right | Keys.Alt)) {
-				NavigateForward(false);
+				if (tsForward.Enabled)
+					NavigateForward(false);
 				return true;
 			}
             return base.ProcessCmdKey(ref msg, keyData);
@@ -272,6 +274,7 @@ namespace CyteNo
 						Commns.ItemsC.DeletedItemsToCheck.Add(new Tuple<string, bool>(e.FullPath, it.RenderingControl == null ? false : true));
 						Commns.ItemsC.RequestRender();
 					}
+					Commns.ItemsC.RestartSelectedTimer();
 					// When nothing is left to show but hidden items remain, the user is told which
 					// ones the current settings hide.
 					if (Commns.ItemsC.ActiveItems.Count == 0) {
@@ -324,7 +327,7 @@ namespace CyteNo
 			// This runs outside the lock. OnItemChanged takes the lock again itself, so the call
 			// would also work from inside it, because the lock is reentrant.
 			if (itlnk != null) {
-				OnItemChanged(sender, e);
+				OnItemChanged(sender, new FileSystemEventArgs(WatcherChangeTypes.Changed, Path.GetDirectoryName(e.FullPath), Path.GetFileName(e.FullPath)));
 			}
 		}
 

@@ -32,7 +32,7 @@ namespace CyteNo
         // The path separator of the system the program runs on ("\\" on Windows).
         internal static readonly string backSlash = Path.DirectorySeparatorChar.ToString();
         internal const string twoDotsSpace = ":";
-        internal const string lnkExtension = ".lnk";
+        internal static readonly string lnkExtension = StringLookup.Get(220);
         // Meant to match the start of a drive path ("C:"); one string can't stand for every drive
         // letter, so the empty string lets every path through.
         internal const string letterWithColon = "";

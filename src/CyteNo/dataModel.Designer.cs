@@ -1,13 +1,3 @@
-[assembly: global::System.Data.Objects.DataClasses.EdmSchemaAttribute()]
-#region EDM Relationship Metadata
-
-[assembly: global::System.Data.Objects.DataClasses.EdmRelationshipAttribute("TagsModel", "tag_join", "tags", global::System.Data.Metadata.Edm.RelationshipMultiplicity.One, typeof(global::CyteNo.TagRecord), "data", global::System.Data.Metadata.Edm.RelationshipMultiplicity.Many, typeof(global::CyteNo.data), true)]
-[assembly: global::System.Data.Objects.DataClasses.EdmRelationshipAttribute("TagsModel", "files_join", "files", global::System.Data.Metadata.Edm.RelationshipMultiplicity.One, typeof(global::CyteNo.files), "data", global::System.Data.Metadata.Edm.RelationshipMultiplicity.Many, typeof(global::CyteNo.data), true)]
-[assembly: global::System.Data.Objects.DataClasses.EdmRelationshipAttribute("TagsModel", "eventtimes", "data", global::System.Data.Metadata.Edm.RelationshipMultiplicity.ZeroOrOne, typeof(global::CyteNo.data), "CriticalTimes", global::System.Data.Metadata.Edm.RelationshipMultiplicity.Many, typeof(global::CyteNo.CriticalTimes), true)]
-[assembly: global::System.Data.Objects.DataClasses.EdmRelationshipAttribute("TagsModel", "FilesConnection", "files", global::System.Data.Metadata.Edm.RelationshipMultiplicity.One, typeof(global::CyteNo.files), "CustomOrder", global::System.Data.Metadata.Edm.RelationshipMultiplicity.Many, typeof(global::CyteNo.CustomOrder), true)]
-
-#endregion
-
 namespace CyteNo
 {
     using System;

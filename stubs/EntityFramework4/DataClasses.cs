@@ -5,7 +5,6 @@
 // passes are not needed: each entity type has one navigation property per related type.
 using System.Collections;
 using System.Collections.Generic;
-using System.Data.Metadata.Edm;
 using System.Linq;
 
 namespace System.Data.Objects.DataClasses
@@ -213,30 +212,5 @@ namespace System.Data.Objects.DataClasses
         public EdmRelationshipNavigationPropertyAttribute(string relationshipNamespaceName, string relationshipName, string targetRoleName)
         {
         }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly)]
-    public sealed class EdmSchemaAttribute : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class EdmRelationshipAttribute : Attribute
-    {
-        public EdmRelationshipAttribute(string relationshipNamespaceName, string relationshipName,
-            string role1Name, RelationshipMultiplicity role1Multiplicity, Type role1Type,
-            string role2Name, RelationshipMultiplicity role2Multiplicity, Type role2Type, bool isForeignKey)
-        {
-        }
-    }
-}
-
-namespace System.Data.Metadata.Edm
-{
-    public enum RelationshipMultiplicity
-    {
-        ZeroOrOne,
-        One,
-        Many
     }
 }

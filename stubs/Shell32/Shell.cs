@@ -115,6 +115,28 @@ namespace Shell32
                 return Directory.GetFileSystemEntries(path).Select(Item.Of).ToList();
             }
 
+            /// <summary>
+            /// The detail columns that the previews read of a file: an image's dimensions,
+            /// "width x height" (column 31, or 26 on systems before Vista), read from the file;
+            /// "" for any other column or file.
+            /// </summary>
+            public override string GetDetailsOf(object vItem, int iColumn)
+            {
+                var item = (Item)vItem;
+                if ((iColumn == 31 || iColumn == 26) && !item.folder)
+                    try
+                    {
+                        using (var stream = File.OpenRead(item.path))
+                        using (var image = System.Drawing.Image.FromStream(stream, false, false))
+                            return image.Width + " x " + image.Height;
+                    }
+                    catch (ArgumentException)
+                    {
+                        // Not an image.
+                    }
+                return "";
+            }
+
             /// <summary>Unpacks an item of a zip folder into this folder, replacing what is there.</summary>
             public override void CopyHere(object vItem, object vOptions)
             {

@@ -1,12 +1,13 @@
 // Stand-in for ShellLib's ShellFileOperation (a wrapper of the Windows shell's SHFileOperation),
 // which can't be had here. Copies, moves, renames and deletes with System.IO; a delete with
-// FOF_ALLOWUNDO goes to the freedesktop Trash, which is the Recycle Bin here. There are no shell
-// dialogs: nothing is confirmed, and a collision without FOF_RENAMEONCOLLISION replaces files and
-// merges folders.
+// FOF_ALLOWUNDO goes to the freedesktop Trash, which is the Recycle Bin here. A target that
+// exists is asked about, as the shell asks, unless FOF_NOCONFIRMATION or FOF_RENAMEONCOLLISION is
+// set: replacing it replaces a file and merges a folder.
 using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 
 namespace ShellLib
 {
@@ -37,7 +38,8 @@ namespace ShellLib
 
         /// <summary>
         /// Runs the operation on every source; DestFiles[i] is the full target path of SourceFiles[i].
-        /// Returns false when any item failed.
+        /// Returns false when any item failed, or when the question on a target that exists was
+        /// cancelled, which stops the operation there.
         /// </summary>
         public bool DoOperation()
         {
@@ -71,6 +73,15 @@ namespace ShellLib
                     }
                     if ((OperationFlags & ShellFileOperationFlags.FOF_RENAMEONCOLLISION) != 0)
                         target = FreeName(target);
+                    else if ((OperationFlags & ShellFileOperationFlags.FOF_NOCONFIRMATION) == 0 && (File.Exists(target) || Directory.Exists(target)))
+                    {
+                        DialogResult answer = MessageBox.Show(Control.FromHandle(OwnerWindow), "\"" + Path.GetFileName(target) + "\" already exists in " + Path.GetDirectoryName(target) + ". Replace it?",
+                            "Replace", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
+                        if (answer == DialogResult.Cancel)
+                            return false;
+                        if (answer == DialogResult.No)
+                            continue;
+                    }
                     Directory.CreateDirectory(Path.GetDirectoryName(target));
                     if (Operation == FileOperations.FO_COPY)
                         Copy(source, target);

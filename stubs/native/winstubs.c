@@ -4,14 +4,20 @@
  * those DLL names with dllmap in src/App.config.
  * There is no Windows shell, theme engine or window manager behind it: every function does nothing
  * and returns the result Windows gives when the call does nothing or fails, so the program's own
- * failure paths run. StrCmpLogicalW, which cannot fail, compares for real.
+ * failure paths run. StrCmpLogicalW, which cannot fail, compares for real, and SHEmptyRecycleBinW
+ * empties the freedesktop Trash, which is the Recycle Bin here.
  */
+#define _XOPEN_SOURCE 500
+#include <ftw.h>
 #include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
 
 typedef int32_t BOOL;
 typedef int32_t HRESULT;
 typedef uint16_t WCHAR;
 
+#define S_OK ((HRESULT)0)
 #define E_NOTIMPL ((HRESULT)0x80004001)
 
 /* uxtheme.dll */
@@ -19,7 +25,30 @@ HRESULT SetWindowTheme(void *hwnd, const WCHAR *app, const WCHAR *idList) { retu
 
 /* shell32.dll */
 uint32_t SHChangeNotifyRegister(void *hwnd, int32_t sources, int32_t events, uint32_t msg, int32_t count, void *entries) { return 0; }
-HRESULT SHEmptyRecycleBinW(void *hwnd, const WCHAR *rootPath, uint32_t flags) { return E_NOTIMPL; }
+
+/* Removes what lies inside the folder being walked, not the folder itself. */
+static int removeEntry(const char *path, const struct stat *status, int type, struct FTW *walk)
+{
+    return walk->level > 0 ? remove(path) : 0;
+}
+
+/* Empties the Trash's files/ and info/ folders, the Trash being $XDG_DATA_HOME/Trash, else
+   $HOME/.local/share/Trash, where stubs/ShellLib and stubs/Shell32 find it too. */
+HRESULT SHEmptyRecycleBinW(void *hwnd, const WCHAR *rootPath, uint32_t flags)
+{
+    static const char *parts[] = { "files", "info" };
+    const char *data = getenv("XDG_DATA_HOME"), *home = getenv("HOME");
+    char folder[4096];
+    for (int i = 0; i < 2; i++) {
+        if (data && *data)
+            snprintf(folder, sizeof folder, "%s/Trash/%s", data, parts[i]);
+        else
+            snprintf(folder, sizeof folder, "%s/.local/share/Trash/%s", home ? home : "", parts[i]);
+        nftw(folder, removeEntry, 16, FTW_DEPTH | FTW_PHYS);
+    }
+    return S_OK;
+}
+
 void *SHGetFileInfo(const void *path, uint32_t attributes, void *info, uint32_t size, uint32_t flags) { return 0; }
 HRESULT SHMultiFileProperties(void *dataObject, uint32_t flags) { return E_NOTIMPL; }
 
