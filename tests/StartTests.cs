@@ -73,6 +73,8 @@ namespace CyteNo.Tests
             // A data row for each built-in tag, each seeded once and added without an id: the store gives each its own.
             Assert.Equal(new long[] { 0, 1, 2, 3 }, seeded.Select(d => d.DataID));
             Assert.Equal(4, seeded.Select(d => d.id).Distinct().Count());
+            // The template's row (DataID 1) is marked as a template.
+            Assert.True(seeded[1].Template);
             // The seeded rows have no file: the Bookmarks view's query gets a null path from them.
             Assert.Equal(new string[] { null }, bookmarked);
         }

@@ -79,6 +79,13 @@ namespace CyteNo.Tests
             program.WaitFor(() => Order().SequenceEqual(new[] { "a.txt", "c.txt", "b.txt", "d" }));
             program.Ui(() => Window.nameToolStripMenuItem.PerformClick());
             program.WaitFor(() => Order().SequenceEqual(new[] { "d", "a.txt", "b.txt", "c.txt" }));
+            // Smart sort of the folder's files alone, listed from the oldest to the newest, all
+            // changed in the last days: by date modified, the newest first.
+            var files = new DirectoryInfo(folder).EnumerateFiles().ToList();
+            for (int i = 0; i < files.Count; i++)
+                files[i].LastWriteTime = DateTime.Now.AddDays(i - files.Count);
+            program.Ui(() => Window.NewCurrentCollection(new MainWindow.CollectionDescriptor(new System.Collections.Generic.List<MainWindow.DirInfo> { new MainWindow.DirInfo(folder, false) }, folder, "Sort"), false));
+            program.WaitFor(() => Order().SequenceEqual(files.Select(f => f.Name).Reverse()) && Commns.ItemsC.SortType == SortTypes.DateModified);
         }
 
         [Fact]
@@ -151,6 +158,20 @@ namespace CyteNo.Tests
             program.WaitFor(() => Commns.ItemsC.Rendered.All(t => t.BackColor == System.Drawing.SystemColors.Control));
             program.Ui(() => Commns.ItemsC.Rendered[0].Focus());
             program.WaitFor(() => Commns.ItemsC.Rendered.All(t => t.BackColor == Commns.MouseOverColor));
+        }
+
+        [Fact]
+        public void ItemsStayAtHandWhileTheUpdateLoopWorksOutOfSight()
+        {
+            // Far more items than tiles: the update loop goes on to the items out of sight, and
+            // waits the longer the further they are.
+            var names = Enumerable.Range(0, 600).Select(i => "g" + i + ".txt").ToArray();
+            program.Open(Folder("OutOfSight", names), names);
+            System.Threading.Thread.Sleep(2000);
+            var waited = new System.Diagnostics.Stopwatch();
+            for (int i = 0; i < 10; i++, System.Threading.Thread.Sleep(100))
+                program.Ui(() => { waited.Start(); lock (Commns.ItemsC.AllItemsLock) waited.Stop(); });
+            Assert.True(waited.ElapsedMilliseconds < 500, "the items were held for " + waited.ElapsedMilliseconds + " ms");
         }
 
         [Fact]

@@ -112,48 +112,48 @@ namespace App
                             }
                             if (tile != null) { item = tile.Descriptor; }
                         }
-                        if (updtype == 0)
+                    }
+                    if (updtype == 0)
+                    {
+                        lock (AllItemsLock)
                         {
-                            lock (AllItemsLock)
+                            item = ActiveItems.Find(l => l.ClipIcon == ClipIconKind.NotLoaded);
+                            if (item != null) { updtype = 1; }
+                            else
                             {
-                                item = ActiveItems.Find(l => l.ClipIcon == ClipIconKind.NotLoaded);
-                                if (item != null) { updtype = 1; }
+                                item = ActiveItems.Find(l => l.UpdateIcon);
+                                if (item != null) { updtype = 2; }
                                 else
                                 {
-                                    item = ActiveItems.Find(l => l.UpdateIcon);
-                                    if (item != null) { updtype = 2; }
-                                    else
-                                    {
-                                    // From the active and full lists, a preview is taken only for
-                                    // drawable formats.
-                                    item = ActiveItems.Find(l => l.UpdatePreview && l.FormatDrawable);
-                                    if (item != null) { updtype = 3; }
-                                    }
+                                // From the active and full lists, a preview is taken only for
+                                // drawable formats.
+                                item = ActiveItems.Find(l => l.UpdatePreview && l.FormatDrawable);
+                                if (item != null) { updtype = 3; }
                                 }
                             }
-                            // Off-screen work waits longer the further the item is from view: 1
-                            // step for active items, 5 for all items.
-                            WaitForScrollSettle(item, 1);
                         }
-                        if (updtype == 0)
+                        // Off-screen work waits longer the further the item is from view: 1
+                        // step for active items, 5 for all items.
+                        WaitForScrollSettle(item, 1);
+                    }
+                    if (updtype == 0)
+                    {
+                        lock (AllItemsLock)
                         {
-                            lock (AllItemsLock)
+                            item = AllItems.Find(l => l.ClipIcon == ClipIconKind.NotLoaded);
+                            if (item != null) { updtype = 1; }
+                            else
                             {
-                                item = AllItems.Find(l => l.ClipIcon == ClipIconKind.NotLoaded);
-                                if (item != null) { updtype = 1; }
+                                item = AllItems.Find(l => l.UpdateIcon);
+                                if (item != null) { updtype = 2; }
                                 else
                                 {
-                                    item = AllItems.Find(l => l.UpdateIcon);
-                                    if (item != null) { updtype = 2; }
-                                    else
-                                    {
-                                    item = AllItems.Find(l => l.UpdatePreview && l.FormatDrawable);
-                                    if (item != null) { updtype = 3; }
-                                    }
+                                item = AllItems.Find(l => l.UpdatePreview && l.FormatDrawable);
+                                if (item != null) { updtype = 3; }
                                 }
                             }
-                            WaitForScrollSettle(item, 5);
                         }
+                        WaitForScrollSettle(item, 5);
                     }
                     // When there is nothing to do or a stop is requested, the loop blocks until
                     // ResetUpdate signals it.

@@ -221,7 +221,7 @@ namespace App
                     else
                     {
                         #region infolder
-                        Shell32.Shell sh = new Shell32.Shell();
+                        Shell32.Shell sh = null;
                         Shell32.Folder folder = null;
                         StringBuilder sb = new StringBuilder();
                         try

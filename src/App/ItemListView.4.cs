@@ -48,7 +48,7 @@ namespace App
                     {
                         lock (AllItemsLock)
                         {
-                            items = AllItems.AsParallel().Where(MatchesFileFilter).ToList();
+                            items = AllItems.AsParallel().AsOrdered().Where(MatchesFileFilter).ToList();
                         }
                     }
                     if (smartResort)
@@ -310,7 +310,7 @@ namespace App
                             {
                                 if (p.File.LastWriteTime > newest)
                                     newest = p.File.LastWriteTime;
-                                else if (p.File.LastWriteTime < oldest)
+                                if (p.File.LastWriteTime < oldest)
                                     oldest = p.File.LastWriteTime;
                                 if (p.File is System.IO.DirectoryInfo)
                                     directoryCount++;
@@ -410,14 +410,17 @@ namespace App
             {
                 if (!Commns.Exists(deleted.Item1))
                 {
-                    FileItem item = AllItems.Find(p => p.File.FullName == deleted.Item1);
-                    if (item != null)
+                    lock (AllItemsLock)
                     {
-                        AllItems.Remove(item);
-                        // Deletions flagged true add to the shift of the first visible index,
-                        // applied once below.
-                        if (deleted.Item2)
-                            MoveFirstVisibleDown++;
+                        FileItem item = AllItems.Find(p => p.File.FullName == deleted.Item1);
+                        if (item != null)
+                        {
+                            AllItems.Remove(item);
+                            // Deletions flagged true add to the shift of the first visible index,
+                            // applied once below.
+                            if (deleted.Item2)
+                                MoveFirstVisibleDown++;
+                        }
                     }
                 }
             }

@@ -206,9 +206,9 @@ namespace App
                                         }
                                         // eventtime comes from NearestTime for the tag; the
                                         // notification text below reads eventtime.Value, so a null
-                                        // result throws there and the empty catch drops the
-                                        // notification and the CheckTagEvents call, after both
-                                        // rows are already saved.
+                                        // result throws there, after both rows are already saved,
+                                        // and the error is reported instead of the notification
+                                        // and the CheckTagEvents call.
                                         m.eventtime = Commns.NearestTime(tag);
                                         e.CriticalTimes.AddObject(m);
                                         e.SaveChanges();
@@ -248,7 +248,7 @@ namespace App
                             }
                         }
                     }
-                    catch { }
+                    catch (Exception ex) { Commns.ReportException(ex); }
                 }
             }
 

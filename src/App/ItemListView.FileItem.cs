@@ -446,11 +446,11 @@ internal abstract partial class FileItem {
                 return;
             }
         }
-        // The count is incremented even when the tag was already present, so adding the same tag
-        // twice raises its count by two.
-        if (!Tags.Contains(TagID)) {
-            Tags.Add(TagID);
+        // A tag the item already carries changes nothing, so its count is raised once only.
+        if (Tags.Contains(TagID)) {
+            return;
         }
+        Tags.Add(TagID);
         CyteNo.Commns.MW.notifyBox.Notify(19);
         lock (CyteNo.Commns.TagsLocker) {
             // The existence check earlier released the lock, so First can throw here if the tag
@@ -458,13 +458,12 @@ internal abstract partial class FileItem {
             num2 = CyteNo.Commns.Tags.IndexOf(CyteNo.Commns.Tags.First<Tuple<CyteNo.TagRecord, int>>(delegate (Tuple<CyteNo.TagRecord, int> t) {
             	return t.Item1.id == TagID;
             }));
+            // The read and replace of the count run under TagsLocker too, so the index found
+            // above still holds. Counts are kept as immutable tuples, so a new tuple with
+            // Item2 + 1 replaces the old one; for example (record, 4) becomes (record, 5).
+            l1 = CyteNo.Commns.Tags[num2].Item1;
+            CyteNo.Commns.Tags[num2] = new Tuple<CyteNo.TagRecord, int>(l1, CyteNo.Commns.Tags[num2].Item2 + 1);
         }
-        // The read and replace of the count run outside TagsLocker, so the index found above is
-        // only valid while no other thread reorders Commns.Tags. Counts are kept as immutable
-        // tuples, so a new tuple with Item2 + 1 replaces the old one; for example (record, 4)
-        // becomes (record, 5).
-        l1 = CyteNo.Commns.Tags[num2].Item1;
-        CyteNo.Commns.Tags[num2] = new Tuple<CyteNo.TagRecord, int>(l1, CyteNo.Commns.Tags[num2].Item2 + 1);
         CyteNo.Commns.MW.UpdateTagCount(CyteNo.Commns.Tags[num2]);
         if ((TagID == 1)) {
             CyteNo.Commns.MW.AddNewDocumentMenuItem(this.File.FullName);
@@ -514,9 +513,9 @@ internal abstract partial class FileItem {
             	num3 = CyteNo.Commns.Tags.IndexOf(CyteNo.Commns.Tags.First(delegate (Tuple<CyteNo.TagRecord, int> t) {
 	                return t.Item1.id == TagID;
 	            }));
+                l2 = CyteNo.Commns.Tags[num3].Item1;
+                CyteNo.Commns.Tags[num3] = new Tuple<CyteNo.TagRecord, int>(l2, CyteNo.Commns.Tags[num3].Item2 - 1);
             }
-            l2 = CyteNo.Commns.Tags[num3].Item1;
-            CyteNo.Commns.Tags[num3] = new Tuple<CyteNo.TagRecord, int>(l2, CyteNo.Commns.Tags[num3].Item2 - 1);
             CyteNo.Commns.MW.UpdateTagCount(CyteNo.Commns.Tags[num3]);
             if(!_DontFollowLink){
                 // Only an explicit false in autotagonevent chains to the next tag; a null flag, a

@@ -293,12 +293,8 @@ namespace App
                                     }
                                     catch (System.Data.MappingException)
                                     {
-                                        // The current file is first copied over the batch file
-                                        // with overwrite, then copied back, which returns at once
-                                        // when both copies succeed.
-                                        File.Copy(
-                                              Path.Combine(Commns.DatabasePath, "data.ffs_db"),
-                                              Path.Combine(Commns.DatabasePath, "data.ffs_batch"), true);
+                                        // A batch copy, where there is one, replaces the current
+                                        // file, which returns at once when the copy succeeds.
                                         if (File.Exists(Path.Combine(Commns.DatabasePath, "data.ffs_batch")))
                                             try
                                             {
@@ -346,9 +342,6 @@ namespace App
                                     {
                                         // Same recovery as for a mapping failure, but the retry
                                         // reloads the first records before seeding.
-                                        File.Copy(
-                                              Path.Combine(Commns.DatabasePath, "data.ffs_db"),
-                                              Path.Combine(Commns.DatabasePath, "data.ffs_batch"), true);
                                         if (File.Exists(Path.Combine(Commns.DatabasePath, "data.ffs_batch")))
                                             try
                                             {
@@ -390,7 +383,7 @@ namespace App
                                     // Ids 0 to 3 are fixed. Bookmark and Template are seeded on
                                     // every install; Reminder and Snooze only while the LaterAdded
                                     // setting is false, and the setting is then set to true.
-                                    addData(1, UiStrings.Template, false, false);
+                                    addData(1, UiStrings.Template, true, false);
                                     if (!CyteNo.Properties.Settings.Default.LaterAdded)
                                     {
                                         addData(2, UiStrings.Reminder, true, false);
