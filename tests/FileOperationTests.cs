@@ -101,6 +101,20 @@ namespace CyteNo.Tests
             program.Ui(() => Window.DeleteButton.PerformButtonClick());
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "other.txt" }));
             Until(() => Database(db => !db.data.ToList().Any(d => links.Contains(d.id)) && !db.CriticalTimes.ToList().Any(c => links.Contains(c.dataid))));
+
+            // A file that the delete can't take (its name is too long for the Recycle Bin's record) keeps its links.
+            var kept = new string('k', 246) + ".txt";
+            var keptPath = Path.Combine(folder, kept);
+            File.WriteAllText(keptPath, "");
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { kept, "other.txt" }));
+            Select(kept);
+            program.Ui(() => MenuClick(Window.tagsToolStripDropDownButton, e => (long)e.Tag == 2L));
+            Until(() => Database(db => db.data.ToList().Any(d => d.files.path == keptPath)));
+            Select(kept, "other.txt");
+            var item = program.Ui(() => Commns.ItemsC.Selected.Single(i => i.File.Name == kept));
+            program.Ui(() => Window.DeleteButton.PerformButtonClick());
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { kept }) && !item.Locked);
+            Assert.True(Database(db => db.data.ToList().Any(d => d.files.path == keptPath)));
         }
 
         [Fact]
@@ -333,6 +347,13 @@ namespace CyteNo.Tests
             program.Ui(() => Window.dragMenu.Items[1].PerformClick());
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "copied.txt", "moved.txt" }));
             Assert.True(File.Exists(Path.Combine(source, "copied.txt")));
+
+            // A shortcut moved there offers, in a notice, to move what it points to as well.
+            var shortcut = Path.Combine(source, "report" + Constants.lnkExtension);
+            System.Diagnostics.Process.Start("ln", "-s " + Path.Combine(Folder("DragLinked", "report.txt"), "report.txt") + " " + shortcut).WaitForExit();
+            Drop(program.Ui(() => Window.mainContainer.Panel2), below, MouseButtons.Left, shortcut);
+            PressNotice(App.UiStrings.AppendSuffix(App.UiStrings.Move), App.UiStrings.Links);
+            program.WaitFor(() => File.Exists(Path.Combine(target, "report.txt")));
         }
 
         /// <summary>Drops the files on the sidebar node, as another program's drag would.</summary>
@@ -357,6 +378,23 @@ namespace CyteNo.Tests
             DropOnNode(() => Window.SelectedTab.TreeNode, Path.Combine(outside, "o.txt"));
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "kept.txt", "o.txt" }));
             Assert.False(File.Exists(Path.Combine(outside, "o.txt")));
+
+            // The node of a tab whose folder another program deleted, before the program heard of it, takes no drop.
+            var tab = program.Ui(() => Window.SelectedTab);
+            var dragged = Path.Combine(Folder("DragPastGone", "g.txt"), "g.txt");
+            Open(Path.GetDirectoryName(dragged), "g.txt");
+            var refused = program.Ui(() =>
+            {
+                Directory.Delete(folder, true);
+                tab.TreeNode.EnsureVisible();
+                var bounds = tab.TreeNode.Bounds;
+                var screen = Window.tvFolders.PointToScreen(new System.Drawing.Point(bounds.X + 2, bounds.Y + bounds.Height / 2));
+                var e = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { dragged }), 0, screen.X, screen.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
+                Call(Window.tvFolders, "OnDragEnter", e);
+                Call(Window.tvFolders, "OnDragOver", e);
+                return e.Effect;
+            });
+            Assert.Equal(DragDropEffects.None, refused);
         }
     
         [Fact]

@@ -124,6 +124,14 @@ namespace CyteNo.Tests
             program.WaitFor(() => Window.statusText.Text.EndsWith("3 " + UiStrings.Items + " " + UiStrings.Selected) && Window.statusText.Checked);
             program.Ui(() => { Window.itemsToolStripButton.ShowDropDown(); Window.selectAllToolStripMenuItem.PerformClick(); });
             program.WaitFor(() => Window.statusText.Text == "3 " + UiStrings.Items && !Window.DeleteButton.Enabled && !Window.copyButton.Enabled);
+
+            // A shift-click on the item of the last tile, the partly shown one, selects the range up to it.
+            var names = Enumerable.Range(10, 12).Select(i => "r" + i + ".txt").ToArray();
+            program.Open(Folder("SelectRange", names), names);
+            program.WaitFor(() => Commns.ItemsC.Rendered.Last().Descriptor != null);
+            program.Ui(() => Call(Commns.ItemsC.Rendered[0], "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 200, 10, 0)));
+            program.Ui(() => Handlers.SelectRange(Commns.ItemsC.Rendered.Last().Descriptor));
+            program.WaitFor(() => Commns.ItemsC.Selected.Count == Commns.ItemsC.Rendered.Count);
         }
 
         [Fact]

@@ -515,7 +515,7 @@ namespace App
                     || Commns.ItemsC.ActiveItems.IndexOf(dd) > Commns.MW.CurrentCollection.FirstVisibleControl + Rendered.Count - 1)
                 {
                     // and we make item visible
-                    if (Commns.ItemsC.ActiveItems.IndexOf(Commns.ItemsC.Rendered[Commns.ItemsC.Rendered.Count - 2].Descriptor) > Commns.ItemsC.ActiveItems.IndexOf(dd))
+                    if (Commns.ItemsC.Rendered.Count < 2 || Commns.ItemsC.ActiveItems.IndexOf(Commns.ItemsC.Rendered[Commns.ItemsC.Rendered.Count - 2].Descriptor) > Commns.ItemsC.ActiveItems.IndexOf(dd))
                     {
                         Commns.MW.CurrentCollection.FirstVisibleControl = Commns.ItemsC.ActiveItems.IndexOf(dd);
                     }

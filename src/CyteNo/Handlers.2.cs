@@ -162,10 +162,11 @@ namespace CyteNo
                 }
 
                 // Walks the items from last to first; ItemArray and paths share one index, so this
-                // assumes both arrays have the same length and order.
+                // assumes both arrays have the same length and order. Only items that are gone
+                // lose their tags and links; those of a cancelled or failed delete are kept.
                 for (int i = paths.Length - 1; i >= 0; i--)
                 {
-                    if (ItemArray[i].Tags.Count > 0)
+                    if (ItemArray[i].Tags.Count > 0 && IsNotAccessible(paths[i]))
                     {
                         // Tag id 1 also has links held by the main window; they are removed on the
                         // UI thread through Invoke.

@@ -128,10 +128,9 @@ namespace CyteNo
                         for (int i = 0; i < destinationFiles.Count(); i++)
                         {
 
-                            // filesAndDirectories is indexed with the same i as destinationFiles.
-                            // This only lines up when no item was skipped into linkItems or
-                            // unlocked as already being in the destination.
-                            if (filesAndDirectories[i] is ItemListView.DirectoryItem2)
+                            // The item is found by its source path: items already in the
+                            // destination were left out of sourceFiles, so the indexes differ.
+                            if (filesAndDirectories.First(x => x.File.FullName == sourceFiles[i]) is ItemListView.DirectoryItem2)
                             {
                                 // Desk and Archive entries that point at a transferred directory
                                 // are repointed to its new path, so they follow the folder.
@@ -141,7 +140,7 @@ namespace CyteNo
                                     fi.Directory = destinationFiles[i];
                             }
 
-                            if (filesAndDirectories[i] is ItemListView.DirectoryItem2)
+                            if (filesAndDirectories.First(x => x.File.FullName == sourceFiles[i]) is ItemListView.DirectoryItem2)
                             {
                                 var ar = Commns.MW.Archive.Collection.Find(x => x.Directory == sourceFiles[i]);
 
@@ -308,7 +307,8 @@ namespace CyteNo
                     }
                 }
 
-                if (linkItems.Count > 0)
+                // Shortcuts moved or copied elsewhere lead here too, for their links notice.
+                if (linkItems.Count > 0 || linkDirs.Count > 0)
                 {
                     List<string> created = new List<string>();
 
@@ -323,9 +323,9 @@ namespace CyteNo
 
                         sourceFiles[0] = path;
 
-                        // For directories the extension is split off before asking for a unique
-                        // name and then appended again. Files pass their whole name with an empty
-                        // extension.
+                        // For files (DirectoryItem) the extension is split off before asking for a
+                        // unique name and then appended again. Folders pass their whole name with an
+                        // empty extension.
                         if (filesAndDirectories.First(x => x.File.FullName.Equals(path, StringComparison.OrdinalIgnoreCase)) is ItemListView.DirectoryItem)
                             destinationFiles[0] = Path.Combine(Path.GetDirectoryName(path), Commns.GetNotExistingPath(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path), Path.GetExtension(path)) + Path.GetExtension(path));
                         else
@@ -468,7 +468,7 @@ namespace CyteNo
                 // cbSize must match the marshalled struct size, or ShellExecuteEx rejects the
                 // call.
                 sei.cbSize = (UInt32)Marshal.SizeOf(sei);
-                sei.lpVerb = "runas";
+                sei.lpVerb = "properties";
                 sei.lpFile = path;
                 sei.nShow = 5;
                 // SEE_MASK_INVOKEIDLIST allows verbs from the item's context menu rather than only
@@ -485,11 +485,10 @@ namespace CyteNo
 
             // A non-empty destination passes this gate if it is a directory, a shortcut to a
             // directory, an entry ending in that shell identifier, or a locked item. It also
-            // passes when the data carries no file list at all. GetAttributes throws for a path
-            // that does not exist.
+            // passes when the data carries no file list at all. A path that does not exist is no
+            // directory.
             if (destination.Length > 0 &&
-                (((System.IO.File.GetAttributes(destination) & System.IO.FileAttributes.Directory)
-      == System.IO.FileAttributes.Directory) ||
+                (System.IO.Directory.Exists(destination) ||
                 (Path.GetExtension(destination).Equals(
                     Constants.lnkExtension,
                     StringComparison.Ordinal) &&
@@ -513,8 +512,7 @@ namespace CyteNo
                     if (item == destination)
                         return false;
                     else if (destination.StartsWith(item, StringComparison.OrdinalIgnoreCase) &&
-                        (File.GetAttributes(item) & System.IO.FileAttributes.Directory
-                        ) == System.IO.FileAttributes.Directory ||
+                        Directory.Exists(item) ||
                         Commns.ItemsC.LockedItems.Contains(item))
                         contained++;
 

@@ -281,9 +281,10 @@ namespace CyteNo
                             Commns.MW.notifyBox.AddMessage(notification);
                             UndoText = UiStrings.UndoArchive;
                             // The undo state and the rename list are replaced together, so an undo
-                            // reverses both the transfer and the renames of this run.
+                            // reverses both the transfer and the renames of this run. The batches
+                            // are copied, since the next run clears archivedItemsTemp.
                             archiveRenameUndo = renameUndo;
-                            archivedItems = archivedItemsTemp;
+                            archivedItems = archivedItemsTemp.ToList();
                         }
                     }
                 }

@@ -358,9 +358,9 @@ namespace CyteNo {
                return true;
             }
          }
-         // Outside the recycle view, any fixed local drive counts, except for paths with the
-         // localized prefix.
-         if (Commns.MW.CurrentCollection.Type != CollectionType.Recycle && !path.StartsWith(App.Localizer.GetString(215), StringComparison.Ordinal) && new DriveInfo(Path.GetPathRoot(path)).DriveType == DriveType.Fixed) {
+         // Outside the recycle view (or with no view yet), any fixed local drive counts, except
+         // for paths with the localized prefix.
+         if ((Commns.MW.CurrentCollection == null || Commns.MW.CurrentCollection.Type != CollectionType.Recycle) && !path.StartsWith(App.Localizer.GetString(215), StringComparison.Ordinal) && new DriveInfo(Path.GetPathRoot(path)).DriveType == DriveType.Fixed) {
             return true;
          }
          // The Personal folder counts wherever it is.

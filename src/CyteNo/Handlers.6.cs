@@ -342,14 +342,15 @@ namespace CyteNo
                             Action<string> action = DeleteDirectory;
                             Task.Factory.StartNew(() =>
                             {
-                                MoveItems(true, dir, source, true);
+                                TransferItems(true, source.Select(Commns.CreateFileItem).ToArray(), dir, true, false, true, false, false);
                             }).ContinueWith(t =>
                             {
-                                // The created folder is deleted only after the move has finished,
-                                // using the folder of the first moved item; the exception handler
-                                // does not catch failures inside the task.
+                                // The created folder, that of the moved items, is deleted only
+                                // after the move has run to its end; the delete is not recursive,
+                                // so while other moves still hold items in it, it stays. The
+                                // exception handler does not catch failures inside the task.
                                 action(Path.GetDirectoryName(source[0]));
-                            });
+                            }, TaskContinuationOptions.OnlyOnRanToCompletion);
                         }
                         else
                         {

@@ -79,8 +79,9 @@ namespace CyteNo
             if (Focused.RenderingControl == null || Commns.ItemsC.Rendered.Last().Descriptor == Focused)
             {
                 // If the item second from the bottom is already past the focused one, focus is
-                // above the window, so it becomes the first visible item.
-                if (Commns.ItemsC.ActiveItems.IndexOf(Commns.ItemsC.Rendered[Commns.ItemsC.Rendered.Count - 2].Descriptor) > Commns.ItemsC.ActiveItems.IndexOf(Focused))
+                // above the window, so it becomes the first visible item; so it does when a single
+                // tile is rendered.
+                if (Commns.ItemsC.Rendered.Count < 2 || Commns.ItemsC.ActiveItems.IndexOf(Commns.ItemsC.Rendered[Commns.ItemsC.Rendered.Count - 2].Descriptor) > Commns.ItemsC.ActiveItems.IndexOf(Focused))
                 {
                     Commns.MW.CurrentCollection.FirstVisibleControl = Commns.ItemsC.ActiveItems.IndexOf(Focused);
                 }
@@ -129,19 +130,13 @@ namespace CyteNo
                 end = Commns.ItemsC.ActiveItems.Count - 1;
             }
             Commns.ItemsC.RevealItem(item);
-            ItemTile Itc = item.RenderingControl;
-            // The selection flags are only rewritten when the target is not the last rendered
-            // tile.
-            if (Commns.ItemsC.Rendered[Commns.ItemsC.Rendered.Count - 1] != Itc)
+            // ActiveItems is walked under the shared item lock so the selection flags are not
+            // changed while the list is being rebuilt.
+            lock (Commns.ItemsC.AllItemsLock)
             {
-                // ActiveItems is walked under the shared item lock so the selection flags are not
-                // changed while the list is being rebuilt.
-                lock (Commns.ItemsC.AllItemsLock)
+                for (int i = 0; i < Commns.ItemsC.ActiveItems.Count; i++)
                 {
-                    for (int i = 0; i < Commns.ItemsC.ActiveItems.Count; i++)
-                    {
-                        Commns.ItemsC.ActiveItems[i].Selected = ((i >= begin && i <= end));
-                    }
+                    Commns.ItemsC.ActiveItems[i].Selected = ((i >= begin && i <= end));
                 }
             }
             // Redraw uses the first tile's bounds as the area to repaint, so Rendered must hold at
@@ -268,8 +263,8 @@ namespace CyteNo
                 CurrentItem = Commns.ItemsC.AllItems.Find((x) => { return x.File is DirectoryInfo ? x.File.FullName == file : ((FileInfo)x.File).FullName == file; });
                 if (CurrentItem == null)
                 {
-                    // Paths with no item are skipped unless InvalidPath returns true for them;
-                    // only then is a new descriptor built.
+                    // Paths with no item are skipped unless something exists at them; only then
+                    // is a new descriptor built.
                     if (!Commns.Exists(file))
                         continue;
                     CurrentItem = Commns.CreateFileItem(file);
