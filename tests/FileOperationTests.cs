@@ -224,6 +224,13 @@ namespace CyteNo.Tests
                 Call(Window, "WndProc", Message.Create(Window.Handle, 0x308, IntPtr.Zero, IntPtr.Zero));
             });
             program.WaitFor(() => Commns.ItemsC.ClipboardItems.SequenceEqual(new[] { copied }) && !Commns.ItemsC.ClipboardCut && Window.pasteButton.Enabled);
+            // A file list without the drop effect offers nothing to paste, not the files before.
+            program.Ui(() =>
+            {
+                Clipboard.SetDataObject(new DataObject(DataFormats.FileDrop, new[] { copied }), true);
+                Call(Window, "WndProc", Message.Create(Window.Handle, 0x308, IntPtr.Zero, IntPtr.Zero));
+            });
+            program.WaitFor(() => Commns.ItemsC.ClipboardItems.Count == 0 && !Window.pasteButton.Enabled);
         }
     
         [Fact]

@@ -197,6 +197,22 @@ namespace CyteNo.Tests
         }
 
         [Fact]
+        public void TabsLeftWithTheSameHistoryWhenAFolderIsGoneAreKeptOnce()
+        {
+            var folder = Folder("Kept", "k.txt");
+            var inner = Folder(Path.Combine("Kept", "Gone"));
+            // A tab that went on from the folder into its subfolder, and before it a tab of the folder alone.
+            var further = new TabDescriptor(new MainWindow.CollectionDescriptor(folder));
+            further.ApplyCurrentCollection(new MainWindow.CollectionDescriptor(inner));
+            var same = new TabDescriptor(new MainWindow.CollectionDescriptor(folder));
+            program.Ui(() => { Window.AddTab(0, further); Window.AddTab(0, same); });
+            Directory.Delete(inner);
+            program.Ui(() => Window.CleanInvalidHistory());
+            Assert.Single(program.Ui(() => Window.Tabs.Where(t => t == further || t == same).ToList()));
+            program.Ui(() => Window.Tabs.Where(t => t == further).ToList().ForEach(Window.RemoveTab));
+        }
+
+        [Fact]
         public void IdleTabsAreGroupedUnderOldAndThenClosed()
         {
             var tabs = Enumerable.Range(0, 8).Select(i =>

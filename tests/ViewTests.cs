@@ -91,6 +91,11 @@ namespace CyteNo.Tests
             program.WaitFor(() => Window.FilterPanel.Visible && Window.fileTypesListBox.Items.Contains(UiStrings.Images));
             program.Ui(() => Window.fileTypesListBox.SelectedItem = UiStrings.Images);
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "b.png" }));
+            // A file of a new type joins the list meanwhile, and Images stays the chosen entry.
+            File.WriteAllText(Path.Combine(folder, "e.mp3"), "");
+            program.WaitFor(() => Window.fileTypesListBox.Items.Contains(UiStrings.Music));
+            Assert.Equal(UiStrings.Images, program.Ui(() => Window.fileTypesListBox.SelectedItem));
+            File.Delete(Path.Combine(folder, "e.mp3"));
             program.Ui(() => Window.fileTypesListBox.SelectedIndex = 0);
             program.WaitFor(() => program.ListedNames().Length == 4);
             // The extensions of all types are listed in the menu of the file-types button.
@@ -259,6 +264,12 @@ namespace CyteNo.Tests
             Assert.Equal(launchBar, saved.LaunchBarVisible);
             Assert.Equal(DateTime.Today, saved.LastDatabaseCompactTime.Date);
             Assert.True(File.Exists(Path.Combine(Commns.DatabasePath, "BackupItems.sdf")));
+            // A close within the 15 days writes no copy of the backup into the working folder.
+            string working = Environment.CurrentDirectory, folder = Folder("Working");
+            Environment.CurrentDirectory = folder;
+            program.Ui(() => Call(Window, "OnFormClosed", new FormClosedEventArgs(CloseReason.UserClosing)));
+            Environment.CurrentDirectory = working;
+            Assert.Empty(Directory.GetFileSystemEntries(folder));
             program.Ui(() => Window.launchBarToolStipMenuItem.PerformClick());
         }
 

@@ -210,12 +210,12 @@ namespace CyteNo {
             // Typing that lands here while another control in the window has focus moves focus to
             // the location bar, as long as the text is non-empty and the change did not come from
             // code.
-            while (ContainsFocus && !locationBarToolStrip.Focused && !locationBarProgramaticallyChanged && locationBarToolStrip.Text.Length > 0) {
+            if (ContainsFocus && !locationBarToolStrip.Focused && !locationBarProgramaticallyChanged && locationBarToolStrip.Text.Length > 0) {
                 locationBarToolStrip.Focus();
             }
             // An empty box with no active filter has nothing to undo; the flag is still reset so
             // the next user edit is not mistaken for a programmatic one.
-            if (locationBarToolStrip.Text.Length == 0 && Commns.ItemsC.FilterString.Length == 0) {
+            if (locationBarToolStrip.Text.Length == 0 && (Commns.ItemsC == null || Commns.ItemsC.FilterString.Length == 0)) {
                 locationBarProgramaticallyChanged = false;
                 return;
             }

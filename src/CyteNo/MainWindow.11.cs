@@ -138,24 +138,21 @@ namespace CyteNo
                     File.Copy(Path.Combine(Commns.DatabasePath, "data.ffs_db"), Path.Combine(Commns.DatabasePath, "BackupItems.sdf"), true);
                     lock (Commns.EOCLocker)
                     {
-                        string cs;
-                        using (EntityObjectContext context = new EntityObjectContext(Commns.EntityConnectionString))
-                        {
-                            // SqlCeEngine needs the store connection string, which is read from
-                            // the open entity context's connection.
-                            cs = context.Connection.ConnectionString;
-                        }
-                        SqlCeEngine engine = new SqlCeEngine(cs);
-                        engine.Compact("data.ffs_db");
+                        // SqlCeEngine takes the store's own connection string, the database file
+                        // alone, not the entity connection's; no destination compacts in place.
+                        SqlCeEngine engine = new SqlCeEngine("Data Source=" + Path.Combine(Commns.DatabasePath, "data.ffs_db"));
+                        engine.Compact(null);
                     }
                     Properties.Settings.Default.LastDatabaseCompactTime = DateTime.Now;
                     Properties.Settings.Default.Save();
                 }
                 else
                 {
-                    if (File.Exists(Path.Combine(Commns.DatabasePath, "BackupItems.sdf")))
+                    // The backup stands in only for a database file that is gone; a database in
+                    // place holds newer data than the backup and is kept.
+                    if (File.Exists(Path.Combine(Commns.DatabasePath, "BackupItems.sdf")) && !File.Exists(Path.Combine(Commns.DatabasePath, "data.ffs_db")))
                     {
-                        File.Copy(Path.Combine(Commns.DatabasePath, "BackupItems.sdf"), "Items.sdf", true);
+                        File.Copy(Path.Combine(Commns.DatabasePath, "BackupItems.sdf"), Path.Combine(Commns.DatabasePath, "data.ffs_db"), true);
                     }
                 }
             }

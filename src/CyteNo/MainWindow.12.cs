@@ -162,6 +162,7 @@ namespace CyteNo
                 // the reverse.
                 Graphics gr = Graphics.FromImage(Commns.SelectedMouseOverBitmap);
                 gr.FillRectangle(pthGrBrush, new Rectangle(0, 0, mainClientWidth, Commns.ItemHeight));
+                gr.Dispose();
                 gr = Graphics.FromImage(Commns.MouseOverBitmap);
                 pthGrBrush.SurroundColors = new Color[] { SystemColors.Window };
                 pthGrBrush.CenterColor = Commns.MouseOverColor;

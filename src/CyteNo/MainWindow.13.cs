@@ -151,7 +151,9 @@ namespace CyteNo
                 // While dragging, the same timer instead scrolls the root level: hovering the top
                 // node scrolls up one root node, anywhere else scrolls down one, clamped to the
                 // first and last root node.
-                int i = tvFolders.Nodes.IndexOf(tvFolders.TopNode);
+                TreeNode topRoot = tvFolders.TopNode;
+                while (topRoot.Parent != null) topRoot = topRoot.Parent;
+                int i = tvFolders.Nodes.IndexOf(topRoot);
                 if (node == tvFolders.TopNode)
                 {
                     if (i > 0)
@@ -517,9 +519,10 @@ namespace CyteNo
                 path = rightClickedTVNodePermanent.Collection.DefaultPath;
             else
                 path = Localizer.GetString(302);
-            // The form lookup or creation runs on a worker task; the paste itself is marshalled
-            // onto that form's UI thread with Invoke.
-            Task.Factory.StartNew(() =>
+            // The form lookup or creation is queued on the window's UI thread, whose message
+            // loop the form's handle needs; the paste itself is marshalled onto that form's
+            // thread with Invoke.
+            BeginInvoke(new Action(() =>
         {
             FrmMain frmainForm = FindFormmain(path);
             if (frmainForm is null)
@@ -527,7 +530,7 @@ namespace CyteNo
                 frmainForm = new FrmMain(path);
             }
             frmainForm.Invoke(new Action(() => frmainForm.Handlers.PasteShellObJ()));
-        });
+        }));
         }
     }
 }

@@ -108,7 +108,7 @@ namespace CyteNo {
 				e.Effect = DragDropEffects.Move;
 			} else {
 				string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
-				if (files.Any(path => File.Exists(path) || Directory.Exists(path))) {
+				if (files != null && files.Any(path => File.Exists(path) || Directory.Exists(path))) {
 					e.Effect = DragDropEffects.Copy;
 				} else {
 					e.Effect = DragDropEffects.None;
@@ -516,7 +516,7 @@ namespace CyteNo {
 							tabIndex = index;
 						} else {
 							nodeIndex = tabbedHistoryTreeNode.Nodes.Count - 1;
-							tabIndex = Tabs.IndexOf(selectedTab);
+							tabIndex = Tabs.Count - 1;
 						}
 						bool dummy = Tabs.Remove(selectedTab);
 						Tabs.Insert(tabIndex, selectedTab);

@@ -322,8 +322,8 @@ namespace CyteNo
 					{
 						var fileList = (string[])dataObject.GetData(DataFormats.FileDrop);
 						var dropEffect = (MemoryStream)dataObject.GetData(StringLookup.GetString(1874), true);
-						// With a file list but no drop-effect stream, neither the paste state nor
-						// ClipboardCut is changed.
+						// With a file list but no drop-effect stream, nothing is offered to paste
+						// and ClipboardCut is not changed.
 						if (dropEffect != null)
 						{
 							// The first byte of the drop-effect stream decides the mode: 2 marks a
@@ -352,6 +352,10 @@ namespace CyteNo
 							{
 								ClearPasteState();
 							}
+						}
+						else
+						{
+							ClearPasteState();
 						}
 					}
 					catch

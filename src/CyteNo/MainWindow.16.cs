@@ -1183,7 +1183,7 @@ namespace CyteNo
             //
             // tvFolderClickTimer
             // 
-            tvFolderKeyboardTimer.Interval = 10;
+            tvFolderClickTimer.Interval = 10;
             tvFolderClickTimer.Tick += OnFolderClickTimerTick;
 
             //
@@ -1275,6 +1275,7 @@ namespace CyteNo
                 this.WindowState = FormWindowState.Maximized;
             ((System.ComponentModel.ISupportInitialize)(remindersDataGridView)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(mainContainer)).EndInit();
+            tvFolders.ResumeLayout(false);
             cmsTvFolder.ResumeLayout(false);
             mainToolbar.ResumeLayout(false);
             fileMenu.ResumeLayout(false);

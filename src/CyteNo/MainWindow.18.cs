@@ -132,11 +132,11 @@ namespace CyteNo
             }
             public override int GetHashCode()
             {
-                if (Name == null || Collection == null)
-                    return 0;
-                // This returns 0 when Name or Collection is null. The factors are multiplied in an
-                // unchecked context by default, so overflow wraps instead of throwing.
-                return Name.GetHashCode() * DefaultPath.GetHashCode() * SortType.GetHashCode() * Collection.GetHashCode() * LookingThrough.GetHashCode();
+                // Only what == compares goes in: the Type, and of a Normal collection the default
+                // path (ignoring case as == does), the sort order and the looking-through.
+                if (Type != CollectionType.Normal)
+                    return Type.GetHashCode();
+                return StringComparer.OrdinalIgnoreCase.GetHashCode(DefaultPath) ^ SortType.GetHashCode() ^ LookingThrough.GetHashCode();
             }
 
             public static bool operator !=(CollectionDescriptor sd1, CollectionDescriptor sd2)

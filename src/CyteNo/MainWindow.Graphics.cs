@@ -36,14 +36,14 @@ namespace CyteNo
             {
                 // A tab counts as redundant when its history matches TD's, or when it holds only
                 // TD's current location. The selected tab and the cumulation tab are never
-                // removed.
+                // removed. A tab removed before TD moves TD, and TDindex with it, one place up.
                 if (i != TDindex &&
                     this.Tabs[i] != this.SelectedTab &&
                     this.Tabs[i] != this.HistoryCummulationTab &&
                     (this.Tabs[i].History.SequenceEqual(TD.History) ||
                     (this.Tabs[i].History.Count == 1 &&
                     this.Tabs[i].History[0] == TD.CurrentHistory)))
-                { RemoveTab(this.Tabs[i]); --i; }
+                { RemoveTab(this.Tabs[i]); if (i < TDindex) --TDindex; --i; }
             }
 
         }
@@ -448,6 +448,10 @@ namespace CyteNo
                             if (Commns.ItemsC.AllItems.Exists(IFSI => Directory.Exists( IFSI.File.FullName) ))
                             { typesList.Insert(1, UiStrings.Folders); }
                         }
+                        // A chosen type's entry is looked up again in the list as it is shown:
+                        // sorted, after All Items Types and Folders.
+                        if (fileTypeListBoxLastIndex > -1 && CurrentCollection.FileTypeIndex > -1 && CurrentCollection.FileTypeIndex != 6)
+                            fileTypeListBoxLastIndex = typesList.IndexOf(Commns.FileTypesArray[CurrentCollection.FileTypeIndex]);
 
                         // Updating LPH content 
                         Commns.ItemsC.FileGroups = groupsList;
@@ -464,8 +468,9 @@ namespace CyteNo
                     
                 
 
-                // The second argument is true only when All Items Types is the selected entry.
-                UpdateFileTypesMenu(groupsList, fileTypeListBoxLastIndex == 0, searchPath);
+                // The second argument is true only when All Items Types is the selected entry; a
+                // chosen type's place in the unsorted list can be 0 too.
+                UpdateFileTypesMenu(groupsList, CurrentCollection.FileTypeIndex == -1 && fileTypeListBoxLastIndex == 0, searchPath);
 
             } catch (Exception ex) { Commns.ReportException(ex); }
         }

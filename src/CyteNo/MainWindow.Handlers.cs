@@ -244,7 +244,8 @@ namespace CyteNo
                 {
                     // The copy runs asynchronously inside the shell, so completion is detected by
                     // polling until the archive's item count grows past the count taken before
-                    // this file was added.
+                    // this file was added, or until the archive holds an entry of the file's
+                    // name (one it held already is replaced, and the count stays).
                     int Count = ZipFile.Items().Count;
                     // Option flags 4 and 16 together (no progress dialog, answer yes to all
                     // prompts); the value is passed as is to Folder.CopyHere.
@@ -252,7 +253,7 @@ namespace CyteNo
                     do
                     {
                         Thread.Sleep(500);
-                    } while (ZipFile.Items().Count <= Count);
+                    } while (ZipFile.Items().Count <= Count && ZipFile.ParseName(GetFileName(filePath)) == null);
                 }
             }
             catch (Exception Ex)
@@ -396,6 +397,7 @@ namespace CyteNo
                     catch (Exception Ex)
                     {
                         ReportException(Ex, false);
+                        delete = false;
                     }
                 }
 
@@ -426,6 +428,7 @@ namespace CyteNo
             catch (Exception Ex)
             {
                 ReportException(Ex, false);
+                delete = false;
             }
             finally
             {
@@ -445,8 +448,8 @@ namespace CyteNo
                 }
             }
 
-            // The delete runs even when extraction failed and logged an exception, but not when
-            // the destination folder could not be created.
+            // The delete runs only when every entry was extracted: not when extraction failed
+            // and logged an exception, nor when the destination folder could not be created.
             if (delete)
             {
                 StartItemsThread(new string[] { ZipFilePath },
@@ -537,8 +540,8 @@ namespace CyteNo
 					// A rename that only changes letter case goes through a free temporary name in
 					// two steps. If the second step fails, the directory is moved back to its
 					// original name.
-					string temporaryName = GetNotExistingPath(
-						GetDirectoryName(givenName), GetFileName(givenName), "");
+					string temporaryName = Combine(GetDirectoryName(givenName), GetNotExistingPath(
+						GetDirectoryName(givenName), GetFileName(givenName), ""));
 
 					int renameError = RenameDirectory(givenName, temporaryName);
 
