@@ -1,4 +1,5 @@
 using System;
+using System.Data.EntityClient;
 using System.Data.SqlServerCe;
 using System.IO;
 using System.Linq;
@@ -138,9 +139,15 @@ namespace CyteNo
                     File.Copy(Path.Combine(Commns.DatabasePath, "data.ffs_db"), Path.Combine(Commns.DatabasePath, "BackupItems.sdf"), true);
                     lock (Commns.EOCLocker)
                     {
-                        // SqlCeEngine takes the store's own connection string, the database file
-                        // alone, not the entity connection's; no destination compacts in place.
-                        SqlCeEngine engine = new SqlCeEngine("Data Source=" + Path.Combine(Commns.DatabasePath, "data.ffs_db"));
+                        string cs;
+                        using (EntityObjectContext context = new EntityObjectContext(Commns.EntityConnectionString))
+                        {
+                            // SqlCeEngine needs the store connection string, which is read from
+                            // the open entity context's store connection.
+                            cs = ((EntityConnection)context.Connection).StoreConnection.ConnectionString;
+                        }
+                        SqlCeEngine engine = new SqlCeEngine(cs);
+                        // No destination compacts the database in place.
                         engine.Compact(null);
                     }
                     Properties.Settings.Default.LastDatabaseCompactTime = DateTime.Now;

@@ -21,6 +21,9 @@ namespace System.Data.EntityClient
 
         /// <summary>The SQLite connection string for the file that the Data Source names.</summary>
         internal string StoreConnectionString { get; private set; }
+
+        /// <summary>A connection to that file, not opened.</summary>
+        public DbConnection StoreConnection { get { return new SqliteConnection(StoreConnectionString); } }
     }
 }
 

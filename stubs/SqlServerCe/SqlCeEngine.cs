@@ -16,15 +16,13 @@ namespace System.Data.SqlServerCe
         }
 
         /// <summary>
-        /// Compacts the database in place, as a null destination asks. Of the store connection
-        /// string's keys only the Data Source is stood in for; another key (an entity
-        /// connection's provider, say, which SQL Server Compact doesn't know either) fails.
+        /// Compacts the database in place, as a null destination asks. An entity connection
+        /// string (its provider key) fails, as SQL Server Compact doesn't know the key either.
         /// </summary>
         public void Compact(string destConnectionString)
         {
-            foreach (string key in new DbConnectionStringBuilder { ConnectionString = connectionString }.Keys)
-                if (!string.Equals(key, "Data Source", StringComparison.OrdinalIgnoreCase))
-                    throw new ArgumentException("Unknown connection option in connection string: " + key + ".");
+            if (new DbConnectionStringBuilder { ConnectionString = connectionString }.ContainsKey("provider"))
+                throw new ArgumentException("Unknown connection option in connection string: provider.");
             if (destConnectionString != null)
                 throw new NotSupportedException("Only compaction in place is stood in for.");
             using (var context = new ObjectContext(connectionString, null))
