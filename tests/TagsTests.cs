@@ -180,6 +180,37 @@ namespace CyteNo.Tests
         }
 
         [Fact]
+        public void DeskIsEditedWhileTheArchiveHasNoFolder()
+        {
+            var archive = program.Ui(() => Window.Archive);
+            var desk = program.Ui(() => Window.Desk.Collection.Select(d => d.Directory).ToArray());
+            try
+            {
+                // The Archive's only folder is taken out of it through its node's menu.
+                program.Ui(() => Window.rightClickedTVNodePermanent = Window.archiveTreeNode);
+                var form = program.Dialog<SelectFolders>(() => Window.editToolStripMenuItem.PerformClick());
+                program.Ui(() =>
+                {
+                    var grid = Field<DataGridView>(form, "dataGridView1");
+                    grid.CurrentCell = grid.Rows[0].Cells[0];
+                    Field<Button>(form, "removeButton").PerformClick();
+                    Ok(form);
+                });
+                program.WaitFor(() => Window.Archive.Collection.Count == 0);
+                program.Ui(() => Window.NewCurrentCollection(Window.Desk, false));
+                form = program.Dialog<SelectFolders>(() => MenuClick(Window.itemsToolStripButton, e => e == Window.editFoldersInCurrentViewToolStripMenuItem));
+                program.Ui(() => Ok(form));
+                program.Closed<SelectFolders>();
+                Assert.Equal(desk, program.Ui(() => Window.Desk.Collection.Select(d => d.Directory).ToArray()));
+            }
+            finally
+            {
+                // The Archive back, and its node, which the setter updates only after an Archive with folders.
+                program.Ui(() => { Window.Archive = archive; Call(Window, "UpdateArchiveNode"); });
+            }
+        }
+
+        [Fact]
         public void LookingThroughListsTheMp3FilesOfTheSubfolders()
         {
             var folder = Folder("LookThrough", "a.mp3", "a.txt");
@@ -348,6 +379,39 @@ namespace CyteNo.Tests
             });
             Until(() => StoredTag(draft).nexttagid == done);
             Assert.Equal(done, program.Ui(() => Commns.Tags.Single(x => x.Item1.id == draft).Item1.nexttagid));
+
+            // Where the bookmark tag is the only other tag, the dialog opens, and its ticked box
+            // with no tag to choose stores no switch.
+            var tags = program.Ui(() => Commns.Tags.ToList());
+            try
+            {
+                program.Ui(() => { Commns.Tags.RemoveAll(x => x != tags[0] && x.Item1.id != done); Window.rightClickedTVNodePermanent = Window.FindTagNode(Commns.Tags[1]); });
+                edit = program.Dialog<EditTags>(() => Window.editToolStripMenuItem.PerformClick());
+                program.Ui(() => { Field<CheckBox>(edit, "nextTagCheckBox").Checked = true; Ok(edit); });
+                program.Closed<EditTags>();
+            }
+            finally
+            {
+                program.Ui(() => { Commns.Tags.Clear(); Commns.Tags.AddRange(tags); });
+            }
+            Assert.Equal(-1, StoredTag(done).nexttagid);
+        }
+
+        [Fact]
+        public void TagEditThatIsNotStoredLeavesTheDialogOpen()
+        {
+            AddChain("unstored");
+            long id = TagId("unstored");
+            // The tag's row is gone from the database.
+            Database(db => { db.tags.DeleteObject(db.tags.First(t => t.id == id)); return 0; });
+            program.Ui(() => Window.rightClickedTVNodePermanent = Window.FindTagNode(Commns.Tags.Single(x => x.Item1.id == id)));
+            var edit = program.Dialog<EditTags>(() => Window.editToolStripMenuItem.PerformClick());
+            program.Ui(() => { Field<TextBox>(edit, "nameTextBox").Text = "stored"; Ok(edit); });
+            Assert.True(program.Ui(() => edit.DialogResult != DialogResult.OK && Window.tagsTreeNode.Nodes[id.ToString()].Text.StartsWith("unstored")));
+            program.WaitFor(() => program.Messages().Any(m => m.Icon == System.Drawing.SystemIcons.Error));
+            program.Ui(() => edit.Close());
+            program.Closed<EditTags>();
+            program.Ui(() => Window.removeToolStripMenuItemTV.PerformClick());
         }
 
         [Fact]

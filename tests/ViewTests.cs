@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using App;
 using CyteNo;
@@ -182,6 +184,25 @@ namespace CyteNo.Tests
             ClickNotices(program.Ui(() => box.Width) - 8, 8);
             Assert.False(program.Ui(() => box.Visible));
             program.Ui(() => CyteNo.Properties.Settings.Default.MinimizeNotifications = false);
+
+            // The close button is drawn where a click finds it, also after a change of width alone.
+            var close = typeof(CyteNo.UserControls.NotificationBox).GetField("closeButtonRectangle", BindingFlags.NonPublic | BindingFlags.Instance);
+            var drawn = new List<object>();
+            PaintEventHandler paint = (sender, e) => drawn.Add(close.GetValue(box));
+            var hit = program.Ui(() =>
+            {
+                Window.SetMinimizeNotifications();
+                box.AddMessage(new NotificationItem { Text = "f" });
+                box.Paint += paint;
+                box.Width -= 20;
+                box.Paint -= paint;
+                var now = close.GetValue(box);
+                box.Width += 20;
+                box.ClearMessages();
+                return now;
+            });
+            Assert.NotEmpty(drawn);
+            Assert.All(drawn, at => Assert.Equal(hit, at));
         }
 
         [Fact]

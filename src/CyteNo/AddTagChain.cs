@@ -38,10 +38,9 @@ namespace CyteNo {
 			    re .colorr =colorButton2 .BackColor .R ;
 			    }
 			    NewTags .Add (new Tuple<TagRecord ,int >(re ,0));
-			    DialogResult=DialogResult .OK ;
-			    Close();
 		    }
 		    DialogResult=DialogResult .OK ;
+		    Close();
 	    }
 	    private void EnterTagsTextBox_TextChanged(object sender,EventArgs e) {
 		    okButton .Enabled=enterTagsTextBox .Text .Length >0;

@@ -97,9 +97,9 @@ namespace CyteNo
 				nextTagComboBox.Items.AddRange(Commns.Tags.Skip(1).Where(item => item.Item1.id != TagToEdit.id).OrderBy(item => item.Item1.index).Select(item => item.Item1.title).ToArray());
 				// Maps the stored next-tag id to a position in the same filtered and ordered list
 				// used to fill the combo box, so the list order here must match the one above.
-				// When no usable next tag is set, the first entry is selected.
+				// When no usable next tag is set, the first entry, if there is one, is selected.
 				nextTagComboBox.SelectedIndex = TagToEdit.nexttagid != null && TagToEdit.nexttagid > 0 && isNextTagAvailable
-																		? Commns.Tags.Skip(1).Where(item => item.Item1.id != TagToEdit.id).OrderBy(item => item.Item1.index).ToList().IndexOf(Commns.Tags.First(item => item.Item1.id == TagToEdit.nexttagid.Value)) : 0;
+																		? Commns.Tags.Skip(1).Where(item => item.Item1.id != TagToEdit.id).OrderBy(item => item.Item1.index).ToList().IndexOf(Commns.Tags.First(item => item.Item1.id == TagToEdit.nexttagid.Value)) : (nextTagComboBox.Items.Count > 0 ? 0 : -1);
 			}
 			
 			// Picking a target tag implies that switching is wanted, so the checkbox is ticked
@@ -165,7 +165,8 @@ namespace CyteNo
 
         /// <summary>
         /// Copies the dialog values into the in-memory record, writes them to the database, then
-        /// notifies the main window with the record and its original count.
+        /// notifies the main window with the record and its original count. A failed write of a
+        /// stored tag is shown instead, and the dialog stays open.
         /// </summary>
         protected override void OK() {
             TagToEdit.title = nameTextBox.Text;
@@ -177,7 +178,8 @@ namespace CyteNo
 			TagToEdit.periodvalue = (int)timePeriodValueNumericUpDown.Value;
 			TagToEdit.tagperiod = (byte)timePeriodComboBox.SelectedIndex;
 
-			if (nextTagCheckBox.Checked) {
+			// A ticked box with no tag to choose sets no switch.
+			if (nextTagCheckBox.Checked && nextTagComboBox.SelectedIndex > -1) {
 				// The chosen tag is taken from the list the combo box was filled from.
 				lock (Commns.TagsLocker) TagToEdit.nexttagid = Commns.Tags.Skip(1).Where(item => item.Item1.id != TagToEdit.id).OrderBy(item => item.Item1.index).ElementAt(nextTagComboBox.SelectedIndex).Item1.id;
 				TagToEdit.autotagonevent = autoNextTagComboBox.SelectedIndex == 1;
@@ -204,7 +206,7 @@ namespace CyteNo
 						DatabaseTag.periodvalue = TagToEdit.periodvalue;
 						DatabaseTag.tagperiod = TagToEdit.tagperiod;
 
-						if (nextTagCheckBox.Checked) {
+						if (nextTagCheckBox.Checked && nextTagComboBox.SelectedIndex > -1) {
 							DatabaseTag.nexttagid = TagToEdit.nexttagid;
 							DatabaseTag.autotagonevent = autoNextTagComboBox.SelectedIndex == 1;
 						} else {
@@ -212,12 +214,21 @@ namespace CyteNo
 						}
 						var affectedLines = eoc.SaveChanges();
 					}
-					catch { }
+					catch (Exception ex)
+					{
+						// A new tag has no row yet (NewTagClick stores it once the dialog reports
+						// OK). For a listed tag the failure is shown and the dialog stays open.
+						lock (Commns.TagsLocker)
+							if (Commns.Tags.Any(item => item.Item1.id == TagToEdit.id)) {
+								Commns.ReportException(ex);
+								return;
+							}
+					}
 				}
 			}
 
         	DialogResult = DialogResult.OK;
-			// Runs after the save attempt, whether it succeeded or not.
+			// Runs once the changes are saved, or for a new tag, which is not stored yet.
 			Commns.MW.OnTagChanged(new Tuple<TagRecord, int>(TagToEdit, tagCount));
             Close();
         }

@@ -119,7 +119,7 @@ namespace CyteNo
                 nameTextBox.Text = nameTextBox.Text.Substring(0, maxLength);
             }
 
-            if (File.Exists(Commns.MW.CurrentCollection.DefaultPath + nameTextBox.Text + extension))
+            if (File.Exists(Path.Combine(DestinationPath, nameTextBox.Text + extension)))
             {
                 nameTextBox.Text = Commns.GetNotExistingPath(DestinationPath, nameTextBox.Text, extension);
             }
@@ -226,9 +226,8 @@ namespace CyteNo
                 // desk and current-folder entries.
                 DestinationPath = destinationpaths[destinationDropDown.SelectedIndex - 2];
                 // Indices 2 to Desk.Collection.Count are desk entries, which allow switching to
-                // the desk.
-                if (destinationDropDown.SelectedIndex <= Commns.MW.Desk.Collection.Count)
-                    switchToDeskCheckBox.Enabled = true;
+                // the desk; the current view's entries after them don't.
+                switchToDeskCheckBox.Enabled = destinationDropDown.SelectedIndex <= Commns.MW.Desk.Collection.Count;
             }
 
             nameTextBox.Text = Commns.GetNotExistingPath(DestinationPath, nameTextBox.Text, extension);

@@ -254,9 +254,11 @@ namespace CyteNo {
                         dc.ExecuteStoreCommand(UiStrings.DeleteContentTable);
                     }
                 }
-            } catch {}
-            // The button is disabled after one attempt whatever the outcome, because the catch
-            // swallows all exceptions.
+            } catch (Exception ex) {
+                // A failed delete is shown and leaves the button as it was, to be tried again.
+                Commns.ReportException(ex);
+                return;
+            }
             clearHistoryButton.Text = UiStrings.HistoryCleared;
             clearHistoryButton.Enabled = false;
         }

@@ -145,7 +145,8 @@ namespace CyteNo {
 			// if there is no default
 			if (!dataGridView1.Rows.Cast<DataGridViewRow>().Any(x => (bool)x.Cells[2].Value)) {
 				if (dataGridView1.Rows.Count > 0) {
-					// set first one as default
+					// set first one as default: the first that shows its subfolders (so that a
+					// new folder made there shows), else the first
 					var ii = dataGridView1.Rows.Cast<DataGridViewRow>().FirstOrDefault(x => (bool)x.Cells[1].Value);
 					if (ii == null) {
 						ii = dataGridView1.Rows[0];
@@ -184,8 +185,10 @@ namespace CyteNo {
 				if (dataGridView1.Columns.Count > 3) {
 					// The combo value is a folder name; its index in the column's items maps back
 					// to the archive collection entry, since both lists share one order. A name
-					// missing from the items gives index -1 and throws.
-					di.DefaultArchive = Commns.MW.Archive.Collection[((DataGridViewComboBoxColumn)dataGridView1.Columns[3]).Items.IndexOf(i.Cells[3].Value)].Directory;
+					// missing from the items (an Archive without folders) falls back to the
+					// archive's default path, as LoadData shows it.
+					int archiveIndex = ((DataGridViewComboBoxColumn)dataGridView1.Columns[3]).Items.IndexOf(i.Cells[3].Value);
+					di.DefaultArchive = archiveIndex > -1 ? Commns.MW.Archive.Collection[archiveIndex].Directory : Commns.MW.Archive.DefaultPath;
 				} else {
 					di.DefaultArchive = "";
 				}

@@ -290,11 +290,12 @@ namespace CyteNo.UserControls {
 
       /// <summary>
       /// Both relayout and the close button's position follow the new width; the button sits 3
-      /// pixels in from the top right corner at its DPI-scaled size.
+      /// pixels in from the top right corner at its DPI-scaled size. It is placed before the
+      /// relayout, whose repaint draws it.
       /// </summary>
       private void DowloadNotificationBox_SizeChanged(object sender, EventArgs e) {
-         DrawingJob();
          closeButtonRectangle = new Rectangle(Width - (int)(ImageResources.notifyClose.Width * C.DpiXratio) - 3, 3, (int)(ImageResources.notifyClose.Width * C.DpiXratio), (int)(ImageResources.notifyClose.Height * C.DpiYratio));
+         DrawingJob();
       }
 
       /// <summary>
