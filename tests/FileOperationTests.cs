@@ -33,8 +33,10 @@ namespace CyteNo.Tests
         {
             program.Open(folder, names);
             // The view's watchers (J37) are made in the background after the items are listed.
-            program.WaitFor(() => ((List<FileSystemWatcher>)typeof(MainWindow).GetField("Watchers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window)).Any(w => w.Path == folder));
+            program.WaitFor(() => Watchers.Any(w => w.Path == folder));
         }
+
+        List<FileSystemWatcher> Watchers { get { return (List<FileSystemWatcher>)typeof(MainWindow).GetField("Watchers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window); } }
 
         /// <summary>Selects the listed items of these names, as a press on the first tile and Ctrl+presses on the others.</summary>
         void Select(params string[] names)
@@ -357,6 +359,18 @@ namespace CyteNo.Tests
             DropOnNode(() => Window.SelectedTab.TreeNode, Path.Combine(outside, "o.txt"));
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "kept.txt", "o.txt" }));
             Assert.False(File.Exists(Path.Combine(outside, "o.txt")));
+
+            // Text dragged from another program over a node is refused.
+            var bounds = program.Ui(() => Window.recycleTreeNode.Bounds);
+            program.Ui(() =>
+            {
+                var screen = Window.tvFolders.PointToScreen(new System.Drawing.Point(bounds.X + 2, bounds.Y + bounds.Height / 2));
+                var e = new DragEventArgs(new DataObject(DataFormats.Text, "some text"), 0, screen.X, screen.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.Copy);
+                Call(Window.tvFolders, "OnDragEnter", e);
+                Call(Window.tvFolders, "OnDragOver", e);
+                Call(Window.tvFolders, "OnDragLeave", EventArgs.Empty);
+                Assert.Equal(DragDropEffects.None, e.Effect);
+            });
         }
     
         [Fact]
@@ -388,6 +402,14 @@ namespace CyteNo.Tests
             // The open folder deleted: its tab goes back to the folder before it.
             Directory.Delete(gone, true);
             program.WaitFor(() => Window.CurrentCollection.Name == "LiveKept" && program.ListedNames().SequenceEqual(new[] { "kept.txt" }));
+
+            // In a view of two folders, a file made under the name of an item of the other folder shows too.
+            var one = Folder("LiveOne", "same.txt");
+            var two = Folder("LiveTwo");
+            program.Ui(() => Window.NewCurrentCollection(new MainWindow.CollectionDescriptor(new List<MainWindow.DirInfo> { new MainWindow.DirInfo(one, true), new MainWindow.DirInfo(two, true) }, one, "LiveBoth"), false));
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "same.txt" }) && Watchers.Any(w => w.Path == two));
+            File.WriteAllText(Path.Combine(two, "same.txt"), "");
+            program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "same.txt", "same.txt" }));
         }
     }
 }

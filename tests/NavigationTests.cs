@@ -116,6 +116,27 @@ namespace CyteNo.Tests
             ClickNode(() => Window.archiveTreeNode);
             program.WaitFor(() => Window.CurrentCollection == Window.Archive);
             Assert.Same(program.Ui(() => Window.archiveTreeNode), program.Ui(() => Window.tvFolders.SelectedNode));
+            // A node moved to with the keys opens once the keys rest, or at once on Return.
+            foreach (var enter in new[] { false, true })
+            {
+                var node = enter ? Window.archiveTreeNode : Window.bookmarksTreeNode;
+                program.Ui(() =>
+                {
+                    typeof(MainWindow).GetField("tvFoldersKeyboardNavigation", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Window, true);
+                    Window.tvFolders.SelectedNode = node;
+                    Call(Window, "OnFoldersAfterSelect", Window.tvFolders, new TreeViewEventArgs(node, TreeViewAction.ByKeyboard));
+                    if (enter) Press(Window.tvFolders, Keys.Return);
+                });
+                program.WaitFor(() => Window.CurrentCollection == node.Collection);
+            }
+            // Auto collapse turned on while no node is selected folds the drives.
+            program.Ui(() =>
+            {
+                Window.tvFolders.SelectedNode = null;
+                Window.autoCollapseToolStripMenuItem.PerformClick();
+            });
+            Assert.False(program.Ui(() => Window.disksTreeNode.IsExpanded));
+            program.Ui(() => Window.autoCollapseToolStripMenuItem.PerformClick());
         }
 
         [Fact]
@@ -142,6 +163,22 @@ namespace CyteNo.Tests
             program.WaitFor(() => Window.CurrentCollection == Window.bookmarksCollection);
             program.Ui(() => Window.historyContextMenuStrip.Items.Cast<ToolStripItem>().First(i => 0.1.Equals(i.Tag)).PerformClick());
             program.WaitFor(() => program.ListedNames().SequenceEqual(new[] { "Child", "top.txt" }));
+            // Back again, with the tab left out of the recently used tabs (as a Ctrl+selection
+            // leaves it): the places it went back from stand in for it, and back goes to the tab before.
+            program.Ui(() => Window.tsBack.PerformClick());
+            program.WaitFor(() => Window.CurrentCollection == Window.bookmarksCollection);
+            var tab = program.Ui(() => Window.SelectedTab);
+            program.Ui(() => { Window.TabsMRU.Remove(tab); Window.tsBack.PerformClick(); });
+            program.WaitFor(() => Window.SelectedTab != tab && Window.CurrentCollection != Window.bookmarksCollection);
+            program.Ui(() => Window.RemoveTab(tab));
+            // A tab used before this one that shows nothing yet is not offered in the history menu.
+            program.Ui(() =>
+            {
+                var empty = Window.TabsMRU.AddAfter(Window.TabsMRU.Find(Window.SelectedTab), new TabDescriptor());
+                try { Window.UpdateBackForwardButtons(); }
+                finally { Window.TabsMRU.Remove(empty); }
+            });
+            Assert.Empty(program.Ui(() => Window.historyContextMenuStrip.Items.OfType<ToolStripSeparator>().ToList()));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -157,6 +158,17 @@ namespace CyteNo.Tests
             Assert.Equal(new[] { two, one }, Pinned(one, two));
             program.Ui(() => { RightClick(PinnedNode(one)); Window.removeToolStripMenuItemTV.PerformClick(); });
             Assert.Equal(new[] { two }, Pinned(one, two));
+
+            // A pinned view of two like-named folders tells its folders apart, each once.
+            var a = Folder(Path.Combine("PinA", "Same"));
+            var b = Folder(Path.Combine("PinB", "Same"));
+            program.Ui(() => Window.NewCurrentCollection(new MainWindow.CollectionDescriptor(new List<MainWindow.DirInfo> { new MainWindow.DirInfo(a, true), new MainWindow.DirInfo(b, true) }, a, "PinSame"), false));
+            program.WaitFor(() => Window.CurrentCollection.Name == "PinSame");
+            Pin();
+            var texts = program.Ui(() => PinnedNode(a).Nodes.Cast<TreeNode>().Select(n => n.Text).ToList());
+            var mark = App.StringLookup.GetString(1532);
+            Assert.Equal(2, texts.Distinct().Count());
+            Assert.All(texts, t => Assert.True(t.StartsWith("Same" + mark) && t.IndexOf(mark) == t.LastIndexOf(mark), t));
         }
 
         [Fact]

@@ -33,10 +33,9 @@ namespace CyteNo
           {
             foreach(var c in similarCollections)
             {
-              // Text is appended to rather than rebuilt, so each node gets the suffix once per
-              // pass over the outer loop where it is a match; with two like-named entries each
-              // ends up suffixed twice.
-              c.Text += StringLookup.GetString(1532) + Commns.ExtraFileName( c.Collection.DefaultPath ) + StringLookup.GetString(1537);
+              // Text is rebuilt from the name rather than appended to, so each node shows the
+              // suffix once, however many passes of the outer loop find it a match.
+              c.Text = c.Collection.Name + StringLookup.GetString(1532) + Commns.ExtraFileName( c.Collection.DefaultPath ) + StringLookup.GetString(1537);
             }
           }
 
@@ -304,7 +303,8 @@ namespace CyteNo
     private void ApplyLoadedShortcuts(Tuple<SystemImageToolButton[], HistoryTreeNode[]> collectionAndShortcuts)
     {
       // Existing buttons are disposed before being cleared so their resources are released.
-      for(int ix = 0; ix < this.launchBar.Items.Count; ++ix)
+      // Disposing an item takes it out of the bar, so the bar is walked from its end.
+      for(int ix = this.launchBar.Items.Count - 1; ix >= 0; --ix)
       {
         this.launchBar.Items[ix].Dispose();
       }

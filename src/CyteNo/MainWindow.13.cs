@@ -37,7 +37,7 @@ namespace CyteNo
                     // Suppressing the key press keeps Return or Space from also reaching the tree
                     // as a character.
                     e.SuppressKeyPress = true;
-                    TreeViewEventArgs ex = new TreeViewEventArgs(tvFolders.SelectedNode);
+                    TreeViewEventArgs ex = new TreeViewEventArgs(tvFolders.SelectedNode, TreeViewAction.ByKeyboard);
                     // The timer is passed as sender so the select handler can tell this forced
                     // commit apart from an ordinary selection change.
                     OnFoldersAfterSelect(tvFolderKeyboardTimer, ex);

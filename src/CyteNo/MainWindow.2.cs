@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -57,13 +58,13 @@ namespace CyteNo
             Commns.RestartPropertiesSaveTimer();
 
             //update item tiles
-            ParallelQuery<ItemListView.FileItem> temp5;
+            List<ItemListView.FileItem> temp5;
             lock (Commns.ItemsC.AllItemsLock)
             {
                 // The prefix ends with a separator so "C:\a" does not also match siblings such as
-                // "C:\ab". The query is deferred, so it is evaluated in the loop below, outside
-                // this lock.
-                temp5 = Commns.ItemsC.AllItems.AsParallel().Where(i => i.File.FullName.StartsWith(e.OldFullPath + @"\", StringComparison.OrdinalIgnoreCase));
+                // "C:\ab". The query is evaluated here, inside this lock, so the loop below walks
+                // a list of its own.
+                temp5 = Commns.ItemsC.AllItems.AsParallel().Where(i => i.File.FullName.StartsWith(e.OldFullPath + @"\", StringComparison.OrdinalIgnoreCase)).ToList();
             }
             // Length of the old path plus its separator; e.g. "C:\a" gives 5, and
             // "C:\a\x.txt".Substring(5) yields "x.txt".

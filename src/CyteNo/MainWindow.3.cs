@@ -441,11 +441,11 @@ namespace CyteNo
 					{
 						if (CurrentCollection == Archive)
 						{
-							Archive = DefaultArchive();
+							CurrentCollection = Archive = DefaultArchive();
 						}
 						else if (CurrentCollection == Desk)
 						{
-							Desk = DefaultDesk();
+							CurrentCollection = Desk = DefaultDesk();
 						}
 						else if (CurrentCollection == null || PreviousCollection == null)
 						{

@@ -138,9 +138,9 @@ namespace CyteNo
 		{
 			List<DirInfo> dirs = new List<DirInfo>() { new DirInfo(DesktopPath, true) };
 			IEnumerable<FileSystemInfo> fsis = new DirectoryInfo(DesktopPathAllUsers).EnumerateFileSystemInfos();
-			// The all-users desktop is added only when it has no visible entries, and not a second
+			// The all-users desktop is added only when it has visible entries, and not a second
 			// time where the user's own desktop stands for it.
-			if (DesktopPathAllUsers != DesktopPath && !fsis.Any(IsVisibleAndNotHidden))
+			if (DesktopPathAllUsers != DesktopPath && fsis.Any(IsVisibleAndNotHidden))
 				dirs.Add(new DirInfo(DesktopPathAllUsers, true));
 			CollectionDescriptor result = new CollectionDescriptor(dirs, DesktopPath, UiStrings.Desk, SortTypes.DateModified, false, -1);
 			result.Collection.ForEach(ApplyDefaultArchive);

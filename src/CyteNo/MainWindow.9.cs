@@ -53,7 +53,7 @@ namespace CyteNo
                 // The disks node is not collapsed while the selection lies inside it, so the
                 // selection stays visible.
                 TreeNode node = tvFolders.SelectedNode; bool hasToStayExpanded = false;
-                while (node.Parent != null)
+                while (node != null && node.Parent != null)
                 {
                     node = node.Parent;
                     if (node == disksTreeNode)
@@ -261,7 +261,7 @@ namespace CyteNo
         {
             if (((HistoryTreeNode)tvFolders.SelectedNode).Type != App.FolderNodeKind.Container)
             {
-                TreeViewEventArgs arg = new TreeViewEventArgs(tvFolders.SelectedNode);
+                TreeViewEventArgs arg = new TreeViewEventArgs(tvFolders.SelectedNode, TreeViewAction.ByKeyboard);
                 // The flag is cleared before the replay so it falls through to the click timer
                 // instead of restarting the keyboard timer.
                 tvFoldersKeyboardNavigation = false;
@@ -285,7 +285,7 @@ namespace CyteNo
         }
         void OnFoldersDragEnter(object sender, DragEventArgs e)
         {
-            filenames = (string[])e.Data.GetData(DataFormats.FileDrop);
+            filenames = (string[])e.Data.GetData(DataFormats.FileDrop) ?? new string[0];
             nodeToolTipTimer.Stop();
             // A move is ruled out when any dragged file sits directly in a drive root, e.g.
             // "C:\a.txt" has directory "C:\", which equals its root "C:\".
@@ -297,7 +297,7 @@ namespace CyteNo
             HistoryTreeNode node = (HistoryTreeNode)tvFolders.GetNodeAt(pClient);
 
             // Hovering a drag over the same node with children for more than 750 ms expands it.
-            if ((filenames.Length > 0 && (node != null && node == LastNodeOver) && node.Nodes.Count > 0) && (DateTime.Now - LastNodeOverTime).Milliseconds > 750)
+            if ((filenames.Length > 0 && (node != null && node == LastNodeOver) && node.Nodes.Count > 0) && (DateTime.Now - LastNodeOverTime).TotalMilliseconds > 750)
                 node.Expand();
 
             if (node != null && node.Collection != null && filenames.Length > 0)
@@ -326,9 +326,10 @@ namespace CyteNo
             else
                 try
                 {
-                    // Over empty space, the drop is allowed as a copy only while every dragged
-                    // file's folder still exists. Malformed paths that throw give None.
-                    if (filenames.Any(o => !Directory.Exists(Path.GetDirectoryName(o))))
+                    // Over empty space, the drop is allowed as a copy only when files are dragged
+                    // and every dragged file's folder still exists. Malformed paths that throw
+                    // give None.
+                    if (filenames.Length == 0 || filenames.Any(o => !Directory.Exists(Path.GetDirectoryName(o))))
                         e.Effect = DragDropEffects.None;
                     else
                         e.Effect = DragDropEffects.Copy;

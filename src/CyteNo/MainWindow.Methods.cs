@@ -216,9 +216,10 @@ namespace CyteNo
         }
 
         /// <summary>
-        /// Fires after the hold delay started on mouse down. It restores the button image for the
-        /// normal click target and clears the hold flag, so a released hold does not leak into the
-        /// next click.
+        /// Runs when the pointer leaves the back or forward button (their MouseLeave; the hold
+        /// delay's timer ticks OnBackForwardHover). It restores the button image for the normal
+        /// click target and clears the hold flag, so a released hold does not leak into the next
+        /// click.
         /// </summary>
         void OnBackForwardClickTimerTick(object sender, EventArgs e)
         {
@@ -248,9 +249,10 @@ namespace CyteNo
 
         void NavigateBack(bool IsModified)
         {
-            // TabsMRU is ordered most recent first, so Next is the tab used before this one. Find
-            // returns null if SelectedTab is not in the list, and .Next would then throw.
-            LinkedListNode<TabDescriptor> pT = TabsMRU.Find(SelectedTab).Next;
+            // TabsMRU is ordered most recent first, so Next is the tab used before this one. Where
+            // SelectedTab is not in the list, the cumulation tab stands in for it, as in
+            // UpdateBackForwardButtons.
+            LinkedListNode<TabDescriptor> pT = (TabsMRU.Find(SelectedTab) ?? TabsMRU.Find(HistoryCummulationTab)).Next;
             // Toggles rather than sets: a pending back-to-tab state from UpdateBackForwardButtons
             // is flipped when the user asks for the other target (shift or middle click with a
             // usable next tab, or a press-and-hold). So a shift click on a button showing "back in
@@ -298,7 +300,7 @@ namespace CyteNo
                     // While a mouse button is held, the image shows the alternative target: the
                     // in-tab arrow when the default is the tab or no tab is available, otherwise
                     // the tab arrow.
-                    if (backToTab || TabsMRU.Find(SelectedTab).Next == null || TabsMRU.Find(SelectedTab).Next.Value.CurrentHistory == null)
+                    if (backToTab || (TabsMRU.Find(SelectedTab) ?? TabsMRU.Find(HistoryCummulationTab)).Next == null || (TabsMRU.Find(SelectedTab) ?? TabsMRU.Find(HistoryCummulationTab)).Next.Value.CurrentHistory == null)
                         if (SelectedTab.History.Count > 1)
                             tsBack.Image = ImageResources.arrow_left;
                         else
@@ -374,8 +376,14 @@ namespace CyteNo
             }
             LinkedListNode<TabDescriptor> Current = TabsMRU.Find(SelectedTab);
             // SelectedTab can be missing from TabsMRU while the cumulation tab stands in for it.
-            // If both are missing, Current is null and the next line throws.
+            // If both are missing, as while NavigateBack closes the cumulation tab before it
+            // selects the tab to go back to, there is nothing to go back or forward to yet.
             if (Current == null) Current = TabsMRU.Find(HistoryCummulationTab);
+            if (Current == null)
+            {
+                tsBack.Enabled = tsForward.Enabled = false;
+                return;
+            }
             LinkedListNode<TabDescriptor> pT = Current.Next;
             // Back stays enabled either for an older entry in this tab (only when isBackInsideTab)
             // or for a previous tab that has a current collection to show.
@@ -468,9 +476,9 @@ namespace CyteNo
                     int aa = historyContextMenuStrip.Items.Add(bt);
                 }
             }
-            // Adds a trailing entry that jumps to the previously used tab. This reads
-            // pT.Value.CurrentHistory.Name without a null check, unlike the tooltip code above.
-            if (pT != null && pT.Value != null)
+            // Adds a trailing entry that jumps to the previously used tab, when that tab has a
+            // current collection to show, as the tooltip code above also asks.
+            if (pT != null && pT.Value != null && pT.Value.CurrentHistory != null)
             {
                 ToolStripSeparator sep = new ToolStripSeparator();
                 ToolStripMenuItem bt = new ToolStripMenuItem();

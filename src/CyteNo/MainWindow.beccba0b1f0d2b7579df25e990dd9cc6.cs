@@ -107,11 +107,12 @@ namespace CyteNo {
         }
         else {
           // Unchanged drives still get a watcher if none exists for them.
-          if (!DriveWatchers.Exists(path =>
-            path.Path == disks[i].Name
-          )
-          )
-            drivesWatcherRequired.Add(disks[i].Name);
+          lock (driveWatchersLocker)
+            if (!DriveWatchers.Exists(path =>
+              path.Path == disks[i].Name
+            )
+            )
+              drivesWatcherRequired.Add(disks[i].Name);
         }
         i++;
       }

@@ -203,9 +203,8 @@ namespace CyteNo
 			if (CurrentCollection.Collection.Count == 0 && CurrentCollection.Type != CollectionType.Recycle)
 				return;
 			lock (Commns.ItemsC.AllItemsLock) {
-				// This matches on the name alone, not the full path, so a new item is skipped when
-				// any tracked item already has that name.
-				if (Commns.ItemsC.AllItems.Exists(x => x.File.Name == e.Name) == false) {
+				// A new item is skipped when a tracked item already has its full path.
+				if (Commns.ItemsC.AllItems.Exists(x => string.Compare(x.File.FullName, e.FullPath, StringComparison.OrdinalIgnoreCase) == 0) == false) {
 					FileSystemInfo fi = null;
 					if (File.Exists(e.FullPath))
 						fi = new FileInfo(e.FullPath);

@@ -31,11 +31,15 @@ namespace CyteNo {
           // Keys starting with the marker are examined; keys are enumerated in sorted order, so
           // the loop stops at the first non-matching key that sorts after '.'.
           if (subKey.StartsWith(Localizer.GetString(1445))) {
+            if (templateRegPath != null)
+              templateRegPath.Dispose();
             templateRegPath = shellnew.OpenSubKey(subKey);
             if (templateRegPath.GetValue("") != null) {
               try {
                 // The versioned ShellNew path under the key's default value is tried first, then
                 // the key's own ShellNew.
+                if (shellNewReg != null)
+                  shellNewReg.Dispose();
                 shellNewReg = templateRegPath.OpenSubKey(Path.Combine(templateRegPath.GetValue("").ToString(), Localizer.GetString(1448)));
                 if (shellNewReg == null)
                   shellNewReg = templateRegPath.OpenSubKey(Localizer.GetString(1448));
@@ -82,8 +86,8 @@ namespace CyteNo {
         notifyBox.AddMessage(item);
       }
       finally {
-        // Only the last opened subkeys are disposed here; earlier ones from the loop are replaced
-        // without disposal.
+        // Only the last opened subkeys are disposed here; the loop disposes each earlier one
+        // before it opens the next.
         if (shellnew != null)
           shellnew.Dispose();
 
