@@ -368,8 +368,7 @@ namespace CyteNo.Tests
         /// <summary>Drops the files on the sidebar node, as another program's drag would.</summary>
         void DropOnNode(Func<TreeNode> node, params string[] files)
         {
-            var bounds = program.Ui(() => { node().EnsureVisible(); return node().Bounds; });
-            Drop(program.Ui(() => Window.tvFolders), new System.Drawing.Point(bounds.X + 2, bounds.Y + bounds.Height / 2), MouseButtons.Left, files);
+            Drop(program.Ui(() => Window.tvFolders), program.Ui(() => NodePoint(node())), MouseButtons.Left, files);
         }
 
         [Fact]
@@ -389,10 +388,9 @@ namespace CyteNo.Tests
             Assert.False(File.Exists(Path.Combine(outside, "o.txt")));
 
             // Text dragged from another program over a node is refused.
-            var recycle = program.Ui(() => Window.recycleTreeNode.Bounds);
             program.Ui(() =>
             {
-                var screen = Window.tvFolders.PointToScreen(new System.Drawing.Point(recycle.X + 2, recycle.Y + recycle.Height / 2));
+                var screen = Window.tvFolders.PointToScreen(NodePoint(Window.recycleTreeNode));
                 var e = new DragEventArgs(new DataObject(DataFormats.Text, "some text"), 0, screen.X, screen.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.Copy);
                 Call(Window.tvFolders, "OnDragEnter", e);
                 Call(Window.tvFolders, "OnDragOver", e);
@@ -407,9 +405,7 @@ namespace CyteNo.Tests
             var refused = program.Ui(() =>
             {
                 Directory.Delete(folder, true);
-                tab.TreeNode.EnsureVisible();
-                var bounds = tab.TreeNode.Bounds;
-                var screen = Window.tvFolders.PointToScreen(new System.Drawing.Point(bounds.X + 2, bounds.Y + bounds.Height / 2));
+                var screen = Window.tvFolders.PointToScreen(NodePoint(tab.TreeNode));
                 var e = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { dragged }), 0, screen.X, screen.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
                 Call(Window.tvFolders, "OnDragEnter", e);
                 Call(Window.tvFolders, "OnDragOver", e);

@@ -37,10 +37,7 @@ namespace CyteNo.Tests
         {
             program.Ui(() =>
             {
-                var n = node();
-                Window.tvFolders.TopNode = Window.tvFolders.Nodes[0];
-                n.EnsureVisible();
-                Click(Window.tvFolders, new Point(n.Bounds.X + 2, n.Bounds.Y + n.Bounds.Height / 2), right);
+                Click(Window.tvFolders, NodePoint(node()), right);
                 Window.tvFolders.TopNode = Window.tvFolders.Nodes[0];
             });
         }

@@ -159,6 +159,18 @@ namespace CyteNo.Tests
             });
         }
 
+        /// <summary>
+        /// Scrolls the sidebar node into view from the top and returns the point where the tree's
+        /// own hit test finds it: under Mono a node's Bounds can lag behind the rows above it.
+        /// </summary>
+        public static System.Drawing.Point NodePoint(TreeNode node)
+        {
+            node.TreeView.TopNode = node.TreeView.Nodes[0];
+            node.EnsureVisible();
+            int x = node.Bounds.X + 2;
+            return new System.Drawing.Point(x, Enumerable.Range(0, node.TreeView.ClientSize.Height).First(y => node.TreeView.GetNodeAt(x, y) == node));
+        }
+
         /// <summary>The notices that the notice box holds.</summary>
         internal List<App.NotificationItem> Messages()
         {

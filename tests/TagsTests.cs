@@ -74,8 +74,7 @@ namespace CyteNo.Tests
         /// <summary>A right click on a sidebar node, as the mouse gives it, which opens its menu.</summary>
         void RightClick(TreeNode node)
         {
-            node.EnsureVisible();
-            Click(Window.tvFolders, new System.Drawing.Point(node.Bounds.X + 2, node.Bounds.Y + node.Bounds.Height / 2), true);
+            Click(Window.tvFolders, NodePoint(node), true);
         }
 
         /// <summary>Chooses a tag in the Tags drop-down of the commands bar for the selected item.</summary>
