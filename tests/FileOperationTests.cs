@@ -182,6 +182,8 @@ namespace CyteNo.Tests
             Open(source, "copied.txt", "cut.txt");
             Select("copied.txt");
             program.Ui(() => Window.copyButton.PerformButtonClick());
+            // The copied item's tile is marked as on the clipboard.
+            program.WaitFor(() => Tile("copied.txt").Descriptor.ClipIcon == App.ClipIconKind.inClip);
             Open(target);
             program.WaitFor(() => Window.pasteButton.Enabled);
             program.Ui(() => Window.pasteButton.PerformButtonClick());

@@ -329,8 +329,9 @@ namespace App
     {
         Null,
         None,
-        NotLoaded,
         inClip,
+        // The update loop's name for Null: an item whose tags and clipboard state are not read yet.
+        NotLoaded = Null,
     }
 
     internal sealed class RedrawArgs : EventArgs

@@ -113,6 +113,9 @@ namespace CyteNo
 
                                         temp.ClipIcon = ClipIconKind.None;
                                         temp.Tags = new List<long>(tempo.Item1);
+                                        // The tags are known, so the update loop reads only the
+                                        // clipboard state, not the rows still being saved.
+                                        temp.TagsUpdated = true;
                                         temp.ClipIcon = ClipIconKind.Null;
                                         // When AddDeletedItems is true, the item was already added
                                         // above. Otherwise it is shown only if the current
