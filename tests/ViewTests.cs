@@ -86,7 +86,7 @@ namespace CyteNo.Tests
             var files = new DirectoryInfo(folder).EnumerateFiles().ToList();
             for (int i = 0; i < files.Count; i++)
                 files[i].LastWriteTime = DateTime.Now.AddDays(i - files.Count);
-            program.Ui(() => Window.NewCurrentCollection(new MainWindow.CollectionDescriptor(new System.Collections.Generic.List<MainWindow.DirInfo> { new MainWindow.DirInfo(folder, false) }, folder, "Sort"), false));
+            program.Ui(() => Window.NewCurrentCollection(new MainWindow.CollectionDescriptor(new List<MainWindow.DirInfo> { new MainWindow.DirInfo(folder, false) }, folder, "Sort"), false));
             program.WaitFor(() => Order().SequenceEqual(files.Select(f => f.Name).Reverse()) && Commns.ItemsC.SortType == SortTypes.DateModified);
         }
 
