@@ -130,7 +130,8 @@ namespace CyteNo
 
                             // The item is found by its source path: items already in the
                             // destination were left out of sourceFiles, so the indexes differ.
-                            if (filesAndDirectories.First(x => x.File.FullName == sourceFiles[i]) is ItemListView.DirectoryItem2)
+                            bool isDirectory = filesAndDirectories.First(x => x.File.FullName == sourceFiles[i]) is ItemListView.DirectoryItem2;
+                            if (isDirectory)
                             {
                                 // Desk and Archive entries that point at a transferred directory
                                 // are repointed to its new path, so they follow the folder.
@@ -140,7 +141,7 @@ namespace CyteNo
                                     fi.Directory = destinationFiles[i];
                             }
 
-                            if (filesAndDirectories.First(x => x.File.FullName == sourceFiles[i]) is ItemListView.DirectoryItem2)
+                            if (isDirectory)
                             {
                                 var ar = Commns.MW.Archive.Collection.Find(x => x.Directory == sourceFiles[i]);
 
