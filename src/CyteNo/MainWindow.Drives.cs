@@ -27,15 +27,14 @@ namespace CyteNo {
     }
 
     private void RefreshDisks (bool expand = false) {
-      var loader = this;
-      var taskSchedular = TaskScheduler.FromCurrentSynchronizationContext();
+      var taskScheduler = TaskScheduler.FromCurrentSynchronizationContext();
       // Drive loading runs off the UI thread; the continuation updates tree nodes on the captured
       // UI scheduler.
-      Task.Factory.StartNew(() => loader.GetDrives()).
-      ContinueWith(disksTask => loader.UpdateDiskNodes(disksTask.Result, expand), taskSchedular);
+      Task.Factory.StartNew(() => GetDrives()).
+      ContinueWith(disksTask => UpdateDiskNodes(disksTask.Result, expand), taskScheduler);
 
       Task.Factory.StartNew(() => Commns.GetDeviceNames()).
-      ContinueWith(OnFileMenuTaskCompleted, taskSchedular);
+      ContinueWith(OnFileMenuTaskCompleted, taskScheduler);
     }
 
     void UpdateDiskNodes (List<DriveInfo> disks, bool expand = false) {
@@ -181,57 +180,57 @@ namespace CyteNo {
           Commns.ReportException(ex);
         }
     }
-    HistoryTreeNode FindCollectionNode (out TreeNode networkNode) {
+    HistoryTreeNode FindCollectionNode (out TreeNode rootNode) {
       // The current collection's first directory root is matched against drive nodes, then the
       // network node's children.
       var diskname = Path.GetPathRoot(CurrentCollection.Collection[0].Directory);
-      networkNode = null;
+      rootNode = null;
 
       HistoryTreeNode node;
       foreach (var item in disksTreeNode.Nodes) {
         node = (HistoryTreeNode)item;
         if (node == networkTreeNode) {
-          foreach (var gc in node.Nodes) {
-            var node2 = (HistoryTreeNode)gc;
-            if (String.Equals(node2.Collection.Collection[0].Directory, diskname, StringComparison.OrdinalIgnoreCase)) {
-              networkNode = node2;
+          foreach (var child in node.Nodes) {
+            var networkChild = (HistoryTreeNode)child;
+            if (String.Equals(networkChild.Collection.Collection[0].Directory, diskname, StringComparison.OrdinalIgnoreCase)) {
+              rootNode = networkChild;
               break;
             }
           }
           break;
         }
         else if (String.Equals(node.Collection.Collection[0].Directory, diskname, StringComparison.OrdinalIgnoreCase)) {
-          networkNode = node;
+          rootNode = node;
           break;
         }
       }
-      if (networkNode == null) {
+      if (rootNode == null) {
         foreach (HistoryTreeNode item in disksTreeNode.Nodes) {
           // Nodes after the network node are not checked; a drive matches when its short root
           // prefixes the current directory.
           if (item == networkTreeNode) break;
           else if (new DriveInfo(item.Collection.Collection[0].Directory).DriveType == DriveType.Network)
             if (CurrentCollection.Collection[0].Directory.StartsWith(Commns.ShortWindowsPath(item.Collection.Collection[0].Directory), StringComparison.OrdinalIgnoreCase)) {
-              networkNode = item;
+              rootNode = item;
               break;
             }
         }
-        if (networkNode == null) {
+        if (rootNode == null) {
           // With no match, a new node for the root is added under the network node, which is
           // relabelled and expanded.
-          var node_ = new HistoryTreeNode();
-          node_.Collection = new CollectionDescriptor(diskname);
-          node_.Name = diskname;
-          node_.Text = node_.Collection.Name;
-          node_.SelectedImageIndex = node_.ImageIndex = 11;
-          node_.ContextMenuStrip = cmsTvFolder;
+          var newNode = new HistoryTreeNode();
+          newNode.Collection = new CollectionDescriptor(diskname);
+          newNode.Name = diskname;
+          newNode.Text = newNode.Collection.Name;
+          newNode.SelectedImageIndex = newNode.ImageIndex = 11;
+          newNode.ContextMenuStrip = cmsTvFolder;
           networkTreeNode.Text = UiStrings.Network;
-          networkTreeNode.Nodes.Add(node_);
+          networkTreeNode.Nodes.Add(newNode);
           networkTreeNode.ExpandAll();
-          networkNode = node_;
+          rootNode = newNode;
         }
       }
-      return BuildPathNodes(networkNode, CurrentCollection.Collection[0].Directory);
+      return BuildPathNodes(rootNode, CurrentCollection.Collection[0].Directory);
     }
 
     private void UpdateDeskNode () {
