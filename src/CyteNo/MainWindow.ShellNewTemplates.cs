@@ -14,7 +14,7 @@ namespace CyteNo {
       ToolStripMenuItem[] extrasMenu;
       ToolStripItem[] collectionstoolstripitems = null;
       var extrasList = new List<ShellNew>();
-      RegistryKey shellnew = null;
+      RegistryKey classesRoot = null;
       try {
         Commns.ItemsC.showSystemFiles =
         Registry.CurrentUser.OpenSubKey(Localizer.GetString(1292)).
@@ -24,16 +24,16 @@ namespace CyteNo {
       RegistryKey templateRegPath = null, shellNewReg = null;
       ShellNew specimen = null;
       try {
-        shellnew = Registry.ClassesRoot;
+        classesRoot = Registry.ClassesRoot;
 
-        var subKeyNames = shellnew.GetSubKeyNames();
+        var subKeyNames = classesRoot.GetSubKeyNames();
         foreach (var subKey in subKeyNames) {
           // Keys starting with the marker are examined; keys are enumerated in sorted order, so
           // the loop stops at the first non-matching key that sorts after '.'.
           if (subKey.StartsWith(Localizer.GetString(1445))) {
             if (templateRegPath != null)
               templateRegPath.Dispose();
-            templateRegPath = shellnew.OpenSubKey(subKey);
+            templateRegPath = classesRoot.OpenSubKey(subKey);
             if (templateRegPath.GetValue("") != null) {
               try {
                 // The versioned ShellNew path under the key's default value is tried first, then
@@ -88,8 +88,8 @@ namespace CyteNo {
       finally {
         // Only the last opened subkeys are disposed here; the loop disposes each earlier one
         // before it opens the next.
-        if (shellnew != null)
-          shellnew.Dispose();
+        if (classesRoot != null)
+          classesRoot.Dispose();
 
         if (templateRegPath != null)
           templateRegPath.Dispose();
@@ -126,14 +126,14 @@ namespace CyteNo {
         extrasMenu[1].Click += templatesCollectionButton_Click;
 
         for (int i = 0; i < extrasList.Count; i++) {
-          var specimen2 = new SystemImageMenuItem();
-          specimen2.Image = ImageResources.RAM;
-          specimen2.Tag = extrasList[i].Extension;
-          specimen2.SystemImageIndex = IconsCollection.GetIconIndex((string)specimen2.Tag, true);
-          specimen2.Text = IconsCollection.GetFileTypeName(extrasList[i].Extension);
-          specimen2.Click += ShellNewClick;
-          specimen2.MouseUp += ShellNewClickMiddle;
-          extrasMenu[i + 2] = specimen2;
+          var templateMenuItem = new SystemImageMenuItem();
+          templateMenuItem.Image = ImageResources.RAM;
+          templateMenuItem.Tag = extrasList[i].Extension;
+          templateMenuItem.SystemImageIndex = IconsCollection.GetIconIndex((string)templateMenuItem.Tag, true);
+          templateMenuItem.Text = IconsCollection.GetFileTypeName(extrasList[i].Extension);
+          templateMenuItem.Click += ShellNewClick;
+          templateMenuItem.MouseUp += ShellNewClickMiddle;
+          extrasMenu[i + 2] = templateMenuItem;
         }
       }
 
