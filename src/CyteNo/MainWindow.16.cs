@@ -404,13 +404,13 @@ namespace CyteNo
             locationBarToolStrip.Margin = thinMarginChunk;
             locationBarToolStrip.BackColor = Commns.SidebarColor;
             locationBarToolStrip.ToolTipText = UiStrings.LocationBarTooltip;
-            locationBarToolStrip.Enter += OnLocationBarMouseDown;
+            locationBarToolStrip.Enter += OnLocationBarEntered;
             locationBarToolStrip.KeyDown += OnLocationBarKeyDown;
-            locationBarToolStrip.MouseDown += OnLocationBarMouseUp;
-            locationBarToolStrip.MouseEnter += OnLocationBarEnter2;
-            locationBarToolStrip.MouseLeave += OnLocationBarLeave;
-            locationBarToolStrip.GotFocus += OnLocationBarEnter;
-            locationBarToolStrip.LostFocus += OnLocationBarLeave2;
+            locationBarToolStrip.MouseDown += OnLocationBarMouseDown;
+            locationBarToolStrip.MouseEnter += OnLocationBarMouseEnter;
+            locationBarToolStrip.MouseLeave += OnLocationBarMouseLeave;
+            locationBarToolStrip.GotFocus += OnLocationBarGotFocus;
+            locationBarToolStrip.LostFocus += OnLocationBarLostFocus;
             RestoreLocationBar();
             //
             // goButton
@@ -1268,7 +1268,7 @@ namespace CyteNo
             this.DeviceChanged += OnDevicesChanged;
             FormClosed += CompactDatabaseOnClose;
             this.KeyDown += MainWindow_KeyDown;
-            this.KeyPress += OnLocationBarKeyPress;
+            this.KeyPress += OnWindowKeyPress;
             this.LocationChanged += OnMoveSaveLocation;
             Shown += OnWindowLoaded;
             if(Settings.Default.Max)

@@ -9,7 +9,7 @@ namespace CyteNo
 {
     public sealed partial class MainWindow : Form
     {
-        void OnLocationBarKeyPress(object sender, KeyPressEventArgs e)
+        void OnWindowKeyPress(object sender, KeyPressEventArgs e)
         {
             // Key codes of 37 and below are ignored. Any other key typed while the list has focus
             // and no rename is in progress starts an entry in the location bar.

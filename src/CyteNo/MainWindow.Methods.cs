@@ -132,29 +132,29 @@ namespace CyteNo
         }
       
         /// <summary>
-        /// Selects the whole address on the first click only. clickHandled is set on mouse down and
-        /// cleared here, so later clicks can place the caret.
+        /// Selects the whole address on the first click only. clickHandled is set when the bar is
+        /// entered with a mouse button down and cleared here, so later clicks can place the caret.
         /// </summary>
-        private void OnLocationBarMouseUp(object sender, MouseEventArgs e)
+        private void OnLocationBarMouseDown(object sender, MouseEventArgs e)
         {
             if (clickHandled)
                 ((ToolStripTextBox)sender).SelectAll();
             clickHandled = false;
         }
 
-        private void OnLocationBarEnter2(object sender, EventArgs e)
+        private void OnLocationBarMouseEnter(object sender, EventArgs e)
         {
             locationBarToolStrip.BackColor = SystemColors.Window;
         }
 
-        private void OnLocationBarLeave(object sender, EventArgs e)
+        private void OnLocationBarMouseLeave(object sender, EventArgs e)
         {
             // Keeps the editing background while the text box still has focus.
             if (!locationBarToolStrip.Focused)
                 locationBarToolStrip.BackColor = Commns.SidebarColor;
         }
 
-        private void OnLocationBarMouseDown(object sender, EventArgs e)
+        private void OnLocationBarEntered(object sender, EventArgs e)
         {
             if (Control.MouseButtons != MouseButtons.None)
                 clickHandled = true;

@@ -122,7 +122,7 @@ namespace CyteNo
 			}
         }
         
-        void OnLocationBarEnter(Object sender, EventArgs e)
+        void OnLocationBarGotFocus(Object sender, EventArgs e)
 		{
 			if (locationBarToolStrip.Text == UiStrings.DefaultLocationbarText) {
 				locationBarToolStrip.Text = "";
@@ -131,7 +131,7 @@ namespace CyteNo
 			locationBarToolStrip.BackColor = SystemColors.Window;
         }
 
-        void OnLocationBarLeave2(Object sender, EventArgs e)
+        void OnLocationBarLostFocus(Object sender, EventArgs e)
 		{
 			if (locationBarToolStrip.Text.Length == 0) {
 				// The flag marks the next text change as set by code, so the handler that watches
