@@ -377,8 +377,8 @@ namespace CyteNo
             tsBack.Image = ImageResources.arrow_lefttab;
             tsBack.Margin = thinMarginChunk;
             tsBack.Click += OnBackButtonClick;
-            tsBack.MouseDown += OnBackButtonMouseDown;
-            tsBack.MouseLeave += OnBackForwardClickTimerTick;
+            tsBack.MouseDown += OnBackForwardMouseDown;
+            tsBack.MouseLeave += OnBackForwardMouseLeave;
             tsBack.MouseUp += OnBackButtonMiddleClick;
 
             //
@@ -388,8 +388,8 @@ namespace CyteNo
             tsForward.Enabled = false;
             tsForward.Image = ImageResources.arrow_right;
             tsForward.Click += OnForwardButtonClick;
-            tsForward.MouseDown += OnBackButtonMouseDown;
-            tsForward.MouseLeave += OnBackForwardClickTimerTick;
+            tsForward.MouseDown += OnBackForwardMouseDown;
+            tsForward.MouseLeave += OnBackForwardMouseLeave;
             tsForward.MouseUp += OnForwardButtonMiddleClick;
             //
             // historyContextMenuStrip

@@ -207,7 +207,7 @@ namespace CyteNo
             NavigateFromLocationBar(goButton);
         }
 
-        void OnBackButtonMouseDown(object sender, MouseEventArgs e)
+        void OnBackForwardMouseDown(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Left)
             {
@@ -221,7 +221,7 @@ namespace CyteNo
         /// click target and clears the hold flag, so a released hold does not leak into the next
         /// click.
         /// </summary>
-        void OnBackForwardClickTimerTick(object sender, EventArgs e)
+        void OnBackForwardMouseLeave(object sender, EventArgs e)
         {
             backForwardClickTimer.Stop();
             if (sender == tsBack)
