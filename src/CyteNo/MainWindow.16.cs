@@ -430,7 +430,7 @@ namespace CyteNo
             clearButton.ImageAlign = ContentAlignment.MiddleCenter;
             clearButton.ToolTipText = UiStrings.ClearSearchText;
             clearButton.Visible = false;
-            clearButton.Click += OnItemsRefreshed;
+            clearButton.Click += OnClearButtonClick;
             clearButton.VisibleChanged += OnToolbarResize;
             //
             // itemsToolStripButton
@@ -466,8 +466,8 @@ namespace CyteNo
             // pasteToolStripMenuItem
             //
             pasteToolStripMenuItem1.Text = pasteToolStripMenuItem.Text = UiStrings.Paste;
-            pasteToolStripMenuItem.Click += OnPasteClick2;
-            pasteToolStripMenuItem1.Click += OnPasteClick2;
+            pasteToolStripMenuItem.Click += OnPasteIntoViewClick;
+            pasteToolStripMenuItem1.Click += OnPasteIntoViewClick;
 
             //
             // newToolStripMenuItem
@@ -512,8 +512,8 @@ namespace CyteNo
             // refreshToolStripMenuItem
             //
             refreshToolStripMenuItem1.Text = refreshToolStripMenuItem.Text = UiStrings.Refresh;
-            refreshToolStripMenuItem.Click += OnClearSelectionClick;
-            refreshToolStripMenuItem1.Click += OnClearSelectionClick;
+            refreshToolStripMenuItem.Click += OnRefreshClick;
+            refreshToolStripMenuItem1.Click += OnRefreshClick;
             //
             // editFoldersInCurrentViewToolStripMenuItem
             //
@@ -701,7 +701,7 @@ namespace CyteNo
             tvFolders.ShowLines = false;
 
             tvFolders.AfterSelect += OnFoldersAfterSelect;
-            tvFolders.BeforeSelect += OnFoldersBeforeToggle;
+            tvFolders.BeforeSelect += OnFoldersBeforeSelect;
 
             tvFolders.BeforeCollapse += OnFoldersBeforeCollapse;
             tvFolders.AfterCollapse += OnFoldersAfterCollapse;
@@ -1270,7 +1270,7 @@ namespace CyteNo
             this.KeyDown += MainWindow_KeyDown;
             this.KeyPress += OnWindowKeyPress;
             this.LocationChanged += OnMoveSaveLocation;
-            Shown += OnWindowLoaded;
+            Shown += OnWindowShown;
             if(Settings.Default.Max)
                 this.WindowState = FormWindowState.Maximized;
             ((System.ComponentModel.ISupportInitialize)(remindersDataGridView)).EndInit();

@@ -122,7 +122,7 @@ namespace CyteNo
         /// The first step at start (LoadHistoryAsync, on a worker task; the start passes 0): reads
         /// the tags, ordered by their index, into Commns.Tags, which the Desk (DefaultDesk) and the
         /// items' tags wait for; their counts follow in BuildTagTreeNodes. The Desk that
-        /// OnWindowLoaded holds back while refreshDesk is set is then let through.
+        /// OnWindowShown holds back while refreshDesk is set is then let through.
         /// </summary>
         private void ReloadDeskData(int mode)
         {

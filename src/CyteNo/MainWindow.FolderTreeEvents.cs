@@ -173,10 +173,10 @@ namespace CyteNo
                 Properties.Settings.Default.TagsExpanded = expanded;
             Commns.RestartPropertiesSaveTimer();
         }
-        void OnFoldersBeforeToggle(object sender, TreeViewCancelEventArgs e)
+        void OnFoldersBeforeSelect(object sender, TreeViewCancelEventArgs e)
         {
-            // After a collapse that hid the selection, the two flags swallow the next two toggle
-            // events, one each, before normal toggling resumes.
+            // After a collapse that hid the selection, the two flags swallow the next two selection
+            // events, one each, before normal selection resumes.
             if (selectedCollapsedNode)
             {
                 selectedCollapsedNode = false;
@@ -191,8 +191,8 @@ namespace CyteNo
             else if (((HistoryTreeNode)e.Node).Type == App.FolderNodeKind.Container)
                 if (!tvFoldersKeyboardNavigation)
                 {
-                    // With the mouse, container nodes toggle on a single click. The built-in
-                    // toggle is cancelled because it was already done by hand.
+                    // With the mouse, container nodes toggle on a single click, done here by hand,
+                    // and the selection is cancelled.
                     if (e.Node.IsExpanded)
                         e.Node.Collapse();
                     else
@@ -489,11 +489,11 @@ namespace CyteNo
         {
             Close();
         }
-        void OnPasteClick2(object sender, EventArgs e)
+        void OnPasteIntoViewClick(object sender, EventArgs e)
         {
             Handlers.Paste(false, "");
         }
-        void OnClearSelectionClick(object sender, EventArgs e)
+        void OnRefreshClick(object sender, EventArgs e)
         {
             // The layout is reset before the focus and selection are cleared and the view
             // refreshed.

@@ -19,7 +19,7 @@ namespace CyteNo
         /// Runs after the form is shown. It picks the first tab, or flags a new tab when none
         /// exist, before the desk collection is displayed.
         /// </summary>
-        private void OnWindowLoaded(Object sender, EventArgs e)
+        private void OnWindowShown(Object sender, EventArgs e)
         {
             if (Tabs.Count == 0)
             {

@@ -320,7 +320,7 @@ namespace CyteNo
 				// them.
 				if(Commns.ItemsC.Renamed==null)
 				{
-					OnClearSelectionClick(this,null);
+					OnRefreshClick(this,null);
 					return;
 				}
 			}

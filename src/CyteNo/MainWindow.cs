@@ -113,7 +113,7 @@ namespace CyteNo
 			} else locationBarToolStrip.Text = "";
 		}
 
-        void OnItemsRefreshed(Object sender, EventArgs e)
+        void OnClearButtonClick(Object sender, EventArgs e)
 		{
 			RestoreLocationBar();
 			if (Commns.ItemsC.Rendered[0].Visible) {
