@@ -353,7 +353,7 @@ namespace CyteNo
             //
             templatesToolStripMenuItem.Text = UiStrings.Templates;
             templatesToolStripMenuItem.DropDown = templatesToolStripDropDown;
-            templatesToolStripDropDown.Opening += templatesToolStripMenuItem_DropDownClosed;
+            templatesToolStripDropDown.Opening += OnTemplatesDropDownOpening;
             templatesToolStripDropDown.Renderer = Commns.SysMenuRenderer;
             //
             // addTemplatesToolStripMenuItem
@@ -364,7 +364,7 @@ namespace CyteNo
             // editTemplatesToolStripMenuItem
             //
             editTemplatesToolStripMenuItem.Text = UiStrings.EditTemplates;
-            editTemplatesToolStripMenuItem.Click += TemplatesButton_DropDownOpening;
+            editTemplatesToolStripMenuItem.Click += OnEditTemplatesClick;
             //
             // backForwardClickTimer
             //

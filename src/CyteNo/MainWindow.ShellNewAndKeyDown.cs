@@ -69,11 +69,11 @@ namespace CyteNo
 				CreateNewFile((string)((ToolStripItem)sender).Tag);
 			}
 		}
-		private void templatesCollectionButton_Click(object sender, EventArgs e)
+		private void OnNewFolderClick(object sender, EventArgs e)
 		{
-			OpenTemplatesCollection();
+			CreateNewFolder();
 		}
-		private void OpenTemplatesCollection()
+		private void CreateNewFolder()
 		{
 			// Same default-name scheme as for new files: the folder word, the separator, then the
 			// dashed short date.
@@ -138,9 +138,9 @@ namespace CyteNo
 			{
 				// Any missing key or value throws here or below and is swallowed, so nothing
 				// happens and no message is shown.
-				RegistryKey rkv=Registry.ClassesRoot.OpenSubKey(Extension);
-				RegistryKey rkv2=Registry.ClassesRoot.OpenSubKey(Path.Combine(rkv.GetValue("").ToString(),"ShellNew"));
-				String DefaultAppPath=rkv2.GetValue("").ToString();
+				RegistryKey extensionKey=Registry.ClassesRoot.OpenSubKey(Extension);
+				RegistryKey shellNewKey=Registry.ClassesRoot.OpenSubKey(Path.Combine(extensionKey.GetValue("").ToString(),"ShellNew"));
+				String DefaultAppPath=shellNewKey.GetValue("").ToString();
 				// A quoted command takes the text between the first pair of quotes, so "app.exe"
 				// /n gives app.exe. An unquoted one takes the first space-separated token, so
 				// app.exe /n also gives app.exe; an unquoted path containing spaces is cut at its
@@ -151,8 +151,7 @@ namespace CyteNo
 				}
 				else
 				{
-					string[] Split = DefaultAppPath.Split(' ');
-					DefaultAppPath = Split[0];
+					DefaultAppPath = DefaultAppPath.Split(' ')[0];
 				}
 				Commns.OpenItem(DefaultAppPath);
 			}
@@ -160,11 +159,11 @@ namespace CyteNo
 			{
 			}
 		}
-		private void TemplatesButton_DropDownOpening(object sender, EventArgs e)
+		private void OnEditTemplatesClick(object sender, EventArgs e)
 		{
 			NewCurrentCollection(templatesCollection, false, false, false);
 		}
-		private void templatesToolStripMenuItem_DropDownClosed(object sender, CancelEventArgs e)
+		private void OnTemplatesDropDownOpening(object sender, CancelEventArgs e)
 		{
 			// The separator is shown only when the menu holds more than three items.
 			toolStripSeparator10.Visible=templatesToolStripMenuItem.DropDownItems.Count>3;
@@ -173,27 +172,27 @@ namespace CyteNo
 		{
 			OpenFileDialog fd=new OpenFileDialog();
 			fd.Title=UiStrings.SelectTemplate;
-			DialogResult dr=fd.ShowDialog();
+			fd.ShowDialog();
 			// A cancelled dialog leaves SafeFileName empty, so nothing is added.
 			if(fd.SafeFileName.Length>0)
 			{
-				ItemListView.FileItem I;
+				ItemListView.FileItem templateItem;
 				// AllItems is shared with other threads, so it is searched under its lock.
 				lock(Commns.ItemsC.AllItemsLock)
 				{
 					// An existing template entry for the same path is reused rather than added a
 					// second time.
-					I=Commns.ItemsC.AllItems.Find(delegate(ItemListView.FileItem x){return x.File.FullName==fd.FileName&&x.Type==CollectionType.Templates;});
+					templateItem=Commns.ItemsC.AllItems.Find(delegate(ItemListView.FileItem x){return x.File.FullName==fd.FileName&&x.Type==CollectionType.Templates;});
 				}
-				if(I==null)
+				if(templateItem==null)
 				{
-					I=Commns.AddFileAsTemplate(fd.FileName);
+					templateItem=Commns.AddFileAsTemplate(fd.FileName);
 				}
-				if(I!=null)
+				if(templateItem!=null)
 				{
-					I.AddTag(1L);
+					templateItem.AddTag(1L);
 				}
-				I=null;
+				templateItem=null;
 			}
 		}
 		private void MainWindow_KeyDown(object sender, KeyEventArgs e)
@@ -209,7 +208,7 @@ namespace CyteNo
 				// Set to true when one of the Alt shortcuts below handled the key, in which case
 				// the key is suppressed and no later branch runs. Only the final else clears it,
 				// so Alt+V, Alt+M and Alt+E still fall through to the checks below.
-				bool shikast=true;
+				bool altKeyHandled=true;
 				if(mainContainer.Panel2.ContainsFocus)
 				{
 					if(Commns.ItemsC.ActiveItems.Count>0)
@@ -294,9 +293,9 @@ namespace CyteNo
 				}
 				else
 				{
-					shikast=false;
+					altKeyHandled=false;
 				}
-				if(shikast)
+				if(altKeyHandled)
 				{
 					e.Handled=true;
 					e.SuppressKeyPress=true;
@@ -532,7 +531,7 @@ namespace CyteNo
 				{
 					if(CurrentCollection.Collection.Count>0)
 					{
-						OpenTemplatesCollection();
+						CreateNewFolder();
 						return;
 					}
 				}

@@ -123,7 +123,7 @@ namespace CyteNo {
           SystemImageIndex = IconsCollection.FolderIconIndex,
           Text = UiStrings.Folder,
         };
-        extrasMenu[1].Click += templatesCollectionButton_Click;
+        extrasMenu[1].Click += OnNewFolderClick;
 
         for (int i = 0; i < extrasList.Count; i++) {
           var templateMenuItem = new SystemImageMenuItem();
