@@ -289,12 +289,12 @@ namespace CyteNo {
 
 		private FileSystemWatcher CreateWatcher(string path)
 		{
-			return CreateWatcher2(path);
+			return CreateItemWatcher(path);
 		}
 
 		private FileSystemWatcher CreateWatcherAt(string path)
 		{
-			return CreateWatcher2(path);
+			return CreateItemWatcher(path);
 		}
 
 		private static string GetWatcherDirectory(FileSystemWatcher watcher)

@@ -115,7 +115,7 @@ namespace CyteNo
 			{
 				try
 				{
-					DirectoryInfo aTest = Directory.CreateDirectory(p);
+					Directory.CreateDirectory(p);
 				}
 				catch
 				{
@@ -125,7 +125,7 @@ namespace CyteNo
 					thisDir.Description = UiStrings.ChoseDefaultArchive;
 					do
 					{
-						DialogResult result = thisDir.ShowDialog();
+						thisDir.ShowDialog();
 					} while (thisDir.SelectedPath == "");
 					p = thisDir.SelectedPath;
 					thisDir.Dispose();
@@ -144,10 +144,10 @@ namespace CyteNo
 				dirs.Add(new DirInfo(DesktopPathAllUsers, true));
 			CollectionDescriptor result = new CollectionDescriptor(dirs, DesktopPath, UiStrings.Desk, SortTypes.DateModified, false, -1);
 			result.Collection.ForEach(ApplyDefaultArchive);
-			bool locker = false;
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(Commns.TagsLocker, ref locker);
+				Monitor.Enter(Commns.TagsLocker, ref lockTaken);
 				// An empty tag list marks the desk for refreshing.
 				if (Commns.Tags.Count == 0)
 					refreshDesk = true;
@@ -160,7 +160,7 @@ namespace CyteNo
 			}
 			finally
 			{
-				if (locker)
+				if (lockTaken)
 					Monitor.Exit(Commns.TagsLocker);
 			}
 			return result;
@@ -186,9 +186,9 @@ namespace CyteNo
 				if (toProceed)
 				{
 					toProceed = false;
-					for (int a1 = 0; a1 < fileTypes.Count; a1++)
+					for (int i = 0; i < fileTypes.Count; i++)
 					{
-						if (fileTypeContextMenuStrip.Items[a1].Tag == null || !fileTypes[a1].Equals(fileTypeContextMenuStrip.Items[a1].Tag.ToString()))
+						if (fileTypeContextMenuStrip.Items[i].Tag == null || !fileTypes[i].Equals(fileTypeContextMenuStrip.Items[i].Tag.ToString()))
 						{
 							toProceed = true;
 							break;
@@ -265,7 +265,7 @@ namespace CyteNo
 									{
 										// A desktop shortcut to a folder is pinned as its own
 										// collection and kept out of the list.
-										HistoryTreeNode subFolder = PinCollection(new CollectionDescriptor(pathP));
+										PinCollection(new CollectionDescriptor(pathP));
 									}
 									return false;
 								}
@@ -317,13 +317,13 @@ namespace CyteNo
 		{
 			try
 			{
-				bool toProceed = false;
+				bool lockTaken = false;
 				try
 				{
-					Monitor.Enter(watchersLocker, ref toProceed);
+					Monitor.Enter(watchersLocker, ref lockTaken);
 					// One watcher per distinct parent folder, so many files in one folder share a
 					// watcher.
-					Watchers = paths.Select(GetParentPath).Distinct().Select(CreateWatcher2).ToList();
+					Watchers = paths.Select(GetParentPath).Distinct().Select(CreateItemWatcher).ToList();
 					if (CurrentCollection != null)
 					{
 						// Directory watchers are rebuilt only when the collection has folders;
@@ -336,7 +336,7 @@ namespace CyteNo
 				}
 				finally
 				{
-					if (toProceed)
+					if (lockTaken)
 						Monitor.Exit(watchersLocker);
 				}
 			}
@@ -346,10 +346,10 @@ namespace CyteNo
 		{
 			try
 			{
-				bool toProceed = false;
+				bool lockTaken = false;
 				try
 				{
-					Monitor.Enter(watchersLocker, ref toProceed);
+					Monitor.Enter(watchersLocker, ref lockTaken);
 					Watchers = paths.Select(CreateWatcherAt).ToList();
 					if (CurrentCollection != null)
 					{
@@ -361,7 +361,7 @@ namespace CyteNo
 				}
 				finally
 				{
-					if (toProceed)
+					if (lockTaken)
 						Monitor.Exit(watchersLocker);
 				}
 			}
@@ -371,7 +371,7 @@ namespace CyteNo
 		{
 			return watchers.Select(GetWatcherDirectory).Distinct().Select(CreateDirectoryWatcher).Where(IsWatcherSet).ToList();
 		}
-		private FileSystemWatcher CreateWatcher2(string path)
+		private FileSystemWatcher CreateItemWatcher(string path)
 		{
 			FileSystemWatcher watcher = new FileSystemWatcher();
 			watcher.Path = path;
@@ -444,34 +444,34 @@ namespace CyteNo
 				collPartition.History.AddRange(activeCollDes);
 				HistoryTreeNode driverNodeCP = CreateTabNode(collPartition);
 				collPartition.TreeNode = driverNodeCP;
-				LinkedListNode<TabDescriptor> parentMRUNode = TabsMRU.AddBefore(TabsMRU.Find(SelectedTab), collPartition);
+				TabsMRU.AddBefore(TabsMRU.Find(SelectedTab), collPartition);
 				this.Tabs.Insert(this.Tabs.IndexOf(SelectedTab), collPartition);
 				HistoryCummulationTab = collPartition;
 				driverNodeCP.Collection = collPartition.CurrentHistory;
 				// The new tab node goes directly before the selected tab's node, under whichever
 				// parent holds it.
-				int itemCount = tabbedHistoryTreeNode.Nodes.IndexOf(SelectedTab.TreeNode);
-				if (itemCount > -1)  // Was opened in a new tab
+				int nodeIndex = tabbedHistoryTreeNode.Nodes.IndexOf(SelectedTab.TreeNode);
+				if (nodeIndex > -1)  // Was opened in a new tab
 				{
-					tabbedHistoryTreeNode.Nodes.Insert(itemCount, driverNodeCP);
+					tabbedHistoryTreeNode.Nodes.Insert(nodeIndex, driverNodeCP);
 				}
 				else    // Opened in the same tab
 				{
-					itemCount = OldHistoryTreeNode.Nodes.IndexOf(SelectedTab.TreeNode);
-					OldHistoryTreeNode.Nodes.Insert(itemCount, driverNodeCP);
+					nodeIndex = OldHistoryTreeNode.Nodes.IndexOf(SelectedTab.TreeNode);
+					OldHistoryTreeNode.Nodes.Insert(nodeIndex, driverNodeCP);
 				}
 			}
 			else
 			{
 				// Walking backwards while inserting at 0 keeps the moved entries in their original
 				// order at the front of the cumulation history.
-				for (int a1 = activeCollDes.Count - 1; a1 >= 0; a1--)
+				for (int i = activeCollDes.Count - 1; i >= 0; i--)
 				{
-					HistoryCummulationTab.History.Insert(0, activeCollDes[a1]);
+					HistoryCummulationTab.History.Insert(0, activeCollDes[i]);
 					HistoryTreeNode thisNode = new HistoryTreeNode();
-					thisNode.Collection = activeCollDes[a1];
+					thisNode.Collection = activeCollDes[i];
 					thisNode.SelectedImageIndex = thisNode.ImageIndex = 20;
-					thisNode.Text = activeCollDes[a1].Name;
+					thisNode.Text = activeCollDes[i].Name;
 					thisNode.Type = FolderNodeKind.SubHistory;
 					// New nodes go before the last child, which stays last.
 					HistoryCummulationTab.TreeNode.Nodes.Insert(HistoryCummulationTab.TreeNode.Nodes.Count - 1, thisNode);
@@ -484,7 +484,7 @@ namespace CyteNo
 			selectedTab.CollectionHistory();
 			// One tree node is removed from the front per moved entry, so node order must mirror
 			// history order.
-			for (int a1 = 0; a1 < activeCollDes.Count; a1++)
+			for (int i = 0; i < activeCollDes.Count; i++)
 			{
 				selectedTab.TreeNode.Nodes.RemoveAt(0);
 			}
@@ -504,7 +504,7 @@ namespace CyteNo
 			HistoryCummulationTab.History.RemoveRange(0, collIndex);
 			// One node fewer than entries is removed here, so node count and history count differ
 			// by one after this loop.
-			for (int a1 = 0; a1 < collIndex - 1; a1++)
+			for (int i = 0; i < collIndex - 1; i++)
 			{
 				HistoryCummulationTab.TreeNode.Nodes.RemoveAt(HistoryCummulationTab.TreeNode.Nodes.Count - 1);
 			}
