@@ -34,7 +34,7 @@ namespace CyteNo
             Commns.MW = this;
             if (!Assembly.GetExecutingAssembly().IsFullyTrusted)
             {
-                System.Windows.Forms.DialogResult res = MessageBox.Show(UiStrings.NotInTrustMode, UiStrings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(UiStrings.NotInTrustMode, UiStrings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
             // Saved settings are per assembly version. Upgrade copies values from the previous
@@ -90,7 +90,7 @@ namespace CyteNo
             if (Commns.ItemSpacing < 1) Commns.ItemSpacing = 1;
             BookmarkRectangle = new Rectangle((int)(2 * Commns.DpiXratio), (int)(5 * Commns.DpiYratio), (int)(ImageResources.starEmpty.Width * Commns.DpiXratio), (int)(ImageResources.starEmpty.Height * Commns.DpiYratio));
             IconRectangle = new Rectangle((int)(27 * Commns.DpiXratio), (int)(8 * Commns.DpiYratio), (int)(32 * Commns.DpiXratio), (int)(32 * Commns.DpiYratio));
-            FullIconRectangle = new Rectangle((int)(27 * Commns.DpiXratio), 0, (int)(32 * Commns.DpiYratio), (int)(Commns.ItemHeight));
+            FullIconRectangle = new Rectangle((int)(27 * Commns.DpiXratio), 0, (int)(32 * Commns.DpiYratio), Commns.ItemHeight);
             ClipRectangle = new Rectangle((int)(44 * Commns.DpiXratio), (int)(7 * Commns.DpiYratio), (int)(16 * Commns.DpiXratio), (int)(16 * Commns.DpiYratio));
             Commns.isInitialized = false;
             clipboardTimer.Interval = 60;
@@ -103,7 +103,7 @@ namespace CyteNo
             {
                 try
                 {
-                    DirectoryInfo d = Directory.CreateDirectory(Commns.RoamingProfilePath);
+                    Directory.CreateDirectory(Commns.RoamingProfilePath);
                 }
                 catch
                 {
@@ -115,11 +115,11 @@ namespace CyteNo
             {
                 try
                 {
-                    DirectoryInfo d = Directory.CreateDirectory(Commns.DatabasePath);
+                    Directory.CreateDirectory(Commns.DatabasePath);
                 }
                 catch
                 {
-                    DialogResult res = MessageBox.Show(UiStrings.CannotCreateDirectory + Commns.Newline + Commns.DatabasePath, UiStrings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(UiStrings.CannotCreateDirectory + Commns.Newline + Commns.DatabasePath, UiStrings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
             }
@@ -171,7 +171,7 @@ namespace CyteNo
                 }
                 else if (Commns.ItemsC.Rendered[0].Visible)
                 {
-                    bool t = Commns.ItemsC.Rendered[0].Focus();
+                    Commns.ItemsC.Rendered[0].Focus();
                 }
                 e.Handled = true;
                 e.SuppressKeyPress = true;
@@ -274,7 +274,7 @@ namespace CyteNo
                     // The collection being left goes to the front of the cumulation tab's history,
                     // so History[0] is always the entry a later forward move returns to.
                     HistoryCummulationTab.History.Insert(0, CurrentCollection);
-                   int aa =  HistoryCummulationTab.TreeNode.Nodes.Add(CreatePinnedNode(CurrentCollection)); 
+                   HistoryCummulationTab.TreeNode.Nodes.Add(CreatePinnedNode(CurrentCollection)); 
                 }
                 if (pT != null)
                 {
@@ -461,7 +461,7 @@ namespace CyteNo
                     bt.Text = SelectedTab.History[i].Name;
                     bt.Tag = i;
                     bt.Click += new EventHandler(OnHistoryItemClick);
-                    int aa = historyContextMenuStrip.Items.Add(bt);
+                    historyContextMenuStrip.Items.Add(bt);
                 }
             if (isLastCollectionFromBackForward && HistoryCummulationTab != null)
             {
@@ -473,7 +473,7 @@ namespace CyteNo
                     bt.Text = HistoryCummulationTab.History[i].Name;
                     bt.Tag = i + 0.1;
                     bt.Click += new EventHandler(OnHistoryItemClick);
-                    int aa = historyContextMenuStrip.Items.Add(bt);
+                    historyContextMenuStrip.Items.Add(bt);
                 }
             }
             // Adds a trailing entry that jumps to the previously used tab, when that tab has a

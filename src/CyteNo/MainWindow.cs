@@ -79,7 +79,7 @@ namespace CyteNo
 						RestoreLocationBar();
 					}
 					Commns.ItemsC.Rendered[0].Descriptor.handler.OpenSelection(Commns.ItemsC.Rendered[0].Descriptor);
-					bool ff = Commns.ItemsC.Rendered[0].Focus(); // DndLib?
+					Commns.ItemsC.Rendered[0].Focus(); // DndLib?
 				}
 				return;
 			}
@@ -95,7 +95,7 @@ namespace CyteNo
 				return;
 			}
 			if (Commns.ItemsC.ActiveItems.Count > 0) {
-				bool f = Commns.ItemsC.Rendered[0].Focus(); // DndLib?
+				Commns.ItemsC.Rendered[0].Focus(); // DndLib?
 				return;
 			}
 			locationBarToolStrip.SelectAll();
@@ -118,7 +118,7 @@ namespace CyteNo
 			RestoreLocationBar();
 			if (Commns.ItemsC.Rendered[0].Visible) {
 				Commns.ItemsC.RevealItem(Commns.ItemsC.ActiveItems[0]);
-				bool f = Commns.ItemsC.Rendered[0].Focus(); // DndLib?
+				Commns.ItemsC.Rendered[0].Focus(); // DndLib?
 			}
         }
         
@@ -253,7 +253,7 @@ namespace CyteNo
 							Commns.ItemsC.RevealItem(Commns.ItemsC.Focused);
 						}
 						
-					bool r = Commns.ItemsC.AllItems.Remove(it);
+					Commns.ItemsC.AllItems.Remove(it);
 					if (it.RenderingControl != null) {
 						if (it.RenderingControl.Focused && Commns.ItemsC.ActiveItems.Count > 0)
 							Commns.ItemsC.Rendered[0].Focus();
