@@ -153,7 +153,7 @@ namespace CyteNo
 				}
 				else
 				{
-					List<DirInfo> nonExsitingDirs = new List<DirInfo>();
+					List<DirInfo> nonExistingDirs = new List<DirInfo>();
 					List<IEnumerable<FileSystemInfo>> fileSystems = new List<IEnumerable<FileSystemInfo>>();
 					if (CurrentCollection.Collection != null)
 					{
@@ -197,13 +197,13 @@ namespace CyteNo
 										// A folder that cannot be read is treated like a missing
 										// one. It is dropped from the collection below, and the
 										// error is logged.
-										nonExsitingDirs.Add(di);
+										nonExistingDirs.Add(di);
 										Commns.ReportException(e, true);
 									}
 								}
 								else
 								{
-									nonExsitingDirs.Add(di);
+									nonExistingDirs.Add(di);
 									notifyBox.AddMessage(new App.NotificationItem { Text = di.Directory + Environment.NewLine + App.UiStrings.DoesntExists, Icon = SystemIcons.Error });
 									SystemSounds.Beep.Play();
 								}
@@ -211,10 +211,10 @@ namespace CyteNo
 							// As long as at least one folder is readable, the missing ones are
 							// removed from the collection. If none are readable, the code falls
 							// back to another view instead of showing nothing.
-							if (nonExsitingDirs.Count < CurrentCollection.Collection.Count)
+							if (nonExistingDirs.Count < CurrentCollection.Collection.Count)
 							{
 								fileSystemEntries = fileSystems.SelectMany(query => query);
-								CurrentCollection.Collection = CurrentCollection.Collection.Except(nonExsitingDirs).ToList();
+								CurrentCollection.Collection = CurrentCollection.Collection.Except(nonExistingDirs).ToList();
 
 								if (isLookingThroughDisabledProgramaticaly)
 								{
@@ -230,7 +230,7 @@ namespace CyteNo
 								if (CurrentCollection.LookingThrough)
 								{
 									var newBaseCollection = new CollectionDescriptor(CurrentCollection) { LookingThrough = false };
-									var cleaned = ReplaceCollection(CurrentCollection, newBaseCollection);
+									ReplaceCollection(CurrentCollection, newBaseCollection);
 									CurrentCollection = newBaseCollection;
 									isLookingThroughDisabledProgramaticaly = true;
 									RefreshCollectionView(true);
@@ -321,9 +321,9 @@ namespace CyteNo
 							if (CurrentCollection.LookingThrough)
 							{
 								IEnumerable<FileSystemInfo> filesThrough = filesWithAnnotation.Where(query => query is FileInfo);
-								IEnumerable<FileSystemInfo> directorysThrough = filesWithAnnotation.Where(query => query is DirectoryInfo);
+								IEnumerable<FileSystemInfo> directoriesThrough = filesWithAnnotation.Where(query => query is DirectoryInfo);
 
-								foreach (DirectoryInfo di in directorysThrough)
+								foreach (DirectoryInfo di in directoriesThrough)
 								{
 									try
 									{
@@ -331,7 +331,7 @@ namespace CyteNo
 										// of its files. This is skipped when it is nested in
 										// another tagged folder or contains a listed folder, so no
 										// file is added twice.
-										if (!directorysThrough.Any(query => Commns.IsInDirectory(query.FullName, di.FullName)) &&
+										if (!directoriesThrough.Any(query => Commns.IsInDirectory(query.FullName, di.FullName)) &&
 											!CurrentCollection.Collection.Exists(
 												query => Commns.IsInDirectory(query.Directory, di.FullName)))
 										{
@@ -362,9 +362,9 @@ namespace CyteNo
 								}
 							} 
 						}
-						catch (Exception execption)
+						catch (Exception exception)
 						{
-							notifyBox.ShowError(execption.Message);
+							notifyBox.ShowError(exception.Message);
 						}
 					}
 
@@ -382,9 +382,9 @@ namespace CyteNo
 								}
 							}
 						}
-						catch (Exception execption)
+						catch (Exception exception)
 						{
-							notifyBox.ShowError(execption.Message);
+							notifyBox.ShowError(exception.Message);
 						}
 						if (filesWithAnnotationExcluded != null && fileSystemEntries != null)
 						{
@@ -684,7 +684,6 @@ namespace CyteNo
 
 				if (foundWrap != null)
 				{
-					int firstVisibleControl = CurrentCollection.FirstVisibleControl;
 					if (CurrentCollection.FocusedVisible)
 					{
 						Commns.ItemsC.RevealItem(foundWrap);

@@ -127,7 +127,7 @@ namespace CyteNo
             if (RecentTimeFormat.EndsWith(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.TimeSeparator, StringComparison.Ordinal))
                 RecentTimeFormat = RecentTimeFormat.Substring(0, RecentTimeFormat.Length - System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.TimeSeparator.Length);
 
-            Task moo = Task.Factory.StartNew<Tuple<ToolStripItem[], ToolStripItem[], List<MainWindow.ShellNew>, int>>(LoadToolStripData)
+            Task.Factory.StartNew<Tuple<ToolStripItem[], ToolStripItem[], List<MainWindow.ShellNew>, int>>(LoadToolStripData)
                 .ContinueWith(OnToolStripLoaded, CurrentScheduler);
 
 
@@ -163,13 +163,13 @@ namespace CyteNo
                     }
                 }
 
-                List<LogEntry> tagEvents, reminders, reminder;
+                List<LogEntry> tagEvents, reminders, remindersOn;
 
                 lock (Commns.TagsLocker)
                 {
                     tagEvents = criticalTimes.Where(c => !c.Reminderyn).ToList();
                     reminders = criticalTimes.Where(c => c.Reminderyn).ToList();
-                    reminder = criticalTimes.Where(c => c.Reminderyn && c.IsReminderOn).ToList();
+                    remindersOn = criticalTimes.Where(c => c.Reminderyn && c.IsReminderOn).ToList();
                 }
 
                 foreach (LogEntry tagEvent in reminders)
@@ -212,10 +212,10 @@ namespace CyteNo
 
                 // An event already in ItemsC.Reminders is skipped, so a later timer tick does not
                 // add it again.
-                var inReminder = reminder.Where(c => !Commns.ItemsC.Reminders.Any(d => d.Eventid == c.Eventid)).ToList();
-                if (inReminder.Count > 0)
+                var newReminders = remindersOn.Where(c => !Commns.ItemsC.Reminders.Any(d => d.Eventid == c.Eventid)).ToList();
+                if (newReminders.Count > 0)
                 {
-                    this.Invoke(new Action<List<LogEntry>>(AddReminders), inReminder);
+                    this.Invoke(new Action<List<LogEntry>>(AddReminders), newReminders);
                 }
             }
             catch (EntityException) { }

@@ -21,10 +21,10 @@ namespace CyteNo
 
             lock (watchersLocker)
             {
-                var tempWatcher = Watchers.Find(delegate(FileSystemWatcher fsw) { return string.Equals(fsw.Path, e.OldFullPath, StringComparison.OrdinalIgnoreCase); });
-                if (tempWatcher != null)
+                var renamedWatcher = Watchers.Find(delegate(FileSystemWatcher fsw) { return string.Equals(fsw.Path, e.OldFullPath, StringComparison.OrdinalIgnoreCase); });
+                if (renamedWatcher != null)
                 {
-                    tempWatcher.Path = e.FullPath;
+                    renamedWatcher.Path = e.FullPath;
                 }
             }
 
@@ -35,10 +35,10 @@ namespace CyteNo
                 {
                     if (cd.Collection.Count > 0)
                     {
-                        var temp = cd.Collection.Find(delegate(DirInfo dii) { return string.Equals(dii.Directory, e.OldFullPath, StringComparison.OrdinalIgnoreCase); });
-                        if (temp != null)
+                        var renamedDir = cd.Collection.Find(delegate(DirInfo dii) { return string.Equals(dii.Directory, e.OldFullPath, StringComparison.OrdinalIgnoreCase); });
+                        if (renamedDir != null)
                         {
-                            temp.Directory = e.FullPath;
+                            renamedDir.Directory = e.FullPath;
 
                             // A history entry holding a single folder is named after that folder,
                             // so its name and the tab caption follow the rename, but only if the
@@ -58,18 +58,18 @@ namespace CyteNo
             Commns.RestartPropertiesSaveTimer();
 
             //update item tiles
-            List<ItemListView.FileItem> temp5;
+            List<ItemListView.FileItem> movedItems;
             lock (Commns.ItemsC.AllItemsLock)
             {
                 // The prefix ends with a separator so "C:\a" does not also match siblings such as
                 // "C:\ab". The query is evaluated here, inside this lock, so the loop below walks
                 // a list of its own.
-                temp5 = Commns.ItemsC.AllItems.AsParallel().Where(i => i.File.FullName.StartsWith(e.OldFullPath + @"\", StringComparison.OrdinalIgnoreCase)).ToList();
+                movedItems = Commns.ItemsC.AllItems.AsParallel().Where(i => i.File.FullName.StartsWith(e.OldFullPath + @"\", StringComparison.OrdinalIgnoreCase)).ToList();
             }
             // Length of the old path plus its separator; e.g. "C:\a" gives 5, and
             // "C:\a\x.txt".Substring(5) yields "x.txt".
             var len = e.OldFullPath.Length + 1;
-            foreach (var item in temp5)
+            foreach (var item in movedItems)
             {
                 // Each reassignment takes the items lock again so other readers never see a
                 // half-updated item.
@@ -170,7 +170,7 @@ namespace CyteNo
 
                 RefreshCollectionView(fromHistory);
 
-                int communication = Commns.SendMessage(mainContainer.Handle, 11, true, 0);
+                Commns.SendMessage(mainContainer.Handle, 11, true, 0);
                 mainContainer.Invalidate(true);
             }
         }
