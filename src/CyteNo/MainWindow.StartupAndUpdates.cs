@@ -250,10 +250,10 @@ namespace CyteNo
 			
 			LoadHistoryAsync();
 			
-			var archiveCheckTask = Task.Factory.StartNew(EnsureArchiveValid);
-			var tagEventsTask = Task.Factory.StartNew(CheckTagEvents);
+			Task.Factory.StartNew(EnsureArchiveValid);
+			Task.Factory.StartNew(CheckTagEvents);
 			
-			var statisticsTask = Task.Factory.StartNew(PurgeOldStatistics);
+			Task.Factory.StartNew(PurgeOldStatistics);
 			
 			if ((DateTime.Today - Properties.Settings.Default.LastUpdateCheck).TotalDays > 60)
 				Task.Factory.StartNew(CheckForUpdates);
@@ -419,11 +419,11 @@ namespace CyteNo
 					foreach (var libraryItem in (ShellContainer)localLibraryFolder)
 						try
 						{
-							var drivenameArray = libraryItem.ParsingName.Split('\\');
-							var drivename = drivenameArray.Last();
-							var firstDot = drivename.LastIndexOf('.');
-							drivename = drivename.Substring(0, firstDot);
-							sl = ShellLibrary.Load(drivename, true);
+							var nameParts = libraryItem.ParsingName.Split('\\');
+							var libraryName = nameParts.Last();
+							var lastDot = libraryName.LastIndexOf('.');
+							libraryName = libraryName.Substring(0, lastDot);
+							sl = ShellLibrary.Load(libraryName, true);
 							
 							defaultCollection = new CollectionDescriptor();
 							defaultCollection.Collection = new List<DirInfo>();
