@@ -17,16 +17,16 @@ namespace CyteNo
     private void PopulateCollectionNodes(CollectionDescriptor descriptorToUse, TreeNode tn)
     {
       tn.Nodes.Clear();
-      var Workspace_ = new List<HistoryTreeNode>();
+      var subcollectionNodes = new List<HistoryTreeNode>();
 
       if(descriptorToUse.Collection.Count > 1)
       {
-        Workspace_.AddRange(descriptorToUse.Collection.Select(dirinfo => this.CreateSubcollectionNode(dirinfo, tn)).ToList());
+        subcollectionNodes.AddRange(descriptorToUse.Collection.Select(dirinfo => this.CreateSubcollectionNode(dirinfo, tn)).ToList());
 
-        foreach( HistoryTreeNode n in Workspace_ )
+        foreach( HistoryTreeNode n in subcollectionNodes )
         {
           // Ensures that like-named collections are distinguished
-          List<HistoryTreeNode> similarCollections = Workspace_.Where(node => node.Collection.Collection.Count == 1 && String.Equals(n.Collection.Name, node.Collection.Name, StringComparison.OrdinalIgnoreCase)).ToList();
+          List<HistoryTreeNode> similarCollections = subcollectionNodes.Where(node => node.Collection.Collection.Count == 1 && String.Equals(n.Collection.Name, node.Collection.Name, StringComparison.OrdinalIgnoreCase)).ToList();
           // Only single-directory collections compete for a name, so a joined collection never
           // gets the path suffix, and a lone match (itself) leaves its text unchanged.
           if(similarCollections.Count() > 1)
@@ -41,7 +41,7 @@ namespace CyteNo
 
         }
 
-        tn.Nodes.AddRange(Workspace_.ToArray());
+        tn.Nodes.AddRange(subcollectionNodes.ToArray());
       }
     }
 
@@ -52,11 +52,11 @@ namespace CyteNo
         List<int> found = new List<int>();
         // When the old history node is present it is assumed to be the last child and is kept out
         // of both scans.
-        int selected = !tn.Nodes.Contains(OldHistoryTreeNode) ? 0 : 1;
+        int oldHistoryCount = !tn.Nodes.Contains(OldHistoryTreeNode) ? 0 : 1;
 
         // The outer scan stops one short because the last comparable node has no later node to
         // pair with; its text is handled after the loop.
-        for(int i = 0; i < tn.Nodes.Count - 1 - selected; ++i)
+        for(int i = 0; i < tn.Nodes.Count - 1 - oldHistoryCount; ++i)
         {
           try
           {
@@ -64,8 +64,8 @@ namespace CyteNo
             // not reset to the plain name.
             if(((HistoryTreeNode)tn.Nodes[i]).Collection.Collection.Count == 1 && !found.Contains(i))
             {
-              var found2 = false;
-              for(int j = i + 1; j < tn.Nodes.Count - selected; ++j)
+              var duplicateFound = false;
+              for(int j = i + 1; j < tn.Nodes.Count - oldHistoryCount; ++j)
               {
                 if(((HistoryTreeNode)tn.Nodes[j]).Collection.Collection.Count == 1)
                 {
@@ -76,13 +76,13 @@ namespace CyteNo
                     if(!string.Equals(((HistoryTreeNode)tn.Nodes[i]).Collection.DefaultPath, ((HistoryTreeNode)tn.Nodes[j]).Collection.DefaultPath, StringComparison.OrdinalIgnoreCase))
                     {
                       tn.Nodes[j].Text = ((HistoryTreeNode)tn.Nodes[j]).Collection.Name + StringLookup.GetString(1532) + Commns.ExtraFileName( ((HistoryTreeNode)tn.Nodes[j]).Collection.DefaultPath ) + StringLookup.GetString(1537);
-                      found2 = true;
+                      duplicateFound = true;
                       found.Add(j);
                     }
                   }
                 }
               }
-              if(!found2)
+              if(!duplicateFound)
                 tn.Nodes[i].Text = ((HistoryTreeNode)tn.Nodes[i]).Collection.Name;
               else
                 tn.Nodes[i].Text = ((HistoryTreeNode)tn.Nodes[i]).Collection.Name + StringLookup.GetString(1532) + Commns.ExtraFileName( ((HistoryTreeNode)tn.Nodes[i]).Collection.DefaultPath ) + StringLookup.GetString(1537);
@@ -222,17 +222,17 @@ namespace CyteNo
 
     private Tuple<SystemImageToolButton[], HistoryTreeNode[]> LoadDesktopShortcuts()
     {
-      var ShortcutsInfo_ = new List<SystemImageToolButton>();
+      var launchbarItems = new List<SystemImageToolButton>();
       var pinnedNodes = new List<HistoryTreeNode>();
 
       try
       {
-        var InfoEnumerable = new List<IEnumerable<FileInfo>> {
+        var desktopShortcutLists = new List<IEnumerable<FileInfo>> {
           new DirectoryInfo(this.DesktopPath).EnumerateFiles( StringLookup.GetString(1540) ), 
           new DirectoryInfo(this.DesktopPathAllUsers).EnumerateFiles( StringLookup.GetString(1540) ) };
         
         // This only presizes the lists; they still grow past it.
-        pinnedNodes.Capacity = ShortcutsInfo_.Capacity = InfoEnumerable.Count + 1;
+        pinnedNodes.Capacity = launchbarItems.Capacity = desktopShortcutLists.Count + 1;
         Type shellType = null;
         object shellObject = null;
         
@@ -243,24 +243,24 @@ namespace CyteNo
         }
         catch(ArgumentNullException)
         {
-          var result = MessageBox.Show( UiStrings.WindowsScriptHosting, UiStrings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error );
-          var p = Process.Start( StringLookup.GetString(1578) );
+          MessageBox.Show( UiStrings.WindowsScriptHosting, UiStrings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error );
+          Process.Start( StringLookup.GetString(1578) );
           // Exit only queues shutdown, so execution continues into the loop with a null shellType.
           Application.Exit();
         }
 
-        var Thoughts = InfoEnumerable.SelectMany( allDirs => AsFileEnumerable(allDirs) );
+        var shortcutFiles = desktopShortcutLists.SelectMany( allDirs => AsFileEnumerable(allDirs) );
         
-        foreach(var lnkin in Thoughts)
+        foreach(var shortcutFile in shortcutFiles)
         {
-          var RealPathInfo = shellType.InvokeMember( StringLookup.GetString(1685), System.Reflection.BindingFlags.Instance|System.Reflection.BindingFlags.Public|System.Reflection.BindingFlags.InvokeMethod, null, shellObject, new object[] { lnkin.FullName } );
+          var RealPathInfo = shellType.InvokeMember( StringLookup.GetString(1685), System.Reflection.BindingFlags.Instance|System.Reflection.BindingFlags.Public|System.Reflection.BindingFlags.InvokeMethod, null, shellObject, new object[] { shortcutFile.FullName } );
           var realPath = (string)RealPathInfo.GetType().InvokeMember( StringLookup.GetString(1714), System.Reflection.BindingFlags.Instance|System.Reflection.BindingFlags.Public|System.Reflection.BindingFlags.GetProperty, null, RealPathInfo, null );
           
           // An empty target or an existing file with the looked-up extension becomes a launch bar
           // button; anything else is checked as a folder.
           if(realPath.Length == 0 || (File.Exists(realPath) && (File.GetAttributes(realPath) & FileAttributes.Directory) != FileAttributes.Directory && realPath.EndsWith( StringLookup.GetString(407), StringComparison.OrdinalIgnoreCase)))
           {
-            ShortcutsInfo_.Add( this.CreateLaunchbarItem( lnkin.FullName ) );
+            launchbarItems.Add( this.CreateLaunchbarItem( shortcutFile.FullName ) );
             continue;
           }
           
@@ -280,7 +280,7 @@ namespace CyteNo
                   if(!Settings.Default.NodeCollectionsRestricted.Exists( c => c == realPath ))
                   {
                     var cd = new CollectionDescriptor( realPath );
-                    cd.Name = Path.GetFileNameWithoutExtension(lnkin.FullName);
+                    cd.Name = Path.GetFileNameWithoutExtension(shortcutFile.FullName);
                     pinnedNodes.Add( this.PinCollection( cd ) );
                   }
                 }
@@ -293,11 +293,11 @@ namespace CyteNo
           }
         }
       }
-      catch(Exception uva)
+      catch(Exception ex)
       {
-        Commns.ReportException(uva);
+        Commns.ReportException(ex);
       }
-      return new Tuple<SystemImageToolButton[], HistoryTreeNode[]>( ShortcutsInfo_.ToArray(), pinnedNodes.ToArray() );
+      return new Tuple<SystemImageToolButton[], HistoryTreeNode[]>( launchbarItems.ToArray(), pinnedNodes.ToArray() );
     }
     
     private void ApplyLoadedShortcuts(Tuple<SystemImageToolButton[], HistoryTreeNode[]> collectionAndShortcuts)
