@@ -58,7 +58,7 @@ namespace CyteNo
             this.ClipboardContentChanged += ReadClipboard;
             // The handle returned by SetClipboardViewer is the next viewer in the chain, and it is
             // kept in nextClipboardViewer.
-            nextClipboardViewer = (IntPtr)SetClipboardViewer((int)this.Handle);
+            nextClipboardViewer = SetClipboardViewer((int)this.Handle);
 
             tabsGroupingTimer.Start();
         }
