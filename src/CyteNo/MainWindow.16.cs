@@ -228,7 +228,7 @@ namespace CyteNo
                 browseNetworkContextMenuStrip.RenderMode = ToolStripRenderMode.System;
             else
                 browseNetworkContextMenuStrip.Renderer = new Office2007Renderer.Office2007Renderer();
-            browseNetworkContextMenuStrip.Opened += OnFoldersMenuOpening;
+            browseNetworkContextMenuStrip.Opened += OnBrowseNetworkMenuOpened;
             //
             // autoCollapseToolStripMenuItem
             //

@@ -35,7 +35,7 @@ namespace CyteNo
                     WindowState = previousWindowState;
             }
         }
-        void OnFoldersMenuOpening(object sender, EventArgs e)
+        void OnBrowseNetworkMenuOpened(object sender, EventArgs e)
         {
             MainToolTip.Hide(tvFolders); //with this code, if you hover your mouse onto a node and a context menu puped up, the mouse leaves out the context menu and goes to explorer window, the tooltip does not hide. but the mouse came back to explorer the tooltip come's again
 
