@@ -228,7 +228,7 @@ namespace CyteNo
                 browseNetworkContextMenuStrip.RenderMode = ToolStripRenderMode.System;
             else
                 browseNetworkContextMenuStrip.Renderer = new Office2007Renderer.Office2007Renderer();
-            browseNetworkContextMenuStrip.Opened += OnFoldersMenuOpening;
+            browseNetworkContextMenuStrip.Opened += OnBrowseNetworkMenuOpened;
             //
             // autoCollapseToolStripMenuItem
             //
@@ -353,7 +353,7 @@ namespace CyteNo
             //
             templatesToolStripMenuItem.Text = UiStrings.Templates;
             templatesToolStripMenuItem.DropDown = templatesToolStripDropDown;
-            templatesToolStripDropDown.Opening += templatesToolStripMenuItem_DropDownClosed;
+            templatesToolStripDropDown.Opening += OnTemplatesDropDownOpening;
             templatesToolStripDropDown.Renderer = Commns.SysMenuRenderer;
             //
             // addTemplatesToolStripMenuItem
@@ -364,7 +364,7 @@ namespace CyteNo
             // editTemplatesToolStripMenuItem
             //
             editTemplatesToolStripMenuItem.Text = UiStrings.EditTemplates;
-            editTemplatesToolStripMenuItem.Click += TemplatesButton_DropDownOpening;
+            editTemplatesToolStripMenuItem.Click += OnEditTemplatesClick;
             //
             // backForwardClickTimer
             //
@@ -377,8 +377,8 @@ namespace CyteNo
             tsBack.Image = ImageResources.arrow_lefttab;
             tsBack.Margin = thinMarginChunk;
             tsBack.Click += OnBackButtonClick;
-            tsBack.MouseDown += OnBackButtonMouseDown;
-            tsBack.MouseLeave += OnBackForwardClickTimerTick;
+            tsBack.MouseDown += OnBackForwardMouseDown;
+            tsBack.MouseLeave += OnBackForwardMouseLeave;
             tsBack.MouseUp += OnBackButtonMiddleClick;
 
             //
@@ -388,8 +388,8 @@ namespace CyteNo
             tsForward.Enabled = false;
             tsForward.Image = ImageResources.arrow_right;
             tsForward.Click += OnForwardButtonClick;
-            tsForward.MouseDown += OnBackButtonMouseDown;
-            tsForward.MouseLeave += OnBackForwardClickTimerTick;
+            tsForward.MouseDown += OnBackForwardMouseDown;
+            tsForward.MouseLeave += OnBackForwardMouseLeave;
             tsForward.MouseUp += OnForwardButtonMiddleClick;
             //
             // historyContextMenuStrip
@@ -404,13 +404,13 @@ namespace CyteNo
             locationBarToolStrip.Margin = thinMarginChunk;
             locationBarToolStrip.BackColor = Commns.SidebarColor;
             locationBarToolStrip.ToolTipText = UiStrings.LocationBarTooltip;
-            locationBarToolStrip.Enter += OnLocationBarMouseDown;
+            locationBarToolStrip.Enter += OnLocationBarEntered;
             locationBarToolStrip.KeyDown += OnLocationBarKeyDown;
-            locationBarToolStrip.MouseDown += OnLocationBarMouseUp;
-            locationBarToolStrip.MouseEnter += OnLocationBarEnter2;
-            locationBarToolStrip.MouseLeave += OnLocationBarLeave;
-            locationBarToolStrip.GotFocus += OnLocationBarEnter;
-            locationBarToolStrip.LostFocus += OnLocationBarLeave2;
+            locationBarToolStrip.MouseDown += OnLocationBarMouseDown;
+            locationBarToolStrip.MouseEnter += OnLocationBarMouseEnter;
+            locationBarToolStrip.MouseLeave += OnLocationBarMouseLeave;
+            locationBarToolStrip.GotFocus += OnLocationBarGotFocus;
+            locationBarToolStrip.LostFocus += OnLocationBarLostFocus;
             RestoreLocationBar();
             //
             // goButton
@@ -430,7 +430,7 @@ namespace CyteNo
             clearButton.ImageAlign = ContentAlignment.MiddleCenter;
             clearButton.ToolTipText = UiStrings.ClearSearchText;
             clearButton.Visible = false;
-            clearButton.Click += OnItemsRefreshed;
+            clearButton.Click += OnClearButtonClick;
             clearButton.VisibleChanged += OnToolbarResize;
             //
             // itemsToolStripButton
@@ -466,8 +466,8 @@ namespace CyteNo
             // pasteToolStripMenuItem
             //
             pasteToolStripMenuItem1.Text = pasteToolStripMenuItem.Text = UiStrings.Paste;
-            pasteToolStripMenuItem.Click += OnPasteClick2;
-            pasteToolStripMenuItem1.Click += OnPasteClick2;
+            pasteToolStripMenuItem.Click += OnPasteIntoViewClick;
+            pasteToolStripMenuItem1.Click += OnPasteIntoViewClick;
 
             //
             // newToolStripMenuItem
@@ -512,8 +512,8 @@ namespace CyteNo
             // refreshToolStripMenuItem
             //
             refreshToolStripMenuItem1.Text = refreshToolStripMenuItem.Text = UiStrings.Refresh;
-            refreshToolStripMenuItem.Click += OnClearSelectionClick;
-            refreshToolStripMenuItem1.Click += OnClearSelectionClick;
+            refreshToolStripMenuItem.Click += OnRefreshClick;
+            refreshToolStripMenuItem1.Click += OnRefreshClick;
             //
             // editFoldersInCurrentViewToolStripMenuItem
             //
@@ -701,7 +701,7 @@ namespace CyteNo
             tvFolders.ShowLines = false;
 
             tvFolders.AfterSelect += OnFoldersAfterSelect;
-            tvFolders.BeforeSelect += OnFoldersBeforeToggle;
+            tvFolders.BeforeSelect += OnFoldersBeforeSelect;
 
             tvFolders.BeforeCollapse += OnFoldersBeforeCollapse;
             tvFolders.AfterCollapse += OnFoldersAfterCollapse;
@@ -1268,9 +1268,9 @@ namespace CyteNo
             this.DeviceChanged += OnDevicesChanged;
             FormClosed += CompactDatabaseOnClose;
             this.KeyDown += MainWindow_KeyDown;
-            this.KeyPress += OnLocationBarKeyPress;
+            this.KeyPress += OnWindowKeyPress;
             this.LocationChanged += OnMoveSaveLocation;
-            Shown += OnWindowLoaded;
+            Shown += OnWindowShown;
             if(Settings.Default.Max)
                 this.WindowState = FormWindowState.Maximized;
             ((System.ComponentModel.ISupportInitialize)(remindersDataGridView)).EndInit();

@@ -79,7 +79,7 @@ namespace CyteNo
 						RestoreLocationBar();
 					}
 					Commns.ItemsC.Rendered[0].Descriptor.handler.OpenSelection(Commns.ItemsC.Rendered[0].Descriptor);
-					bool ff = Commns.ItemsC.Rendered[0].Focus(); // DndLib?
+					Commns.ItemsC.Rendered[0].Focus(); // DndLib?
 				}
 				return;
 			}
@@ -95,7 +95,7 @@ namespace CyteNo
 				return;
 			}
 			if (Commns.ItemsC.ActiveItems.Count > 0) {
-				bool f = Commns.ItemsC.Rendered[0].Focus(); // DndLib?
+				Commns.ItemsC.Rendered[0].Focus(); // DndLib?
 				return;
 			}
 			locationBarToolStrip.SelectAll();
@@ -113,16 +113,16 @@ namespace CyteNo
 			} else locationBarToolStrip.Text = "";
 		}
 
-        void OnItemsRefreshed(Object sender, EventArgs e)
+        void OnClearButtonClick(Object sender, EventArgs e)
 		{
 			RestoreLocationBar();
 			if (Commns.ItemsC.Rendered[0].Visible) {
 				Commns.ItemsC.RevealItem(Commns.ItemsC.ActiveItems[0]);
-				bool f = Commns.ItemsC.Rendered[0].Focus(); // DndLib?
+				Commns.ItemsC.Rendered[0].Focus(); // DndLib?
 			}
         }
         
-        void OnLocationBarEnter(Object sender, EventArgs e)
+        void OnLocationBarGotFocus(Object sender, EventArgs e)
 		{
 			if (locationBarToolStrip.Text == UiStrings.DefaultLocationbarText) {
 				locationBarToolStrip.Text = "";
@@ -131,7 +131,7 @@ namespace CyteNo
 			locationBarToolStrip.BackColor = SystemColors.Window;
         }
 
-        void OnLocationBarLeave2(Object sender, EventArgs e)
+        void OnLocationBarLostFocus(Object sender, EventArgs e)
 		{
 			if (locationBarToolStrip.Text.Length == 0) {
 				// The flag marks the next text change as set by code, so the handler that watches
@@ -253,7 +253,7 @@ namespace CyteNo
 							Commns.ItemsC.RevealItem(Commns.ItemsC.Focused);
 						}
 						
-					bool r = Commns.ItemsC.AllItems.Remove(it);
+					Commns.ItemsC.AllItems.Remove(it);
 					if (it.RenderingControl != null) {
 						if (it.RenderingControl.Focused && Commns.ItemsC.ActiveItems.Count > 0)
 							Commns.ItemsC.Rendered[0].Focus();

@@ -9,7 +9,7 @@ namespace CyteNo
 {
     public sealed partial class MainWindow : Form
     {
-        void OnLocationBarKeyPress(object sender, KeyPressEventArgs e)
+        void OnWindowKeyPress(object sender, KeyPressEventArgs e)
         {
             // Key codes of 37 and below are ignored. Any other key typed while the list has focus
             // and no rename is in progress starts an entry in the location bar.
@@ -35,7 +35,7 @@ namespace CyteNo
                     WindowState = previousWindowState;
             }
         }
-        void OnFoldersMenuOpening(object sender, EventArgs e)
+        void OnBrowseNetworkMenuOpened(object sender, EventArgs e)
         {
             MainToolTip.Hide(tvFolders); //with this code, if you hover your mouse onto a node and a context menu puped up, the mouse leaves out the context menu and goes to explorer window, the tooltip does not hide. but the mouse came back to explorer the tooltip come's again
 
@@ -173,10 +173,10 @@ namespace CyteNo
                 Properties.Settings.Default.TagsExpanded = expanded;
             Commns.RestartPropertiesSaveTimer();
         }
-        void OnFoldersBeforeToggle(object sender, TreeViewCancelEventArgs e)
+        void OnFoldersBeforeSelect(object sender, TreeViewCancelEventArgs e)
         {
-            // After a collapse that hid the selection, the two flags swallow the next two toggle
-            // events, one each, before normal toggling resumes.
+            // After a collapse that hid the selection, the two flags swallow the next two selection
+            // events, one each, before normal selection resumes.
             if (selectedCollapsedNode)
             {
                 selectedCollapsedNode = false;
@@ -191,8 +191,8 @@ namespace CyteNo
             else if (((HistoryTreeNode)e.Node).Type == App.FolderNodeKind.Container)
                 if (!tvFoldersKeyboardNavigation)
                 {
-                    // With the mouse, container nodes toggle on a single click. The built-in
-                    // toggle is cancelled because it was already done by hand.
+                    // With the mouse, container nodes toggle on a single click, done here by hand,
+                    // and the selection is cancelled.
                     if (e.Node.IsExpanded)
                         e.Node.Collapse();
                     else
@@ -489,11 +489,11 @@ namespace CyteNo
         {
             Close();
         }
-        void OnPasteClick2(object sender, EventArgs e)
+        void OnPasteIntoViewClick(object sender, EventArgs e)
         {
             Handlers.Paste(false, "");
         }
-        void OnClearSelectionClick(object sender, EventArgs e)
+        void OnRefreshClick(object sender, EventArgs e)
         {
             // The layout is reset before the focus and selection are cleared and the view
             // refreshed.
