@@ -211,7 +211,7 @@ namespace CyteNo
             deleteToolStripDropDown.Items.Add(UiStrings.ToRecycleBin, null, (sender, e) => Handlers.Delete(false));
             deleteToolStripDropDown.Items.Add(UiStrings.Permanently, null, (sender, e) => Handlers.Delete(true));
 
-            moveToNewFolderItem = new ToolStripMenuItem(UiStrings.MoveToNewFolder, null, (sender, e) => Handlers.RenameFocusedItem());
+            moveToNewFolderItem = new ToolStripMenuItem(UiStrings.MoveToNewFolder, null, (sender, e) => Handlers.MoveToNewFolder());
             archiveFolderItem = new ToolStripMenuItem(UiStrings.Archive, null, (sender, e) => MoveToChosenFolder(true, UiStrings.SelectArchiveSubfolder, Commns.MW.Archive.DefaultPath));
             cutToolStripDropDown.Items.AddRange(new ToolStripItem[] { moveToNewFolderItem, archiveFolderItem,
                 new ToolStripMenuItem(UiStrings.AllDots, null, (sender, e) => MoveToChosenFolder(true, UiStrings.SelectFolderToMoveItems, "")),
@@ -247,7 +247,7 @@ namespace CyteNo
             tagsToolStripDropDown.Opening += OnTagsOpening;
             BuildTagItems();
 
-            sendToolStripDropDown.Items.Add(UiStrings.AttachToEmail, null, (sender, e) => Handlers.RunOnStaThread());
+            sendToolStripDropDown.Items.Add(UiStrings.AttachToEmail, null, (sender, e) => Handlers.AttachToEmail());
             sendToolStripDropDown.Items.Add(UiStrings.CopyToZip, null, Commns.MW.SelectAllClick);
 
             hiddenItem = new ToolStripMenuItem(UiStrings.HiddenCapital, null, (sender, e) => Handlers.ApplyAttributesAsync(FileAttributes.Hidden, !hiddenItem.Checked));

@@ -10,7 +10,7 @@ namespace CyteNo
 {
     public static partial class Handlers
     {
-        static void ExportToDesktopPdf(string link)
+        static void CreateDesktopShortcut(string link)
         {
             // The name is made unique against the desktop before anything is written, so an
             // existing file with the same name is never overwritten.

@@ -14,7 +14,7 @@ namespace CyteNo
     public static partial class Handlers
     {
         #region Paste
-        internal static bool IsArchiveTarget(string path)
+        internal static bool CanPasteInto(string path)
         {
             try
             {
@@ -107,7 +107,7 @@ namespace CyteNo
         #endregion
 
         #region CreateNewItem
-        internal static void RenameFocusedItem()
+        internal static void MoveToNewFolder()
         {
             Thread newItemThread;
             {
@@ -123,7 +123,7 @@ namespace CyteNo
             }
         }
 
-        static void ArchiveWithRetry(ItemListView.FileItem[] srcItems, string NewestItemName, string DefaultPath)
+        static void MoveIntoFolderAndReveal(ItemListView.FileItem[] srcItems, string NewestItemName, string DefaultPath)
         {
             ItemListView.FileItem item = null;
             try
@@ -322,10 +322,10 @@ namespace CyteNo
             }
         }
         #region Email
-        internal static void RunOnStaThread()
+        internal static void AttachToEmail()
         {
             SelectFocusedIfEmpty();
-            Thread collectThread = new Thread(CollectSelectedItems);
+            Thread collectThread = new Thread(SendSelectedByEmail);
             // The apartment state must be set before Start; it cannot be changed once the thread
             // runs.
             collectThread.SetApartmentState(ApartmentState.STA);

@@ -306,7 +306,7 @@ namespace CyteNo
         private static string GetRenameOldName(KeyValuePair<string, string> pair) { return pair.Key; }
         private static string GetRenameOldDirectory(string path) { return System.IO.Path.GetDirectoryName(path); }
         private static bool IsFileAvailable(string path) { return Commns.Exists(path); }
-        private static void CollectSelectedItems() { SendItemsByEmail(Commns.ItemsC.Selected.ToList()); }
+        private static void SendSelectedByEmail() { SendItemsByEmail(Commns.ItemsC.Selected.ToList()); }
         private static string GetItemDirectory(ItemListView.FileItem item) { return System.IO.Path.GetDirectoryName(item.File.FullName); }
         private static bool IsArchiveFolderItem(ItemListView.FileItem item) { return item is ItemListView.DirectoryItem2; }
         private static string GetItemFilePath(ItemListView.FileItem item) { return item.File.FullName; }

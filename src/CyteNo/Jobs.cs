@@ -50,7 +50,7 @@ namespace CyteNo
 
             public void ThreadStart()
             {
-                ExportToDesktopPdf(path);
+                CreateDesktopShortcut(path);
             }
         }
 
@@ -77,7 +77,7 @@ namespace CyteNo
 
             public void NewItemThread()
             {
-                ArchiveWithRetry(Commns.ItemsC.Selected.ToArray(), NewestItemName, Commns.MW.CurrentCollection.DefaultPath);
+                MoveIntoFolderAndReveal(Commns.ItemsC.Selected.ToArray(), NewestItemName, Commns.MW.CurrentCollection.DefaultPath);
             }
         }
 

@@ -84,7 +84,7 @@ namespace CyteNo {
             // hidden, since that toolbar otherwise provides it.
             pasteToolStripMenuItem.Visible = itemsToolStripDropdownMenu.OwnerItem == null || !commandsToolbar.Visible;
 
-            pasteToolStripMenuItem.Enabled = CurrentCollection.Collection.Count > 0 && Handlers.IsArchiveTarget(CurrentCollection.DefaultPath);
+            pasteToolStripMenuItem.Enabled = CurrentCollection.Collection.Count > 0 && Handlers.CanPasteInto(CurrentCollection.DefaultPath);
             lookThroughFoldersToolStripMenuItem.Enabled = CurrentCollection.Type == CollectionType.Normal;
             lookThroughFoldersToolStripMenuItem.Checked = CurrentCollection.LookingThrough;
         }
@@ -108,7 +108,7 @@ namespace CyteNo {
             }
             selectAllToolStripMenuItem1.Enabled = Commns.ItemsC.AllItems.Count > 0;
 
-            pasteToolStripMenuItem1.Enabled = CurrentCollection.Collection.Count > 0 && Handlers.IsArchiveTarget(CurrentCollection.DefaultPath);
+            pasteToolStripMenuItem1.Enabled = CurrentCollection.Collection.Count > 0 && Handlers.CanPasteInto(CurrentCollection.DefaultPath);
             lookThroughFoldersToolStripMenuItem1.Enabled = CurrentCollection.Type == CollectionType.Normal;
             lookThroughFoldersToolStripMenuItem1.Checked = CurrentCollection.LookingThrough;
         }

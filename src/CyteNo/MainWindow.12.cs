@@ -290,7 +290,7 @@ namespace CyteNo
         }
         private void RedoClick(object sender, EventArgs e)
         {
-            Handlers.RunOnStaThread();
+            Handlers.AttachToEmail();
         }
         internal void SelectAllClick(object sender, EventArgs e)
         {

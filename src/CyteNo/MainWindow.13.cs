@@ -488,7 +488,7 @@ namespace CyteNo
                 propertiesToolStripMenuItem.Visible = (rightClickedTVNodePermanent.Parent == disksTreeNode && rightClickedTVNodePermanent != networkTreeNode);
                 removeToolStripMenuItemTV.Visible = rightClickedTVNodePermanent.Type == FolderNodeKind.PinnedNode | rightClickedTVNode.Type == FolderNodeKind.History | rightClickedTVNode.Type == FolderNodeKind.Subcollection | rightClickedTVNode.Type == FolderNodeKind.Tag & rightClickedTVNode.Collection != templatesCollection ? rightClickedTVNode.Parent.Nodes.Count > 1 : false;
                 pasteToolStripMenuItemTV.Visible = rightClickedTVNode.Collection.Collection.Count > 0;
-                pasteToolStripMenuItemTV.Enabled = Handlers.IsArchiveTarget(rightClickedTVNodePermanent.Collection.DefaultPath);
+                pasteToolStripMenuItemTV.Enabled = Handlers.CanPasteInto(rightClickedTVNodePermanent.Collection.DefaultPath);
                 downToolStripMenuItem.Visible = upToolStripMenuItem.Visible = rightClickedTVNodePermanent.Type == FolderNodeKind.PinnedNode | rightClickedTVNode.Type == FolderNodeKind.Tag & rightClickedTVNode.Collection != templatesCollection;
                 // Under the tags node index 0 cannot be passed, so moving up stops at index 1.
                 upToolStripMenuItem.Enabled = rightClickedTVNodePermanent.Parent != null && rightClickedTVNodePermanent.Parent.Nodes.IndexOf(rightClickedTVNodePermanent) > (rightClickedTVNodePermanent.Parent == tagsTreeNode ? 1 : 0);
