@@ -158,7 +158,7 @@ namespace CyteNo
             if (isZipDeleted)
                 ArchiveFiles(sourceZipFolder, Directory.GetFileSystemEntries(exctractedZipFolder), false);
 
-            StartItemsThread(new string[] { exctractedZipFolder }, true, true, false);
+            DeletePathsAsync(new string[] { exctractedZipFolder }, true, true, false);
         }
 
         static void OpenRestoredItems()
@@ -293,7 +293,7 @@ namespace CyteNo
             }
         }
 
-        static void PasteCopiedItems()
+        static void UndoTransfer()
         {
             bool lockTaken = false;
             try
@@ -302,11 +302,11 @@ namespace CyteNo
                 // When the copied items have not been processed yet, they are moved back.
                 // Otherwise the copies whose originals are missing are deleted.
                 if (isCopied == false)
-                    ProcessCopiedItems(true);
+                    MoveItemsBack(true);
                 else
                 {
                     IEnumerable<string> pI = copiedItems.Where(IsCopiedFileMissing).Select(GetRenameNewName);
-                    StartItemsThread(pI.ToArray(), true, true, false);
+                    DeletePathsAsync(pI.ToArray(), true, true, false);
                 }
             }
             finally
@@ -318,7 +318,7 @@ namespace CyteNo
             Commns.MW.notifyBox.RemoveByType(101);
         }
 
-        static void ProcessCopiedItems(bool inBackground)
+        static void MoveItemsBack(bool inBackground)
         {
             List<KeyValuePair<string, string>> failed;
 
@@ -394,7 +394,7 @@ namespace CyteNo
                 Monitor.Enter(createdItemsLocker, ref lockTaken);
                 // Only created paths that are still visible are deleted; errors are swallowed so
                 // that the lock is still released.
-                StartItemsThread(createdItems.Where(IsPathAvailable).ToArray(), true, true, false);
+                DeletePathsAsync(createdItems.Where(IsPathAvailable).ToArray(), true, true, false);
             }
             catch { }
             finally
@@ -421,7 +421,7 @@ namespace CyteNo
                         Monitor.Enter(copiedItemsLocker, ref lockTaken1);
                         isCopied = false;
                         copiedItems = copiedItemsO;
-                        ProcessCopiedItems(false);
+                        MoveItemsBack(false);
                     }
                     finally
                     {
@@ -454,7 +454,7 @@ namespace CyteNo
             }
         }
 
-        static void RunInBackground()
+        static void RestoreDeletedItemsAsync()
         {
             Thread restoreThread = new Thread(() => RestoreDeletedItems());
             restoreThread.Start();

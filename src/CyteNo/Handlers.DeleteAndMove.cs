@@ -13,10 +13,10 @@ namespace CyteNo
 {
     public static partial class Handlers
     {
-        internal static void DeleteItems(ItemListView.FileItem[] ItemArray, bool removecompletly, bool silent = false, bool hideProgress = false)
+        internal static void DeleteItems(ItemListView.FileItem[] ItemArray, bool removeCompletely, bool silent = false, bool hideProgress = false)
         {
             var deletedDirs = new List<string>();
-            if (removecompletly)
+            if (removeCompletely)
             {
                 if (!silent)
                 {
@@ -47,8 +47,8 @@ namespace CyteNo
 
                 // An item that is already gone cannot go to the recycle bin, so one missing path
                 // turns the whole batch into a permanent delete, and no undo is offered later.
-                if (!removecompletly)
-                    removecompletly = paths.Any(IsNotPresent);
+                if (!removeCompletely)
+                    removeCompletely = paths.Any(IsNotPresent);
 
                 var fo = new ShellLib.ShellFileOperation();
                 fo.Operation = ShellLib.ShellFileOperation.FileOperations.FO_DELETE;
@@ -56,7 +56,7 @@ namespace CyteNo
                 // The flags depend on the mode. A permanent delete leaves out FOF_ALLOWUNDO. A
                 // silent call skips confirmation but keeps undo off. Otherwise the shell's
                 // recycle-bin delete is used, with confirmation only when DeleteAlwaysAsk is set.
-                if (removecompletly && !silent)
+                if (removeCompletely && !silent)
                     fo.OperationFlags = ShellLib.ShellFileOperation.ShellFileOperationFlags.FOF_WANTNUKEWARNING;
                 else if (silent)
                     fo.OperationFlags = ShellLib.ShellFileOperation.ShellFileOperationFlags.FOF_NOCONFIRMATION | ShellLib.ShellFileOperation.ShellFileOperationFlags.FOF_WANTNUKEWARNING;
@@ -138,11 +138,11 @@ namespace CyteNo
                                 // Undo is offered only for recycle-bin deletes. After a permanent
                                 // delete UndoDelegate is cleared, so an older undo cannot be run
                                 // against this batch.
-                                if (!removecompletly)
+                                if (!removeCompletely)
                                 {
                                     d.Icon = ImageResources.undo;
                                     d.ButtonText = UiStrings.Undo;
-                                    Action action = RunInBackground;
+                                    Action action = RestoreDeletedItemsAsync;
                                     d.ButtonDelegate = action;
                                     UndoDelegate = action;
                                     UndoText = UiStrings.UndoDelete;
@@ -276,7 +276,7 @@ namespace CyteNo
                 }
 
                 if (oldfiles.Count > 0)
-                    StartItemsThread(oldfiles.ToArray(), true, true, false);
+                    DeletePathsAsync(oldfiles.ToArray(), true, true, false);
 
                 // The check date is recorded only after the scan succeeds; any failure is
                 // swallowed and leaves the old date in place.
@@ -297,7 +297,7 @@ namespace CyteNo
         {
             // Sends the remembered folder to the recycle bin with prompts. Because deletedFolder
             // is shared, a later delete can replace it before the button is pressed.
-            StartItemsThread(new[] { deletedFolder }, false, false, false);
+            DeletePathsAsync(new[] { deletedFolder }, false, false, false);
         }
 
         internal static void MoveToDefaultFolder(bool Move)
@@ -320,7 +320,7 @@ namespace CyteNo
             thread.Start();
         }
 
-        internal static void MoveItems(bool Move, string destination, string[] files, bool UndoOperaition = false)
+        internal static void MoveItems(bool Move, string destination, string[] files, bool undoOperation = false)
         {
             var items = new ItemListView.FileItem[files.Count()];
 
@@ -342,7 +342,7 @@ namespace CyteNo
 
             var thread = new Thread(() =>
             {
-                TransferItems(move, items, destination, UndoOperaition, false, UndoOperaition);
+                TransferItems(move, items, destination, undoOperation, false, undoOperation);
             });
             thread.Start();
         }

@@ -321,7 +321,7 @@ namespace CyteNo
         /// </summary>
         private static bool IsOpticalDrivePath(string path) { if (!path.StartsWith(StringLookup.GetString(215), StringComparison.Ordinal)) return new System.IO.DriveInfo(System.IO.Path.GetPathRoot(path)).DriveType == System.IO.DriveType.CDRom; return false; }
         private static string GetItemPathKey(ItemListView.FileItem item) { return item.File.FullName; }
-        private static void ProcessSelectedItems() { RestoreDeletedItems(Commns.ItemsC.Selected.ToArray()); }
+        private static void RestoreSelectedItems() { RestoreDeletedItems(Commns.ItemsC.Selected.ToArray()); }
         private static string GetDeletedItemName(ItemListView.FileItem item) { return ((ItemListView.DeletedItem)item).FullNameDeleted; }
         private static bool IsPathAvailable(string path) { return Commns.Exists(path); }
         private static string GetItemPathName(ItemListView.FileItem item) { return item.File.FullName; }

@@ -257,7 +257,7 @@ namespace CyteNo
 
                             // The same action serves both the notice button and UndoDelegate, so
                             // either one undoes the transfer recorded in copiedItems.
-                            Action undoAction = PasteCopiedItems;
+                            Action undoAction = UndoTransfer;
 
                             undoInfo.ButtonText = UiStrings.Undo;
                             undoInfo.ButtonDelegate = undoAction;

@@ -251,12 +251,12 @@ namespace CyteNo
                 Commns.MW.NewCurrentCollection(new MainWindow.CollectionDescriptor(Filtering, Filtering[0].Directory, String.Join(StringLookup.GetString(1778), Filtering.Select(GetDirInfoFolderName)), false, -1), false, false, false);
         }
 
-        internal static void StartItemsThread(String[] List, bool Completly, bool Invisibly = false, bool noProgress = false)
+        internal static void DeletePathsAsync(String[] paths, bool completely, bool silent = false, bool hideProgress = false)
         {
             ItemListView.FileItem CurrentItem;
             var Rebuilt = new List<ItemListView.FileItem>();
-            Rebuilt.Capacity = List.Length;
-            foreach (String file in List)
+            Rebuilt.Capacity = paths.Length;
+            foreach (String file in paths)
             {
                 // Looks up an existing item for each path first so the deleter works on the same
                 // objects the list shows.
@@ -274,16 +274,16 @@ namespace CyteNo
             // No thread is started when none of the paths resolved.
             if (Rebuilt.Count > 0)
             {
-                Thread deleter = new Thread(() => DeleteItems(Rebuilt.ToArray(), Completly, Invisibly, noProgress));
+                Thread deleter = new Thread(() => DeleteItems(Rebuilt.ToArray(), completely, silent, hideProgress));
                 deleter.Start();
             }
         }
 
-        public static void Delete(bool completly)
+        public static void Delete(bool completely)
         {
             SelectFocusedIfEmpty();
             // Deletion runs on its own thread so the window stays responsive during long deletes.
-            Thread deleter = new Thread(() => DeleteItems(Commns.ItemsC.Selected.ToArray(), completly, false));
+            Thread deleter = new Thread(() => DeleteItems(Commns.ItemsC.Selected.ToArray(), completely, false));
             deleter.Start();
         }
     }

@@ -409,7 +409,7 @@ namespace CyteNo
     {
       if(this.LastShortcut != null)
       {
-        Handlers.StartItemsThread(new string[] { (string)this.LastShortcut.Tag }, true, true, false);
+        Handlers.DeletePathsAsync(new string[] { (string)this.LastShortcut.Tag }, true, true, false);
         // The item is started first, then its shortcut is removed from the bar and the lookup.
         this.RemoveLaunchbarShortcut(this.LastShortcut.Tag.ToString());
       }

@@ -630,7 +630,7 @@ namespace CyteNo
 				// Ctrl+Delete passes the path of every directory in the current collection, with
 				// Shift forwarded as the second argument.
 				string[] Paths = CurrentCollection.Collection.Select<DirInfo,string>(GetDirectoryPath).ToArray<string>();
-				Handlers.StartItemsThread(Paths, e.Shift,false,false);
+				Handlers.DeletePathsAsync(Paths, e.Shift,false,false);
 				e.SuppressKeyPress = true;
 				return;
 			}

@@ -419,11 +419,11 @@ namespace CyteNo
 
             if (node == recycleTreeNode)
             {
-                // Holding Shift changes only the first flag passed to StartItemsThread.
+                // Holding Shift changes only the first flag passed to DeletePathsAsync.
                 if (System.Windows.Forms.Control.ModifierKeys == Keys.Shift)
-                    Handlers.StartItemsThread(DragFiles, true, false, false);
+                    Handlers.DeletePathsAsync(DragFiles, true, false, false);
                 else
-                    Handlers.StartItemsThread(DragFiles, false, false, false);
+                    Handlers.DeletePathsAsync(DragFiles, false, false, false);
             }
             else if (node == bookmarksTreeNode || (node != null && node.Parent == tagsTreeNode))
             {

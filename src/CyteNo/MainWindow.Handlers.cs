@@ -452,7 +452,7 @@ namespace CyteNo
             // and logged an exception, nor when the destination folder could not be created.
             if (delete)
             {
-                StartItemsThread(new string[] { ZipFilePath },
+                DeletePathsAsync(new string[] { ZipFilePath },
                         true, true, true);
             }
         }
@@ -470,7 +470,7 @@ namespace CyteNo
         #region RecycleBin
         internal static void RunInStaThread()
         {
-            Thread NewThread = new Thread(ProcessSelectedItems);
+            Thread NewThread = new Thread(RestoreSelectedItems);
             // Shell file operations here run on their own STA thread.
             NewThread.SetApartmentState(ApartmentState.STA);
             NewThread.Start();
