@@ -156,9 +156,9 @@ namespace CyteNo
             // When the source zip was deleted, the extracted contents are archived back into it
             // before the extraction folder is removed.
             if (isZipDeleted)
-                ArchiveFiles(sourceZipFolder, Directory.GetFileSystemEntries(exctractedZipFolder), false);
+                ArchiveFiles(sourceZipFolder, Directory.GetFileSystemEntries(extractedZipFolder), false);
 
-            DeletePathsAsync(new string[] { exctractedZipFolder }, true, true, false);
+            DeletePathsAsync(new string[] { extractedZipFolder }, true, true, false);
         }
 
         static void OpenRestoredItems()
@@ -204,7 +204,7 @@ namespace CyteNo
                 if (!Commns.MW.CurrentCollection.Collection.Exists(IsPasteTarget))
                 {
                     MainWindow.CollectionDescriptor cd;
-                    TabDescriptor tabD = Commns.MW.TabsMRU.FirstOrDefault(HasDirectoryHistory);
+                    TabDescriptor tabD = Commns.MW.TabsMRU.FirstOrDefault(ShowsPasteDirectory);
                     if (tabD == null)
                     {
                         cd = new MainWindow.CollectionDescriptor(Path.GetDirectoryName(Commns.ItemsC.PasteItems[0]));
@@ -299,13 +299,13 @@ namespace CyteNo
             try
             {
                 Monitor.Enter(copiedItemsLocker, ref lockTaken);
-                // When the copied items have not been processed yet, they are moved back.
-                // Otherwise the copies whose originals are missing are deleted.
+                // Items that were moved are moved back; of items that were copied, the copies still
+                // in the destination are deleted.
                 if (isCopied == false)
                     MoveItemsBack(true);
                 else
                 {
-                    IEnumerable<string> pI = copiedItems.Where(IsCopiedFileMissing).Select(GetRenameNewName);
+                    IEnumerable<string> pI = copiedItems.Where(IsCopyPresent).Select(GetRenameNewName);
                     DeletePathsAsync(pI.ToArray(), true, true, false);
                 }
             }

@@ -32,7 +32,7 @@ namespace CyteNo
             {
                 SetLockedState(ref ItemArray, true);
 
-                var IsDir = ItemArray.Any(IsArchiveFolder);
+                var IsDir = ItemArray.Any(IsFolderItem);
 
                 var paths = ItemArray.Select(GetItemFullPath).ToArray();
 
@@ -45,10 +45,10 @@ namespace CyteNo
                     Commns.ItemsC.deleteDirectory.AddRange(deletedDirs);
                 }
 
-                // An item that is already gone cannot go to the recycle bin, so one missing path
+                // An item outside the document drive cannot go to the recycle bin, so one such path
                 // turns the whole batch into a permanent delete, and no undo is offered later.
                 if (!removeCompletely)
-                    removeCompletely = paths.Any(IsNotPresent);
+                    removeCompletely = paths.Any(IsOutsideDocumentDrive);
 
                 var fo = new ShellLib.ShellFileOperation();
                 fo.Operation = ShellLib.ShellFileOperation.FileOperations.FO_DELETE;
@@ -91,7 +91,7 @@ namespace CyteNo
                         {
                             // Undo delete.
                             if (!(ItemArray[0] is ItemListView.DeletedItem))
-                                deletedItems = new List<string>(paths.Where(IsNotAccessible));
+                                deletedItems = new List<string>(paths.Where(IsMissing));
                             else
                                 deletedItems = ItemArray.Select(GetDeletedFullName).ToList();
 
@@ -166,7 +166,7 @@ namespace CyteNo
                 // lose their tags and links; those of a cancelled or failed delete are kept.
                 for (int i = paths.Length - 1; i >= 0; i--)
                 {
-                    if (ItemArray[i].Tags.Count > 0 && IsNotAccessible(paths[i]))
+                    if (ItemArray[i].Tags.Count > 0 && IsMissing(paths[i]))
                     {
                         // Tag id 1 also has links held by the main window; they are removed on the
                         // UI thread through Invoke.

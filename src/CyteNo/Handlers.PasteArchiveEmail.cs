@@ -168,7 +168,7 @@ namespace CyteNo
                 // Folder items being archived are removed from the Desk collection before the
                 // archive thread starts. Desk is then replaced with a new descriptor so the change
                 // is picked up.
-                foreach (string dir in selection.Selected.Where(IsArchiveFolderItem).Select(GetItemFilePath).Distinct())
+                foreach (string dir in selection.Selected.Where(IsFolder).Select(GetItemFilePath).Distinct())
                 {
                     Predicate<MainWindow.DirInfo> matchesDir = (MainWindow.DirInfo dirInfo) => dirInfo.Directory == dir;
                     i = Commns.MW.Desk.Collection.Find(matchesDir);

@@ -288,14 +288,14 @@ namespace CyteNo
         private static void RefreshMainWindow() { Commns.MW.InitializeWindow(); }
         private static void ReloadCurrentFolder() { ShowSystemFiles(); }
         private static string GetDirInfoFolderName(MainWindow.DirInfo dir) { return System.IO.Path.GetFileName(dir.Directory); }
-        private static bool IsArchiveFolder(ItemListView.FileItem item) { return item is ItemListView.DirectoryItem2; }
+        private static bool IsFolderItem(ItemListView.FileItem item) { return item is ItemListView.DirectoryItem2; }
         private static string GetItemFullPath(ItemListView.FileItem item) { return item.File.FullName; }
         private static string GetParentDirectory(string path) { return System.IO.Path.GetDirectoryName(path); }
         /// <summary>
         /// True for paths outside the document drive.
         /// </summary>
-        private static bool IsNotPresent(string path) { return !IsInDocumentDrive(path); }
-        private static bool IsNotAccessible(string path) { return !Commns.Exists(path); }
+        private static bool IsOutsideDocumentDrive(string path) { return !IsInDocumentDrive(path); }
+        private static bool IsMissing(string path) { return !Commns.Exists(path); }
         private static string GetDeletedFullName(ItemListView.FileItem item) { return ((ItemListView.DeletedItem)item).FullNameDeleted; }
         /// <summary>
         /// Items without tags always return false, whether or not their file exists.
@@ -308,7 +308,7 @@ namespace CyteNo
         private static bool IsFileAvailable(string path) { return Commns.Exists(path); }
         private static void SendSelectedByEmail() { SendItemsByEmail(Commns.ItemsC.Selected.ToList()); }
         private static string GetItemDirectory(ItemListView.FileItem item) { return System.IO.Path.GetDirectoryName(item.File.FullName); }
-        private static bool IsArchiveFolderItem(ItemListView.FileItem item) { return item is ItemListView.DirectoryItem2; }
+        private static bool IsFolder(ItemListView.FileItem item) { return item is ItemListView.DirectoryItem2; }
         private static string GetItemFilePath(ItemListView.FileItem item) { return item.File.FullName; }
         private static string GetItemDirectoryPath(ItemListView.FileItem item) { return System.IO.Path.GetDirectoryName(item.File.FullName); }
         private static string GetRenameOldPath(KeyValuePair<string, string> pair) { return pair.Key; }
@@ -336,7 +336,7 @@ namespace CyteNo
         /// <summary>
         /// Only folder-type history is searched; any other history type returns false.
         /// </summary>
-        private static bool HasDirectoryHistory(TabDescriptor tab) { if (tab.CurrentHistory.Type == CollectionType.Normal) return tab.CurrentHistory.Collection.Exists(IsPasteDirectory); return false; }
+        private static bool ShowsPasteDirectory(TabDescriptor tab) { if (tab.CurrentHistory.Type == CollectionType.Normal) return tab.CurrentHistory.Collection.Exists(IsPasteDirectory); return false; }
         private static bool IsItemSelected(ItemListView.FileItem item) { return item.Selected; }
         /// <summary>
         /// Same test as IsPasteTarget but without regard to case. PasteItems must also be non-empty
@@ -347,7 +347,7 @@ namespace CyteNo
         /// True when a file with the same name as the pair's key already exists under
         /// copiedDestination.
         /// </summary>
-        private static bool IsCopiedFileMissing(KeyValuePair<string, string> pair) { return Commns.Exists(System.IO.Path.Combine(copiedDestination, System.IO.Path.GetFileName(pair.Key))); }
+        private static bool IsCopyPresent(KeyValuePair<string, string> pair) { return Commns.Exists(System.IO.Path.Combine(copiedDestination, System.IO.Path.GetFileName(pair.Key))); }
         private static string GetRenameNewName(KeyValuePair<string, string> pair) { return pair.Value; }
         private static bool IsRenameTargetMissing(KeyValuePair<string, string> pair) { return !Commns.Exists(pair.Value); }
         private static string GetRenameOldDirectoryPath(KeyValuePair<string, string> pair) { return System.IO.Path.GetDirectoryName(pair.Key); }

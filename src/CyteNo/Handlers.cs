@@ -53,7 +53,7 @@ namespace CyteNo
         internal static bool AddDeletedItems = false;
         private static string deletedFolder;
 
-        private static string exctractedZipFolder;
+        private static string extractedZipFolder;
         private static string sourceZipFolder;
         private static bool isZipDeleted = false;
 

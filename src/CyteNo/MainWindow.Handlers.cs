@@ -420,7 +420,7 @@ namespace CyteNo
                 // These fields hold the state that CleanExtractedZip uses for undo, so they are
                 // only set after every entry has been copied.
                 UndoText = UiStrings.UndoExtract;
-				exctractedZipFolder = destinationPathFinal;
+				extractedZipFolder = destinationPathFinal;
 				sourceZipFolder = ZipFilePath;
 				isZipDeleted = delete;
 				
