@@ -37,10 +37,6 @@ namespace CyteNo
             try
             {
 
-                string destinationDir = destination;
-
-                bool copy = !move;
-
                 if (move)
                     SetLockedState(ref filesAndDirectories, true);
                 else
@@ -48,7 +44,7 @@ namespace CyteNo
 
 
                 List<string> sourceItems = new List<string>();
-                List<string> linkItems = new List<string>();
+                List<string> duplicateItems = new List<string>();
 
                 // Items whose parent folder already is the destination are not transferred. On a
                 // move they are just unlocked, since moving them onto themselves would do nothing.
@@ -59,7 +55,7 @@ namespace CyteNo
                         if (move)
                             filesAndDirectories[i].Locked = false;
                         else
-                            linkItems.Add(filesAndDirectories[i].File.FullName);
+                            duplicateItems.Add(filesAndDirectories[i].File.FullName);
                     }
                     else
                     {
@@ -107,7 +103,7 @@ namespace CyteNo
 
                     shFileOp.DoOperation();
 
-                    HashSet<string> fileDays = new HashSet<string>();
+                    HashSet<string> sourceDirs = new HashSet<string>();
 
                     lock (copiedItemsLocker)
                     {
@@ -170,7 +166,7 @@ namespace CyteNo
 
                             // This gathers the distinct source folders, so one statistic is saved
                             // per folder rather than per item.
-                            fileDays.Add(Path.GetDirectoryName(sourceFiles[i]));
+                            sourceDirs.Add(Path.GetDirectoryName(sourceFiles[i]));
 
                         }
 
@@ -179,13 +175,13 @@ namespace CyteNo
                         else if (!tempCopy)
                             copiedItems = tempItems;
 
-                        foreach (string dir in fileDays)
+                        foreach (string dir in sourceDirs)
                         {
                             // No statistic is saved when the destination itself is an Archive
                             // collection folder.
                             if (!Commns.MW.Archive.Collection.Exists(x => x.Directory == destination))
                                 if (!tempCopy)
-                                    SaveStatistic(dir, destination, 0);
+                                    SaveStatistic(dir, destination, (byte)Operation.gotoFolder);
                         }
 
                         if (tempItems.Count > 0 && !tempCopy && !archiveTemp)
@@ -225,17 +221,17 @@ namespace CyteNo
                                 // This count is read after the paste lock has been released.
                                 if (Commns.ItemsC.PasteItems.Count > 0)
                                 {
-                                    NotificationItem sel2NoticeInfo = new NotificationItem();
+                                    NotificationItem selectNotice = new NotificationItem();
 
-                                    sel2NoticeInfo.Icon = ImageResources.check;
-                                    sel2NoticeInfo.ButtonText = UiStrings.Select;
-                                    sel2NoticeInfo.ButtonDelegate = SelectPastedItems;
+                                    selectNotice.Icon = ImageResources.check;
+                                    selectNotice.ButtonText = UiStrings.Select;
+                                    selectNotice.ButtonDelegate = SelectPastedItems;
 
-                                    sel2NoticeInfo.Type = 101;
+                                    selectNotice.Type = 101;
 
-                                    sel2NoticeInfo.Text = UiStrings.SelectPaste;
+                                    selectNotice.Text = UiStrings.SelectPaste;
 
-                                    Commns.MW.notifyBox.AddMessage(sel2NoticeInfo);
+                                    Commns.MW.notifyBox.AddMessage(selectNotice);
 
                                 }
                             }
@@ -309,7 +305,7 @@ namespace CyteNo
                 }
 
                 // Shortcuts moved or copied elsewhere lead here too, for their links notice.
-                if (linkItems.Count > 0 || linkDirs.Count > 0)
+                if (duplicateItems.Count > 0 || linkDirs.Count > 0)
                 {
                     List<string> created = new List<string>();
 
@@ -318,9 +314,9 @@ namespace CyteNo
 
                     // Each copy onto itself runs as its own shell operation, targeting a unique
                     // name in the same folder. Only copies that actually appear on disk are kept.
-                    for (int i = 0; i < linkItems.Count(); i++)
+                    for (int i = 0; i < duplicateItems.Count(); i++)
                     {
-                        string path = linkItems[i];
+                        string path = duplicateItems[i];
 
                         sourceFiles[0] = path;
 
@@ -361,11 +357,11 @@ namespace CyteNo
                     {
 
 
-                        // This holds the shortcut targets, not linkItems. The links notice is
+                        // This holds the shortcut targets, not duplicateItems. The links notice is
                         // driven by the shortcuts that were transferred.
                         Handlers.linkItems = linkDirs;
                         linkDestination = destination;
-                        linkCopy = copy;
+                        linkCopy = !move;
 
 
                         if (Handlers.linkItems.Count > 0)
@@ -374,7 +370,7 @@ namespace CyteNo
 
                             // An empty destination gets a warning icon and a beep instead of a
                             // question icon.
-                            if (Commns.IsDirEmpty(destinationDir))
+                            if (Commns.IsDirEmpty(destination))
                             {
                                 linkInfo.Icon = SystemIcons.Warning;
                                 System.Media.SystemSounds.Beep.Play();
