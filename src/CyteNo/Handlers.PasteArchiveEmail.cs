@@ -56,50 +56,48 @@ namespace CyteNo
             }    if (Commns.ItemsC.ClipboardCut) Clipboard.Clear();
         }
 
-        static void PasteFilesFiltered(string folder, bool into, bool overwrite, string[] paths)
+        static void PasteFilesFiltered(string folder, bool into, bool move, string[] paths)
         {
             try
             {
                 {
                     int i = 0;
-                    // Paths for which IsFileAvailable is true go into invalidPaths, and those are
-                    // the ones transferred. The remaining paths form validPaths and are reported
+                    // Paths for which IsFileAvailable is true go into availablePaths, and those are
+                    // the ones transferred. The remaining paths form missingPaths and are reported
                     // as not found.
-                    var invalidPaths = paths.Where(IsFileAvailable);
-                    var validPaths = paths.Except(invalidPaths);
+                    var availablePaths = paths.Where(IsFileAvailable);
+                    var missingPaths = paths.Except(availablePaths);
                     // Sized to the transferable paths; the loop below fills it in the same order
                     // using i.
-                    ItemListView.FileItem[] srcItems = new ItemListView.FileItem[invalidPaths.Count()];
-                    if (validPaths.Count() > 0)
+                    ItemListView.FileItem[] srcItems = new ItemListView.FileItem[availablePaths.Count()];
+                    if (missingPaths.Count() > 0)
                     {
                         // The clipboard is rewritten to hold only the transferable paths, with the
                         // same cut or copy mode, so a later paste skips the missing ones.
-                        Commns.CutCopy(Commns.ItemsC.ClipboardCut, invalidPaths.ToArray());
+                        Commns.CutCopy(Commns.ItemsC.ClipboardCut, availablePaths.ToArray());
                         SystemSounds.Beep.Play();
                         {
                             var notification = new NotificationItem();
-                            notification.Text = (validPaths.Count() > 1 ? UiStrings.ClipboardItem : UiStrings.ClipboardItems) + @":
-" + BuildNotificationText(validPaths.ToList(), UiStrings.NotFound, true, true);
+                            notification.Text = (missingPaths.Count() > 1 ? UiStrings.ClipboardItem : UiStrings.ClipboardItems) + @":
+" + BuildNotificationText(missingPaths.ToList(), UiStrings.NotFound, true, true);
                             notification.Icon = SystemIcons.Error;
                             notification.Type = 100;
                             Commns.MW.notifyBox.AddMessage(notification);
                             // When every clipboard path is missing, nothing is transferred after
                             // the report.
-                            if (invalidPaths.Count() == 0) return;
+                            if (availablePaths.Count() == 0) return;
                         }
                     }
 
-                    foreach (string file in invalidPaths)
+                    foreach (string file in availablePaths)
                     {
-                        ItemListView.FileItem x;
                         // An existing item whose linkedfl matches the path is reused; otherwise a
                         // new item is built from the path.
-                        x = Commns.ItemsC.AllItems.Find(item => (item.linkedfl != null) ? (item.linkedfl.FullName == file) : false) ?? Commns.CreateFileItem(file);
-                        srcItems[i] = x;
+                        srcItems[i] = Commns.ItemsC.AllItems.Find(item => (item.linkedfl != null) ? (item.linkedfl.FullName == file) : false) ?? Commns.CreateFileItem(file);
                         i++;
                     }
 
-                    TransferItems(overwrite, srcItems, folder, false, true, false, false, false);
+                    TransferItems(move, srcItems, folder, false, true, false, false, false);
                 }
             }
             catch (Exception e) { Commns.ReportException(e); }
@@ -117,7 +115,7 @@ namespace CyteNo
                 // spaces from file and folder names.
                 while (renameJob.NewestItemName.EndsWith(" ", System.StringComparison.Ordinal))
                     renameJob.NewestItemName = renameJob.NewestItemName.Substring(0, renameJob.NewestItemName.Length - 1);
-                bool refresh = TryCreateDirectory(Path.Combine(Commns.MW.CurrentCollection.DefaultPath, renameJob.NewestItemName));
+                TryCreateDirectory(Path.Combine(Commns.MW.CurrentCollection.DefaultPath, renameJob.NewestItemName));
                 newItemThread = new Thread(renameJob.NewItemThread);
                 newItemThread.Start();
             }
@@ -139,9 +137,8 @@ namespace CyteNo
                     // mid-search.
                     lock (Commns.ItemsC.ActiveItems)
                     {
-                        List<ItemListView.FileItem> activeItems = Commns.ItemsC.ActiveItems;
                         Predicate<ItemListView.FileItem> isNewItem = new Predicate<ItemListView.FileItem>(f => (f.linkedfl != null) ? string.Equals(NewestItemName, f.linkedfl.Name) : false);
-                        item = activeItems.Find(isNewItem);
+                        item = Commns.ItemsC.ActiveItems.Find(isNewItem);
                         if (item != null)
                             Commns.ItemsC.RevealItem(item);
                     }
@@ -203,8 +200,7 @@ namespace CyteNo
                     {
                         ItemListView.FileItem[] items = grp.ToArray();
                         {
-                            var group = grp;
-                            Predicate<MainWindow.DirInfo> matchesGroup = (MainWindow.DirInfo dirInfo) => dirInfo.Directory == group.Key;
+                            Predicate<MainWindow.DirInfo> matchesGroup = (MainWindow.DirInfo dirInfo) => dirInfo.Directory == grp.Key;
                             MainWindow.DirInfo di = Commns.MW.Desk.Collection.Find(matchesGroup);
                             if (di != null)
                             {
@@ -406,9 +402,9 @@ namespace CyteNo
                         }
                         // The statistic is recorded once for each distinct directory, however many
                         // items came from it.
-                        foreach (string items in srcItems.Select(GetItemDirectory).Distinct())
+                        foreach (string directory in srcItems.Select(GetItemDirectory).Distinct())
                         {
-                            RecordStatisticAsync(items, items, 1);
+                            RecordStatisticAsync(directory, directory, 1);
                         }
                     }
                     else
