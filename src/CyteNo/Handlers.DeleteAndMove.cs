@@ -214,10 +214,8 @@ namespace CyteNo
                     // Any listed item whose directory lost an entry gets its preview marked for
                     // rebuilding; ResetUpdate runs once, and only when at least one item was
                     // marked.
-                    foreach (var str in deletedDirs)
+                    foreach (var sourceDir in deletedDirs)
                     {
-                        var sourceDir = str;
-
                         var match = Commns.ItemsC.AllItems.FirstOrDefault(item => Path.GetDirectoryName(item.File.FullName) == sourceDir);
                         if (match != null)
                         {
@@ -300,18 +298,17 @@ namespace CyteNo
             DeletePathsAsync(new[] { deletedFolder }, false, false, false);
         }
 
-        internal static void MoveToDefaultFolder(bool Move)
+        internal static void MoveToDefaultFolder(bool move)
         {
             SelectFocusedIfEmpty();
-            MoveItems(Move, Commns.MW.Desk.DefaultPath);
+            MoveItems(move, Commns.MW.Desk.DefaultPath);
             Commns.ResetAllPreviews();
         }
 
-        internal static void MoveItems(bool Move, string destination)
+        internal static void MoveItems(bool move, string destination)
         {
-            // The values are copied before the thread starts, so later selection changes do not
-            // affect this move.
-            var move = Move;
+            // The selection is copied before the thread starts, so later selection changes do
+            // not affect this move.
             var its = Commns.ItemsC.Selected.ToArray();
             var thread = new Thread(() =>
             {
@@ -320,7 +317,7 @@ namespace CyteNo
             thread.Start();
         }
 
-        internal static void MoveItems(bool Move, string destination, string[] files, bool undoOperation = false)
+        internal static void MoveItems(bool move, string destination, string[] files, bool undoOperation = false)
         {
             var items = new ItemListView.FileItem[files.Count()];
 
@@ -337,8 +334,6 @@ namespace CyteNo
                         items[i] = new ItemListView.DirectoryItem(new FileInfo(files[i]));
                 }
             }
-
-            var move = Move;
 
             var thread = new Thread(() =>
             {
