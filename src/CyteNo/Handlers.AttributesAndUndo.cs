@@ -23,12 +23,11 @@ namespace CyteNo
                 // The COM method creates the target file at freePath; the returned object is then
                 // configured and saved through late binding, since no interop types are
                 // referenced.
-                object object1 = type.InvokeMember(StringLookup.Get(1685), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, obj, new object[] { freePath });
-                object object2 = object1;
-                Type type1 = object2.GetType();
-                object newObj = type1.InvokeMember(StringLookup.Get(1714),
-                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.SetProperty, null, object2, new object[] { link });
-                type1.InvokeMember(StringLookup.Get(30722), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, object2, null);
+                object shortcut = type.InvokeMember(StringLookup.Get(1685), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, obj, new object[] { freePath });
+                Type shortcutType = shortcut.GetType();
+                shortcutType.InvokeMember(StringLookup.Get(1714),
+                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.SetProperty, null, shortcut, new object[] { link });
+                shortcutType.InvokeMember(StringLookup.Get(30722), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, shortcut, null);
 
                 Commns.MW.AddLaunchbarShortcut(freePath, link);
             }
@@ -107,11 +106,11 @@ namespace CyteNo
                 {
                     NotificationItem nb = new NotificationItem();
                     nb.Icon = ImageResources.undo;
-                    string attr = !isChecked ? UiStrings.Unmarked : UiStrings.Marked;
-                    string attr1 = attribute == FileAttributes.Hidden ? UiStrings.Hidden : UiStrings.Encrypted;
+                    string markText = !isChecked ? UiStrings.Unmarked : UiStrings.Marked;
+                    string attributeText = attribute == FileAttributes.Hidden ? UiStrings.Hidden : UiStrings.Encrypted;
                     // Failed paths are removed from the displayed names, so this relies on
                     // GetItemPathName returning the same full path that was stored in failedOps.
-                    nb.Text = BuildNotificationText(sourceItems.Select(GetItemPathName).Except(failedOps).ToList(), attr + StringLookup.Get(197) + attr1, true, false);
+                    nb.Text = BuildNotificationText(sourceItems.Select(GetItemPathName).Except(failedOps).ToList(), markText + StringLookup.Get(197) + attributeText, true, false);
                     nb.ButtonText = UiStrings.Undo;
                     Action undo = UndoAttributeChange;
                     nb.ButtonDelegate = undo;
@@ -305,8 +304,8 @@ namespace CyteNo
                     MoveItemsBack(true);
                 else
                 {
-                    IEnumerable<string> pI = copiedItems.Where(IsCopyPresent).Select(GetRenameNewName);
-                    DeletePathsAsync(pI.ToArray(), true, true, false);
+                    IEnumerable<string> copies = copiedItems.Where(IsCopyPresent).Select(GetRenameNewName);
+                    DeletePathsAsync(copies.ToArray(), true, true, false);
                 }
             }
             finally
@@ -339,7 +338,6 @@ namespace CyteNo
                     {
                         if (isDirCreated)
                         {
-                            Action<string> action = DeleteDirectory;
                             Task.Factory.StartNew(() =>
                             {
                                 TransferItems(true, source.Select(Commns.CreateFileItem).ToArray(), dir, true, false, true, false, false);
@@ -349,7 +347,7 @@ namespace CyteNo
                                 // after the move has run to its end; the delete is not recursive,
                                 // so while other moves still hold items in it, it stays. The
                                 // exception handler does not catch failures inside the task.
-                                action(Path.GetDirectoryName(source[0]));
+                                DeleteDirectory(Path.GetDirectoryName(source[0]));
                             }, TaskContinuationOptions.OnlyOnRanToCompletion);
                         }
                         else
@@ -413,14 +411,14 @@ namespace CyteNo
 
                 // Each archived batch is fed through the copied-items state, so copiedItems and
                 // isCopied are overwritten and hold the last batch afterwards.
-                foreach (List<KeyValuePair<string, string>> copiedItemsO in archivedItems)
+                foreach (List<KeyValuePair<string, string>> batch in archivedItems)
                 {
                     bool lockTaken1 = false;
                     try
                     {
                         Monitor.Enter(copiedItemsLocker, ref lockTaken1);
                         isCopied = false;
-                        copiedItems = copiedItemsO;
+                        copiedItems = batch;
                         MoveItemsBack(false);
                     }
                     finally
