@@ -38,7 +38,7 @@ namespace CyteNo
                         // Starting at the smallest DateTime means any real access time beats it.
                         // When several recycle bin entries share the same original path, the one
                         // with the latest last-access time is restored.
-                        DateTime biggest = new DateTime(1, 1, 1);
+                        DateTime latest = DateTime.MinValue;
                         Shell32.Shell objShell = null;
                         Shell32.Folder recycleBin = null;
                         try
@@ -57,9 +57,9 @@ namespace CyteNo
                                     if (String.Equals(Path.Combine(recycleBin.GetDetailsOf(fi, 1), fi.Name), item, StringComparison.OrdinalIgnoreCase))
                                     {
                                         DateTime current = new FileInfo(fi.Path).LastAccessTime;
-                                        if (current > biggest)
+                                        if (current > latest)
                                         {
-                                            biggest = current;
+                                            latest = current;
                                             destination = fi.Path;
                                         }
                                     }
@@ -87,7 +87,7 @@ namespace CyteNo
                                 // An existing file at the original path is not overwritten; the
                                 // shell gives the restored file another name instead.
                                 fileOp.OperationFlags = ShellFileOperation.ShellFileOperationFlags.FOF_RENAMEONCOLLISION;
-                                bool success = fileOp.DoOperation();
+                                fileOp.DoOperation();
 
                                 if (AddDeletedItems)
                                     AddItemToCollections(Commns.CreateFileItem(item));
@@ -95,8 +95,8 @@ namespace CyteNo
 
                                 // Tags saved at delete time are keyed by the original full path,
                                 // compared without regard to case.
-                                var tempo = deletedTags.FirstOrDefault((x) => String.Equals(x.Item2, item, StringComparison.OrdinalIgnoreCase));
-                                if (tempo != null)
+                                var savedTags = deletedTags.FirstOrDefault((x) => String.Equals(x.Item2, item, StringComparison.OrdinalIgnoreCase));
+                                if (savedTags != null)
                                 {
                                     // AddItemToCollections takes AllItemsLock again. Monitor locks
                                     // are reentrant, so this nested acquire on the same thread
@@ -106,24 +106,24 @@ namespace CyteNo
 
                                         // Reuses an item already in the list under its deleted
                                         // name. A fresh item is built only if none is found.
-                                        var temp = Commns.ItemsC.AllItems.Find((x) => String.Equals(x.FullNameDeleted, item, StringComparison.OrdinalIgnoreCase));
+                                        var restoredItem = Commns.ItemsC.AllItems.Find((x) => String.Equals(x.FullNameDeleted, item, StringComparison.OrdinalIgnoreCase));
 
-                                        if (temp == null)
-                                            temp = Commns.CreateFileItem(item);
+                                        if (restoredItem == null)
+                                            restoredItem = Commns.CreateFileItem(item);
 
-                                        temp.ClipIcon = ClipIconKind.None;
-                                        temp.Tags = new List<long>(tempo.Item1);
+                                        restoredItem.ClipIcon = ClipIconKind.None;
+                                        restoredItem.Tags = new List<long>(savedTags.Item1);
                                         // The tags are known, so the update loop reads only the
                                         // clipboard state, not the rows still being saved.
-                                        temp.TagsUpdated = true;
-                                        temp.ClipIcon = ClipIconKind.Null;
+                                        restoredItem.TagsUpdated = true;
+                                        restoredItem.ClipIcon = ClipIconKind.Null;
                                         // When AddDeletedItems is true, the item was already added
                                         // above. Otherwise it is shown only if the current
                                         // collection shares at least one of its restored tags.
                                         if (!AddDeletedItems)
                                         {
-                                            if (Commns.MW.CurrentCollection.Tags.Exists((x) => tempo.Item1.Contains(x)))
-                                                AddItemToCollections(temp);
+                                            if (Commns.MW.CurrentCollection.Tags.Exists((x) => savedTags.Item1.Contains(x)))
+                                                AddItemToCollections(restoredItem);
                                         }
                                     }
                                 }
@@ -159,15 +159,15 @@ namespace CyteNo
         /// Adds to both the full list and the visible list, then refreshes the scroll bar and
         /// scrolls to the item, all under AllItemsLock.
         /// </summary>
-        static void AddItemToCollections(ItemListView.FileItem temp)
+        static void AddItemToCollections(ItemListView.FileItem item)
         {
             lock (Commns.ItemsC.AllItemsLock)
             {
 
-            Commns.ItemsC.AllItems.Add(temp);
-            Commns.ItemsC.ActiveItems.Add(temp);
+            Commns.ItemsC.AllItems.Add(item);
+            Commns.ItemsC.ActiveItems.Add(item);
             Commns.ItemsC.UpdateScrollBar();
-            Commns.ItemsC.RevealItem(temp);
+            Commns.ItemsC.RevealItem(item);
             }
         }
 
@@ -198,7 +198,7 @@ namespace CyteNo
                             fileOp.DestFiles = new string[] { item.Key };
                             fileOp.Operation = ShellFileOperation.FileOperations.FO_MOVE;
                             fileOp.OperationFlags = ShellFileOperation.ShellFileOperationFlags.FOF_WANTNUKEWARNING;
-                            bool success = fileOp.DoOperation();
+                            fileOp.DoOperation();
 
                         }
                         catch (Exception ex)
@@ -217,9 +217,9 @@ namespace CyteNo
             }
         }
 
-        internal static string BuildNotificationText(List<string> wasError, string error, bool singleForm = true, bool full = false)
+        internal static string BuildNotificationText(List<string> files, string text, bool singleForm = true, bool full = false)
         {
-            return UiStrings.BuildFileListText( wasError, error, singleForm, full);
+            return UiStrings.BuildFileListText( files, text, singleForm, full);
         }
 
         internal static void SetCreatedItems(List<string> paths)
@@ -262,12 +262,12 @@ namespace CyteNo
                     var changeTime = new ChangeDateTime(ChangesCriticalTimes.eventtime.Value);
                     if (changeTime.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
-                        CriticalTimes ct = c.CriticalTimes.FirstOrDefault((x) => x.id == ChangesCriticalTimes.id); ;
+                        CriticalTimes ct = c.CriticalTimes.FirstOrDefault((x) => x.id == ChangesCriticalTimes.id);
                         ct.eventtime = changeTime.Time;
 
                         // The save happens only when the user confirmed with OK; cancelling leaves
                         // the database untouched.
-                        int i = c.SaveChanges();
+                        c.SaveChanges();
 
                       }
                     // Disposed on both the OK and the cancel path.
