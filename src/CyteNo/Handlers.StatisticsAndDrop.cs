@@ -168,16 +168,16 @@ namespace CyteNo {
          if (IsExcludedPath == null) {
             IsExcludedPath = new Func<string, bool>(IsReadOnlyPath);
          }
-         bool flag = !sources.Any(IsExcludedPath);
-         bool flag2 = !Commns.IsSpecialLocation(destination);
-         string simpleDestination = GetDestinationRoot(destination);
+         bool noSourceExcluded = !sources.Any(IsExcludedPath);
+         bool destinationNotSpecial = !Commns.IsSpecialLocation(destination);
+         string destinationRoot = GetDestinationRoot(destination);
          // When no source is excluded and the destination is not special, the drop defaults to
          // move.
-         if (flag && flag2) {
+         if (noSourceExcluded && destinationNotSpecial) {
             return false;
          }
          // When exactly one side is special or excluded, the drop defaults to copy.
-         if (flag != flag2) {
+         if (noSourceExcluded != destinationNotSpecial) {
             return true;
          }
          if (DestinationRootSelector == null) {
@@ -185,7 +185,7 @@ namespace CyteNo {
          }
          // Otherwise it copies only if some source root differs from the destination root,
          // compared case-insensitively. Same-root drops move.
-         return sources.AsEnumerable().Select(DestinationRootSelector).Distinct().Any(root => !string.Equals(root, simpleDestination, StringComparison.OrdinalIgnoreCase));
+         return sources.AsEnumerable().Select(DestinationRootSelector).Distinct().Any(root => !string.Equals(root, destinationRoot, StringComparison.OrdinalIgnoreCase));
       }
 
       private static string GetDestinationRoot(string path) {
@@ -216,15 +216,15 @@ namespace CyteNo {
 
       internal static void HandleDragEnter(object sender, DragEventArgs e, string destination) {
          if (CanAcceptDrop(destination, e.Data) && ((e.AllowedEffect & DragDropEffects.Copy) == DragDropEffects.Copy || (e.AllowedEffect & DragDropEffects.Move) == DragDropEffects.Move)) {
-            string[] array = (string[])e.Data.GetData(DataFormats.FileDrop);
+            string[] paths = (string[])e.Data.GetData(DataFormats.FileDrop);
             if (IsUnmovablePath == null) {
                IsUnmovablePath = new Func<string, bool>(IsOpticalDrivePath);
             }
             // Any source on an optical drive makes move impossible, so the preference is forced to
             // copy.
-            Commns.ItemsC.isDragMovePossible = !array.Any(IsUnmovablePath);
+            Commns.ItemsC.isDragMovePossible = !paths.Any(IsUnmovablePath);
             if (Commns.ItemsC.isDragMovePossible) {
-               if (IsCopyOnlyDrop(array, destination)) {
+               if (IsCopyOnlyDrop(paths, destination)) {
                   Commns.ItemsC.preferedDragDropEffect = DragDropEffects.Copy;
                }
                else {
