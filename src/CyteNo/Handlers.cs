@@ -225,7 +225,7 @@ namespace CyteNo
         {
             Commns.MW.SelectedTab.LastAccess = DateTime.Now;
             SelectFocusedIfEmpty();
-            var Filtering = new List<MainWindow.DirInfo>();
+            var folders = new List<MainWindow.DirInfo>();
             // Copied to an array because deselecting folders inside the loop changes the Selected
             // collection.
             ItemListView.FileItem[] inner = Commns.ItemsC.Selected.ToArray();
@@ -233,8 +233,7 @@ namespace CyteNo
             {
                 if (item.File is DirectoryInfo)
                 {
-                    var di = new MainWindow.DirInfo((DirectoryInfo)item.File, true);
-                    Filtering.Add(di);
+                    folders.Add(new MainWindow.DirInfo((DirectoryInfo)item.File, true));
                     // Folders are deselected here since they open together as one new view, while
                     // files open one by one through their own handler.
                     item.Selected = false;
@@ -247,8 +246,8 @@ namespace CyteNo
             inner = null;
             // All selected folders become one combined collection rooted at the first folder, its
             // title joined from the folder names.
-            if (Filtering.Count > 0)
-                Commns.MW.NewCurrentCollection(new MainWindow.CollectionDescriptor(Filtering, Filtering[0].Directory, String.Join(StringLookup.GetString(1778), Filtering.Select(GetDirInfoFolderName)), false, -1), false, false, false);
+            if (folders.Count > 0)
+                Commns.MW.NewCurrentCollection(new MainWindow.CollectionDescriptor(folders, folders[0].Directory, String.Join(StringLookup.GetString(1778), folders.Select(GetDirInfoFolderName)), false, -1), false, false, false);
         }
 
         internal static void DeletePathsAsync(String[] paths, bool completely, bool silent = false, bool hideProgress = false)
