@@ -170,7 +170,7 @@ namespace CyteNo
                 // empty.
                 cd.Collection = restoredItems.Select(GetParentDirectoryName).Distinct().Select(CreateDirInfo).ToList();
                 cd.DefaultPath = cd.Collection[0].Directory;
-                cd.Name = string.Join(StringLookup.Get(1778), cd.Collection.Select(GetDirInfoPath));
+                cd.Name = string.Join(StringLookup.Get(1778), cd.Collection.Select(GetDirInfoDisplayName));
                 cd.Selected = restoredItems;
                 cd.Focused = cd.Selected[0];
                 cd.LookingThrough = false;

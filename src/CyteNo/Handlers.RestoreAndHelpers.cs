@@ -327,7 +327,7 @@ namespace CyteNo
         private static string GetItemPathName(ItemListView.FileItem item) { return item.File.FullName; }
         private static string GetParentDirectoryName(string path) { return System.IO.Path.GetDirectoryName(path); }
         private static MainWindow.DirInfo CreateDirInfo(string path) { return new MainWindow.DirInfo(path, true); }
-        private static string GetDirInfoPath(MainWindow.DirInfo dir) { return Commns.DirectoryDisplayName(dir.Directory); }
+        private static string GetDirInfoDisplayName(MainWindow.DirInfo dir) { return Commns.DirectoryDisplayName(dir.Directory); }
         /// <summary>
         /// Compares case-sensitively. It requires PasteItems to be non-empty, because index 0 is
         /// read.

@@ -391,8 +391,8 @@ namespace CyteNo {
          return false;
       }
 
-      internal static void ApplyFileMode(FileInfo file, int mode) {
-         Handlers.CreateNewFile(file, mode, false);
+      internal static void CreateFromTemplate(FileInfo file, int templateIndex) {
+         Handlers.CreateNewFile(file, templateIndex, false);
       }
    }
 }

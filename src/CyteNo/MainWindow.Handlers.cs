@@ -206,7 +206,7 @@ namespace CyteNo
             ItemsC.FileToBeFocused = ZipFilePath;
             // The zip file is seeded from the ZipIndex "New" template before any items are added
             // to it.
-            ApplyFileMode(new FileInfo(ZipFilePath), ZipIndex);
+            CreateFromTemplate(new FileInfo(ZipFilePath), ZipIndex);
 
             // True hands the work to a background ZipJob; false runs the shell copy on the calling
             // thread and blocks until every item has landed.
