@@ -53,7 +53,7 @@ namespace CyteNo
         internal static bool AddDeletedItems = false;
         private static string deletedFolder;
 
-        private static string exctractedZipFolder;
+        private static string extractedZipFolder;
         private static string sourceZipFolder;
         private static bool isZipDeleted = false;
 
@@ -225,7 +225,7 @@ namespace CyteNo
         {
             Commns.MW.SelectedTab.LastAccess = DateTime.Now;
             SelectFocusedIfEmpty();
-            var Filtering = new List<MainWindow.DirInfo>();
+            var folders = new List<MainWindow.DirInfo>();
             // Copied to an array because deselecting folders inside the loop changes the Selected
             // collection.
             ItemListView.FileItem[] inner = Commns.ItemsC.Selected.ToArray();
@@ -233,8 +233,7 @@ namespace CyteNo
             {
                 if (item.File is DirectoryInfo)
                 {
-                    var di = new MainWindow.DirInfo((DirectoryInfo)item.File, true);
-                    Filtering.Add(di);
+                    folders.Add(new MainWindow.DirInfo((DirectoryInfo)item.File, true));
                     // Folders are deselected here since they open together as one new view, while
                     // files open one by one through their own handler.
                     item.Selected = false;
@@ -247,16 +246,16 @@ namespace CyteNo
             inner = null;
             // All selected folders become one combined collection rooted at the first folder, its
             // title joined from the folder names.
-            if (Filtering.Count > 0)
-                Commns.MW.NewCurrentCollection(new MainWindow.CollectionDescriptor(Filtering, Filtering[0].Directory, String.Join(StringLookup.GetString(1778), Filtering.Select(GetDirInfoFolderName)), false, -1), false, false, false);
+            if (folders.Count > 0)
+                Commns.MW.NewCurrentCollection(new MainWindow.CollectionDescriptor(folders, folders[0].Directory, String.Join(StringLookup.GetString(1778), folders.Select(GetDirInfoFolderName)), false, -1), false, false, false);
         }
 
-        internal static void StartItemsThread(String[] List, bool Completly, bool Invisibly = false, bool noProgress = false)
+        internal static void DeletePathsAsync(String[] paths, bool completely, bool silent = false, bool hideProgress = false)
         {
             ItemListView.FileItem CurrentItem;
             var Rebuilt = new List<ItemListView.FileItem>();
-            Rebuilt.Capacity = List.Length;
-            foreach (String file in List)
+            Rebuilt.Capacity = paths.Length;
+            foreach (String file in paths)
             {
                 // Looks up an existing item for each path first so the deleter works on the same
                 // objects the list shows.
@@ -274,16 +273,16 @@ namespace CyteNo
             // No thread is started when none of the paths resolved.
             if (Rebuilt.Count > 0)
             {
-                Thread deleter = new Thread(() => DeleteItems(Rebuilt.ToArray(), Completly, Invisibly, noProgress));
+                Thread deleter = new Thread(() => DeleteItems(Rebuilt.ToArray(), completely, silent, hideProgress));
                 deleter.Start();
             }
         }
 
-        public static void Delete(bool completly)
+        public static void Delete(bool completely)
         {
             SelectFocusedIfEmpty();
             // Deletion runs on its own thread so the window stays responsive during long deletes.
-            Thread deleter = new Thread(() => DeleteItems(Commns.ItemsC.Selected.ToArray(), completly, false));
+            Thread deleter = new Thread(() => DeleteItems(Commns.ItemsC.Selected.ToArray(), completely, false));
             deleter.Start();
         }
     }

@@ -8,7 +8,7 @@ namespace CyteNo
 {
     public static partial class Handlers
     {
-        // Selectors made once from method groups when first needed (Handlers.5, drop effects).
+        // Selectors made once from method groups when first needed (drop effects).
         private static Func<string, string> DestinationRootSelector, PathKeySelector;
         private static Func<string, bool> IsExcludedPath, IsUnmovablePath;
 
@@ -50,7 +50,7 @@ namespace CyteNo
 
             public void ThreadStart()
             {
-                ExportToDesktopPdf(path);
+                CreateDesktopShortcut(path);
             }
         }
 
@@ -77,7 +77,7 @@ namespace CyteNo
 
             public void NewItemThread()
             {
-                ArchiveWithRetry(Commns.ItemsC.Selected.ToArray(), NewestItemName, Commns.MW.CurrentCollection.DefaultPath);
+                MoveIntoFolderAndReveal(Commns.ItemsC.Selected.ToArray(), NewestItemName, Commns.MW.CurrentCollection.DefaultPath);
             }
         }
 

@@ -206,7 +206,7 @@ namespace CyteNo
             ItemsC.FileToBeFocused = ZipFilePath;
             // The zip file is seeded from the ZipIndex "New" template before any items are added
             // to it.
-            ApplyFileMode(new FileInfo(ZipFilePath), ZipIndex);
+            CreateFromTemplate(new FileInfo(ZipFilePath), ZipIndex);
 
             // True hands the work to a background ZipJob; false runs the shell copy on the calling
             // thread and blocks until every item has landed.
@@ -420,7 +420,7 @@ namespace CyteNo
                 // These fields hold the state that CleanExtractedZip uses for undo, so they are
                 // only set after every entry has been copied.
                 UndoText = UiStrings.UndoExtract;
-				exctractedZipFolder = destinationPathFinal;
+				extractedZipFolder = destinationPathFinal;
 				sourceZipFolder = ZipFilePath;
 				isZipDeleted = delete;
 				
@@ -452,7 +452,7 @@ namespace CyteNo
             // and logged an exception, nor when the destination folder could not be created.
             if (delete)
             {
-                StartItemsThread(new string[] { ZipFilePath },
+                DeletePathsAsync(new string[] { ZipFilePath },
                         true, true, true);
             }
         }
@@ -470,7 +470,7 @@ namespace CyteNo
         #region RecycleBin
         internal static void RunInStaThread()
         {
-            Thread NewThread = new Thread(ProcessSelectedItems);
+            Thread NewThread = new Thread(RestoreSelectedItems);
             // Shell file operations here run on their own STA thread.
             NewThread.SetApartmentState(ApartmentState.STA);
             NewThread.Start();

@@ -10,7 +10,7 @@ namespace CyteNo
 {
     public static partial class Handlers
     {
-        static void ExportToDesktopPdf(string link)
+        static void CreateDesktopShortcut(string link)
         {
             // The name is made unique against the desktop before anything is written, so an
             // existing file with the same name is never overwritten.
@@ -23,12 +23,11 @@ namespace CyteNo
                 // The COM method creates the target file at freePath; the returned object is then
                 // configured and saved through late binding, since no interop types are
                 // referenced.
-                object object1 = type.InvokeMember(StringLookup.Get(1685), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, obj, new object[] { freePath });
-                object object2 = object1;
-                Type type1 = object2.GetType();
-                object newObj = type1.InvokeMember(StringLookup.Get(1714),
-                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.SetProperty, null, object2, new object[] { link });
-                type1.InvokeMember(StringLookup.Get(30722), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, object2, null);
+                object shortcut = type.InvokeMember(StringLookup.Get(1685), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, obj, new object[] { freePath });
+                Type shortcutType = shortcut.GetType();
+                shortcutType.InvokeMember(StringLookup.Get(1714),
+                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.SetProperty, null, shortcut, new object[] { link });
+                shortcutType.InvokeMember(StringLookup.Get(30722), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, shortcut, null);
 
                 Commns.MW.AddLaunchbarShortcut(freePath, link);
             }
@@ -107,11 +106,11 @@ namespace CyteNo
                 {
                     NotificationItem nb = new NotificationItem();
                     nb.Icon = ImageResources.undo;
-                    string attr = !isChecked ? UiStrings.Unmarked : UiStrings.Marked;
-                    string attr1 = attribute == FileAttributes.Hidden ? UiStrings.Hidden : UiStrings.Encrypted;
+                    string markText = !isChecked ? UiStrings.Unmarked : UiStrings.Marked;
+                    string attributeText = attribute == FileAttributes.Hidden ? UiStrings.Hidden : UiStrings.Encrypted;
                     // Failed paths are removed from the displayed names, so this relies on
                     // GetItemPathName returning the same full path that was stored in failedOps.
-                    nb.Text = BuildNotificationText(sourceItems.Select(GetItemPathName).Except(failedOps).ToList(), attr + StringLookup.Get(197) + attr1, true, false);
+                    nb.Text = BuildNotificationText(sourceItems.Select(GetItemPathName).Except(failedOps).ToList(), markText + StringLookup.Get(197) + attributeText, true, false);
                     nb.ButtonText = UiStrings.Undo;
                     Action undo = UndoAttributeChange;
                     nb.ButtonDelegate = undo;
@@ -156,9 +155,9 @@ namespace CyteNo
             // When the source zip was deleted, the extracted contents are archived back into it
             // before the extraction folder is removed.
             if (isZipDeleted)
-                ArchiveFiles(sourceZipFolder, Directory.GetFileSystemEntries(exctractedZipFolder), false);
+                ArchiveFiles(sourceZipFolder, Directory.GetFileSystemEntries(extractedZipFolder), false);
 
-            StartItemsThread(new string[] { exctractedZipFolder }, true, true, false);
+            DeletePathsAsync(new string[] { extractedZipFolder }, true, true, false);
         }
 
         static void OpenRestoredItems()
@@ -171,7 +170,7 @@ namespace CyteNo
                 // empty.
                 cd.Collection = restoredItems.Select(GetParentDirectoryName).Distinct().Select(CreateDirInfo).ToList();
                 cd.DefaultPath = cd.Collection[0].Directory;
-                cd.Name = string.Join(StringLookup.Get(1778), cd.Collection.Select(GetDirInfoPath));
+                cd.Name = string.Join(StringLookup.Get(1778), cd.Collection.Select(GetDirInfoDisplayName));
                 cd.Selected = restoredItems;
                 cd.Focused = cd.Selected[0];
                 cd.LookingThrough = false;
@@ -204,7 +203,7 @@ namespace CyteNo
                 if (!Commns.MW.CurrentCollection.Collection.Exists(IsPasteTarget))
                 {
                     MainWindow.CollectionDescriptor cd;
-                    TabDescriptor tabD = Commns.MW.TabsMRU.FirstOrDefault(HasDirectoryHistory);
+                    TabDescriptor tabD = Commns.MW.TabsMRU.FirstOrDefault(ShowsPasteDirectory);
                     if (tabD == null)
                     {
                         cd = new MainWindow.CollectionDescriptor(Path.GetDirectoryName(Commns.ItemsC.PasteItems[0]));
@@ -293,20 +292,20 @@ namespace CyteNo
             }
         }
 
-        static void PasteCopiedItems()
+        static void UndoTransfer()
         {
             bool lockTaken = false;
             try
             {
                 Monitor.Enter(copiedItemsLocker, ref lockTaken);
-                // When the copied items have not been processed yet, they are moved back.
-                // Otherwise the copies whose originals are missing are deleted.
+                // Items that were moved are moved back; of items that were copied, the copies still
+                // in the destination are deleted.
                 if (isCopied == false)
-                    ProcessCopiedItems(true);
+                    MoveItemsBack(true);
                 else
                 {
-                    IEnumerable<string> pI = copiedItems.Where(IsCopiedFileMissing).Select(GetRenameNewName);
-                    StartItemsThread(pI.ToArray(), true, true, false);
+                    IEnumerable<string> copies = copiedItems.Where(IsCopyPresent).Select(GetRenameNewName);
+                    DeletePathsAsync(copies.ToArray(), true, true, false);
                 }
             }
             finally
@@ -318,7 +317,7 @@ namespace CyteNo
             Commns.MW.notifyBox.RemoveByType(101);
         }
 
-        static void ProcessCopiedItems(bool inBackground)
+        static void MoveItemsBack(bool inBackground)
         {
             List<KeyValuePair<string, string>> failed;
 
@@ -339,7 +338,6 @@ namespace CyteNo
                     {
                         if (isDirCreated)
                         {
-                            Action<string> action = DeleteDirectory;
                             Task.Factory.StartNew(() =>
                             {
                                 TransferItems(true, source.Select(Commns.CreateFileItem).ToArray(), dir, true, false, true, false, false);
@@ -349,7 +347,7 @@ namespace CyteNo
                                 // after the move has run to its end; the delete is not recursive,
                                 // so while other moves still hold items in it, it stays. The
                                 // exception handler does not catch failures inside the task.
-                                action(Path.GetDirectoryName(source[0]));
+                                DeleteDirectory(Path.GetDirectoryName(source[0]));
                             }, TaskContinuationOptions.OnlyOnRanToCompletion);
                         }
                         else
@@ -394,7 +392,7 @@ namespace CyteNo
                 Monitor.Enter(createdItemsLocker, ref lockTaken);
                 // Only created paths that are still visible are deleted; errors are swallowed so
                 // that the lock is still released.
-                StartItemsThread(createdItems.Where(IsPathAvailable).ToArray(), true, true, false);
+                DeletePathsAsync(createdItems.Where(IsPathAvailable).ToArray(), true, true, false);
             }
             catch { }
             finally
@@ -413,15 +411,15 @@ namespace CyteNo
 
                 // Each archived batch is fed through the copied-items state, so copiedItems and
                 // isCopied are overwritten and hold the last batch afterwards.
-                foreach (List<KeyValuePair<string, string>> copiedItemsO in archivedItems)
+                foreach (List<KeyValuePair<string, string>> batch in archivedItems)
                 {
                     bool lockTaken1 = false;
                     try
                     {
                         Monitor.Enter(copiedItemsLocker, ref lockTaken1);
                         isCopied = false;
-                        copiedItems = copiedItemsO;
-                        ProcessCopiedItems(false);
+                        copiedItems = batch;
+                        MoveItemsBack(false);
                     }
                     finally
                     {
@@ -454,7 +452,7 @@ namespace CyteNo
             }
         }
 
-        static void RunInBackground()
+        static void RestoreDeletedItemsAsync()
         {
             Thread restoreThread = new Thread(() => RestoreDeletedItems());
             restoreThread.Start();

@@ -38,7 +38,7 @@ namespace CyteNo
                         // Starting at the smallest DateTime means any real access time beats it.
                         // When several recycle bin entries share the same original path, the one
                         // with the latest last-access time is restored.
-                        DateTime biggest = new DateTime(1, 1, 1);
+                        DateTime latest = DateTime.MinValue;
                         Shell32.Shell objShell = null;
                         Shell32.Folder recycleBin = null;
                         try
@@ -57,9 +57,9 @@ namespace CyteNo
                                     if (String.Equals(Path.Combine(recycleBin.GetDetailsOf(fi, 1), fi.Name), item, StringComparison.OrdinalIgnoreCase))
                                     {
                                         DateTime current = new FileInfo(fi.Path).LastAccessTime;
-                                        if (current > biggest)
+                                        if (current > latest)
                                         {
-                                            biggest = current;
+                                            latest = current;
                                             destination = fi.Path;
                                         }
                                     }
@@ -87,7 +87,7 @@ namespace CyteNo
                                 // An existing file at the original path is not overwritten; the
                                 // shell gives the restored file another name instead.
                                 fileOp.OperationFlags = ShellFileOperation.ShellFileOperationFlags.FOF_RENAMEONCOLLISION;
-                                bool success = fileOp.DoOperation();
+                                fileOp.DoOperation();
 
                                 if (AddDeletedItems)
                                     AddItemToCollections(Commns.CreateFileItem(item));
@@ -95,8 +95,8 @@ namespace CyteNo
 
                                 // Tags saved at delete time are keyed by the original full path,
                                 // compared without regard to case.
-                                var tempo = deletedTags.FirstOrDefault((x) => String.Equals(x.Item2, item, StringComparison.OrdinalIgnoreCase));
-                                if (tempo != null)
+                                var savedTags = deletedTags.FirstOrDefault((x) => String.Equals(x.Item2, item, StringComparison.OrdinalIgnoreCase));
+                                if (savedTags != null)
                                 {
                                     // AddItemToCollections takes AllItemsLock again. Monitor locks
                                     // are reentrant, so this nested acquire on the same thread
@@ -106,24 +106,24 @@ namespace CyteNo
 
                                         // Reuses an item already in the list under its deleted
                                         // name. A fresh item is built only if none is found.
-                                        var temp = Commns.ItemsC.AllItems.Find((x) => String.Equals(x.FullNameDeleted, item, StringComparison.OrdinalIgnoreCase));
+                                        var restoredItem = Commns.ItemsC.AllItems.Find((x) => String.Equals(x.FullNameDeleted, item, StringComparison.OrdinalIgnoreCase));
 
-                                        if (temp == null)
-                                            temp = Commns.CreateFileItem(item);
+                                        if (restoredItem == null)
+                                            restoredItem = Commns.CreateFileItem(item);
 
-                                        temp.ClipIcon = ClipIconKind.None;
-                                        temp.Tags = new List<long>(tempo.Item1);
+                                        restoredItem.ClipIcon = ClipIconKind.None;
+                                        restoredItem.Tags = new List<long>(savedTags.Item1);
                                         // The tags are known, so the update loop reads only the
                                         // clipboard state, not the rows still being saved.
-                                        temp.TagsUpdated = true;
-                                        temp.ClipIcon = ClipIconKind.Null;
+                                        restoredItem.TagsUpdated = true;
+                                        restoredItem.ClipIcon = ClipIconKind.Null;
                                         // When AddDeletedItems is true, the item was already added
                                         // above. Otherwise it is shown only if the current
                                         // collection shares at least one of its restored tags.
                                         if (!AddDeletedItems)
                                         {
-                                            if (Commns.MW.CurrentCollection.Tags.Exists((x) => tempo.Item1.Contains(x)))
-                                                AddItemToCollections(temp);
+                                            if (Commns.MW.CurrentCollection.Tags.Exists((x) => savedTags.Item1.Contains(x)))
+                                                AddItemToCollections(restoredItem);
                                         }
                                     }
                                 }
@@ -159,15 +159,15 @@ namespace CyteNo
         /// Adds to both the full list and the visible list, then refreshes the scroll bar and
         /// scrolls to the item, all under AllItemsLock.
         /// </summary>
-        static void AddItemToCollections(ItemListView.FileItem temp)
+        static void AddItemToCollections(ItemListView.FileItem item)
         {
             lock (Commns.ItemsC.AllItemsLock)
             {
 
-            Commns.ItemsC.AllItems.Add(temp);
-            Commns.ItemsC.ActiveItems.Add(temp);
+            Commns.ItemsC.AllItems.Add(item);
+            Commns.ItemsC.ActiveItems.Add(item);
             Commns.ItemsC.UpdateScrollBar();
-            Commns.ItemsC.RevealItem(temp);
+            Commns.ItemsC.RevealItem(item);
             }
         }
 
@@ -198,7 +198,7 @@ namespace CyteNo
                             fileOp.DestFiles = new string[] { item.Key };
                             fileOp.Operation = ShellFileOperation.FileOperations.FO_MOVE;
                             fileOp.OperationFlags = ShellFileOperation.ShellFileOperationFlags.FOF_WANTNUKEWARNING;
-                            bool success = fileOp.DoOperation();
+                            fileOp.DoOperation();
 
                         }
                         catch (Exception ex)
@@ -217,9 +217,9 @@ namespace CyteNo
             }
         }
 
-        internal static string BuildNotificationText(List<string> wasError, string error, bool singleForm = true, bool full = false)
+        internal static string BuildNotificationText(List<string> files, string text, bool singleForm = true, bool full = false)
         {
-            return UiStrings.BuildFileListText( wasError, error, singleForm, full);
+            return UiStrings.BuildFileListText( files, text, singleForm, full);
         }
 
         internal static void SetCreatedItems(List<string> paths)
@@ -262,12 +262,12 @@ namespace CyteNo
                     var changeTime = new ChangeDateTime(ChangesCriticalTimes.eventtime.Value);
                     if (changeTime.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
-                        CriticalTimes ct = c.CriticalTimes.FirstOrDefault((x) => x.id == ChangesCriticalTimes.id); ;
+                        CriticalTimes ct = c.CriticalTimes.FirstOrDefault((x) => x.id == ChangesCriticalTimes.id);
                         ct.eventtime = changeTime.Time;
 
                         // The save happens only when the user confirmed with OK; cancelling leaves
                         // the database untouched.
-                        int i = c.SaveChanges();
+                        c.SaveChanges();
 
                       }
                     // Disposed on both the OK and the cancel path.
@@ -288,14 +288,14 @@ namespace CyteNo
         private static void RefreshMainWindow() { Commns.MW.InitializeWindow(); }
         private static void ReloadCurrentFolder() { ShowSystemFiles(); }
         private static string GetDirInfoFolderName(MainWindow.DirInfo dir) { return System.IO.Path.GetFileName(dir.Directory); }
-        private static bool IsArchiveFolder(ItemListView.FileItem item) { return item is ItemListView.DirectoryItem2; }
+        private static bool IsFolderItem(ItemListView.FileItem item) { return item is ItemListView.DirectoryItem2; }
         private static string GetItemFullPath(ItemListView.FileItem item) { return item.File.FullName; }
         private static string GetParentDirectory(string path) { return System.IO.Path.GetDirectoryName(path); }
         /// <summary>
         /// True for paths outside the document drive.
         /// </summary>
-        private static bool IsNotPresent(string path) { return !IsInDocumentDrive(path); }
-        private static bool IsNotAccessible(string path) { return !Commns.Exists(path); }
+        private static bool IsOutsideDocumentDrive(string path) { return !IsInDocumentDrive(path); }
+        private static bool IsMissing(string path) { return !Commns.Exists(path); }
         private static string GetDeletedFullName(ItemListView.FileItem item) { return ((ItemListView.DeletedItem)item).FullNameDeleted; }
         /// <summary>
         /// Items without tags always return false, whether or not their file exists.
@@ -306,9 +306,9 @@ namespace CyteNo
         private static string GetRenameOldName(KeyValuePair<string, string> pair) { return pair.Key; }
         private static string GetRenameOldDirectory(string path) { return System.IO.Path.GetDirectoryName(path); }
         private static bool IsFileAvailable(string path) { return Commns.Exists(path); }
-        private static void CollectSelectedItems() { SendItemsByEmail(Commns.ItemsC.Selected.ToList()); }
+        private static void SendSelectedByEmail() { SendItemsByEmail(Commns.ItemsC.Selected.ToList()); }
         private static string GetItemDirectory(ItemListView.FileItem item) { return System.IO.Path.GetDirectoryName(item.File.FullName); }
-        private static bool IsArchiveFolderItem(ItemListView.FileItem item) { return item is ItemListView.DirectoryItem2; }
+        private static bool IsFolder(ItemListView.FileItem item) { return item is ItemListView.DirectoryItem2; }
         private static string GetItemFilePath(ItemListView.FileItem item) { return item.File.FullName; }
         private static string GetItemDirectoryPath(ItemListView.FileItem item) { return System.IO.Path.GetDirectoryName(item.File.FullName); }
         private static string GetRenameOldPath(KeyValuePair<string, string> pair) { return pair.Key; }
@@ -321,13 +321,13 @@ namespace CyteNo
         /// </summary>
         private static bool IsOpticalDrivePath(string path) { if (!path.StartsWith(StringLookup.GetString(215), StringComparison.Ordinal)) return new System.IO.DriveInfo(System.IO.Path.GetPathRoot(path)).DriveType == System.IO.DriveType.CDRom; return false; }
         private static string GetItemPathKey(ItemListView.FileItem item) { return item.File.FullName; }
-        private static void ProcessSelectedItems() { RestoreDeletedItems(Commns.ItemsC.Selected.ToArray()); }
+        private static void RestoreSelectedItems() { RestoreDeletedItems(Commns.ItemsC.Selected.ToArray()); }
         private static string GetDeletedItemName(ItemListView.FileItem item) { return ((ItemListView.DeletedItem)item).FullNameDeleted; }
         private static bool IsPathAvailable(string path) { return Commns.Exists(path); }
         private static string GetItemPathName(ItemListView.FileItem item) { return item.File.FullName; }
         private static string GetParentDirectoryName(string path) { return System.IO.Path.GetDirectoryName(path); }
         private static MainWindow.DirInfo CreateDirInfo(string path) { return new MainWindow.DirInfo(path, true); }
-        private static string GetDirInfoPath(MainWindow.DirInfo dir) { return Commns.DirectoryDisplayName(dir.Directory); }
+        private static string GetDirInfoDisplayName(MainWindow.DirInfo dir) { return Commns.DirectoryDisplayName(dir.Directory); }
         /// <summary>
         /// Compares case-sensitively. It requires PasteItems to be non-empty, because index 0 is
         /// read.
@@ -336,7 +336,7 @@ namespace CyteNo
         /// <summary>
         /// Only folder-type history is searched; any other history type returns false.
         /// </summary>
-        private static bool HasDirectoryHistory(TabDescriptor tab) { if (tab.CurrentHistory.Type == CollectionType.Normal) return tab.CurrentHistory.Collection.Exists(IsPasteDirectory); return false; }
+        private static bool ShowsPasteDirectory(TabDescriptor tab) { if (tab.CurrentHistory.Type == CollectionType.Normal) return tab.CurrentHistory.Collection.Exists(IsPasteDirectory); return false; }
         private static bool IsItemSelected(ItemListView.FileItem item) { return item.Selected; }
         /// <summary>
         /// Same test as IsPasteTarget but without regard to case. PasteItems must also be non-empty
@@ -347,7 +347,7 @@ namespace CyteNo
         /// True when a file with the same name as the pair's key already exists under
         /// copiedDestination.
         /// </summary>
-        private static bool IsCopiedFileMissing(KeyValuePair<string, string> pair) { return Commns.Exists(System.IO.Path.Combine(copiedDestination, System.IO.Path.GetFileName(pair.Key))); }
+        private static bool IsCopyPresent(KeyValuePair<string, string> pair) { return Commns.Exists(System.IO.Path.Combine(copiedDestination, System.IO.Path.GetFileName(pair.Key))); }
         private static string GetRenameNewName(KeyValuePair<string, string> pair) { return pair.Value; }
         private static bool IsRenameTargetMissing(KeyValuePair<string, string> pair) { return !Commns.Exists(pair.Value); }
         private static string GetRenameOldDirectoryPath(KeyValuePair<string, string> pair) { return System.IO.Path.GetDirectoryName(pair.Key); }

@@ -13,10 +13,10 @@ namespace CyteNo
 {
     public static partial class Handlers
     {
-        internal static void DeleteItems(ItemListView.FileItem[] ItemArray, bool removecompletly, bool silent = false, bool hideProgress = false)
+        internal static void DeleteItems(ItemListView.FileItem[] ItemArray, bool removeCompletely, bool silent = false, bool hideProgress = false)
         {
             var deletedDirs = new List<string>();
-            if (removecompletly)
+            if (removeCompletely)
             {
                 if (!silent)
                 {
@@ -32,7 +32,7 @@ namespace CyteNo
             {
                 SetLockedState(ref ItemArray, true);
 
-                var IsDir = ItemArray.Any(IsArchiveFolder);
+                var IsDir = ItemArray.Any(IsFolderItem);
 
                 var paths = ItemArray.Select(GetItemFullPath).ToArray();
 
@@ -45,10 +45,10 @@ namespace CyteNo
                     Commns.ItemsC.deleteDirectory.AddRange(deletedDirs);
                 }
 
-                // An item that is already gone cannot go to the recycle bin, so one missing path
+                // An item outside the document drive cannot go to the recycle bin, so one such path
                 // turns the whole batch into a permanent delete, and no undo is offered later.
-                if (!removecompletly)
-                    removecompletly = paths.Any(IsNotPresent);
+                if (!removeCompletely)
+                    removeCompletely = paths.Any(IsOutsideDocumentDrive);
 
                 var fo = new ShellLib.ShellFileOperation();
                 fo.Operation = ShellLib.ShellFileOperation.FileOperations.FO_DELETE;
@@ -56,7 +56,7 @@ namespace CyteNo
                 // The flags depend on the mode. A permanent delete leaves out FOF_ALLOWUNDO. A
                 // silent call skips confirmation but keeps undo off. Otherwise the shell's
                 // recycle-bin delete is used, with confirmation only when DeleteAlwaysAsk is set.
-                if (removecompletly && !silent)
+                if (removeCompletely && !silent)
                     fo.OperationFlags = ShellLib.ShellFileOperation.ShellFileOperationFlags.FOF_WANTNUKEWARNING;
                 else if (silent)
                     fo.OperationFlags = ShellLib.ShellFileOperation.ShellFileOperationFlags.FOF_NOCONFIRMATION | ShellLib.ShellFileOperation.ShellFileOperationFlags.FOF_WANTNUKEWARNING;
@@ -91,7 +91,7 @@ namespace CyteNo
                         {
                             // Undo delete.
                             if (!(ItemArray[0] is ItemListView.DeletedItem))
-                                deletedItems = new List<string>(paths.Where(IsNotAccessible));
+                                deletedItems = new List<string>(paths.Where(IsMissing));
                             else
                                 deletedItems = ItemArray.Select(GetDeletedFullName).ToList();
 
@@ -138,11 +138,11 @@ namespace CyteNo
                                 // Undo is offered only for recycle-bin deletes. After a permanent
                                 // delete UndoDelegate is cleared, so an older undo cannot be run
                                 // against this batch.
-                                if (!removecompletly)
+                                if (!removeCompletely)
                                 {
                                     d.Icon = ImageResources.undo;
                                     d.ButtonText = UiStrings.Undo;
-                                    Action action = RunInBackground;
+                                    Action action = RestoreDeletedItemsAsync;
                                     d.ButtonDelegate = action;
                                     UndoDelegate = action;
                                     UndoText = UiStrings.UndoDelete;
@@ -166,7 +166,7 @@ namespace CyteNo
                 // lose their tags and links; those of a cancelled or failed delete are kept.
                 for (int i = paths.Length - 1; i >= 0; i--)
                 {
-                    if (ItemArray[i].Tags.Count > 0 && IsNotAccessible(paths[i]))
+                    if (ItemArray[i].Tags.Count > 0 && IsMissing(paths[i]))
                     {
                         // Tag id 1 also has links held by the main window; they are removed on the
                         // UI thread through Invoke.
@@ -214,10 +214,8 @@ namespace CyteNo
                     // Any listed item whose directory lost an entry gets its preview marked for
                     // rebuilding; ResetUpdate runs once, and only when at least one item was
                     // marked.
-                    foreach (var str in deletedDirs)
+                    foreach (var sourceDir in deletedDirs)
                     {
-                        var sourceDir = str;
-
                         var match = Commns.ItemsC.AllItems.FirstOrDefault(item => Path.GetDirectoryName(item.File.FullName) == sourceDir);
                         if (match != null)
                         {
@@ -276,7 +274,7 @@ namespace CyteNo
                 }
 
                 if (oldfiles.Count > 0)
-                    StartItemsThread(oldfiles.ToArray(), true, true, false);
+                    DeletePathsAsync(oldfiles.ToArray(), true, true, false);
 
                 // The check date is recorded only after the scan succeeds; any failure is
                 // swallowed and leaves the old date in place.
@@ -297,21 +295,20 @@ namespace CyteNo
         {
             // Sends the remembered folder to the recycle bin with prompts. Because deletedFolder
             // is shared, a later delete can replace it before the button is pressed.
-            StartItemsThread(new[] { deletedFolder }, false, false, false);
+            DeletePathsAsync(new[] { deletedFolder }, false, false, false);
         }
 
-        internal static void MoveToDefaultFolder(bool Move)
+        internal static void MoveToDefaultFolder(bool move)
         {
             SelectFocusedIfEmpty();
-            MoveItems(Move, Commns.MW.Desk.DefaultPath);
+            MoveItems(move, Commns.MW.Desk.DefaultPath);
             Commns.ResetAllPreviews();
         }
 
-        internal static void MoveItems(bool Move, string destination)
+        internal static void MoveItems(bool move, string destination)
         {
-            // The values are copied before the thread starts, so later selection changes do not
-            // affect this move.
-            var move = Move;
+            // The selection is copied before the thread starts, so later selection changes do
+            // not affect this move.
             var its = Commns.ItemsC.Selected.ToArray();
             var thread = new Thread(() =>
             {
@@ -320,7 +317,7 @@ namespace CyteNo
             thread.Start();
         }
 
-        internal static void MoveItems(bool Move, string destination, string[] files, bool UndoOperaition = false)
+        internal static void MoveItems(bool move, string destination, string[] files, bool undoOperation = false)
         {
             var items = new ItemListView.FileItem[files.Count()];
 
@@ -338,11 +335,9 @@ namespace CyteNo
                 }
             }
 
-            var move = Move;
-
             var thread = new Thread(() =>
             {
-                TransferItems(move, items, destination, UndoOperaition, false, UndoOperaition);
+                TransferItems(move, items, destination, undoOperation, false, undoOperation);
             });
             thread.Start();
         }
