@@ -12,7 +12,7 @@ namespace App
     {
         /// <summary>
         /// Fills the tiles with the items from the first visible one after the panel was laid out
-        /// again (MainWindow.12, LayoutItems); the scroll range follows the new number of tiles.
+        /// again (MainWindow.LayoutItems); the scroll range follows the new number of tiles.
         /// </summary>
         internal void LoadFirstItems()
         {

@@ -4,7 +4,7 @@ namespace CyteNo
 {
     public sealed partial class MainWindow : Form
     {
-        // The controls and components that InitializeComponent (MainWindow.16.cs) creates.
+        // The controls and components that InitializeComponent (MainWindow.InitializeComponent.cs) creates.
         internal App.TooltipToolStrip commandsToolbar;
         internal App.TooltipToolStrip launchBar;
         internal App.TooltipToolStrip mainToolbar;
