@@ -248,7 +248,7 @@ namespace CyteNo
             BuildTagItems();
 
             sendToolStripDropDown.Items.Add(UiStrings.AttachToEmail, null, (sender, e) => Handlers.RunOnStaThread());
-            sendToolStripDropDown.Items.Add(UiStrings.CopyToZip, null, Commns.MW.SelectAllClick);
+            sendToolStripDropDown.Items.Add(UiStrings.CopyToZip, null, Commns.MW.CopyToZipClick);
 
             hiddenItem = new ToolStripMenuItem(UiStrings.HiddenCapital, null, (sender, e) => Handlers.ApplyAttributesAsync(FileAttributes.Hidden, !hiddenItem.Checked));
             encryptedItem = new ToolStripMenuItem(UiStrings.EncryptedCapital, null, (sender, e) => Handlers.ApplyAttributesAsync(FileAttributes.Encrypted, !encryptedItem.Checked));

@@ -45,7 +45,7 @@ namespace CyteNo
             }
         }
 
-        private void OnFolderPreviewKeyDown(System.Object sender, System.Windows.Forms.KeyEventArgs e)
+        private void OnFolderKeyUp(System.Object sender, System.Windows.Forms.KeyEventArgs e)
         {
             e.Handled = !(e.KeyCode == Keys.Up | e.KeyCode == Keys.Down | e.KeyCode == Keys.Left | e.KeyCode == Keys.Right);
         }
@@ -224,7 +224,7 @@ namespace CyteNo
                 RemindersPanel.Hide();
         }
 
-        private void HideEmptyFilterPanel(object sender, EventArgs e)
+        private void HideFilterPanelOnLostFocus(object sender, EventArgs e)
         {
             // The filter panel hides on leave only if none of its direct child controls still
             // holds focus.
@@ -232,7 +232,7 @@ namespace CyteNo
                 FilterPanel.Hide();
         }
 
-        private void HideEmptyRemindersPanel(object sender, EventArgs e)
+        private void HideRemindersPanelOnLostFocus(object sender, EventArgs e)
         {
             // skipRemindersHide keeps the panel open while a reminder location is being shown,
             // since that moves focus away.
@@ -242,7 +242,7 @@ namespace CyteNo
                         RemindersPanel.Hide();
         }
 
-        private void OnLayoutChanged(object sender, EventArgs e)
+        private void OnFilterPanelVisibleChanged(object sender, EventArgs e)
         {
             LayoutNotifyBox();
             if (!FilterPanel.Visible)
@@ -254,7 +254,7 @@ namespace CyteNo
             }
         }
 
-        private void OnPanelResize(object sender, EventArgs e)
+        private void OnRemindersPanelVisibleChanged(object sender, EventArgs e)
         {
             if (RemindersPanel.Visible)
             {
@@ -293,7 +293,7 @@ namespace CyteNo
             }
         }
 
-        private void OpenFirstReminderItem(object sender, EventArgs e)
+        private void OpenSelectedReminderItem(object sender, EventArgs e)
         {
             try
             {
@@ -316,7 +316,7 @@ namespace CyteNo
             RemindersPanel.Hide();
         }
 
-        private void DismissFirstReminder(object sender, EventArgs e)
+        private void DismissSelectedReminder(object sender, EventArgs e)
         {
             DismissReminder(Commns.ItemsC.Reminders.First(IsSelectedReminderRow));
         }
@@ -496,7 +496,7 @@ namespace CyteNo
             }
         }
 
-        private void OnRestoreSelectionClick(System.Object sender, System.EventArgs e)
+        private void OnFolderContextMenuClosed(System.Object sender, System.EventArgs e)
         {
             RestoreSelectedFolder();
         }
@@ -511,7 +511,7 @@ namespace CyteNo
             MoveNodeByOffset(1);
         }
 
-        private void OnOpenPathInBackground(object sender, EventArgs e)
+        private void OnPasteInFolderWindowClick(object sender, EventArgs e)
         {
             string path;
             // An empty collection falls back to the localized default path.

@@ -255,7 +255,7 @@ namespace CyteNo
             else
                 cmsTvFolder.Renderer = new Office2007Renderer.Office2007Renderer();
             cmsTvFolder.Opening += OnFolderContextMenuOpening;
-            cmsTvFolder.Closed += OnRestoreSelectionClick;
+            cmsTvFolder.Closed += OnFolderContextMenuClosed;
             //
             // pasteToolStripMenuItemTV
             //
@@ -274,7 +274,7 @@ namespace CyteNo
             //
             // emptyRecycleBinToolStripMenuItemTV
             //
-            emptyRecycleBinToolStripMenuItemTV.Click += OnClearShellCache;
+            emptyRecycleBinToolStripMenuItemTV.Click += OnEmptyRecycleBinClick;
             //
             // upToolStripMenuItem
             //
@@ -289,7 +289,7 @@ namespace CyteNo
             // propertiesToolStripMenuItem
             //
             propertiesToolStripMenuItem.Text = UiStrings.Properties;
-            propertiesToolStripMenuItem.Click += OnOpenPathInBackground;
+            propertiesToolStripMenuItem.Click += OnPasteInFolderWindowClick;
 
             visibleToolbarsContextMenu.Items.AddRange(new ToolStripMenuItem[] { commandsBarToolStripMenuItem1, launchBarToolStipMenuItem1 });
             //
@@ -335,7 +335,7 @@ namespace CyteNo
                 mainToolbar.Renderer = new Office2007Renderer.Office2007Renderer();
             mainToolbar.TabStop = true;
             mainToolbar.Tooltip = MainToolTip;
-            mainToolbar.MouseClick += ToolbarMouseUp;
+            mainToolbar.MouseClick += ToolbarMouseClick;
             mainToolbar.SizeChanged += OnToolbarResize;
             //
             // MTNewDocument
@@ -506,8 +506,8 @@ namespace CyteNo
             //
             // selectAllToolStripMenuItem
             //
-            selectAllToolStripMenuItem.Click += SelectAllClick2;
-            selectAllToolStripMenuItem1.Click += SelectAllClick2;
+            selectAllToolStripMenuItem.Click += SelectOrDeselectAllClick;
+            selectAllToolStripMenuItem1.Click += SelectOrDeselectAllClick;
             //
             // refreshToolStripMenuItem
             //
@@ -595,7 +595,7 @@ namespace CyteNo
             // exitToolStripMenuItem1
             //
             exitToolStripMenuItem1.Text = UiStrings.Exit;
-            exitToolStripMenuItem1.Click += OnExitClick2;
+            exitToolStripMenuItem1.Click += OnAppMenuExitClick;
             //
             // mainContainer
             //
@@ -622,8 +622,8 @@ namespace CyteNo
             mainContainer.Panel2.Padding = new Padding(0, 0, 0, 0);
 
             mainContainer.Panel2.SizeChanged += OnResizeLayout;
-            mainContainer.Panel2.DragEnter += HandleDragOver;
-            mainContainer.Panel2.DragOver += HandleDragEnter;
+            mainContainer.Panel2.DragEnter += HandleDragEnter;
+            mainContainer.Panel2.DragOver += HandleDragOver;
             mainContainer.Panel2.DragDrop += HandleDragDrop;
             mainContainer.Panel2.QueryContinueDrag += new QueryContinueDragEventHandler(Handlers.HandleQueryContinueDrag);
             mainContainer.Panel2.DragLeave += HideFolderDrop;
@@ -634,7 +634,7 @@ namespace CyteNo
             mainContainer.Size = new Size(938, 223);
             mainContainer.SplitterDistance = (int)(Settings.Default.SplitterPosition * Commns.DpiXratio);
             mainContainer.SplitterMoved += MainSplitterMoved;
-            mainContainer.MouseUp += ItemsPanelMouseDown;
+            mainContainer.MouseUp += ItemsPanelMouseUp;
             //
             // itemTilesFlowLayoutPanel
             //
@@ -716,12 +716,12 @@ namespace CyteNo
             tvFolders.GotFocus += FocusActivePanel;
             tvFolders.Leave += OnFolderSelectionSettled;
             tvFolders.KeyDown += OnFolderKeyDown;
-            tvFolders.KeyUp += OnFolderPreviewKeyDown;
+            tvFolders.KeyUp += OnFolderKeyUp;
             tvFolders.KeyPress += OnFolderKeyPress;
             tvFolders.MouseMove += OnFolderMouseMove;
             tvFolders.MouseEnter += OnItemsMouseLeave;
             tvFolders.MouseLeave += OnFolderMouseLeave;
-            tvFolders.MouseUp += TreeMouseDown;
+            tvFolders.MouseUp += TreeMouseUp;
             //
             // pinnedContextMenuStrip
             //
@@ -775,7 +775,7 @@ namespace CyteNo
             launchBar.TabStop = false;
             launchBar.Tooltip = MainToolTip;
             launchBar.DragDrop += OnLaunchBarDragDrop;
-            launchBar.DragOver += OnLaunchBarDragEnter;
+            launchBar.DragOver += OnLaunchBarDragOver;
             launchBar.MouseEnter += OnItemsMouseLeave;
             launchBar.MouseClick += LaunchBarMouseDown;
             launchBar.Renderer = Commns.SysMenuRenderer;
@@ -908,7 +908,7 @@ namespace CyteNo
             openButton.Margin = thinMarginChunk;
             openButton.Text = UiStrings.Open;
             openButton.ToolTipText = UiStrings.OpenTooltip;
-            openButton.ButtonClick += UndoClick2;
+            openButton.ButtonClick += OpenClick;
             //
             // tagsToolStripDropDownButton
             //
@@ -925,7 +925,7 @@ namespace CyteNo
             emailButton.Margin = thinMarginChunk;
             emailButton.Text = UiStrings.Send;
             emailButton.ToolTipText = UiStrings.SendTooltip;
-            emailButton.ButtonClick += RedoClick;
+            emailButton.ButtonClick += EmailClick;
             //
             // extractButton
             //
@@ -963,7 +963,7 @@ namespace CyteNo
             restoreButton.Text = UiStrings.Restore;
             restoreButton.ToolTipText = UiStrings.RestoreTooltip;
             restoreButton.Visible = false; //initial state;
-            restoreButton.Click += RefreshClick;
+            restoreButton.Click += RestoreClick;
 
             //
             // openOriginalLocation
@@ -974,7 +974,7 @@ namespace CyteNo
             if(Environment.OSVersion.Version.Major < 6)
                 openOriginalLocation.Text = '"' + openOriginalLocation.Text + '"';
             openOriginalLocation.ToolTipText = UiStrings.OpenOriginalLocationTooltip;
-            openOriginalLocation.Click += ExitClick;
+            openOriginalLocation.Click += OpenOriginalLocationClick;
             openOriginalLocation.Visible = false; //initial state;
             //
             // statusText
@@ -1015,7 +1015,7 @@ namespace CyteNo
             fileTypesListBox.Leave += ResetFileTypesKeyboardNavigation;
             fileTypesListBox.Margin = new Padding(0, 0, 0, 0);
             fileTypesListBox.SelectedIndexChanged += OnFileTypeSelectionChanged;
-            fileTypesListBox.LostFocus += HideEmptyFilterPanel;
+            fileTypesListBox.LostFocus += HideFilterPanelOnLostFocus;
             // 
             // fileTypesButton
             // 
@@ -1024,7 +1024,7 @@ namespace CyteNo
             fileTypesButton.Dock = DockStyle.Fill;
             fileTypesButton.Margin = new Padding(0, 10, 0, 0);
             fileTypesButton.Click += OnFileTypesButtonClick;
-            fileTypesButton.LostFocus += HideEmptyFilterPanel;
+            fileTypesButton.LostFocus += HideFilterPanelOnLostFocus;
             //
             // fileTypeContextMenuStrip
             //
@@ -1038,7 +1038,7 @@ namespace CyteNo
             showHiddenFilesCheckBox.Checked = Settings.Default.Hidden;
             showHiddenFilesCheckBox.Text = UiStrings.AlwaysShowHidden;
             showHiddenFilesCheckBox.CheckedChanged += OnShowHiddenFilesCheckedChanged;
-            showHiddenFilesCheckBox.LostFocus += HideEmptyFilterPanel;
+            showHiddenFilesCheckBox.LostFocus += HideFilterPanelOnLostFocus;
             // 
             // filterPanelCloseButton
             // 
@@ -1060,8 +1060,8 @@ namespace CyteNo
             FilterPanel.MaximumSize = new Size(250, 800);
             FilterPanel.Padding = new Padding(10);
             FilterPanel.Visible = false;
-            FilterPanel.LostFocus += HideEmptyFilterPanel;
-            FilterPanel.VisibleChanged += OnLayoutChanged;
+            FilterPanel.LostFocus += HideFilterPanelOnLostFocus;
+            FilterPanel.VisibleChanged += OnFilterPanelVisibleChanged;
             
             // 
             // remindersDataGridView
@@ -1084,7 +1084,7 @@ namespace CyteNo
             remindersDataGridView.Size = new Size(400, 300);
             remindersDataGridView.RowHeadersVisible = false;
             remindersDataGridView.TabIndex = 0;
-            remindersDataGridView.CellDoubleClick += OpenFirstReminderItem;
+            remindersDataGridView.CellDoubleClick += OpenSelectedReminderItem;
             remindersDataGridView.SelectionChanged += SelectReminderRows;
             //
             // itemNameDataGridViewColumn
@@ -1119,8 +1119,8 @@ namespace CyteNo
             dismissButton.AutoSize = true;
             dismissButton.Dock = DockStyle.Right;
             dismissButton.Text = UiStrings.Clear;
-            dismissButton.Click += DismissFirstReminder;
-            dismissButton.LostFocus += HideEmptyRemindersPanel;
+            dismissButton.Click += DismissSelectedReminder;
+            dismissButton.LostFocus += HideRemindersPanelOnLostFocus;
             // 
             // dismissAllButton
             // 
@@ -1128,7 +1128,7 @@ namespace CyteNo
             dismissAllButton.Dock = DockStyle.Right;
             dismissAllButton.Text = UiStrings.ClearAll;
             dismissAllButton.Click += DismissAllReminders;
-            dismissAllButton.LostFocus += HideEmptyRemindersPanel;
+            dismissAllButton.LostFocus += HideRemindersPanelOnLostFocus;
             // 
             // postponeButton
             // 
@@ -1136,7 +1136,7 @@ namespace CyteNo
             postponeButton.Dock = DockStyle.Right;
             postponeButton.Text = UiStrings.Postpone;
             postponeButton.Click += ShowReminderLocation;
-            postponeButton.LostFocus += HideEmptyRemindersPanel;
+            postponeButton.LostFocus += HideRemindersPanelOnLostFocus;
             // 
             // reminderButtonsFlowLayoutPanel
             // 
@@ -1153,7 +1153,7 @@ namespace CyteNo
             closeRemindersPanelButton.Dock = DockStyle.Right;
             closeRemindersPanelButton.Text = UiStrings.Close;
             closeRemindersPanelButton.Click += OnHideRemindersClick;
-            closeRemindersPanelButton.LostFocus += HideEmptyRemindersPanel;
+            closeRemindersPanelButton.LostFocus += HideRemindersPanelOnLostFocus;
             // 
             // RemindersPanel
             // 
@@ -1167,8 +1167,8 @@ namespace CyteNo
             RemindersPanel.Padding = new Padding(10);
             RemindersPanel.Size = new Size(0, 0);
             RemindersPanel.Visible = false;
-            RemindersPanel.LostFocus += HideEmptyRemindersPanel;
-            RemindersPanel.VisibleChanged += OnPanelResize;
+            RemindersPanel.LostFocus += HideRemindersPanelOnLostFocus;
+            RemindersPanel.VisibleChanged += OnRemindersPanelVisibleChanged;
             // 
             // tabsGroupingTimer
             //

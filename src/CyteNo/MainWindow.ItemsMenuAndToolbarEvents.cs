@@ -55,7 +55,7 @@ namespace CyteNo {
         }
 
         /* Select all event */
-        private void SelectAllClick2(object sender, EventArgs e) {
+        private void SelectOrDeselectAllClick(object sender, EventArgs e) {
             Handlers.SelectAll(((ToolStripMenuItem)sender).Text == UiStrings.SelectAll);
         }
         /* Items context menu strip item */
@@ -73,7 +73,7 @@ namespace CyteNo {
             pinToSidebarToolStripMenuItem.Checked = !pinToSidebarToolStripMenuItem.Enabled || Commns.ItemsC.SidebarNodes.Exists(n => n == CurrentCollection);
 
             // When every active item is already selected, the same menu item becomes Deselect All;
-            // SelectAllClick2 decides what to do by comparing the item's text.
+            // SelectOrDeselectAllClick decides what to do by comparing the item's text.
             if (Commns.ItemsC.ActiveItems.Count == Commns.ItemsC.Selected.Count) {
                 selectAllToolStripMenuItem.Text = UiStrings.DeselectAll;
             } else {
@@ -189,7 +189,7 @@ namespace CyteNo {
         }
 
         /* Visible toolbars context menu */
-        private void ToolbarMouseUp(object sender, MouseEventArgs e) {
+        private void ToolbarMouseClick(object sender, MouseEventArgs e) {
             if (e.Button != MouseButtons.Right) {
                 return;
             }
@@ -290,7 +290,7 @@ namespace CyteNo {
             }
         }
 
-        private void ItemsPanelMouseDown(object sender, MouseEventArgs e) {
+        private void ItemsPanelMouseUp(object sender, MouseEventArgs e) {
             // Set focus to first available item
             if (Commns.ItemsC.ActiveItems.Count > 0) {
                 bool v = Commns.ItemsC.Rendered[0].Focus();

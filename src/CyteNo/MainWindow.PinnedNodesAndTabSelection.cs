@@ -79,7 +79,7 @@ namespace CyteNo {
 		void OnLaunchBarDragDrop(object sender, DragEventArgs e) {
 			string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
 			// Move is set only when the drop lands on a launch bar item (see
-			// OnLaunchBarDragEnter). In that case each file is opened with the program stored in
+			// OnLaunchBarDragOver). In that case each file is opened with the program stored in
 			// that item's Tag.
 			if (e.Effect == DragDropEffects.Move) {
 				string application = ((ToolStripItem)launchBar.GetItemAt(launchBar.PointToClient(new Point(e.X, e.Y)))).Tag.ToString();
@@ -101,7 +101,7 @@ namespace CyteNo {
 			Commns.ItemsC.Dragging = null;
 		}
 
-		void OnLaunchBarDragEnter(object sender, DragEventArgs e) {
+		void OnLaunchBarDragOver(object sender, DragEventArgs e) {
 			// Dropping onto a launch bar item means opening the files with it. Anywhere else, the
 			// drop is a copy, accepted only if at least one path exists on disk.
 			if (launchBar.GetItemAt(launchBar.PointToClient(new Point(e.X, e.Y))) != null) {
@@ -116,7 +116,7 @@ namespace CyteNo {
 			}
 		}
 
-		void OnExitClick2(object sender, EventArgs e) {
+		void OnAppMenuExitClick(object sender, EventArgs e) {
 			Close();
 		}
 
@@ -219,7 +219,7 @@ namespace CyteNo {
 			}
 		}
 
-		void OnClearShellCache(object sender, EventArgs e) {
+		void OnEmptyRecycleBinClick(object sender, EventArgs e) {
 			NotifyShellChange(Handle, null, ShellChangeFlags.None);
 		}
 

@@ -496,7 +496,7 @@ namespace CyteNo
 
 			tvFolders.ResumeLayout(true);
 		}
-		private void HandleDragOver(object sender, DragEventArgs e)
+		private void HandleDragEnter(object sender, DragEventArgs e)
 		{
 			if (CurrentCollection.Type == CollectionType.Normal)
 				if (CurrentCollection.Collection.Count > 0)
@@ -516,7 +516,7 @@ namespace CyteNo
 				Commns.ItemsC.preferedDragDropEffect = DragDropEffects.None;
 		}
 
-		private void HandleDragEnter(object sender, DragEventArgs e)
+		private void HandleDragOver(object sender, DragEventArgs e)
 		{
 			Handlers.HandleDragOver(sender, ref e);
 		}

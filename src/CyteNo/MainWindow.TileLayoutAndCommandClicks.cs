@@ -284,15 +284,15 @@ namespace CyteNo
             }
             Handlers.Paste(CurrentCollection.Collection.Count == 0, "");
         }
-        private void UndoClick2(object sender, EventArgs e)
+        private void OpenClick(object sender, EventArgs e)
         {
             Handlers.OpenSelection();
         }
-        private void RedoClick(object sender, EventArgs e)
+        private void EmailClick(object sender, EventArgs e)
         {
             Handlers.RunOnStaThread();
         }
-        internal void SelectAllClick(object sender, EventArgs e)
+        internal void CopyToZipClick(object sender, EventArgs e)
         {
             Handlers.ArchiveSelectedItems();
         }
@@ -324,7 +324,7 @@ namespace CyteNo
         }
         #endregion
         #region Main
-        private void TreeMouseDown(object sender, MouseEventArgs e)
+        private void TreeMouseUp(object sender, MouseEventArgs e)
         {
             nodeToolTipTimer.Stop();
             rightClickedTVNode = null;
@@ -379,11 +379,11 @@ namespace CyteNo
         {
             Handlers.OpenPathAsync(Commns.ItemsC.Focused.File.FullName);
         }
-        private void RefreshClick(object sender, EventArgs e)
+        private void RestoreClick(object sender, EventArgs e)
         {
             Handlers.RunInStaThread();
         }
-        private void ExitClick(object sender, EventArgs e)
+        private void OpenOriginalLocationClick(object sender, EventArgs e)
         {
             Handlers.OpenFocusedFolder();
         }
