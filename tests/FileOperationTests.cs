@@ -28,7 +28,7 @@ namespace CyteNo.Tests
 
         static readonly string Trash = Path.Combine(ProgramFixture.Home, ".local", "share", "Trash");
 
-        /// <summary>Opens the folder as the program opens a folder it names (OpenFocusedFolder), and waits for its items and its watchers.</summary>
+        /// <summary>Opens the folder as the program opens a folder it names (OpenOriginalFolder), and waits for its items and its watchers.</summary>
         void Open(string folder, params string[] names)
         {
             program.Open(folder, names);

@@ -93,7 +93,7 @@ namespace CyteNo.Tests
             return Ui(() => { lock (Commns.ItemsC.AllItemsLock) return Commns.ItemsC.ActiveItems.Select(i => i.File.Name).OrderBy(n => n, StringComparer.Ordinal).ToArray(); });
         }
 
-        /// <summary>Opens the folder as the program opens a folder it names (OpenFocusedFolder), and waits until it lists these names.</summary>
+        /// <summary>Opens the folder as the program opens a folder it names (OpenOriginalFolder), and waits until it lists these names.</summary>
         public void Open(string folder, params string[] names)
         {
             Ui(() => Window.NewCurrentCollection(new MainWindow.CollectionDescriptor(folder), false));

@@ -277,7 +277,7 @@ namespace CyteNo.Tests
             program.Ui(() =>
             {
                 settings.DeleteOnExtract = settings.MinimizeNotifications = false;
-                Window.AssumeDelete();
+                Window.ApplyDeleteOnExtract();
                 Window.SetMinimizeNotifications();
             });
         }

@@ -532,7 +532,7 @@ namespace CyteNo
 						Monitor.Enter(dirWatchLocker);
 						if (DirWatchers.Count > 0)
 						{
-							MakeDirWatchers(dirs, files);
+							DisposeEarlierWatchers(dirs, files);
 						}
 						Monitor.Exit(dirWatchLocker);
 						ResetWatchers(dirs);

@@ -650,7 +650,7 @@ namespace CyteNo
 					}
 					else if(openOriginalLocation.Visible)
 					{
-						Handlers.OpenFocusedFolder();
+						Handlers.OpenOriginalFolder();
 					}
 				}
 				else if(e.KeyCode==Keys.P && propertiesButton.Visible)
@@ -663,7 +663,7 @@ namespace CyteNo
 					if(restoreButton.Visible)
 					{
 						Handlers.SelectFocusedIfEmpty();
-						Handlers.RunInStaThread();
+						Handlers.RestoreSelectedInBackground();
 					}
 				}
 			}

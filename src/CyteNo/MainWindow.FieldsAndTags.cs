@@ -37,7 +37,7 @@ namespace CyteNo
         /// Empties the Recycle Bin (SHEmptyRecycleBin); a null path means the bins of all drives.
         /// </summary>
         [DllImport("shell32.dll", EntryPoint = "SHEmptyRecycleBinW", CharSet = CharSet.Unicode)]
-        private static extern int NotifyShellChange(IntPtr owner, string path, ShellChangeFlags flags);
+        private static extern int SHEmptyRecycleBin(IntPtr owner, string path, ShellChangeFlags flags);
 
         internal CollectionDescriptor CurrentCollection;
         internal CollectionDescriptor PreviousCollection;
@@ -96,7 +96,7 @@ namespace CyteNo
         /// lists after RefreshCollectionView emptied them: those watchers are unhooked and
         /// disposed, so that only the ones ResetWatchers makes next for dirs and files stay.
         /// </summary>
-        private void MakeDirWatchers(List<string> dirs, IEnumerable<FileSystemInfo> files)
+        private void DisposeEarlierWatchers(List<string> dirs, IEnumerable<FileSystemInfo> files)
         {
             lock (watchersLocker)
             {
@@ -432,7 +432,7 @@ namespace CyteNo
         }
 
         // Takes over the changed DeleteOnExtract setting (Options).
-        internal void AssumeDelete()
+        internal void ApplyDeleteOnExtract()
         {
             UpdateExtractButtonText();
         }
@@ -501,7 +501,7 @@ namespace CyteNo
         /// <summary>
         /// The folder window already open for the path, or null.
         /// </summary>
-        private FrmMain FindFormmain(string path)
+        private FrmMain FindFolderWindow(string path)
         {
             return Application.OpenForms.OfType<FrmMain>().FirstOrDefault(form => string.Equals(form.Path, path, StringComparison.OrdinalIgnoreCase));
         }

@@ -524,7 +524,7 @@ namespace CyteNo
             // thread with Invoke.
             BeginInvoke(new Action(() =>
         {
-            FrmMain frmainForm = FindFormmain(path);
+            FrmMain frmainForm = FindFolderWindow(path);
             if (frmainForm is null)
             {
                 frmainForm = new FrmMain(path);

@@ -201,7 +201,7 @@ namespace CyteNo
 
         internal static void ArchiveFiles(string ZipFilePath,
                                         string[] Files,
-                                                bool WaitForZiping = true)
+                                                bool inBackground = true)
         {
             ItemsC.FileToBeFocused = ZipFilePath;
             // The zip file is seeded from the ZipIndex "New" template before any items are added
@@ -210,7 +210,7 @@ namespace CyteNo
 
             // True hands the work to a background ZipJob; false runs the shell copy on the calling
             // thread and blocks until every item has landed.
-            if (WaitForZiping)
+            if (inBackground)
             {
                 ZipFilesInBackground(ZipFilePath, Files);
             }
@@ -457,7 +457,7 @@ namespace CyteNo
             }
         }
         #endregion
-        internal static void OpenFocusedFolder()
+        internal static void OpenOriginalFolder()
         {
             MW.SelectedTab.LastAccess = DateTime.Now;
 
@@ -468,7 +468,7 @@ namespace CyteNo
         }
 
         #region RecycleBin
-        internal static void RunInStaThread()
+        internal static void RestoreSelectedInBackground()
         {
             Thread NewThread = new Thread(ProcessSelectedItems);
             // Shell file operations here run on their own STA thread.

@@ -220,7 +220,7 @@ namespace CyteNo {
 		}
 
 		void OnEmptyRecycleBinClick(object sender, EventArgs e) {
-			NotifyShellChange(Handle, null, ShellChangeFlags.None);
+			SHEmptyRecycleBin(Handle, null, ShellChangeFlags.None);
 		}
 
 		HistoryTreeNode CreatePinnedNode(CollectionDescriptor collection) {

@@ -381,11 +381,11 @@ namespace CyteNo
         }
         private void RestoreClick(object sender, EventArgs e)
         {
-            Handlers.RunInStaThread();
+            Handlers.RestoreSelectedInBackground();
         }
         private void OpenOriginalLocationClick(object sender, EventArgs e)
         {
-            Handlers.OpenFocusedFolder();
+            Handlers.OpenOriginalFolder();
         }
         private void CollectionMenuItemClick(object sender, EventArgs e)
         {

@@ -170,7 +170,7 @@ namespace CyteNo {
             if (Properties.Settings.Default.DeleteOnExtract != deleteZipByDefaultCheckBox.Checked) {
                 Properties.Settings.Default.DeleteOnExtract = deleteZipByDefaultCheckBox.Checked;
                 // The main window must re-read DeleteOnExtract, which has just been set above.
-                Commns.MW.AssumeDelete();
+                Commns.MW.ApplyDeleteOnExtract();
             }
 
             #endregion
