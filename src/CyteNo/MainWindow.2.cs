@@ -114,7 +114,7 @@ namespace CyteNo
 
             if (Commns.Tags.Count > 0)
             {
-                ccd.Tags = ccd.Tags.Where(HasTagId2).ToList(); //if user deleted tags that are in history, remove them
+                ccd.Tags = ccd.Tags.Where(TagExists).ToList(); //if user deleted tags that are in history, remove them
                 ccd.TagsExcluded = ccd.TagsExcluded.Where(HasTagValue).ToList();
             }
 

@@ -525,7 +525,7 @@ namespace CyteNo
 			if (CurrentCollection != null && CurrentCollection.Type == CollectionType.Normal && CurrentCollection.Tags.Count == 0)
 			{
 				List<string> dirs = CurrentCollection.Collection.Where(query => IsOutsideLookThrough(query)).
-					Select(query => GetDirectoryPath2(query)).ToList();
+					Select(query => GetDirectoryToWatch(query)).ToList();
 				Task.Factory.StartNew(() =>
 					{
 						IEnumerable<FileSystemInfo> files = this.GetFilesInDirs(dirs);
@@ -734,9 +734,9 @@ namespace CyteNo
 			}
 
 			clearRedundantHistoryTabs(SelectedTab);
-			initializeHistoryTreeNode();
+			DisambiguateHistoryNodeTexts();
 			UpdateBackForwardButtons();
-			Task.Factory.StartNew(ReloadEntries);
+			Task.Factory.StartNew(SaveStateInBackground);
 			// The previous collection and the new-tab flags apply only to this one refresh, so
 			// they are reset at the end.
 			PreviousCollection = null;

@@ -199,7 +199,7 @@ namespace CyteNo
 				}
 				List<Tuple<string, string>> tuples = fileTypes.Select(CreateFileTypeTuple).ToList();
 				tuples.Sort(CompareTupleLabels);
-				cmui = tuples.Select(CreateFileTypeTile).ToArray();
+				cmui = tuples.Select(CreateFileTypeMenuItemFor).ToArray();
 			}
 			catch (Exception e)
 			{
@@ -488,7 +488,7 @@ namespace CyteNo
 			{
 				selectedTab.TreeNode.Nodes.RemoveAt(0);
 			}
-			initializeHistoryTreeNode();
+			DisambiguateHistoryNodeTexts();
 			tvFolders.ResumeLayout();
 		}
 
@@ -514,7 +514,7 @@ namespace CyteNo
 				isLastCollectionFromBackForward = false;
 				CloseCumulationTab(true);
 			}
-			initializeHistoryTreeNode();
+			DisambiguateHistoryNodeTexts();
 
 		}
 	}

@@ -198,7 +198,7 @@ namespace CyteNo
 				TabsMRU = new LinkedList<TabDescriptor>(Properties.Settings.Default.LastTabs);
 
 				Tabs = new List<TabDescriptor>(TabsMRU);
-				tabbedHistoryTreeNode.Nodes.AddRange(TabsMRU.Where(IsUngrouped).Select(CreateTabNode2).ToArray());
+				tabbedHistoryTreeNode.Nodes.AddRange(TabsMRU.Where(IsUngrouped).Select(CreateUngroupedTabNode).ToArray());
 				
 				OldHistoryTreeNode.Nodes.AddRange(TabsMRU.Where(IsGrouped).Select(BuildTabNode).ToArray());
 

@@ -477,23 +477,23 @@ namespace CyteNo
         {
             ApplyTagNodes(task.Result);
         }
-        private HistoryTreeNode[] GetLoadedNodes(Task task)
+        private HistoryTreeNode[] BuildTagNodesAfterLoad(Task task)
         {
             return BuildTagTreeNodes();
         }
-        private void OnRefreshRequested()
+        private void LoadTagsAtStart()
         {
-            ReloadDeskData(0);
+            LoadTags(0);
         }
         private static Tuple<TagRecord, int> CreateTagEntry(TagRecord tag)
         {
             return new Tuple<TagRecord, int>(tag, 0);
         }
-        private HistoryTreeNode FindNodeForTag(Tuple<TagRecord, int> tag)
+        private HistoryTreeNode CreateTagNode(Tuple<TagRecord, int> tag)
         {
             return CreateTagTreeNode(tag);
         }
-        private HistoryTreeNode FindNodeForTagEntry(Tuple<TagRecord, int> tag)
+        private HistoryTreeNode CreateTagEntryNode(Tuple<TagRecord, int> tag)
         {
             return CreateTagTreeNode(tag);
         }

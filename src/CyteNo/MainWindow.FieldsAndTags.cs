@@ -124,7 +124,7 @@ namespace CyteNo
         /// items' tags wait for; their counts follow in BuildTagTreeNodes. The Desk that
         /// OnWindowLoaded holds back while refreshDesk is set is then let through.
         /// </summary>
-        private void ReloadDeskData(int mode)
+        private void LoadTags(int mode)
         {
             try
             {
@@ -168,7 +168,7 @@ namespace CyteNo
                     counts.TryGetValue(Commns.Tags[i].Item1.id, out count);
                     Commns.Tags[i] = new Tuple<TagRecord, int>(Commns.Tags[i].Item1, count);
                 }
-                return Commns.Tags.Skip(1).Select(FindNodeForTag).ToArray();
+                return Commns.Tags.Skip(1).Select(CreateTagNode).ToArray();
             }
         }
 

@@ -19,7 +19,7 @@ namespace CyteNo
 
     public sealed partial class MainWindow : Form
     {
-        private void initializeHistoryTreeNode()
+        private void DisambiguateHistoryNodeTexts()
         {
             DisambiguateNodeTexts(this.tabbedHistoryTreeNode);
             foreach (TreeNode tn in this.tabbedHistoryTreeNode.Nodes)

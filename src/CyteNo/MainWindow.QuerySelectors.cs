@@ -29,7 +29,7 @@ namespace CyteNo {
 			return entry.File.FullName;
 		}
 
-		private static bool HasTagId2(long tagId)
+		private static bool TagExists(long tagId)
 		{
 			var data = tagId;
 			return Commns.Tags.Exists(t => t.Item1.id == data);
@@ -155,7 +155,7 @@ namespace CyteNo {
 			return CurrentCollection.LookingThrough ? (CurrentCollection.LookingThrough ? Commns.FindDirIndex(dirInfo.Directory, CurrentCollection) == -1 : false) : true;
 		}
 
-		private static string GetDirectoryPath2(DirInfo dirInfo)
+		private static string GetDirectoryToWatch(DirInfo dirInfo)
 		{
 			return dirInfo.Directory;
 		}
@@ -179,7 +179,7 @@ namespace CyteNo {
 			return entry.File.FullName;
 		}
 
-		private void ReloadEntries()
+		private void SaveStateInBackground()
 		{
 			saveLastState();
 		}
@@ -277,7 +277,7 @@ namespace CyteNo {
 			return string.Compare(first.Item2, second.Item2);
 		}
 
-		private App.SystemImageMenuItem CreateFileTypeTile(Tuple<string, string> fileType)
+		private App.SystemImageMenuItem CreateFileTypeMenuItemFor(Tuple<string, string> fileType)
 		{
 			return CreateFileTypeMenuItem(fileType.Item2, fileType.Item1);
 		}
@@ -357,7 +357,7 @@ namespace CyteNo {
 			return !tab.isGrouped;
 		}
 
-		private HistoryTreeNode CreateTabNode2(TabDescriptor tab)
+		private HistoryTreeNode CreateUngroupedTabNode(TabDescriptor tab)
 		{
 			return CreateTabNode(tab);
 		}

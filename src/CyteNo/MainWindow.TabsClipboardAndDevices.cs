@@ -487,7 +487,7 @@ namespace CyteNo
 						if (Tabs.IndexOf(tabp) > -1)
 							clearRedundantHistoryTabs(tabp);
 
-					initializeHistoryTreeNode();
+					DisambiguateHistoryNodeTexts();
 				}
 				catch { }
 				if (resetCurrent == true)
@@ -556,13 +556,13 @@ namespace CyteNo
 		internal void LoadHistoryAsync()
 		{
 			var scheduler = TaskScheduler.FromCurrentSynchronizationContext();
-			Task.Factory.StartNew(OnRefreshRequested)
+			Task.Factory.StartNew(LoadTagsAtStart)
 				.ContinueWith(
 					(task) =>
 					{
 						if (task.IsFaulted)
 						{
-							// Rethrowing makes this continuation fault. GetLoadedNodes still runs,
+							// Rethrowing makes this continuation fault. BuildTagNodesAfterLoad still runs,
 							// since the continuation has no options limiting when it runs.
 							throw task.Exception;
 						}
@@ -572,7 +572,7 @@ namespace CyteNo
 						}
 					}
 				)
-				.ContinueWith<HistoryTreeNode[]>(GetLoadedNodes)
+				.ContinueWith<HistoryTreeNode[]>(BuildTagNodesAfterLoad)
 				.ContinueWith(OnNodesLoaded, scheduler);
 		}
 	}
