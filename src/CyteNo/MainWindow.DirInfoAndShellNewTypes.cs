@@ -46,7 +46,7 @@ namespace CyteNo
 				statistics s2 = (statistics)o2;
 				
 				// The +1 keeps the base above zero when the newest access happened today.
-				double timediff = (double)(DateTime.Now - Commns.MW.MaxLastAccess).TotalDays+1;
+				double timediff = (DateTime.Now - Commns.MW.MaxLastAccess).TotalDays+1;
 
 				double x1 = Math.Pow((s1.Frequency.Value / Commns.MW.MaxFrequency),2)
 					* Math.Pow((timediff

@@ -358,8 +358,9 @@ namespace CyteNo
 
         /// <summary>
         /// After the time of the event in Handlers.ChangesCriticalTimes was changed and saved
-        /// (Handlers.7, on a worker task): the event is read back, so that a later change starts
-        /// from the new time, and the due events are checked again, since it may now be due.
+        /// (Handlers.ChangeCriticalTime, on a worker task): the event is read back, so that a
+        /// later change starts from the new time, and the due events are checked again, since it
+        /// may now be due.
         /// </summary>
         internal void UpdateChangeCriticalTimes()
         {

@@ -449,14 +449,14 @@ namespace CyteNo
                 upToolStripMenuItem.Visible = false;
 
                 Shell recycleLoc = null;
-                Folder recyleFolder = null;
+                Folder recycleFolder = null;
                 try
                 {
                     recycleLoc = (Shell)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid(Localizer.GetString(229))));
-                    recyleFolder = recycleLoc.NameSpace(Localizer.GetString(302));
+                    recycleFolder = recycleLoc.NameSpace(Localizer.GetString(302));
                     // The item count of the recycle bin sets the menu text; an empty bin disables
                     // the entry.
-                    int count = recyleFolder.Items().Count;
+                    int count = recycleFolder.Items().Count;
                     if (count > 0)
                     {
                         emptyRecycleBinToolStripMenuItemTV.Enabled = true;
@@ -478,7 +478,7 @@ namespace CyteNo
                 finally
                 {
                     // The COM objects are released whether or not the query succeeded.
-                    Commns.ReleaseComObject(recycleLoc, recyleFolder, null);
+                    Commns.ReleaseComObject(recycleLoc, recycleFolder, null);
                 }
             }
             else

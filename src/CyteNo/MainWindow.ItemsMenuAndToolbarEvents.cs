@@ -29,11 +29,11 @@ namespace CyteNo {
             }
             // The descriptor is replaced with a copy that has a reset scroll position and no
             // focused item, so the new order starts at the top.
-            var paths = new CollectionDescriptor(CurrentCollection);
-            paths.SortType = sortType;
-            paths.FirstVisibleControl = 0;
-            paths.Focused = "";
-            ReplaceCollection(CurrentCollection, paths);
+            var descriptor = new CollectionDescriptor(CurrentCollection);
+            descriptor.SortType = sortType;
+            descriptor.FirstVisibleControl = 0;
+            descriptor.Focused = "";
+            ReplaceCollection(CurrentCollection, descriptor);
             CurrentCollection.SortType = sortType;
 
             // Section starts depend on the sort order and are cleared on every item before the
@@ -45,13 +45,13 @@ namespace CyteNo {
             }
         }
         private void LookThroughFoldersClick(object sender, EventArgs e) {
-            var paths = new CollectionDescriptor(CurrentCollection);
-            paths.LookingThrough = !((ToolStripMenuItem)sender).Checked;
-            paths.FirstVisibleControl = 0;
-            paths.Focused = "";
-            ReplaceCollection(CurrentCollection, paths);
+            var descriptor = new CollectionDescriptor(CurrentCollection);
+            descriptor.LookingThrough = !((ToolStripMenuItem)sender).Checked;
+            descriptor.FirstVisibleControl = 0;
+            descriptor.Focused = "";
+            ReplaceCollection(CurrentCollection, descriptor);
 
-            NewCurrentCollection(paths, true, false, false);
+            NewCurrentCollection(descriptor, true, false, false);
         }
 
         /* Select all event */
@@ -184,7 +184,7 @@ namespace CyteNo {
         /* Tags dialog event */
         private void TagsClick(object sender, EventArgs e) {
             var tags = new TagsForm();
-            DialogResult result = tags.ShowDialog();
+            tags.ShowDialog();
             tags.Dispose();
         }
 
@@ -252,12 +252,12 @@ namespace CyteNo {
                 // Message 0x0B with false stops the toolbar redrawing while both buttons change
                 // visibility and the location bar is resized; the matching call with true below
                 // turns drawing back on, and the Invalidate then repaints everything in one pass.
-                int disable = Commns.SendMessage(mainToolbar.Handle, 0x0B, false, 0);
+                Commns.SendMessage(mainToolbar.Handle, 0x0B, false, 0);
                 goButton.Visible = locationBarToolStrip.Text.Contains(Constants.backSlash) || (locationBarToolStrip.Text.Length == 2 && locationBarToolStrip.Text.EndsWith(":", StringComparison.Ordinal));
                 clearButton.Visible = locationBarToolStrip.Text.Length > 0;
                 ClearPlaceholderStyle();
                 ResizeLocationBar();
-                int enable = Commns.SendMessage(mainToolbar.Handle, 0x0B, true, 0);
+                Commns.SendMessage(mainToolbar.Handle, 0x0B, true, 0);
                 mainToolbar.Invalidate(true);
             }
 
@@ -293,7 +293,7 @@ namespace CyteNo {
         private void ItemsPanelMouseUp(object sender, MouseEventArgs e) {
             // Set focus to first available item
             if (Commns.ItemsC.ActiveItems.Count > 0) {
-                bool v = Commns.ItemsC.Rendered[0].Focus();
+                Commns.ItemsC.Rendered[0].Focus();
             }
         }
 

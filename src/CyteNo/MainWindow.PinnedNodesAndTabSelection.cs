@@ -13,7 +13,7 @@ namespace CyteNo {
 	public sealed partial class MainWindow : Form {
 		void MoveNodeByOffset(int offset) {
 			tvFolders.SuspendLayout();
-			bool atTop = rightClickedTVNodePermanent == tvFolders.SelectedNode;
+			bool wasSelected = rightClickedTVNodePermanent == tvFolders.SelectedNode;
 			// The target index is taken from the tree node's current position, so the tree and the
 			// backing list are assumed to hold the same order. Offset is -1 to move up and +1 to
 			// move down.
@@ -22,13 +22,13 @@ namespace CyteNo {
 				// The collection is removed from the list before it is reinserted at toIndex, so
 				// the index refers to the list once the item is gone. For example, moving from 2
 				// with offset +1 removes it and reinserts it at 3.
-				bool dummy = Commns.ItemsC.SidebarNodes.Remove(rightClickedTVNodePermanent.Collection);
+				Commns.ItemsC.SidebarNodes.Remove(rightClickedTVNodePermanent.Collection);
 				pinnedTreeNode.Nodes.Remove(rightClickedTVNodePermanent);
 				Commns.ItemsC.SidebarNodes.Insert(toIndex, rightClickedTVNodePermanent.Collection);
 				pinnedTreeNode.Nodes.Insert(toIndex, rightClickedTVNodePermanent);
 				// Removing the node from the tree drops its selection, so it is selected again
 				// only if it was selected before the move.
-				if (atTop) {
+				if (wasSelected) {
 					tvFolders.SelectedNode = rightClickedTVNodePermanent;
 				}
 				Commns.RestartPropertiesSaveTimer();
@@ -44,7 +44,7 @@ namespace CyteNo {
 					// the tag's old list position; for example, tree index 2 moving up (offset -1)
 					// gives toIndex 1, reads Tags[3] and reinserts it at 2.
 					var tag = Commns.Tags[toIndex - offset + 1];
-					bool dummy = Commns.Tags.Remove(tag);
+					Commns.Tags.Remove(tag);
 					Commns.Tags.Insert(toIndex + 1, tag);
 				}
 				SaveTagOrder();
@@ -54,7 +54,7 @@ namespace CyteNo {
 
 		void OnOptionsClick(object sender, EventArgs e) {
 			Options o = new Options();
-			DialogResult result = o.ShowDialog();
+			o.ShowDialog();
 			o.Dispose();
 		}
 
@@ -86,12 +86,11 @@ namespace CyteNo {
 				foreach (string file in files) {
 					// The path is quoted so that paths containing spaces reach the program as one
 					// argument.
-					Process process = Process.Start(application, "\"" + file + "\"");
+					Process.Start(application, "\"" + file + "\"");
 				}
 			} else {
 				foreach (var file in files.Where(IsSupportedFile)) {
-					var path = file;
-					Handlers.ProcessPathInBackground(path);
+					Handlers.ProcessPathInBackground(file);
 				}
 			}
 			var dragContext = new WinkSync();
@@ -201,7 +200,7 @@ namespace CyteNo {
 				// copied without this entry's first folder and then swapped in for the original.
 				var parentCollection = ((HistoryTreeNode)rightClickedTVNodePermanent.Parent).Collection;
 				var nextHistory = new CollectionDescriptor(parentCollection);
-				bool removed = nextHistory.Collection.Remove(rightClickedTVNodePermanent.Collection.Collection[0]);
+				nextHistory.Collection.Remove(rightClickedTVNodePermanent.Collection.Collection[0]);
 				// With two children, removing one would leave a single entry, so all child nodes
 				// are cleared instead.
 				if (rightClickedTVNodePermanent.Parent.Nodes.Count == 2) {
@@ -209,7 +208,7 @@ namespace CyteNo {
 				} else {
 					rightClickedTVNodePermanent.Parent.Nodes.Remove(rightClickedTVNodePermanent);
 				}
-				bool dummy = ReplaceCollection(parentCollection, nextHistory);
+				ReplaceCollection(parentCollection, nextHistory);
 				// If the changed collection is the one on screen, the view is moved to a copy of
 				// the new collection.
 				if (CurrentCollection == parentCollection) {
@@ -252,7 +251,7 @@ namespace CyteNo {
 			HistoryTreeNode node = CreatePinnedNode(collection);
 			node.SelectedImageIndex = node.ImageIndex = 20;
 			if (!InvokeRequired) {
-				int dummy = pinnedTreeNode.Nodes.Add(node);
+				pinnedTreeNode.Nodes.Add(node);
 			}
 			// Child nodes are filled in only for multi-folder collections. Note that
 			// CreatePinnedNode has already populated them once.
@@ -518,7 +517,7 @@ namespace CyteNo {
 							nodeIndex = tabbedHistoryTreeNode.Nodes.Count - 1;
 							tabIndex = Tabs.Count - 1;
 						}
-						bool dummy = Tabs.Remove(selectedTab);
+						Tabs.Remove(selectedTab);
 						Tabs.Insert(tabIndex, selectedTab);
 						tabbedHistoryTreeNode.Nodes.Insert(nodeIndex, selectedTab.TreeNode);
 					}
@@ -537,9 +536,9 @@ namespace CyteNo {
 					}
 					if (TabsMRU.First != null && selectedTab != null && TabsMRU.Contains(selectedTab) && selectedTab != TabsMRU.First.Value) {
 						// We put the new tab right before the previous tab
-						var insertedNode = TabsMRU.AddBefore(TabsMRU.Find(selectedTab), value);
+						TabsMRU.AddBefore(TabsMRU.Find(selectedTab), value);
 					} else {
-						var firstNode = TabsMRU.AddFirst(value);
+						TabsMRU.AddFirst(value);
 					}
 				}
 				isBackInsideTab = false;

@@ -37,7 +37,7 @@ namespace CyteNo
 			// A tab already in the MRU list keeps its position; only new tabs go to the front.
 			if (!this.TabsMRU.Contains(newTabDescriptor))
 			{
-				var tabNode = TabsMRU.AddFirst(newTabDescriptor);
+				TabsMRU.AddFirst(newTabDescriptor);
 			}
 
 			if (newTabDescriptor.TreeNode == null)
@@ -95,8 +95,8 @@ namespace CyteNo
 			}
 			// The new selection is chosen before removal, because Find needs the tab still in
 			// TabsMRU.
-			bool removedFromTabs = Tabs.Remove(tabToRemove);
-			bool removedFromTabMRU = TabsMRU.Remove(tabToRemove);
+			Tabs.Remove(tabToRemove);
+			TabsMRU.Remove(tabToRemove);
 			if (tabToRemove.TreeNode != null)
 			{
 				if (tabToRemove.isGrouped)
@@ -218,9 +218,9 @@ namespace CyteNo
 
 		protected override void WndProc(ref Message m)
 		{
-			// Device, clipboard-viewer and custom 1025 messages are handled here and never reach
-			// base.WndProc.
-			if (m.Msg == WM_DEVICECHANGE || m.Msg == 1025 || m.Msg == WM_DRAWCLIPBOARD || m.Msg == WM_CHANGECBCHAIN)
+			// Device, clipboard-viewer and shell notify (WM_SHNOTIFY) messages are handled here and
+			// never reach base.WndProc.
+			if (m.Msg == WM_DEVICECHANGE || m.Msg == WM_SHNOTIFY || m.Msg == WM_DRAWCLIPBOARD || m.Msg == WM_CHANGECBCHAIN)
 			{
 				// Re-dispatched onto the UI thread, because the handlers touch controls and
 				// timers.
@@ -228,7 +228,7 @@ namespace CyteNo
 					this.Invoke(new WndProcDelegate(WndProc), new object[] { m });
 				else
 				{
-					if (m.Msg == WM_DEVICECHANGE && m.Msg != 1025 && Commns.ItemsC != null)
+					if (m.Msg == WM_DEVICECHANGE && m.Msg != WM_SHNOTIFY && Commns.ItemsC != null)
 						switch (m.WParam.ToInt32())
 						{
 							case 0x8000:
@@ -245,7 +245,7 @@ namespace CyteNo
 								break;
 						}
 
-					if (m.Msg == 1025)
+					if (m.Msg == WM_SHNOTIFY)
 						DevicesChanged(this, null);
 
 
@@ -255,7 +255,7 @@ namespace CyteNo
 						RestartClipboardTimer();
 						// WM_DRAWCLIPBOARD is passed on to the next viewer so the clipboard viewer
 						// chain keeps working.
-						int r = SendMessage(nextClipboardViewer, m.Msg, m.WParam, m.LParam);
+						SendMessage(nextClipboardViewer, m.Msg, m.WParam, m.LParam);
 					}
 					else if (m.Msg == WM_CHANGECBCHAIN)
 					{
@@ -503,12 +503,11 @@ namespace CyteNo
 					folderDrop.AskShow();
 
 			int mousePos = mainContainer.Panel2.PointToClient(new Point(e.X, e.Y)).Y;
-			int mousePos2 = mousePos;
-			int num = Commns.ItemHeight + Commns.ItemSpacing;
+			int rowHeight = Commns.ItemHeight + Commns.ItemSpacing;
 
 			// Dropping is handled only when the pointer is below the last rendered tile row; over
 			// the tiles, the effect is None.
-			if (mousePos2 > num * (Commns.ItemsC.Rendered.Count(o => o is ItemTile) - 1))
+			if (mousePos > rowHeight * (Commns.ItemsC.Rendered.Count(o => o is ItemTile) - 1))
 			{
 				Handlers.HandleDragEnter(sender, e, CurrentCollection.DefaultPath);
 			}

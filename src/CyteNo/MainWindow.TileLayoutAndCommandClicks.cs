@@ -54,7 +54,7 @@ namespace CyteNo
             Properties.Settings.Default.LaunchBarVisible = launchBar.Visible = launchBarToolStipMenuItem1.Checked = launchBarToolStipMenuItem.Checked = ((ToolStripMenuItem)sender).Checked;
             this.ResumeLayout();
             this.PerformLayout();
-            Commns.RestartPropertiesSaveTimer(); ;
+            Commns.RestartPropertiesSaveTimer();
         }
         private void OnResizeLayout(object sender, EventArgs e)
         {
@@ -105,7 +105,7 @@ namespace CyteNo
                     while (Commns.ItemsC.Rendered.Count > Math.Floor((double)mainContainer.Panel2.Height / (Commns.ItemHeight + Commns.ItemSpacing)) + 1)
                     {
                         var i = Commns.ItemsC.Rendered[Commns.ItemsC.Rendered.Count - 1];
-                        var ush = Commns.ItemsC.Rendered.Remove(i);
+                        Commns.ItemsC.Rendered.Remove(i);
                         itemTilesFlowLayoutPanel.Controls.Remove(i);
                         i.Dispose();
                     }
@@ -202,10 +202,10 @@ namespace CyteNo
             RamSign3Rectangle = new Rectangle((int)(PreviewRectangle.X - 50 * Commns.DpiXratio), (int)(25 * Commns.DpiYratio), (int)(ImageResources.RAM.Width * Commns.DpiXratio), (int)(ImageResources.RAM.Height * Commns.DpiYratio));
             // Link columns that fit the preview after a 20 pixel margin. Multiplied by the rows
             // per column, this caps the links shown at the current size.
-            int CommonMaxVerticalItems = (int)Math.Floor((double)((PreviewRectangle.Width - 20 * Commns.DpiXratio) / Commns.LinkWidth));
-            int CommonMaxVerticalItemsSectionBreak = (int)Math.Floor((double)((PreviewRectangleSectionBreak.Width - 20 * Commns.DpiYratio) / Commns.LinkWidth));
-            Commns.MaxLinksCurrentSize = Commns.VerticalItems * CommonMaxVerticalItems;
-            Commns.MaxLinksCurrentSizeSectionBreak = Commns.VerticalItems * CommonMaxVerticalItemsSectionBreak;
+            int linkColumns = (int)Math.Floor((double)((PreviewRectangle.Width - 20 * Commns.DpiXratio) / Commns.LinkWidth));
+            int linkColumnsSectionBreak = (int)Math.Floor((double)((PreviewRectangleSectionBreak.Width - 20 * Commns.DpiYratio) / Commns.LinkWidth));
+            Commns.MaxLinksCurrentSize = Commns.VerticalItems * linkColumns;
+            Commns.MaxLinksCurrentSizeSectionBreak = Commns.VerticalItems * linkColumnsSectionBreak;
             int j = 0, k = 0;
             Commns.ItemsC.RectangleLocations.Clear();
             // Link positions fill a column top to bottom, then move one column right, e.g. with 3
@@ -314,7 +314,7 @@ namespace CyteNo
                     TagToEdit = Commns.Tags.First<Tuple<TagRecord, int>>(tag => tag.Item1.id.ToString() == rightClickedTVNodePermanent.Name);
                 }
                 EditTags form = new EditTags(TagToEdit);
-                DialogResult result = form.ShowDialog();
+                form.ShowDialog();
                 form.Dispose();
             }
             else
@@ -465,7 +465,7 @@ namespace CyteNo
                 // The dialog numbers new tags from the highest id now in use.
                 form.Maxid = Commns.Tags.Max(x => x.Item1.id);
             }
-            var res = form.ShowDialog();
+            form.ShowDialog();
             // Each tag is saved in its own context, so one failure does not stop the others.
             foreach (var tag in form.NewTags)
             {
@@ -478,12 +478,12 @@ namespace CyteNo
                         try
                         {
                             eoc.tags.AddObject(tag.Item1);
-                            int i = eoc.SaveChanges();
+                            eoc.SaveChanges();
                             lock (Commns.TagsLocker)
                             {
                                 Commns.Tags.Add(tag);
                             }
-                            int j = tagsTreeNode.Nodes.Add(CreateTagTreeNode(tag));
+                            tagsTreeNode.Nodes.Add(CreateTagTreeNode(tag));
                         }
                         catch { }
                     }
@@ -507,7 +507,7 @@ namespace CyteNo
             FolderBrowserDialog dlg = new FolderBrowserDialog();
             if (dlg.ShowDialog() == DialogResult.OK)
             {
-                HistoryTreeNode target = PinCollection(new CollectionDescriptor(dlg.SelectedPath));
+                PinCollection(new CollectionDescriptor(dlg.SelectedPath));
             }
             dlg.Dispose();
         }
