@@ -274,9 +274,9 @@ namespace CyteNo
         }
 
 
-        private void updateDiscoveryBoxPanels(bool forDeleting, int hash = -1, string searchPath = null)
+        private void updateDiscoveryBoxPanels(bool includeFileTypesListBox, int selectedIndex = -1, string searchPath = null)
         {
-            string[] letters;
+            string[] sectionNames;
             try
             {
                 // Date sections apply only to date sorts. Intelligent counts only when it resolved
@@ -340,7 +340,7 @@ namespace CyteNo
 
                         CultureInfo monthCulture = new CultureInfo(Localized.Culture);
 
-                        letters = new string[]  { UiStrings.Today,
+                        sectionNames = new string[]  { UiStrings.Today,
                                                   UiStrings.ThisWeek,
                                                   CultureInfo.InvariantCulture.TextInfo.ToTitleCase(monthCulture.DateTimeFormat.GetAbbreviatedMonthName(DateTime.Today.Month)) + (char)8206 + UiStrings.Earlier,
                                                   CultureInfo.InvariantCulture.TextInfo.ToTitleCase(monthCulture.DateTimeFormat.GetAbbreviatedMonthName(DatesArray[3].Month)) + addon1,
@@ -349,7 +349,7 @@ namespace CyteNo
                                                   UiStrings.Old
                                                 };
 
-                        Commns.SectionsName = letters;
+                        Commns.SectionsName = sectionNames;
                         // Same formula as above, without the 7-day shift. When today is the first
                         // day of the week, the second section covers the previous week, so it is
                         // renamed.
@@ -365,7 +365,7 @@ namespace CyteNo
                         else
                         { whichFieldOfCollectedItemsMustBeComparedWithDates = z => z.File.LastWriteTime; }
 
-                        int Th = 0;  // section index
+                        int section = 0;  // section index
 
 
                         try
@@ -377,25 +377,25 @@ namespace CyteNo
 
 
                                 bool sectionChanged = false;
-                                // Th only ever grows, so this assumes the items arrive newest
-                                // first. An item older than the 1900 boundary would push Th past
+                                // The section only ever grows, so this assumes the items arrive
+                                // newest first. An item older than the 1900 boundary would push it past
                                 // the last index, and the empty catch below would then stop
                                 // marking the rest of the list.
-                                while (whichFieldOfCollectedItemsMustBeComparedWithDates(currentFilteredItems[i]) < DatesArray[Th])
+                                while (whichFieldOfCollectedItemsMustBeComparedWithDates(currentFilteredItems[i]) < DatesArray[section])
                                 {
-                                    Th++;
+                                    section++;
                                     sectionChanged = true;
                                 }
 
                                 // Only the first item of each run of one section gets a section
                                 // marker. All others get None, so the list shows one header per
                                 // section.
-                                if (i == 0 && Th == 0)
-                                { currentFilteredItems[i].BeginningOfSection = DateRange.Today; }  //Th is actually Th+1 but zero based
+                                if (i == 0 && section == 0)
+                                { currentFilteredItems[i].BeginningOfSection = DateRange.Today; }  //the range is actually section+1 but section is zero based
                                 else
                                 {
                                     if (sectionChanged == true)
-                                    { currentFilteredItems[i].BeginningOfSection = (DateRange)(Th + 1); sectionChanged = false; }
+                                    { currentFilteredItems[i].BeginningOfSection = (DateRange)(section + 1); sectionChanged = false; }
                                     else
                                     { currentFilteredItems[i].BeginningOfSection = DateRange.None; }
                                 }
@@ -406,15 +406,15 @@ namespace CyteNo
                     }
                 }
 
-                    ItemListView.FileItem[] ResultsItems1;
+                    ItemListView.FileItem[] allItems;
                     lock (Commns.ItemsC.AllItemsLock)
-                    { ResultsItems1 = Commns.ItemsC.AllItems.ToArray(); }
+                    { allItems = Commns.ItemsC.AllItems.ToArray(); }
 
                     // Extensions are made distinct before grouping, so each MIME group lists an
                     // extension once.
-                    var nonNull = ResultsItems1.Where(AllItem => Commns.Exists(AllItem.File.FullName)).Select(GetExtensionUpper).Distinct();
+                    var extensions = allItems.Where(AllItem => Commns.Exists(AllItem.File.FullName)).Select(GetExtensionUpper).Distinct();
 
-                    List<IGrouping<string, string>> groupsList = nonNull.GroupBy(GetMimeType).ToList();
+                    List<IGrouping<string, string>> groupsList = extensions.GroupBy(GetMimeType).ToList();
 
                     // List of File Types in this ListBox
                     var types = groupsList.Select(result => result.Key).Distinct();
@@ -430,7 +430,7 @@ namespace CyteNo
                     else if (typesList.Contains(Commns.FileTypesArray[CurrentCollection.FileTypeIndex])) { fileTypeListBoxLastIndex = typesList.IndexOf(Commns.FileTypesArray[CurrentCollection.FileTypeIndex]); }
                     else { fileTypeListBoxLastIndex = -1; }
 
-                    if (forDeleting)
+                    if (includeFileTypesListBox)
                     {
                         typesList.Sort(CompareStrings);
 
@@ -458,7 +458,7 @@ namespace CyteNo
 
                         // The list box is rebuilt only when the count changes or a type it does
                         // not yet show appears.
-                        this.fileTypesListBoxProgramaticallyChanged = forDeleting &&
+                        this.fileTypesListBoxProgramaticallyChanged = includeFileTypesListBox &&
                             (typesList.Count != this.fileTypesListBox.Items.Count || typesList.Exists(IsNewFileType));
 
                         this.Invoke((Action<List<string>, int>)updateFileTypesListBoxContent, new object[]{ typesList, fileTypeListBoxLastIndex });

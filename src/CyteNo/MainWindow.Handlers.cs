@@ -194,8 +194,7 @@ namespace CyteNo
                     GetNotExistingPath(Path.GetDirectoryName(ItemsC.Focused.File.FullName),
                     Path.GetFileNameWithoutExtension(ItemsC.Focused.File.Name),
                     StringLookup.SafeString(1523)) + StringLookup.SafeString(1523));
-            List<FileItem> SelectedItems = ItemsC.Selected;
-            ArchiveFiles(ZipFullPath, SelectedItems.Select(GetItemPathKey).ToArray(), true);
+            ArchiveFiles(ZipFullPath, ItemsC.Selected.Select(GetItemPathKey).ToArray(), true);
             SelectAll(true);
         }
 
@@ -290,9 +289,9 @@ namespace CyteNo
 											string DestinationPath,
                                             bool delete)
         {
-            FileItem[] ItemDs;
+            FileItem[] ZipFileItems;
 
-            FileItem[] ID_ZipFile = null;
+            FileItem[] ExtractedFolderItems = null;
 
             lock (ItemsC.AllItemsLock)
             {
@@ -302,18 +301,18 @@ namespace CyteNo
                 if (ZipFile == null)
                     ZipFile = CreateFileItem(ZipFilePath);
 
-                ItemDs = new FileItem[] { ZipFile };
+                ZipFileItems = new FileItem[] { ZipFile };
             }
 
             // The source archive stays read-locked for the whole extraction and is unlocked in
             // finally.
-            SetReadLockedState(ref ItemDs, true);
+            SetReadLockedState(ref ZipFileItems, true);
 
             Shell32.Shell shell = new Shell32.Shell();
             Shell32.Folder ZipFile_File = null;
 			Shell32.Folder destinationDirectory = null;
             
-            FileItem ExctractedZipFolder = null;
+            FileItem ExtractedFolderItem = null;
 
             try
             {
@@ -324,7 +323,7 @@ namespace CyteNo
                 try
                 {
                     string newPath = Combine(destinationPathFinal);
-					DirectoryInfo ZipFolder = Directory.CreateDirectory(newPath);
+					Directory.CreateDirectory(newPath);
                     
                 }
                 catch (Exception Ex)
@@ -357,12 +356,12 @@ namespace CyteNo
 						// only a lock that was actually taken.
 						Monitor.Enter(ItemsC.AllItemsLock, ref TookLock);
 
-                        ExctractedZipFolder = ItemsC.AllItems.Find(
+                        ExtractedFolderItem = ItemsC.AllItems.Find(
 							itm => itm.File.FullName == destinationPathFinal);
                     }
                     finally { if (TookLock) Monitor.Exit(ItemsC.AllItemsLock); }
 
-                    if (ExctractedZipFolder != null)
+                    if (ExtractedFolderItem != null)
                     {
                         break;
                     }
@@ -370,11 +369,11 @@ namespace CyteNo
                     Thread.Sleep(50);
                 }
 
-                if (ExctractedZipFolder != null)
+                if (ExtractedFolderItem != null)
                 {
-					ID_ZipFile = new FileItem[] { ExctractedZipFolder };
-                    ItemsC.RevealItem(ExctractedZipFolder);
-					SetLockedState(ref ID_ZipFile, true);
+					ExtractedFolderItems = new FileItem[] { ExtractedFolderItem };
+                    ItemsC.RevealItem(ExtractedFolderItem);
+					SetLockedState(ref ExtractedFolderItems, true);
 				}
 
                 // NameSpace can return null for the new folder; in that case items are extracted
@@ -434,7 +433,7 @@ namespace CyteNo
             {
                 // The archive's read lock is lifted before the optional delete below, which runs
                 // outside the try block.
-                SetReadLockedState(ref ItemDs, false);
+                SetReadLockedState(ref ZipFileItems, false);
 
                 if (ZipFile_File != null)
                     ReleaseComObject(ZipFile_File);
@@ -442,9 +441,9 @@ namespace CyteNo
                     ReleaseComObject(destinationDirectory);
                 ReleaseComObject(shell);
 
-                if (ID_ZipFile != null)
+                if (ExtractedFolderItems != null)
                 {
-                    SetLockedState(ref ID_ZipFile, false);
+                    SetLockedState(ref ExtractedFolderItems, false);
                 }
             }
 
@@ -496,7 +495,7 @@ namespace CyteNo
                     Shell.OperationFlags =
                         ShellFileOperation.ShellFileOperationFlags.FOF_RENAMEONCOLLISION;
 
-                    bool OperationResult = Shell.DoOperation();
+                    Shell.DoOperation();
                 }
 
                 lock (restoredItemsLocker)
@@ -553,7 +552,7 @@ namespace CyteNo
 
 						if (renameError != 0)
 						{
-							int EmergencyUndo = RenameDirectory(temporaryName, givenName);
+							RenameDirectory(temporaryName, givenName);
 						}
 					}
 

@@ -31,14 +31,12 @@ namespace CyteNo {
 
 		private static bool TagExists(long tagId)
 		{
-			var data = tagId;
-			return Commns.Tags.Exists(t => t.Item1.id == data);
+			return Commns.Tags.Exists(t => t.Item1.id == tagId);
 		}
 
 		private static bool HasTagValue(long tagId)
 		{
-			var data = tagId;
-			return Commns.Tags.Exists(t => t.Item1.id == data);
+			return Commns.Tags.Exists(t => t.Item1.id == tagId);
 		}
 
 		private static string GetEntryFullName(App.ItemListView.FileItem entry)
@@ -123,11 +121,10 @@ namespace CyteNo {
 
 		private bool IsUnlistedDirectory(FileSystemInfo info)
 		{
-			var data = info;
 			// Files always pass. A directory passes only when no entry in the current collection
 			// names the same path, compared case-insensitively, so folders already listed are not
 			// shown twice.
-			return info is FileInfo || !CurrentCollection.Collection.Exists(t => string.Equals(data.FullName, t.Directory, StringComparison.OrdinalIgnoreCase));
+			return info is FileInfo || !CurrentCollection.Collection.Exists(t => string.Equals(info.FullName, t.Directory, StringComparison.OrdinalIgnoreCase));
 		}
 
 		private static App.ItemListView.FileItem WrapAsEntry(FileSystemInfo info)
@@ -168,10 +165,9 @@ namespace CyteNo {
 
 		private bool IsSelectedHistoryEntry(App.ItemListView.FileItem entry)
 		{
-			var data = entry;
 			// Matches by full path, case-insensitively, against the focused path of the selected
 			// tab's history.
-			return string.Equals(data.File.FullName, SelectedTab.CurrentHistory.Focused, StringComparison.OrdinalIgnoreCase);
+			return string.Equals(entry.File.FullName, SelectedTab.CurrentHistory.Focused, StringComparison.OrdinalIgnoreCase);
 		}
 
 		private static string GetEntryFullPath(App.ItemListView.FileItem entry)
@@ -413,28 +409,24 @@ namespace CyteNo {
 
 		private static bool HasMatchingTag(App.LogEntry record)
 		{
-			var data = record;
-			return Commns.Tags.Any(t => t.Item2 == data.Tagid);
+			return Commns.Tags.Any(t => t.Item2 == record.Tagid);
 		}
 
 		private static bool HasMatchingTagPair(App.LogEntry record)
 		{
-			var data = record;
-			return Commns.Tags.Any(t => t.Item2 == data.Tagid);
+			return Commns.Tags.Any(t => t.Item2 == record.Tagid);
 		}
 
 		private static bool HasMatchingTagSet(App.LogEntry record)
 		{
-			var data = record;
-			return Commns.Tags.Any(t => t.Item2 == data.Tagid);
+			return Commns.Tags.Any(t => t.Item2 == record.Tagid);
 		}
 
 		private static bool IsNotReminder(App.LogEntry record)
 		{
-			var reminder = record;
 			// Paths are compared with case-sensitive ordinal equality, unlike the case-insensitive
 			// checks used elsewhere in this class.
-			return !Commns.ItemsC.Reminders.Any((t => string.Equals(t.ItemPath, reminder.ItemPath)));
+			return !Commns.ItemsC.Reminders.Any((t => string.Equals(t.ItemPath, record.ItemPath)));
 		}
 
 		private static int CompareShellNewTypes(MainWindow.ShellNew first, MainWindow.ShellNew second)
