@@ -541,7 +541,7 @@ namespace CyteNo
 			}
 			else
 			{
-				Task.Factory.StartNew(PopulateFileInfos);
+				Task.Factory.StartNew(WatchItemFolders);
 			}
 
 			CurrentCollection.MarkDuplicateDirectories();

@@ -357,7 +357,7 @@ namespace CyteNo
         {
             return tile.Visible;
         }
-        private static bool IsNotExcludedPath(App.ItemListView.FileItem item)
+        private static bool IsExcludedFromRecycleBin(App.ItemListView.FileItem item)
         {
             return !Handlers.IsInDocumentDrive(item.File.FullName);
         }

@@ -157,7 +157,7 @@ namespace CyteNo {
 			return dirInfo.Directory;
 		}
 
-		private void PopulateFileInfos()
+		private void WatchItemFolders()
 		{
 			var items = Commns.ItemsC.AllItems;
 			ResetWatchers(items.Select(item => item.File));

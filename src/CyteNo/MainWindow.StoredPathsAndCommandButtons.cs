@@ -207,7 +207,7 @@ namespace CyteNo
             // Deletion goes to the Recycle Bin only when no selected item is an excluded path and
             // the current collection is not the recycle collection; otherwise the tooltip says the
             // delete is permanent.
-            if (!Commns.ItemsC.Selected.Any(IsNotExcludedPath) && Commns.MW.CurrentCollection.Type != CollectionType.Recycle)
+            if (!Commns.ItemsC.Selected.Any(IsExcludedFromRecycleBin) && Commns.MW.CurrentCollection.Type != CollectionType.Recycle)
             {
                 DeleteButton.ToolTipText = string.Format(App.UiStrings.DeleteToolTip, App.UiStrings.ToRecycleBin);
             }
