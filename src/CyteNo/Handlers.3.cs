@@ -166,7 +166,7 @@ namespace CyteNo
                             // Invoke, which blocks until it runs. It executes while
                             // copiedItemsLocker is held.
                             if (move)
-                                Commns.MW.Invoke((Action<string, string, bool>)Commns.MW.ChangeDirectoryAsync, sourceFiles[i], destinationFiles[i], false);
+                                Commns.MW.Invoke((Action<string, string, bool>)Commns.MW.RenameItemPathAsync, sourceFiles[i], destinationFiles[i], false);
 
                             // This gathers the distinct source folders, so one statistic is saved
                             // per folder rather than per item.

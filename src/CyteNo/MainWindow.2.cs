@@ -87,7 +87,7 @@ namespace CyteNo
             }
 
             //change entries in the database too!
-            ChangeDirectoryAsync(e.OldFullPath, e.FullPath, true);
+            RenameItemPathAsync(e.OldFullPath, e.FullPath, true);
         }
 
         #region NavCollection

@@ -335,11 +335,11 @@ namespace CyteNo {
             }
         }
 
-        internal void ChangeDirectoryAsync(string oldPath, string path, bool dirChange = false) {
+        internal void RenameItemPathAsync(string oldPath, string path, bool isFolder = false) {
             var change = new PathChangeArgs();
             change.oldpath = oldPath;
             change.path = path;
-            change.dirChange = dirChange;
+            change.dirChange = isFolder;
             change.owner = this;
             UpdateRecentMenuItem(change.oldpath, change.path);
             // The path change runs on a below-normal background thread; the recent menu entry is

@@ -350,7 +350,7 @@ namespace CyteNo
 				rc.DescriptorRefresh();
 			rc = null;
 			// Directory-wide state is then moved from the old path to the new one.
-			ChangeDirectoryAsync(oldfullpath, newfullpath, false);
+			RenameItemPathAsync(oldfullpath, newfullpath, false);
 		}
 		
 		void OnItemChanged(System.Object sender, FileSystemEventArgs e)
