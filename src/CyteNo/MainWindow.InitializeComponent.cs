@@ -580,7 +580,7 @@ namespace CyteNo
             // submitFeedbackToolStripMenuItem
             //
             submitFeedbackToolStripMenuItem.Text = UiStrings.SubmitFeedback;
-            submitFeedbackToolStripMenuItem.Click += OnToolClick;
+            submitFeedbackToolStripMenuItem.Click += OnSubmitFeedbackClick;
             //
             // helpToolStripMenuItem
             //

@@ -64,7 +64,7 @@ namespace CyteNo {
 			about.Dispose();
 		}
 
-		void OnToolClick(object sender, EventArgs e) {
+		void OnSubmitFeedbackClick(object sender, EventArgs e) {
 			Commns.ShowTools();
 		}
 
