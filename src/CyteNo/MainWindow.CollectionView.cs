@@ -525,14 +525,14 @@ namespace CyteNo
 			if (CurrentCollection != null && CurrentCollection.Type == CollectionType.Normal && CurrentCollection.Tags.Count == 0)
 			{
 				List<string> dirs = CurrentCollection.Collection.Where(query => IsOutsideLookThrough(query)).
-					Select(query => GetDirectoryPath2(query)).ToList();
+					Select(query => GetDirectoryToWatch(query)).ToList();
 				Task.Factory.StartNew(() =>
 					{
 						IEnumerable<FileSystemInfo> files = this.GetFilesInDirs(dirs);
 						Monitor.Enter(dirWatchLocker);
 						if (DirWatchers.Count > 0)
 						{
-							MakeDirWatchers(dirs, files);
+							DisposeEarlierWatchers(dirs, files);
 						}
 						Monitor.Exit(dirWatchLocker);
 						ResetWatchers(dirs);
@@ -541,7 +541,7 @@ namespace CyteNo
 			}
 			else
 			{
-				Task.Factory.StartNew(PopulateFileInfos);
+				Task.Factory.StartNew(WatchItemFolders);
 			}
 
 			CurrentCollection.MarkDuplicateDirectories();
@@ -733,9 +733,9 @@ namespace CyteNo
 			}
 
 			clearRedundantHistoryTabs(SelectedTab);
-			initializeHistoryTreeNode();
+			DisambiguateHistoryNodeTexts();
 			UpdateBackForwardButtons();
-			Task.Factory.StartNew(ReloadEntries);
+			Task.Factory.StartNew(SaveStateInBackground);
 			// The previous collection and the new-tab flags apply only to this one refresh, so
 			// they are reset at the end.
 			PreviousCollection = null;

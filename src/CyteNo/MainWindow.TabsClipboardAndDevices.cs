@@ -37,7 +37,7 @@ namespace CyteNo
 			// A tab already in the MRU list keeps its position; only new tabs go to the front.
 			if (!this.TabsMRU.Contains(newTabDescriptor))
 			{
-				var tabNode = TabsMRU.AddFirst(newTabDescriptor);
+				TabsMRU.AddFirst(newTabDescriptor);
 			}
 
 			if (newTabDescriptor.TreeNode == null)
@@ -95,8 +95,8 @@ namespace CyteNo
 			}
 			// The new selection is chosen before removal, because Find needs the tab still in
 			// TabsMRU.
-			bool removedFromTabs = Tabs.Remove(tabToRemove);
-			bool removedFromTabMRU = TabsMRU.Remove(tabToRemove);
+			Tabs.Remove(tabToRemove);
+			TabsMRU.Remove(tabToRemove);
 			if (tabToRemove.TreeNode != null)
 			{
 				if (tabToRemove.isGrouped)
@@ -218,9 +218,9 @@ namespace CyteNo
 
 		protected override void WndProc(ref Message m)
 		{
-			// Device, clipboard-viewer and custom 1025 messages are handled here and never reach
-			// base.WndProc.
-			if (m.Msg == WM_DEVICECHANGE || m.Msg == 1025 || m.Msg == WM_DRAWCLIPBOARD || m.Msg == WM_CHANGECBCHAIN)
+			// Device, clipboard-viewer and shell notify (WM_SHNOTIFY) messages are handled here and
+			// never reach base.WndProc.
+			if (m.Msg == WM_DEVICECHANGE || m.Msg == WM_SHNOTIFY || m.Msg == WM_DRAWCLIPBOARD || m.Msg == WM_CHANGECBCHAIN)
 			{
 				// Re-dispatched onto the UI thread, because the handlers touch controls and
 				// timers.
@@ -228,7 +228,7 @@ namespace CyteNo
 					this.Invoke(new WndProcDelegate(WndProc), new object[] { m });
 				else
 				{
-					if (m.Msg == WM_DEVICECHANGE && m.Msg != 1025 && Commns.ItemsC != null)
+					if (m.Msg == WM_DEVICECHANGE && m.Msg != WM_SHNOTIFY && Commns.ItemsC != null)
 						switch (m.WParam.ToInt32())
 						{
 							case 0x8000:
@@ -245,7 +245,7 @@ namespace CyteNo
 								break;
 						}
 
-					if (m.Msg == 1025)
+					if (m.Msg == WM_SHNOTIFY)
 						DevicesChanged(this, null);
 
 
@@ -255,7 +255,7 @@ namespace CyteNo
 						RestartClipboardTimer();
 						// WM_DRAWCLIPBOARD is passed on to the next viewer so the clipboard viewer
 						// chain keeps working.
-						int r = SendMessage(nextClipboardViewer, m.Msg, m.WParam, m.LParam);
+						SendMessage(nextClipboardViewer, m.Msg, m.WParam, m.LParam);
 					}
 					else if (m.Msg == WM_CHANGECBCHAIN)
 					{
@@ -487,7 +487,7 @@ namespace CyteNo
 						if (Tabs.IndexOf(tabp) > -1)
 							clearRedundantHistoryTabs(tabp);
 
-					initializeHistoryTreeNode();
+					DisambiguateHistoryNodeTexts();
 				}
 				catch { }
 				if (resetCurrent == true)
@@ -496,19 +496,18 @@ namespace CyteNo
 
 			tvFolders.ResumeLayout(true);
 		}
-		private void HandleDragOver(object sender, DragEventArgs e)
+		private void HandleDragEnter(object sender, DragEventArgs e)
 		{
 			if (CurrentCollection.Type == CollectionType.Normal)
 				if (CurrentCollection.Collection.Count > 0)
 					folderDrop.AskShow();
 
 			int mousePos = mainContainer.Panel2.PointToClient(new Point(e.X, e.Y)).Y;
-			int mousePos2 = mousePos;
-			int num = Commns.ItemHeight + Commns.ItemSpacing;
+			int rowHeight = Commns.ItemHeight + Commns.ItemSpacing;
 
 			// Dropping is handled only when the pointer is below the last rendered tile row; over
 			// the tiles, the effect is None.
-			if (mousePos2 > num * (Commns.ItemsC.Rendered.Count(o => o is ItemTile) - 1))
+			if (mousePos > rowHeight * (Commns.ItemsC.Rendered.Count(o => o is ItemTile) - 1))
 			{
 				Handlers.HandleDragEnter(sender, e, CurrentCollection.DefaultPath);
 			}
@@ -516,7 +515,7 @@ namespace CyteNo
 				Commns.ItemsC.preferedDragDropEffect = DragDropEffects.None;
 		}
 
-		private void HandleDragEnter(object sender, DragEventArgs e)
+		private void HandleDragOver(object sender, DragEventArgs e)
 		{
 			Handlers.HandleDragOver(sender, ref e);
 		}
@@ -556,13 +555,13 @@ namespace CyteNo
 		internal void LoadHistoryAsync()
 		{
 			var scheduler = TaskScheduler.FromCurrentSynchronizationContext();
-			Task.Factory.StartNew(OnRefreshRequested)
+			Task.Factory.StartNew(LoadTagsAtStart)
 				.ContinueWith(
 					(task) =>
 					{
 						if (task.IsFaulted)
 						{
-							// Rethrowing makes this continuation fault. GetLoadedNodes still runs,
+							// Rethrowing makes this continuation fault. BuildTagNodesAfterLoad still runs,
 							// since the continuation has no options limiting when it runs.
 							throw task.Exception;
 						}
@@ -572,7 +571,7 @@ namespace CyteNo
 						}
 					}
 				)
-				.ContinueWith<HistoryTreeNode[]>(GetLoadedNodes)
+				.ContinueWith<HistoryTreeNode[]>(BuildTagNodesAfterLoad)
 				.ContinueWith(OnNodesLoaded, scheduler);
 		}
 	}

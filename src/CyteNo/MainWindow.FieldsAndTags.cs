@@ -37,7 +37,7 @@ namespace CyteNo
         /// Empties the Recycle Bin (SHEmptyRecycleBin); a null path means the bins of all drives.
         /// </summary>
         [DllImport("shell32.dll", EntryPoint = "SHEmptyRecycleBinW", CharSet = CharSet.Unicode)]
-        private static extern int NotifyShellChange(IntPtr owner, string path, ShellChangeFlags flags);
+        private static extern int SHEmptyRecycleBin(IntPtr owner, string path, ShellChangeFlags flags);
 
         internal CollectionDescriptor CurrentCollection;
         internal CollectionDescriptor PreviousCollection;
@@ -96,7 +96,7 @@ namespace CyteNo
         /// lists after RefreshCollectionView emptied them: those watchers are unhooked and
         /// disposed, so that only the ones ResetWatchers makes next for dirs and files stay.
         /// </summary>
-        private void MakeDirWatchers(List<string> dirs, IEnumerable<FileSystemInfo> files)
+        private void DisposeEarlierWatchers(List<string> dirs, IEnumerable<FileSystemInfo> files)
         {
             lock (watchersLocker)
             {
@@ -124,7 +124,7 @@ namespace CyteNo
         /// items' tags wait for; their counts follow in BuildTagTreeNodes. The Desk that
         /// OnWindowShown holds back while refreshDesk is set is then let through.
         /// </summary>
-        private void ReloadDeskData(int mode)
+        private void LoadTags(int mode)
         {
             try
             {
@@ -168,7 +168,7 @@ namespace CyteNo
                     counts.TryGetValue(Commns.Tags[i].Item1.id, out count);
                     Commns.Tags[i] = new Tuple<TagRecord, int>(Commns.Tags[i].Item1, count);
                 }
-                return Commns.Tags.Skip(1).Select(FindNodeForTag).ToArray();
+                return Commns.Tags.Skip(1).Select(CreateTagNode).ToArray();
             }
         }
 
@@ -358,8 +358,9 @@ namespace CyteNo
 
         /// <summary>
         /// After the time of the event in Handlers.ChangesCriticalTimes was changed and saved
-        /// (ChangeCriticalTime, on a worker task): the event is read back, so that a later change starts
-        /// from the new time, and the due events are checked again, since it may now be due.
+        /// (Handlers.ChangeCriticalTime, on a worker task): the event is read back, so that a
+        /// later change starts from the new time, and the due events are checked again, since it
+        /// may now be due.
         /// </summary>
         internal void UpdateChangeCriticalTimes()
         {
@@ -432,7 +433,7 @@ namespace CyteNo
         }
 
         // Takes over the changed DeleteOnExtract setting (Options).
-        internal void AssumeDelete()
+        internal void ApplyDeleteOnExtract()
         {
             UpdateExtractButtonText();
         }
@@ -501,7 +502,7 @@ namespace CyteNo
         /// <summary>
         /// The folder window already open for the path, or null.
         /// </summary>
-        private FrmMain FindFormmain(string path)
+        private FrmMain FindFolderWindow(string path)
         {
             return Application.OpenForms.OfType<FrmMain>().FirstOrDefault(form => string.Equals(form.Path, path, StringComparison.OrdinalIgnoreCase));
         }

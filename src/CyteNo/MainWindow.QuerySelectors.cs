@@ -29,16 +29,14 @@ namespace CyteNo {
 			return entry.File.FullName;
 		}
 
-		private static bool HasTagId2(long tagId)
+		private static bool TagExists(long tagId)
 		{
-			var data = tagId;
-			return Commns.Tags.Exists(t => t.Item1.id == data);
+			return Commns.Tags.Exists(t => t.Item1.id == tagId);
 		}
 
 		private static bool HasTagValue(long tagId)
 		{
-			var data = tagId;
-			return Commns.Tags.Exists(t => t.Item1.id == data);
+			return Commns.Tags.Exists(t => t.Item1.id == tagId);
 		}
 
 		private static string GetEntryFullName(App.ItemListView.FileItem entry)
@@ -123,11 +121,10 @@ namespace CyteNo {
 
 		private bool IsUnlistedDirectory(FileSystemInfo info)
 		{
-			var data = info;
 			// Files always pass. A directory passes only when no entry in the current collection
 			// names the same path, compared case-insensitively, so folders already listed are not
 			// shown twice.
-			return info is FileInfo || !CurrentCollection.Collection.Exists(t => string.Equals(data.FullName, t.Directory, StringComparison.OrdinalIgnoreCase));
+			return info is FileInfo || !CurrentCollection.Collection.Exists(t => string.Equals(info.FullName, t.Directory, StringComparison.OrdinalIgnoreCase));
 		}
 
 		private static App.ItemListView.FileItem WrapAsEntry(FileSystemInfo info)
@@ -155,12 +152,12 @@ namespace CyteNo {
 			return CurrentCollection.LookingThrough ? (CurrentCollection.LookingThrough ? Commns.FindDirIndex(dirInfo.Directory, CurrentCollection) == -1 : false) : true;
 		}
 
-		private static string GetDirectoryPath2(DirInfo dirInfo)
+		private static string GetDirectoryToWatch(DirInfo dirInfo)
 		{
 			return dirInfo.Directory;
 		}
 
-		private void PopulateFileInfos()
+		private void WatchItemFolders()
 		{
 			var items = Commns.ItemsC.AllItems;
 			ResetWatchers(items.Select(item => item.File));
@@ -168,10 +165,9 @@ namespace CyteNo {
 
 		private bool IsSelectedHistoryEntry(App.ItemListView.FileItem entry)
 		{
-			var data = entry;
 			// Matches by full path, case-insensitively, against the focused path of the selected
 			// tab's history.
-			return string.Equals(data.File.FullName, SelectedTab.CurrentHistory.Focused, StringComparison.OrdinalIgnoreCase);
+			return string.Equals(entry.File.FullName, SelectedTab.CurrentHistory.Focused, StringComparison.OrdinalIgnoreCase);
 		}
 
 		private static string GetEntryFullPath(App.ItemListView.FileItem entry)
@@ -179,7 +175,7 @@ namespace CyteNo {
 			return entry.File.FullName;
 		}
 
-		private void ReloadEntries()
+		private void SaveStateInBackground()
 		{
 			saveLastState();
 		}
@@ -277,7 +273,7 @@ namespace CyteNo {
 			return string.Compare(first.Item2, second.Item2);
 		}
 
-		private App.SystemImageMenuItem CreateFileTypeTile(Tuple<string, string> fileType)
+		private App.SystemImageMenuItem CreateFileTypeMenuItemFor(Tuple<string, string> fileType)
 		{
 			return CreateFileTypeMenuItem(fileType.Item2, fileType.Item1);
 		}
@@ -357,7 +353,7 @@ namespace CyteNo {
 			return !tab.isGrouped;
 		}
 
-		private HistoryTreeNode CreateTabNode2(TabDescriptor tab)
+		private HistoryTreeNode CreateUngroupedTabNode(TabDescriptor tab)
 		{
 			return CreateTabNode(tab);
 		}
@@ -413,28 +409,24 @@ namespace CyteNo {
 
 		private static bool HasMatchingTag(App.LogEntry record)
 		{
-			var data = record;
-			return Commns.Tags.Any(t => t.Item2 == data.Tagid);
+			return Commns.Tags.Any(t => t.Item2 == record.Tagid);
 		}
 
 		private static bool HasMatchingTagPair(App.LogEntry record)
 		{
-			var data = record;
-			return Commns.Tags.Any(t => t.Item2 == data.Tagid);
+			return Commns.Tags.Any(t => t.Item2 == record.Tagid);
 		}
 
 		private static bool HasMatchingTagSet(App.LogEntry record)
 		{
-			var data = record;
-			return Commns.Tags.Any(t => t.Item2 == data.Tagid);
+			return Commns.Tags.Any(t => t.Item2 == record.Tagid);
 		}
 
 		private static bool IsNotReminder(App.LogEntry record)
 		{
-			var reminder = record;
 			// Paths are compared with case-sensitive ordinal equality, unlike the case-insensitive
 			// checks used elsewhere in this class.
-			return !Commns.ItemsC.Reminders.Any((t => string.Equals(t.ItemPath, reminder.ItemPath)));
+			return !Commns.ItemsC.Reminders.Any((t => string.Equals(t.ItemPath, record.ItemPath)));
 		}
 
 		private static int CompareShellNewTypes(MainWindow.ShellNew first, MainWindow.ShellNew second)

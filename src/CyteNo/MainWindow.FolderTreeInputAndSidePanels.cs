@@ -45,7 +45,7 @@ namespace CyteNo
             }
         }
 
-        private void OnFolderPreviewKeyDown(System.Object sender, System.Windows.Forms.KeyEventArgs e)
+        private void OnFolderKeyUp(System.Object sender, System.Windows.Forms.KeyEventArgs e)
         {
             e.Handled = !(e.KeyCode == Keys.Up | e.KeyCode == Keys.Down | e.KeyCode == Keys.Left | e.KeyCode == Keys.Right);
         }
@@ -224,7 +224,7 @@ namespace CyteNo
                 RemindersPanel.Hide();
         }
 
-        private void HideEmptyFilterPanel(object sender, EventArgs e)
+        private void HideFilterPanelOnLostFocus(object sender, EventArgs e)
         {
             // The filter panel hides on leave only if none of its direct child controls still
             // holds focus.
@@ -232,7 +232,7 @@ namespace CyteNo
                 FilterPanel.Hide();
         }
 
-        private void HideEmptyRemindersPanel(object sender, EventArgs e)
+        private void HideRemindersPanelOnLostFocus(object sender, EventArgs e)
         {
             // skipRemindersHide keeps the panel open while a reminder location is being shown,
             // since that moves focus away.
@@ -242,7 +242,7 @@ namespace CyteNo
                         RemindersPanel.Hide();
         }
 
-        private void OnLayoutChanged(object sender, EventArgs e)
+        private void OnFilterPanelVisibleChanged(object sender, EventArgs e)
         {
             LayoutNotifyBox();
             if (!FilterPanel.Visible)
@@ -254,7 +254,7 @@ namespace CyteNo
             }
         }
 
-        private void OnPanelResize(object sender, EventArgs e)
+        private void OnRemindersPanelVisibleChanged(object sender, EventArgs e)
         {
             if (RemindersPanel.Visible)
             {
@@ -293,7 +293,7 @@ namespace CyteNo
             }
         }
 
-        private void OpenFirstReminderItem(object sender, EventArgs e)
+        private void OpenSelectedReminderItem(object sender, EventArgs e)
         {
             try
             {
@@ -316,7 +316,7 @@ namespace CyteNo
             RemindersPanel.Hide();
         }
 
-        private void DismissFirstReminder(object sender, EventArgs e)
+        private void DismissSelectedReminder(object sender, EventArgs e)
         {
             DismissReminder(Commns.ItemsC.Reminders.First(IsSelectedReminderRow));
         }
@@ -449,14 +449,14 @@ namespace CyteNo
                 upToolStripMenuItem.Visible = false;
 
                 Shell recycleLoc = null;
-                Folder recyleFolder = null;
+                Folder recycleFolder = null;
                 try
                 {
                     recycleLoc = (Shell)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid(Localizer.GetString(229))));
-                    recyleFolder = recycleLoc.NameSpace(Localizer.GetString(302));
+                    recycleFolder = recycleLoc.NameSpace(Localizer.GetString(302));
                     // The item count of the recycle bin sets the menu text; an empty bin disables
                     // the entry.
-                    int count = recyleFolder.Items().Count;
+                    int count = recycleFolder.Items().Count;
                     if (count > 0)
                     {
                         emptyRecycleBinToolStripMenuItemTV.Enabled = true;
@@ -478,7 +478,7 @@ namespace CyteNo
                 finally
                 {
                     // The COM objects are released whether or not the query succeeded.
-                    Commns.ReleaseComObject(recycleLoc, recyleFolder, null);
+                    Commns.ReleaseComObject(recycleLoc, recycleFolder, null);
                 }
             }
             else
@@ -496,7 +496,7 @@ namespace CyteNo
             }
         }
 
-        private void OnRestoreSelectionClick(System.Object sender, System.EventArgs e)
+        private void OnFolderContextMenuClosed(System.Object sender, System.EventArgs e)
         {
             RestoreSelectedFolder();
         }
@@ -511,7 +511,7 @@ namespace CyteNo
             MoveNodeByOffset(1);
         }
 
-        private void OnOpenPathInBackground(object sender, EventArgs e)
+        private void OnPasteInFolderWindowClick(object sender, EventArgs e)
         {
             string path;
             // An empty collection falls back to the localized default path.
@@ -524,7 +524,7 @@ namespace CyteNo
             // thread with Invoke.
             BeginInvoke(new Action(() =>
         {
-            FrmMain frmainForm = FindFormmain(path);
+            FrmMain frmainForm = FindFolderWindow(path);
             if (frmainForm is null)
             {
                 frmainForm = new FrmMain(path);
