@@ -12,7 +12,7 @@ namespace App
     {
         /// <summary>
         /// Fills the tiles with the items from the first visible one after the panel was laid out
-        /// again (MainWindow.12, LayoutItems); the scroll range follows the new number of tiles.
+        /// again (MainWindow.LayoutItems); the scroll range follows the new number of tiles.
         /// </summary>
         internal void LoadFirstItems()
         {
@@ -64,7 +64,7 @@ namespace App
             /// <summary>
             /// Whether a preview can be drawn for this item's format: folders always, files unless
             /// their extension is in the BlockPreviews setting. The update loop loads previews
-            /// ahead only for such items (ItemListView.2).
+            /// ahead only for such items (RunUpdateLoop).
             /// </summary>
             internal bool FormatDrawable
             {
