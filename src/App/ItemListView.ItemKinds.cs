@@ -119,12 +119,12 @@ namespace App
         /// <summary>
         /// An item for a folder, with the size of its files and the number of its subfolders.
         /// </summary>
-        internal sealed class DirectoryItem2 : FileItem
+        internal sealed class FolderItem : FileItem
         {
             internal long FilesSize;
             internal int DirCount;
 
-            internal DirectoryItem2(DirectoryInfo directory) : base(directory)
+            internal FolderItem(DirectoryInfo directory) : base(directory)
             {
                 handler = new ItemHandler();
             }

@@ -272,12 +272,12 @@ namespace App
                 else
                 {
                     // folder
-                    DirectoryItem2 di;
-                    if (descriptor is DirectoryItem2)
+                    FolderItem di;
+                    if (descriptor is FolderItem)
                     {
-                        di = (DirectoryItem2)descriptor;
+                        di = (FolderItem)descriptor;
                     }
-                    else di = (DirectoryItem2)Commns.CreateFileItem(descriptor.linkedfl);
+                    else di = (FolderItem)Commns.CreateFileItem(descriptor.linkedfl);
                     di.LinkWinkIndex = -1;
                     // The lock on PreviewLocker covers only the folder branch's assignment of the
                     // preview text. LinkWinkIndex is reset to -1 before the folder links are
@@ -367,8 +367,8 @@ namespace App
                     {
                         if (t.Preview != null)
                         {
-                            size += ((DirectoryItem2)t).FilesSize;
-                            dirs += ((DirectoryItem2)t).DirCount;
+                            size += ((FolderItem)t).FilesSize;
+                            dirs += ((FolderItem)t).DirCount;
                         }
                     }
                 }

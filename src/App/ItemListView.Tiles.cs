@@ -148,7 +148,7 @@ namespace App
 		}
 
 
-		private static List<FileSortKey> LoadDirectoryLinks(DirectoryInfo d, ref DirectoryItem2 b)
+		private static List<FileSortKey> LoadDirectoryLinks(DirectoryInfo d, ref FolderItem b)
 		{
 			List<FileSystemInfo> fs = new List<FileSystemInfo>();
 
@@ -256,7 +256,7 @@ namespace App
 		static int CompareDeletedDate(FileItem d1, FileItem d2) { return DateTime.Compare(((DeletedItem)d2).DateDeleted, ((DeletedItem)d1).DateDeleted); }
 		static int CompareLastWrite(FileItem d1, FileItem d2) { return DateTime.Compare(d2.File.LastWriteTime, d1.File.LastWriteTime); }
 		static int CompareLastAccess(FileItem d1, FileItem d2) { return DateTime.Compare(d2.File.LastAccessTime, d1.File.LastAccessTime); }
-		static bool IsFolderSummary(FileItem s) { return s is DirectoryItem2; }
+		static bool IsFolderItem(FileItem s) { return s is FolderItem; }
 		static bool IsDirectoryItem(FileItem s) { return s is DirectoryItem; }
 		static int CompareNames(FileItem d1, FileItem d2) { return string.Compare(d1.File.Name, d2.File.Name); }
 		static int CompareDeletedNames(FileItem d1, FileItem d2) { return string.Compare(Path.GetFileName(((DeletedItem)d1).NameDeleted), Path.GetFileName(((DeletedItem)d2).NameDeleted)); }

@@ -415,7 +415,7 @@ namespace CyteNo
         private void OnPasteOpening(object sender, CancelEventArgs e)
         {
             ItemListView.FileItem focused = Commns.ItemsC.Focused;
-            pasteIntoItem.Visible = focused is ItemListView.DirectoryItem2;
+            pasteIntoItem.Visible = focused is ItemListView.FolderItem;
             if (pasteIntoItem.Visible)
                 pasteIntoItem.Text = Commns.PasteToolTip(focused.File.Name);
             OnFolderMenuOpening(sender, e);

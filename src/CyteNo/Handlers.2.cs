@@ -327,12 +327,12 @@ namespace CyteNo
             for (var i = 0; i < files.Length; i++)
             {
                 // Known items are reused. Paths not in AllItems get a wrapper object, with folders
-                // wrapped as DirectoryItem2 and files as DirectoryItem.
+                // wrapped as FolderItem and files as DirectoryItem.
                 items[i] = Commns.ItemsC.AllItems.Find(_item => _item.File.FullName == files[i]);
                 if (items[i] == null)
                 {
                     if ((new FileInfo(files[i]).Attributes & FileAttributes.Directory) == FileAttributes.Directory)
-                        items[i] = new ItemListView.DirectoryItem2(new DirectoryInfo(files[i]));
+                        items[i] = new ItemListView.FolderItem(new DirectoryInfo(files[i]));
                     else
                         items[i] = new ItemListView.DirectoryItem(new FileInfo(files[i]));
                 }

@@ -130,7 +130,7 @@ namespace CyteNo
 
                             // The item is found by its source path: items already in the
                             // destination were left out of sourceFiles, so the indexes differ.
-                            bool isDirectory = filesAndDirectories.First(x => x.File.FullName == sourceFiles[i]) is ItemListView.DirectoryItem2;
+                            bool isDirectory = filesAndDirectories.First(x => x.File.FullName == sourceFiles[i]) is ItemListView.FolderItem;
                             if (isDirectory)
                             {
                                 // Desk and Archive entries that point at a transferred directory

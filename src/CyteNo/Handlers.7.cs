@@ -288,7 +288,7 @@ namespace CyteNo
         private static void RefreshMainWindow() { Commns.MW.InitializeWindow(); }
         private static void ReloadCurrentFolder() { ShowSystemFiles(); }
         private static string GetDirInfoFolderName(MainWindow.DirInfo dir) { return System.IO.Path.GetFileName(dir.Directory); }
-        private static bool IsArchiveFolder(ItemListView.FileItem item) { return item is ItemListView.DirectoryItem2; }
+        private static bool IsArchiveFolder(ItemListView.FileItem item) { return item is ItemListView.FolderItem; }
         private static string GetItemFullPath(ItemListView.FileItem item) { return item.File.FullName; }
         private static string GetParentDirectory(string path) { return System.IO.Path.GetDirectoryName(path); }
         /// <summary>
@@ -308,7 +308,7 @@ namespace CyteNo
         private static bool IsFileAvailable(string path) { return Commns.Exists(path); }
         private static void CollectSelectedItems() { SendItemsByEmail(Commns.ItemsC.Selected.ToList()); }
         private static string GetItemDirectory(ItemListView.FileItem item) { return System.IO.Path.GetDirectoryName(item.File.FullName); }
-        private static bool IsArchiveFolderItem(ItemListView.FileItem item) { return item is ItemListView.DirectoryItem2; }
+        private static bool IsArchiveFolderItem(ItemListView.FileItem item) { return item is ItemListView.FolderItem; }
         private static string GetItemFilePath(ItemListView.FileItem item) { return item.File.FullName; }
         private static string GetItemDirectoryPath(ItemListView.FileItem item) { return System.IO.Path.GetDirectoryName(item.File.FullName); }
         private static string GetRenameOldPath(KeyValuePair<string, string> pair) { return pair.Key; }

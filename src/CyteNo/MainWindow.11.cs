@@ -233,7 +233,7 @@ namespace CyteNo
                 // Paste needs clipboard items and a target, which is either a non-empty collection
                 // or exactly one selected folder.
                 pasteButton.Enabled = Commns.ItemsC.ClipboardItems.Count > 0 &&
-                    (CurrentCollection.Collection.Count > 0 || Commns.ItemsC.Selected.Count == 1 && Commns.ItemsC.Selected[0] is App.ItemListView.DirectoryItem2);
+                    (CurrentCollection.Collection.Count > 0 || Commns.ItemsC.Selected.Count == 1 && Commns.ItemsC.Selected[0] is App.ItemListView.FolderItem);
                 if (!pasteButton.Enabled)
                 {
                     pasteButton.ToolTipText = App.UiStrings.Paste;

@@ -607,10 +607,10 @@ namespace CyteNo
 								if(Commns.ItemsC.Focused!=null)
 								{
 									// Ctrl+Shift+V passes true only when the focused item is a
-									// DirectoryItem2. Otherwise it falls through to the normal
+									// FolderItem. Otherwise it falls through to the normal
 									// paste, which runs only if the current collection has
 									// entries.
-									if(Commns.ItemsC.Focused is ItemListView.DirectoryItem2)
+									if(Commns.ItemsC.Focused is ItemListView.FolderItem)
 									{
 										Handlers.Paste(true,string.Empty);
 										return;
