@@ -30,11 +30,11 @@ namespace App
             }
         }
 
-        private EventHandler MouseClickHover;
+        private EventHandler holdClick;
         internal event EventHandler HoldClick
         {
-            add { MouseClickHover += value; }
-            remove { MouseClickHover -= value; }
+            add { holdClick += value; }
+            remove { holdClick -= value; }
         }
 
         private Timer timer = new Timer();
@@ -43,7 +43,7 @@ namespace App
         {
             // Fires only if the left button is still down and no drag selection has begun since
             // the press.
-            if (Control.MouseButtons == MouseButtons.Left && Commns.ItemsC.DragSelectStart == null) MouseClickHover(this, new EventArgs());
+            if (Control.MouseButtons == MouseButtons.Left && Commns.ItemsC.DragSelectStart == null) holdClick(this, new EventArgs());
 
             // Stops after one tick, so a hold fires at most once per press.
             timer.Stop();

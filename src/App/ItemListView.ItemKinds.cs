@@ -255,7 +255,7 @@ namespace App
                 // The watchers take a change of this file within the next seconds for the
                 // opening itself (MainWindow.cs, OnItemChanged).
                 Commns.ItemsC.LastOpenedFilePath = path;
-                Commns.ItemsC.LastOpendFileTime = DateTime.Now;
+                Commns.ItemsC.LastOpenedFileTime = DateTime.Now;
                 Commns.OpenItem(path);
                 if (!(item is DeletedItem))
                 {

@@ -17,7 +17,7 @@ namespace App
 {
     internal sealed partial class ItemListView
     {
-        private void OnFocusTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void OnFilterTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // Wait until the first rebuild has run.
             if (Commns.isInitialized)

@@ -238,7 +238,7 @@ namespace App
 		/// <summary>
 		/// Returns true for printable characters, carriage return and tab.
 		/// </summary>
-		static bool IsControlChar(char s) { return s > 31 || s == '\r' || s == '\t'; }
+		static bool IsPrintableChar(char s) { return s > 31 || s == '\r' || s == '\t'; }
 		static bool IsSelected(FileItem s) { return s != null ? s.Selected : false; }
 		static bool IsSelectedItem(FileItem s) { return s != null ? s.Selected : false; }
 		static bool IsFocusedDescriptor(ItemTile s) { return s.Descriptor == Commns.ItemsC.Focused; }

@@ -36,7 +36,7 @@ namespace App
         internal FileItem BeginSelection;
         internal MouseButtons DragButton;
         public string SelectedDescription = "";
-        internal DateTime LastOpendFileTime = new DateTime(),RenderStartTime;
+        internal DateTime LastOpenedFileTime = new DateTime(),RenderStartTime;
         private bool keyboardnavigation = false;
         private bool focusFirst;
         private bool buildListBox,includingFileListBox = false;
@@ -95,7 +95,7 @@ namespace App
 
         public volatile bool StopUpdate;
         public EventWaitHandle UpdateLocker = new AutoResetEvent(false);
-        private Thread decriptorUpdateThread;
+        private Thread descriptorUpdateThread;
         
  
         internal List<Tuple<string,bool>> DeletedItemsToCheck =
@@ -134,10 +134,10 @@ namespace App
         {
             // The update loop runs on a background thread so it never keeps the process alive on
             // exit; below-normal priority keeps it behind UI work.
-            decriptorUpdateThread = new Thread(RunUpdateLoop);
-            decriptorUpdateThread.IsBackground = true;
-            decriptorUpdateThread.Priority = ThreadPriority.BelowNormal;
-            decriptorUpdateThread.Start();
+            descriptorUpdateThread = new Thread(RunUpdateLoop);
+            descriptorUpdateThread.IsBackground = true;
+            descriptorUpdateThread.Priority = ThreadPriority.BelowNormal;
+            descriptorUpdateThread.Start();
 
 
 
@@ -166,7 +166,7 @@ namespace App
 
             filterTimer.SynchronizingObject = Commns.MW;
             filterTimer.AutoReset = false;
-            filterTimer.Elapsed += OnFocusTimerElapsed;
+            filterTimer.Elapsed += OnFilterTimerElapsed;
 
             focusTimer.AutoReset = false;
             focusTimer.Elapsed += ShowFocusedToolTip;

@@ -376,7 +376,7 @@ namespace CyteNo
 											// redrawn, not fully re-rendered. This covers the
 											// write that opening a file can cause, which would
 											// otherwise re-render while the file is still opening.
-											if (string.Compare(it.File.FullName, Commns.ItemsC.LastOpenedFilePath, StringComparison.OrdinalIgnoreCase) != 0 || (DateTime.Now - Commns.ItemsC.LastOpendFileTime).TotalSeconds > 2) {
+											if (string.Compare(it.File.FullName, Commns.ItemsC.LastOpenedFilePath, StringComparison.OrdinalIgnoreCase) != 0 || (DateTime.Now - Commns.ItemsC.LastOpenedFileTime).TotalSeconds > 2) {
 												Commns.ItemsC.RequestRender(); // protected against file changed by activation but not yet fully opened
 											} else {
 												it.RaiseRedraw(Commns.ItemsC.Rendered[0].ClientRectangle);
