@@ -20,7 +20,7 @@ namespace App
             var dialog = new ColorDialog();
             dialog.Color = BackColor;
 
-            var result = dialog.ShowDialog();
+            dialog.ShowDialog();
 
             BackColor = dialog.Color;
 

@@ -113,11 +113,9 @@ internal abstract partial class FileItem {
             return this.beginningofsection;
         }
         set {
-            DateRange section = value;
-            DateRange previousSection = this.beginningofsection;
             // The assignment always happens, but the redraw only fires on a real change.
-            bool flag = ((section != previousSection));
-            this.beginningofsection = section;
+            bool flag = value != this.beginningofsection;
+            this.beginningofsection = value;
             if (flag) {
                 RaiseRedraw(CyteNo.Commns.MW.BeginningOfSectionRectangle);
                 // This is a 2-pixel strip across the full width of the first rendered tile; it
@@ -132,14 +130,13 @@ internal abstract partial class FileItem {
             return this.linkwinkindex;
         }
         set {
-            int i = value;
             // Setting -1 detaches the simple wink sync only when a link index was set before.
-            if ((i == -1)) {
+            if ((value == -1)) {
                 if ((this.linkwinkindex != -1)) {
                     this.winksimplesync = null;
                 }
             }
-            this.linkwinkindex = i;
+            this.linkwinkindex = value;
         }
     }
     
@@ -169,18 +166,17 @@ internal abstract partial class FileItem {
             return this.updateicon;
         }
         set {
-            bool b = value;
             // Clearing the flag blocks this thread, polling every 100 ms, until no item is being
             // renamed, then redraws the icon area. While rendering, no redraw is raised.
             if (!CyteNo.Commns.ItemsC.isRendering) {
-                if (!b) {
+                if (!value) {
                 	while (CyteNo.Commns.ItemsC.Renamed!=null){
                 		System.Threading.Thread.Sleep(100);
                 	}
                     RaiseRedraw(CyteNo.Commns.MW.IconRectangle);
                 }
             }
-            this.updateicon = b;
+            this.updateicon = value;
         }
     }
     
@@ -190,18 +186,17 @@ internal abstract partial class FileItem {
         }
         set {
             bool flag = false;
-            ClipIconKind clipKind = value;
-            if ((this.clipicon != clipKind)) {
+            if ((this.clipicon != value)) {
                 // The redraw and rename wait are skipped when the value is unchanged, and the wait
                 // polls every 100 ms.
-                if (((clipKind != ClipIconKind.None) | (this.clipicon != ClipIconKind.None))) {
+                if (((value != ClipIconKind.None) | (this.clipicon != ClipIconKind.None))) {
                     while((CyteNo.Commns.ItemsC.Renamed!=null)){
                         System.Threading.Thread.Sleep(100);
                     }
                 	flag=true;
 		      	}
             }
-            this.clipicon = clipKind;
+            this.clipicon = value;
             if(flag){RaiseRedraw(CyteNo.Commns.MW.ClipRectangle);}
         }
     }
@@ -221,9 +216,8 @@ internal abstract partial class FileItem {
             return this.fileSystemInfo;
         }
         set {
-            System.IO.FileSystemInfo fileSystemInfo3 = value;
             // A new file marks the icon and preview for reload; a null file skips that.
-            if ((fileSystemInfo3 != null)) {
+            if ((value != null)) {
                 this.UpdateIcon = true;
                 this.UpdatePreview = true;
             }
@@ -265,8 +259,7 @@ internal abstract partial class FileItem {
             return this.tags;
         }
         set {
-            List<long> list = value;
-            tags = list;
+            tags = value;
             // Tags are persisted only for an item whose state has been read (ClipIcon None): a
             // restored item, or one whose rows are missing. The tags read into a new item, or
             // set for the bookmarks and templates views, are not written back. The write runs on
@@ -318,14 +311,14 @@ internal abstract partial class FileItem {
             // redraw.
             if (value) {
                 if ((this.File != null)) {
-                    bool flag = CyteNo.Commns.ItemsC.LockedItems.Add(this.File.FullName);
+                    CyteNo.Commns.ItemsC.LockedItems.Add(this.File.FullName);
                     AttachWinkSync(true, null);
                     return;
                 }
             }
             if ((!value)) {
                 if ((this.File != null)) {
-                    bool flag2 = CyteNo.Commns.ItemsC.LockedItems.Remove(this.File.FullName);
+                    CyteNo.Commns.ItemsC.LockedItems.Remove(this.File.FullName);
                 }
                 // Unlocking stops any wink and redraws the whole first tile, which throws if
                 // Rendered is empty.
@@ -350,7 +343,7 @@ internal abstract partial class FileItem {
             }
             if ((!value)) {
                 if ((this.File != null)) {
-                    bool flag = CyteNo.Commns.ItemsC.ReadLockedItems.Remove(this.File.FullName);
+                    CyteNo.Commns.ItemsC.ReadLockedItems.Remove(this.File.FullName);
                 }
             }
         }
@@ -483,7 +476,7 @@ internal abstract partial class FileItem {
         if (CyteNo.Commns.MW.CurrentCollection.TagsExcluded.Contains(TagID)) {
             lock (CyteNo.Commns.ItemsC.AllItemsLock) {
                 if (CyteNo.Commns.ItemsC.AllItems.Contains(this)) {
-                    bool flag = CyteNo.Commns.ItemsC.AllItems.Remove(this);
+                    CyteNo.Commns.ItemsC.AllItems.Remove(this);
                     CyteNo.Commns.ItemsC.QueueFilterRefresh(false, false, true, false, true);
                 }
             }
@@ -504,7 +497,7 @@ internal abstract partial class FileItem {
         // First see if the tag is applied at all - if so, find it and -1 the useage
         if(Tags.Contains(TagID)){
 	        CyteNo.Commns.MW.notifyBox.Notify(19);
-            bool flag3 = Tags.Remove(TagID);
+            Tags.Remove(TagID);
             if ((TagID == 1)) {
                 CyteNo.Commns.MW.RemoveNewDocumentMenuItem(this.File.FullName);
             }
@@ -530,7 +523,7 @@ internal abstract partial class FileItem {
             if ((CyteNo.Commns.MW.CurrentCollection.Tags.Contains(TagID) && !(CyteNo.Commns.MW.CurrentCollection.Collection.Exists(IsInDirectory)))) {
                 lock (CyteNo.Commns.ItemsC.AllItemsLock) {
 	                if (CyteNo.Commns.ItemsC.AllItems.Contains(this)) {
-	                    bool flag = CyteNo.Commns.ItemsC.AllItems.Remove(this);
+	                    CyteNo.Commns.ItemsC.AllItems.Remove(this);
 	                }
                 }
                 CyteNo.Commns.ItemsC.RebuildItemList(false, true, false, true);
@@ -591,7 +584,7 @@ internal abstract partial class FileItem {
 		                })) {
 		                    eoc.data.AddObject(d);
 		                }
-		                int q=eoc.SaveChanges();
+		                eoc.SaveChanges();
 		            } finally {
 		                if (eoc != null) {
 		                    eoc.Dispose();

@@ -529,7 +529,7 @@ namespace App
                     // The item is already visible, so only its tile takes input focus.
                     if (dd.RenderingControl != null)
                     {
-                        bool r = dd.RenderingControl.Focus();
+                        dd.RenderingControl.Focus();
                     }
                 }
             }

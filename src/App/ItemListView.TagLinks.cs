@@ -45,7 +45,7 @@ namespace App
                                     i.LastAccess = DateTime.Now;
                                     i.Frequency += 1;
                                 }
-                                var j = e.SaveChanges();
+                                e.SaveChanges();
                             }
                             else
                             {
@@ -183,7 +183,7 @@ namespace App
                                     // The data row is saved before the CriticalTimes row is built,
                                     // so if the second save fails the tag link still stays in
                                     // place without its event.
-                                    var saved = e.SaveChanges();
+                                    e.SaveChanges();
                                     CyteNo.CriticalTimes m = null;
                                     // A scheduled event is created only when the tag reminds,
                                     // removes itself (snooze), or names a next tag id above zero
@@ -242,7 +242,7 @@ namespace App
                                         Commns.MW.notifyBox.BeginInvoke(new Action<NotificationItem>(Commns.MW.notifyBox.AddMessage), x);
                                         // CheckTagEvents runs on a pool thread and is not awaited,
                                         // so it may run before or after the caller continues.
-                                        var ri = Task.Factory.StartNew(() => { Commns.MW.CheckTagEvents(); });
+                                        Task.Factory.StartNew(() => { Commns.MW.CheckTagEvents(); });
                                     }
                                 }
                             }
@@ -288,10 +288,10 @@ namespace App
                                 if (i != null)
                                 {
                                     e.CriticalTimes.DeleteObject(i);
-                                    var me = e.SaveChanges();
+                                    e.SaveChanges();
                                 }
                                 e.data.DeleteObject(g);
-                                var mf = e.SaveChanges();
+                                e.SaveChanges();
                             }
                         }
                     }

@@ -119,7 +119,7 @@ namespace App
 			// The child order and the Rendered order are changed together so that position in
 			// Rendered keeps matching position in the container.
 			ContainingControl.Controls.SetChildIndex(ItTi0, Commns.ItemsC.Rendered.Count - 1);
-			bool r = Rendered.Remove(ItTi0);
+			Rendered.Remove(ItTi0);
 			Rendered.Add(ItTi0);
 			ContainingControl.ResumeLayout(false);
 			ContainingControl.PerformLayout();
@@ -134,7 +134,7 @@ namespace App
 			ItTiL.Descriptor = ActiveItems[Commns.MW.CurrentCollection.FirstVisibleControl];
 			ItTiL.Visible = true;
 			ContainingControl.Controls.SetChildIndex(ItTiL, 0);
-			bool r = Rendered.Remove(ItTiL);
+			Rendered.Remove(ItTiL);
 			Rendered.Insert(0, ItTiL);
 			ContainingControl.ResumeLayout(false);
 			ContainingControl.PerformLayout();

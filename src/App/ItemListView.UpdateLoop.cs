@@ -181,7 +181,6 @@ namespace App
             lock (AllItemsLock)
             {
                 itemindex = ActiveItems.IndexOf(item);
-                var firstvisiblecontrol = Commns.MW.CurrentCollection.FirstVisibleControl;
             }
             // Distance outside the visible range, for example item 100, first visible 20, 20
             // rendered: max(100-20-20, 20-100) = 60.

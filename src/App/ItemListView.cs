@@ -397,7 +397,7 @@ namespace App
                                 if (CyteNo.Properties.Settings.Default.OldBookmarksImported)
                                 {
                                     var waitingForm = new WaitingForm();
-                                    System.Windows.Forms.DialogResult result = waitingForm.ShowDialog();
+                                    waitingForm.ShowDialog();
                                     waitingForm.Dispose();
                                 }
                             }
@@ -417,13 +417,13 @@ namespace App
         /// </summary>
         void LoadFirstRecords(EntityObjectContext eoc)
         {
-            var firstData = eoc.data.FirstOrDefault();
-            var firstTag = eoc.tags.FirstOrDefault();
-            var firstFile = eoc.files.FirstOrDefault();
-            var firstStatistic = eoc.statistics.FirstOrDefault();
+            eoc.data.FirstOrDefault();
+            eoc.tags.FirstOrDefault();
+            eoc.files.FirstOrDefault();
+            eoc.statistics.FirstOrDefault();
             lock (Commns.EOCLocker)
             {
-                var firstCriticalTime = eoc.CriticalTimes.FirstOrDefault();
+                eoc.CriticalTimes.FirstOrDefault();
             }
         }
 
@@ -433,7 +433,7 @@ namespace App
         /// </summary>
         void ShowErrorAndExit(string message)
         {
-            var result = MessageBox.Show(message, UiStrings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            MessageBox.Show(message, UiStrings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
             Application.Exit();
         }
         internal string FilterString
