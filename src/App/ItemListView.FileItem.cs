@@ -114,9 +114,9 @@ internal abstract partial class FileItem {
         }
         set {
             // The assignment always happens, but the redraw only fires on a real change.
-            bool flag = value != this.beginningofsection;
+            bool changed = value != this.beginningofsection;
             this.beginningofsection = value;
-            if (flag) {
+            if (changed) {
                 RaiseRedraw(CyteNo.Commns.MW.BeginningOfSectionRectangle);
                 // This is a 2-pixel strip across the full width of the first rendered tile; it
                 // throws if Rendered is empty.
@@ -185,7 +185,7 @@ internal abstract partial class FileItem {
             return this.clipicon;
         }
         set {
-            bool flag = false;
+            bool redraw = false;
             if ((this.clipicon != value)) {
                 // The redraw and rename wait are skipped when the value is unchanged, and the wait
                 // polls every 100 ms.
@@ -193,11 +193,11 @@ internal abstract partial class FileItem {
                     while((CyteNo.Commns.ItemsC.Renamed!=null)){
                         System.Threading.Thread.Sleep(100);
                     }
-                	flag=true;
+                	redraw=true;
 		      	}
             }
             this.clipicon = value;
-            if(flag){RaiseRedraw(CyteNo.Commns.MW.ClipRectangle);}
+            if(redraw){RaiseRedraw(CyteNo.Commns.MW.ClipRectangle);}
         }
     }
     
@@ -375,14 +375,14 @@ internal abstract partial class FileItem {
         }
     }
     
-    internal void AttachWinkSync(bool WinkLoopSyncers = false, WinkSync _winkSyncer = null) {
+    internal void AttachWinkSync(bool joinLoop = false, WinkSync winkSync = null) {
         // Any wink attachment deselects the item first.
         this.Selected = false;
         // A simple sync cannot replace a running loop sync.
-        if ((!WinkLoopSyncers && this.winkLoop)) {
+        if ((!joinLoop && this.winkLoop)) {
             return;
         }
-        this.winkLoop = WinkLoopSyncers;
+        this.winkLoop = joinLoop;
         // Both handler sets are detached before attaching, so repeated calls do not
         // double-subscribe.
         if ((CyteNo.Commns.ItemsC.winkLoopSync != null)) {
@@ -393,7 +393,7 @@ internal abstract partial class FileItem {
             winkSimpleSync.OnWink -= new System.EventHandler(OnSyncWinked);
             winkSimpleSync.OnStop -= new System.EventHandler(OnWinkSyncEnded);
         }
-        if (WinkLoopSyncers) {
+        if (joinLoop) {
             // When no loop sync exists, the item is marked as looping but gets no handlers.
             if ((CyteNo.Commns.ItemsC.winkLoopSync != null)) {
                 CyteNo.Commns.ItemsC.winkLoopSync.OnWink += new System.EventHandler(OnSyncWinked);
@@ -401,10 +401,10 @@ internal abstract partial class FileItem {
                 return;
             }
         } else {
-        	if (_winkSyncer==null){
+        	if (winkSync==null){
 		        winkSimpleSync = new WinkSync();
 		    } else {
-		    	winkSimpleSync = _winkSyncer;
+		    	winkSimpleSync = winkSync;
 		    }
             winkSimpleSync.OnWink += new System.EventHandler(OnSyncWinked);
             winkSimpleSync.OnStop += new System.EventHandler(OnWinkSyncEnded);
@@ -429,8 +429,8 @@ internal abstract partial class FileItem {
     }
     
     internal void AddTag(long TagID) {
-        int num2;
-        CyteNo.TagRecord l1;
+        int tagIndex;
+        CyteNo.TagRecord tag;
 		
         lock (CyteNo.Commns.TagsLocker) {
             if (!(CyteNo.Commns.Tags.Exists(delegate (Tuple<CyteNo.TagRecord, int> t) {
@@ -448,16 +448,16 @@ internal abstract partial class FileItem {
         lock (CyteNo.Commns.TagsLocker) {
             // The existence check earlier released the lock, so First can throw here if the tag
             // was removed from Commns.Tags in between.
-            num2 = CyteNo.Commns.Tags.IndexOf(CyteNo.Commns.Tags.First<Tuple<CyteNo.TagRecord, int>>(delegate (Tuple<CyteNo.TagRecord, int> t) {
+            tagIndex = CyteNo.Commns.Tags.IndexOf(CyteNo.Commns.Tags.First<Tuple<CyteNo.TagRecord, int>>(delegate (Tuple<CyteNo.TagRecord, int> t) {
             	return t.Item1.id == TagID;
             }));
             // The read and replace of the count run under TagsLocker too, so the index found
             // above still holds. Counts are kept as immutable tuples, so a new tuple with
             // Item2 + 1 replaces the old one; for example (record, 4) becomes (record, 5).
-            l1 = CyteNo.Commns.Tags[num2].Item1;
-            CyteNo.Commns.Tags[num2] = new Tuple<CyteNo.TagRecord, int>(l1, CyteNo.Commns.Tags[num2].Item2 + 1);
+            tag = CyteNo.Commns.Tags[tagIndex].Item1;
+            CyteNo.Commns.Tags[tagIndex] = new Tuple<CyteNo.TagRecord, int>(tag, CyteNo.Commns.Tags[tagIndex].Item2 + 1);
         }
-        CyteNo.Commns.MW.UpdateTagCount(CyteNo.Commns.Tags[num2]);
+        CyteNo.Commns.MW.UpdateTagCount(CyteNo.Commns.Tags[tagIndex]);
         if ((TagID == 1)) {
             CyteNo.Commns.MW.AddNewDocumentMenuItem(this.File.FullName);
         }
@@ -490,9 +490,9 @@ internal abstract partial class FileItem {
     	RemoveTag(TagID, false);
     }
     
-    internal void RemoveTag(long TagID, bool _DontFollowLink) {
-        int num3;
-        CyteNo.TagRecord l2;
+    internal void RemoveTag(long TagID, bool dontFollowLink) {
+        int tagIndex;
+        CyteNo.TagRecord tag;
 		
         // First see if the tag is applied at all - if so, find it and -1 the useage
         if(Tags.Contains(TagID)){
@@ -503,19 +503,19 @@ internal abstract partial class FileItem {
             }
             
             lock (CyteNo.Commns.TagsLocker) {
-            	num3 = CyteNo.Commns.Tags.IndexOf(CyteNo.Commns.Tags.First(delegate (Tuple<CyteNo.TagRecord, int> t) {
+            	tagIndex = CyteNo.Commns.Tags.IndexOf(CyteNo.Commns.Tags.First(delegate (Tuple<CyteNo.TagRecord, int> t) {
 	                return t.Item1.id == TagID;
 	            }));
-                l2 = CyteNo.Commns.Tags[num3].Item1;
-                CyteNo.Commns.Tags[num3] = new Tuple<CyteNo.TagRecord, int>(l2, CyteNo.Commns.Tags[num3].Item2 - 1);
+                tag = CyteNo.Commns.Tags[tagIndex].Item1;
+                CyteNo.Commns.Tags[tagIndex] = new Tuple<CyteNo.TagRecord, int>(tag, CyteNo.Commns.Tags[tagIndex].Item2 - 1);
             }
-            CyteNo.Commns.MW.UpdateTagCount(CyteNo.Commns.Tags[num3]);
-            if(!_DontFollowLink){
+            CyteNo.Commns.MW.UpdateTagCount(CyteNo.Commns.Tags[tagIndex]);
+            if(!dontFollowLink){
                 // Only an explicit false in autotagonevent chains to the next tag; a null flag, a
                 // null or non-positive nexttagid, or a next tag already present skips it. The
                 // chained AddTag runs its own counting and database write.
-                if (((l2.nexttagid != null) && l2.nexttagid > 0) && ((l2.nexttagid != null) && !Tags.Contains(l2.nexttagid.Value)) && (l2.autotagonevent != null) && !l2.autotagonevent.Value) {
-                    AddTag(l2.nexttagid.Value);
+                if (((tag.nexttagid != null) && tag.nexttagid > 0) && ((tag.nexttagid != null) && !Tags.Contains(tag.nexttagid.Value)) && (tag.autotagonevent != null) && !tag.autotagonevent.Value) {
+                    AddTag(tag.nexttagid.Value);
                 }
             }
             // The item leaves the view only if the view includes this tag and the item is not also
@@ -540,11 +540,11 @@ internal abstract partial class FileItem {
             }
 	    }
         // A reminder tied to this file and tag is removed even when the tag was not applied.
-        LogEntry e3 = CyteNo.Commns.ItemsC.Reminders.FirstOrDefault(delegate (LogEntry r) {
+        LogEntry reminder = CyteNo.Commns.ItemsC.Reminders.FirstOrDefault(delegate (LogEntry r) {
             return r.ItemPath==this.File.FullName && r.Tagid == TagID;
             });
-        if(e3!=null){
-        	CyteNo.Commns.MW.RemoveReminderRow(e3);
+        if(reminder!=null){
+        	CyteNo.Commns.MW.RemoveReminderRow(reminder);
         }
         Thread thread = new Thread(new ThreadStart(delegate { RemoveTaggedFile(TagID); }));
 		thread.Start();

@@ -495,29 +495,29 @@ namespace App
         }
 
 
-        public void RevealItem(FileItem dd)
+        public void RevealItem(FileItem item)
         {
             // Rendered[0] is used as the UI-thread marshal target. The list assumes at least one
             // rendered tile.
             if (Rendered[0].InvokeRequired)
             {
-                Rendered[0].Invoke(new Action<FileItem>(RevealItem), new object[] { dd });
+                Rendered[0].Invoke(new Action<FileItem>(RevealItem), new object[] { item });
                 return;
             }
             if (Rendered[0].Descriptor != null)
             {
 
-                Commns.ItemsC.Focused = dd;
+                Commns.ItemsC.Focused = item;
 
                 // The item is outside the visible window [FirstVisibleControl, FirstVisibleControl
                 // + Rendered.Count - 1]. The window scrolls so that it is shown.
-                if (Commns.ItemsC.ActiveItems.IndexOf(dd) < Commns.MW.CurrentCollection.FirstVisibleControl
-                    || Commns.ItemsC.ActiveItems.IndexOf(dd) > Commns.MW.CurrentCollection.FirstVisibleControl + Rendered.Count - 1)
+                if (Commns.ItemsC.ActiveItems.IndexOf(item) < Commns.MW.CurrentCollection.FirstVisibleControl
+                    || Commns.ItemsC.ActiveItems.IndexOf(item) > Commns.MW.CurrentCollection.FirstVisibleControl + Rendered.Count - 1)
                 {
                     // and we make item visible
-                    if (Commns.ItemsC.Rendered.Count < 2 || Commns.ItemsC.ActiveItems.IndexOf(Commns.ItemsC.Rendered[Commns.ItemsC.Rendered.Count - 2].Descriptor) > Commns.ItemsC.ActiveItems.IndexOf(dd))
+                    if (Commns.ItemsC.Rendered.Count < 2 || Commns.ItemsC.ActiveItems.IndexOf(Commns.ItemsC.Rendered[Commns.ItemsC.Rendered.Count - 2].Descriptor) > Commns.ItemsC.ActiveItems.IndexOf(item))
                     {
-                        Commns.MW.CurrentCollection.FirstVisibleControl = Commns.ItemsC.ActiveItems.IndexOf(dd);
+                        Commns.MW.CurrentCollection.FirstVisibleControl = Commns.ItemsC.ActiveItems.IndexOf(item);
                     }
                     else
                     {
@@ -527,9 +527,9 @@ namespace App
                 else
                 {
                     // The item is already visible, so only its tile takes input focus.
-                    if (dd.RenderingControl != null)
+                    if (item.RenderingControl != null)
                     {
-                        dd.RenderingControl.Focus();
+                        item.RenderingControl.Focus();
                     }
                 }
             }
@@ -541,20 +541,20 @@ namespace App
             set
             {
                 // The old index is compared with the new one. With no change, nothing repaints.
-                int num = mouseOverControlIndex;
+                int oldIndex = mouseOverControlIndex;
                 mouseOverControlIndex = value;
-                if (num != mouseOverControlIndex)
+                if (oldIndex != mouseOverControlIndex)
                 {
 
-                    if (num > -1)
+                    if (oldIndex > -1)
                     {
                         // Rendered may have shrunk since the old index was set, so a stale index
                         // is only cleared when it is still in range.
-                        if (num < Rendered.Count)
+                        if (oldIndex < Rendered.Count)
                         {
-                            Rendered[num].selectedCheckBox.ActiveState = false;
-                            Rendered[num].HoverRectangle = Rendered[num].LastToolTipRectangle = new System.Drawing.Rectangle(0, 0, 0, 0);
-                            Rendered[num].Invalidate();
+                            Rendered[oldIndex].selectedCheckBox.ActiveState = false;
+                            Rendered[oldIndex].HoverRectangle = Rendered[oldIndex].LastToolTipRectangle = new System.Drawing.Rectangle(0, 0, 0, 0);
+                            Rendered[oldIndex].Invalidate();
                         }
                     }
                     // A new index other than -1 must be within Rendered, because it is used

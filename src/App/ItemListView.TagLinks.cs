@@ -37,13 +37,13 @@ namespace App
                             // Rows are matched by exact, case-sensitive path equality, while
                             // IsInDirectory and MatchesTagAndPath compare paths ignoring case; a
                             // file reached through a differently cased path finds no rows here.
-                            var g = e.data.Where(w => w.files.path.Equals(File.FullName));
-                            if (g.Any())
+                            var rows = e.data.Where(w => w.files.path.Equals(File.FullName));
+                            if (rows.Any())
                             {
-                                foreach (var i in g)
+                                foreach (var row in rows)
                                 {
-                                    i.LastAccess = DateTime.Now;
-                                    i.Frequency += 1;
+                                    row.LastAccess = DateTime.Now;
+                                    row.Frequency += 1;
                                 }
                                 e.SaveChanges();
                             }
@@ -76,32 +76,32 @@ namespace App
                 /// </summary>
                 public CyteNo.data CreateEntry(long tagId)
                 {
-                    CyteNo.data e = new CyteNo.data();
+                    CyteNo.data entry = new CyteNo.data();
                     if (Context.data.Any())
                     {
-                        e.id = Context.data.Max(w => w.id)+1;
+                        entry.id = Context.data.Max(w => w.id)+1;
                     }
                     else
                     {
-                        e.id = 0; 
+                        entry.id = 0; 
                     }
-                    e.tagid = tagId;
-                    var g = Context.files.FirstOrDefault(w => w.path == SourceFile.File.FullName);
-                    if (g == null)
+                    entry.tagid = tagId;
+                    var file = Context.files.FirstOrDefault(w => w.path == SourceFile.File.FullName);
+                    if (file == null)
                     {
-                        g = new CyteNo.files();
+                        file = new CyteNo.files();
                         if (Context.files.Any())
                         {
-                            g.id = Context.files.Max(w => w.id)+1;
+                            file.id = Context.files.Max(w => w.id)+1;
                         }
                         else
                         {
-                            g.id = 0;
+                            file.id = 0;
                         }
-                        g.path = SourceFile.File.FullName;
+                        file.path = SourceFile.File.FullName;
                     }
-                    e.files = g;
-                    return e;
+                    entry.files = file;
+                    return entry;
                 }
             }
 
@@ -142,104 +142,104 @@ namespace App
                                 // raises no notification.
                                 if ((!e.data.Any((data1) => (data1.files.path == Source.File.FullName) && (data1.tagid == tagid))))
                                 {
-                                    var g = new CyteNo.data();
-                                    var i = e.files.FirstOrDefault(w => w.path == Source.File.FullName);
-                                    if (i == null)
+                                    var link = new CyteNo.data();
+                                    var file = e.files.FirstOrDefault(w => w.path == Source.File.FullName);
+                                    if (file == null)
                                     {
-                                        i = new CyteNo.files();
+                                        file = new CyteNo.files();
                                         if (e.files.Any())
                                         {
-                                            i.id = e.files.Max(w => w.id) + 1;
+                                            file.id = e.files.Max(w => w.id) + 1;
                                         }
                                         else
                                         {
-                                            i.id = 0; 
+                                            file.id = 0; 
                                         }
-                                        i.path = Source.File.FullName;
+                                        file.path = Source.File.FullName;
                                     }
-                                    g.files = i;
+                                    link.files = file;
                                     // LastAccess is never later than now: a file time ahead of the
                                     // clock, such as one from a skewed source, is replaced by the
                                     // current time.
                                     if (Source.File.LastAccessTime < DateTime.Now)
                                     {
-                                        g.LastAccess = Source.File.LastAccessTime;
+                                        link.LastAccess = Source.File.LastAccessTime;
                                     }
                                     else
                                     {
-                                        g.LastAccess = DateTime.Now;
+                                        link.LastAccess = DateTime.Now;
                                     }
-                                    g.Frequency = 0;
+                                    link.Frequency = 0;
                                     if (e.data.Any())
                                     {
-                                        g.id = e.data.Max(w => w.id) + 1;
+                                        link.id = e.data.Max(w => w.id) + 1;
                                     }
                                     else
                                     {
-                                        g.id = 0; 
+                                        link.id = 0; 
                                     }
-                                    g.tags = e.tags.First(w => w.id == tagid);
-                                    e.data.AddObject(g);
+                                    link.tags = e.tags.First(w => w.id == tagid);
+                                    e.data.AddObject(link);
                                     // The data row is saved before the CriticalTimes row is built,
                                     // so if the second save fails the tag link still stays in
                                     // place without its event.
                                     e.SaveChanges();
-                                    CyteNo.CriticalTimes m = null;
+                                    CyteNo.CriticalTimes criticalTime = null;
                                     // A scheduled event is created only when the tag reminds,
                                     // removes itself (snooze), or names a next tag id above zero
                                     // with autotagonevent set; nullable flags count only when they
                                     // are exactly true.
                                     if (((tag.reminder == true) || (tag.snooze == true)) || ((tag.nexttagid != null) && (tag.nexttagid > 0) && ((tag.autotagonevent != null) && (tag.autotagonevent == true))))
                                     {
-                                        m = new CyteNo.CriticalTimes();
-                                        m.DataItem = g;
+                                        criticalTime = new CyteNo.CriticalTimes();
+                                        criticalTime.DataItem = link;
                                         if (e.CriticalTimes.Any())
                                         {
                                             // Ids are max plus one, starting at 0 on an empty
                                             // table; ids 0, 1 and 4 give 5, so gaps are never
                                             // reused.
-                                            m.id = e.CriticalTimes.Max(w => w.id) + 1;
+                                            criticalTime.id = e.CriticalTimes.Max(w => w.id) + 1;
                                         }
                                         else
                                         {
-                                            m.id = 0;
+                                            criticalTime.id = 0;
                                         }
                                         // eventtime comes from NearestTime for the tag; the
                                         // notification text below reads eventtime.Value, so a null
                                         // result throws there, after both rows are already saved,
                                         // and the error is reported instead of the notification
                                         // and the CheckTagEvents call.
-                                        m.eventtime = Commns.NearestTime(tag);
-                                        e.CriticalTimes.AddObject(m);
+                                        criticalTime.eventtime = Commns.NearestTime(tag);
+                                        e.CriticalTimes.AddObject(criticalTime);
                                         e.SaveChanges();
                                         // The new event is stored where ChangeCriticalTime, the
                                         // notification's button handler, can reach it.
-                                        Handlers.ChangesCriticalTimes = m;
-                                        var x = new NotificationItem();
-                                        var y = new List<string>();
+                                        Handlers.ChangesCriticalTimes = criticalTime;
+                                        var notice = new NotificationItem();
+                                        var actions = new List<string>();
                                         if (tag.snooze == true)
                                         {
-                                            y.Add(UiStrings.TagRemoval);
+                                            actions.Add(UiStrings.TagRemoval);
                                         }
                                         if (tag.reminder == true)
                                         {
-                                            y.Add(UiStrings.Reminder);
+                                            actions.Add(UiStrings.Reminder);
                                         }
                                         if (((tag.nexttagid != null) && (tag.nexttagid > 0) && ((tag.autotagonevent != null) && (tag.autotagonevent == true))))
                                         {
-                                            y.Add(UiStrings.AutomaticNextTag);
+                                            actions.Add(UiStrings.AutomaticNextTag);
                                         }
                                         // Each scheduled action takes its own line, followed by
                                         // the trigger wording, the short date and the short time.
-                                        x.Text = string.Join(Environment.NewLine, y) + UiStrings.Comma + UiStrings.WillBeTriggered + UiStrings.Comma + m.eventtime.Value.ToShortDateString() + UiStrings.Comma + m.eventtime.Value.ToShortTimeString();
-                                        x.ButtonText = UiStrings.Change;
-                                        x.Icon = System.Drawing.SystemIcons.Information;
-                                        x.ButtonDelegate = new Action(CyteNo.Handlers.ChangeCriticalTime);
-                                        x.Type = 19;
+                                        notice.Text = string.Join(Environment.NewLine, actions) + UiStrings.Comma + UiStrings.WillBeTriggered + UiStrings.Comma + criticalTime.eventtime.Value.ToShortDateString() + UiStrings.Comma + criticalTime.eventtime.Value.ToShortTimeString();
+                                        notice.ButtonText = UiStrings.Change;
+                                        notice.Icon = System.Drawing.SystemIcons.Information;
+                                        notice.ButtonDelegate = new Action(CyteNo.Handlers.ChangeCriticalTime);
+                                        notice.Type = 19;
                                         // Handed to the window's thread without waiting: this
                                         // thread holds EOCLocker, which that thread may be
                                         // waiting for (a tag view being read).
-                                        Commns.MW.notifyBox.BeginInvoke(new Action<NotificationItem>(Commns.MW.notifyBox.AddMessage), x);
+                                        Commns.MW.notifyBox.BeginInvoke(new Action<NotificationItem>(Commns.MW.notifyBox.AddMessage), notice);
                                         // CheckTagEvents runs on a pool thread and is not awaited,
                                         // so it may run before or after the caller continues.
                                         Task.Factory.StartNew(() => { Commns.MW.CheckTagEvents(); });
@@ -281,16 +281,16 @@ namespace App
                             {
                                 // First throws if the pair is missing; the empty catch then turns
                                 // removing an absent link into a no-op.
-                                var g = e.data.Where(w => (w.tagid == tagid) && (w.files.path == Source.File.FullName)).First();
+                                var link = e.data.Where(w => (w.tagid == tagid) && (w.files.path == Source.File.FullName)).First();
                                 // Only the first linked event is deleted; the event is removed and
                                 // saved before its data row is.
-                                var i = g.CriticalTimesEntries.FirstOrDefault();
-                                if (i != null)
+                                var criticalTime = link.CriticalTimesEntries.FirstOrDefault();
+                                if (criticalTime != null)
                                 {
-                                    e.CriticalTimes.DeleteObject(i);
+                                    e.CriticalTimes.DeleteObject(criticalTime);
                                     e.SaveChanges();
                                 }
-                                e.data.DeleteObject(g);
+                                e.data.DeleteObject(link);
                                 e.SaveChanges();
                             }
                         }

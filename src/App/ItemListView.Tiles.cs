@@ -64,7 +64,7 @@ namespace App
 			
 			// Counted before the loop changes visibility, so the comparison below sees how many
 			// tiles were showing before this pass.
-			int ast = Rendered.Count(IsVisibleTile);
+			int visibleBefore = Rendered.Count(IsVisibleTile);
 			// Rendered must hold at least one tile; an empty list throws here.
 			bool isFirstVisible = Rendered[0].Visible;
 			for (int i = 0; i < Rendered.Count; i++)
@@ -97,7 +97,7 @@ namespace App
 
 			// The container is invalidated only when the item count differs from the number of
 			// tiles that were visible before.
-			if (ActiveItems.Count != ast)
+			if (ActiveItems.Count != visibleBefore)
 			{
 				ContainingControl.Invalidate();
 			}
@@ -109,18 +109,18 @@ namespace App
 		public void MoveFirstTileToEnd()
 		{
 			ContainingControl.SuspendLayout();
-			ItemTile ItTi0 = Rendered[0];
+			ItemTile firstTile = Rendered[0];
 			// The tile moving to the end takes the item at the last tile position; past the end of
 			// the list it is hidden and keeps its old descriptor.
 			if (Commns.MW.CurrentCollection.FirstVisibleControl + Commns.ItemsC.Rendered.Count - 1 < ActiveItems.Count)
-				ItTi0.Descriptor = ActiveItems[Commns.MW.CurrentCollection.FirstVisibleControl + Commns.ItemsC.Rendered.Count - 1];
+				firstTile.Descriptor = ActiveItems[Commns.MW.CurrentCollection.FirstVisibleControl + Commns.ItemsC.Rendered.Count - 1];
 			else
-				ItTi0.Visible = false;
+				firstTile.Visible = false;
 			// The child order and the Rendered order are changed together so that position in
 			// Rendered keeps matching position in the container.
-			ContainingControl.Controls.SetChildIndex(ItTi0, Commns.ItemsC.Rendered.Count - 1);
-			Rendered.Remove(ItTi0);
-			Rendered.Add(ItTi0);
+			ContainingControl.Controls.SetChildIndex(firstTile, Commns.ItemsC.Rendered.Count - 1);
+			Rendered.Remove(firstTile);
+			Rendered.Add(firstTile);
 			ContainingControl.ResumeLayout(false);
 			ContainingControl.PerformLayout();
 		}
@@ -128,14 +128,14 @@ namespace App
 		public void MoveLastTileToFront()
 		{
 			ContainingControl.SuspendLayout();
-			ItemTile ItTiL = Rendered.Last();
+			ItemTile lastTile = Rendered.Last();
 			// FirstVisibleControl must already point at the new first item and be a valid index in
 			// ActiveItems.
-			ItTiL.Descriptor = ActiveItems[Commns.MW.CurrentCollection.FirstVisibleControl];
-			ItTiL.Visible = true;
-			ContainingControl.Controls.SetChildIndex(ItTiL, 0);
-			Rendered.Remove(ItTiL);
-			Rendered.Insert(0, ItTiL);
+			lastTile.Descriptor = ActiveItems[Commns.MW.CurrentCollection.FirstVisibleControl];
+			lastTile.Visible = true;
+			ContainingControl.Controls.SetChildIndex(lastTile, 0);
+			Rendered.Remove(lastTile);
+			Rendered.Insert(0, lastTile);
 			ContainingControl.ResumeLayout(false);
 			ContainingControl.PerformLayout();
 			ContainingControl.Refresh();
@@ -148,24 +148,24 @@ namespace App
 		}
 
 
-		private static List<FileSortKey> LoadDirectoryLinks(DirectoryInfo d, ref FolderItem b)
+		private static List<FileSortKey> LoadDirectoryLinks(DirectoryInfo d, ref FolderItem folder)
 		{
 			List<FileSystemInfo> fs = new List<FileSystemInfo>();
 
 			try
 			{
 				fs.AddRange(d.EnumerateFiles().Where(IsFileIncluded));
-				if (b != null)
+				if (folder != null)
 				{
 					if (fs.Count > 0)
-						b.FilesSize = fs.Sum(c => GetFileLength(c));
+						folder.FilesSize = fs.Sum(c => GetFileLength(c));
 					else
-						b.FilesSize = 0;
+						folder.FilesSize = 0;
 				}
 				int i = fs.Count;
 				fs.AddRange(d.EnumerateDirectories().Where(IsDirectoryIncluded));
-				if (b != null)
-					b.DirCount = fs.Count - i;
+				if (folder != null)
+					folder.DirCount = fs.Count - i;
 				// Files are summed before directories are appended, so the size counts files only
 				// and the count is what the directory enumeration adds; if enumeration throws, the
 				// list keeps whatever was added before the failure and the totals may stay unset.
