@@ -538,7 +538,7 @@ namespace App {
         internal static readonly string RemoveFromBookmarks = StringLookup.Get (25805);
         internal static readonly string RestoreTooltip2 = StringLookup.Get (25868);
         internal static readonly string DeskTooltip = StringLookup.Get (25947);
-        internal static readonly string ArchiveTooltip2 = StringLookup.Get (26083);
+        internal static readonly string ArchiveNodeTooltip = StringLookup.Get (26083);
         internal static readonly string BookmarksTooltip = StringLookup.Get (26231);
         internal static readonly string RecycleTooltip = StringLookup.Get (26302);
         internal static readonly string DisksTooltip = StringLookup.Get (26419);

@@ -90,7 +90,7 @@ namespace CyteNo
 
 			archiveTreeNode.ContextMenuStrip = cmsTvFolder;
 			archiveTreeNode.SelectedImageIndex = archiveTreeNode.ImageIndex = 2;
-			archiveTreeNode.ToolTipText = UiStrings.ArchiveTooltip2;
+			archiveTreeNode.ToolTipText = UiStrings.ArchiveNodeTooltip;
 			archiveTreeNode.Type = FolderNodeKind.DefaultEditableNode;
 			UpdateArchiveNode();
 
