@@ -113,12 +113,10 @@ internal abstract partial class FileItem {
             return this.beginningofsection;
         }
         set {
-            DateRange section = value;
-            DateRange previousSection = this.beginningofsection;
             // The assignment always happens, but the redraw only fires on a real change.
-            bool flag = ((section != previousSection));
-            this.beginningofsection = section;
-            if (flag) {
+            bool changed = value != this.beginningofsection;
+            this.beginningofsection = value;
+            if (changed) {
                 RaiseRedraw(CyteNo.Commns.MW.BeginningOfSectionRectangle);
                 // This is a 2-pixel strip across the full width of the first rendered tile; it
                 // throws if Rendered is empty.
@@ -132,14 +130,13 @@ internal abstract partial class FileItem {
             return this.linkwinkindex;
         }
         set {
-            int i = value;
             // Setting -1 detaches the simple wink sync only when a link index was set before.
-            if ((i == -1)) {
+            if ((value == -1)) {
                 if ((this.linkwinkindex != -1)) {
                     this.winksimplesync = null;
                 }
             }
-            this.linkwinkindex = i;
+            this.linkwinkindex = value;
         }
     }
     
@@ -169,18 +166,17 @@ internal abstract partial class FileItem {
             return this.updateicon;
         }
         set {
-            bool b = value;
             // Clearing the flag blocks this thread, polling every 100 ms, until no item is being
             // renamed, then redraws the icon area. While rendering, no redraw is raised.
             if (!CyteNo.Commns.ItemsC.isRendering) {
-                if (!b) {
+                if (!value) {
                 	while (CyteNo.Commns.ItemsC.Renamed!=null){
                 		System.Threading.Thread.Sleep(100);
                 	}
                     RaiseRedraw(CyteNo.Commns.MW.IconRectangle);
                 }
             }
-            this.updateicon = b;
+            this.updateicon = value;
         }
     }
     
@@ -189,20 +185,19 @@ internal abstract partial class FileItem {
             return this.clipicon;
         }
         set {
-            bool flag = false;
-            ClipIconKind clipKind = value;
-            if ((this.clipicon != clipKind)) {
+            bool redraw = false;
+            if ((this.clipicon != value)) {
                 // The redraw and rename wait are skipped when the value is unchanged, and the wait
                 // polls every 100 ms.
-                if (((clipKind != ClipIconKind.None) | (this.clipicon != ClipIconKind.None))) {
+                if (((value != ClipIconKind.None) | (this.clipicon != ClipIconKind.None))) {
                     while((CyteNo.Commns.ItemsC.Renamed!=null)){
                         System.Threading.Thread.Sleep(100);
                     }
-                	flag=true;
+                	redraw=true;
 		      	}
             }
-            this.clipicon = clipKind;
-            if(flag){RaiseRedraw(CyteNo.Commns.MW.ClipRectangle);}
+            this.clipicon = value;
+            if(redraw){RaiseRedraw(CyteNo.Commns.MW.ClipRectangle);}
         }
     }
     
@@ -221,9 +216,8 @@ internal abstract partial class FileItem {
             return this.fileSystemInfo;
         }
         set {
-            System.IO.FileSystemInfo fileSystemInfo3 = value;
             // A new file marks the icon and preview for reload; a null file skips that.
-            if ((fileSystemInfo3 != null)) {
+            if ((value != null)) {
                 this.UpdateIcon = true;
                 this.UpdatePreview = true;
             }
@@ -265,8 +259,7 @@ internal abstract partial class FileItem {
             return this.tags;
         }
         set {
-            List<long> list = value;
-            tags = list;
+            tags = value;
             // Tags are persisted only for an item whose state has been read (ClipIcon None): a
             // restored item, or one whose rows are missing. The tags read into a new item, or
             // set for the bookmarks and templates views, are not written back. The write runs on
@@ -318,14 +311,14 @@ internal abstract partial class FileItem {
             // redraw.
             if (value) {
                 if ((this.File != null)) {
-                    bool flag = CyteNo.Commns.ItemsC.LockedItems.Add(this.File.FullName);
+                    CyteNo.Commns.ItemsC.LockedItems.Add(this.File.FullName);
                     AttachWinkSync(true, null);
                     return;
                 }
             }
             if ((!value)) {
                 if ((this.File != null)) {
-                    bool flag2 = CyteNo.Commns.ItemsC.LockedItems.Remove(this.File.FullName);
+                    CyteNo.Commns.ItemsC.LockedItems.Remove(this.File.FullName);
                 }
                 // Unlocking stops any wink and redraws the whole first tile, which throws if
                 // Rendered is empty.
@@ -350,7 +343,7 @@ internal abstract partial class FileItem {
             }
             if ((!value)) {
                 if ((this.File != null)) {
-                    bool flag = CyteNo.Commns.ItemsC.ReadLockedItems.Remove(this.File.FullName);
+                    CyteNo.Commns.ItemsC.ReadLockedItems.Remove(this.File.FullName);
                 }
             }
         }
@@ -382,14 +375,14 @@ internal abstract partial class FileItem {
         }
     }
     
-    internal void AttachWinkSync(bool WinkLoopSyncers = false, WinkSync _winkSyncer = null) {
+    internal void AttachWinkSync(bool joinLoop = false, WinkSync winkSync = null) {
         // Any wink attachment deselects the item first.
         this.Selected = false;
         // A simple sync cannot replace a running loop sync.
-        if ((!WinkLoopSyncers && this.winkLoop)) {
+        if ((!joinLoop && this.winkLoop)) {
             return;
         }
-        this.winkLoop = WinkLoopSyncers;
+        this.winkLoop = joinLoop;
         // Both handler sets are detached before attaching, so repeated calls do not
         // double-subscribe.
         if ((CyteNo.Commns.ItemsC.winkLoopSync != null)) {
@@ -400,7 +393,7 @@ internal abstract partial class FileItem {
             winkSimpleSync.OnWink -= new System.EventHandler(OnSyncWinked);
             winkSimpleSync.OnStop -= new System.EventHandler(OnWinkSyncEnded);
         }
-        if (WinkLoopSyncers) {
+        if (joinLoop) {
             // When no loop sync exists, the item is marked as looping but gets no handlers.
             if ((CyteNo.Commns.ItemsC.winkLoopSync != null)) {
                 CyteNo.Commns.ItemsC.winkLoopSync.OnWink += new System.EventHandler(OnSyncWinked);
@@ -408,10 +401,10 @@ internal abstract partial class FileItem {
                 return;
             }
         } else {
-        	if (_winkSyncer==null){
+        	if (winkSync==null){
 		        winkSimpleSync = new WinkSync();
 		    } else {
-		    	winkSimpleSync = _winkSyncer;
+		    	winkSimpleSync = winkSync;
 		    }
             winkSimpleSync.OnWink += new System.EventHandler(OnSyncWinked);
             winkSimpleSync.OnStop += new System.EventHandler(OnWinkSyncEnded);
@@ -436,8 +429,8 @@ internal abstract partial class FileItem {
     }
     
     internal void AddTag(long TagID) {
-        int num2;
-        CyteNo.TagRecord l1;
+        int tagIndex;
+        CyteNo.TagRecord tag;
 		
         lock (CyteNo.Commns.TagsLocker) {
             if (!(CyteNo.Commns.Tags.Exists(delegate (Tuple<CyteNo.TagRecord, int> t) {
@@ -455,16 +448,16 @@ internal abstract partial class FileItem {
         lock (CyteNo.Commns.TagsLocker) {
             // The existence check earlier released the lock, so First can throw here if the tag
             // was removed from Commns.Tags in between.
-            num2 = CyteNo.Commns.Tags.IndexOf(CyteNo.Commns.Tags.First<Tuple<CyteNo.TagRecord, int>>(delegate (Tuple<CyteNo.TagRecord, int> t) {
+            tagIndex = CyteNo.Commns.Tags.IndexOf(CyteNo.Commns.Tags.First<Tuple<CyteNo.TagRecord, int>>(delegate (Tuple<CyteNo.TagRecord, int> t) {
             	return t.Item1.id == TagID;
             }));
             // The read and replace of the count run under TagsLocker too, so the index found
             // above still holds. Counts are kept as immutable tuples, so a new tuple with
             // Item2 + 1 replaces the old one; for example (record, 4) becomes (record, 5).
-            l1 = CyteNo.Commns.Tags[num2].Item1;
-            CyteNo.Commns.Tags[num2] = new Tuple<CyteNo.TagRecord, int>(l1, CyteNo.Commns.Tags[num2].Item2 + 1);
+            tag = CyteNo.Commns.Tags[tagIndex].Item1;
+            CyteNo.Commns.Tags[tagIndex] = new Tuple<CyteNo.TagRecord, int>(tag, CyteNo.Commns.Tags[tagIndex].Item2 + 1);
         }
-        CyteNo.Commns.MW.UpdateTagCount(CyteNo.Commns.Tags[num2]);
+        CyteNo.Commns.MW.UpdateTagCount(CyteNo.Commns.Tags[tagIndex]);
         if ((TagID == 1)) {
             CyteNo.Commns.MW.AddNewDocumentMenuItem(this.File.FullName);
         }
@@ -483,7 +476,7 @@ internal abstract partial class FileItem {
         if (CyteNo.Commns.MW.CurrentCollection.TagsExcluded.Contains(TagID)) {
             lock (CyteNo.Commns.ItemsC.AllItemsLock) {
                 if (CyteNo.Commns.ItemsC.AllItems.Contains(this)) {
-                    bool flag = CyteNo.Commns.ItemsC.AllItems.Remove(this);
+                    CyteNo.Commns.ItemsC.AllItems.Remove(this);
                     CyteNo.Commns.ItemsC.QueueFilterRefresh(false, false, true, false, true);
                 }
             }
@@ -497,32 +490,32 @@ internal abstract partial class FileItem {
     	RemoveTag(TagID, false);
     }
     
-    internal void RemoveTag(long TagID, bool _DontFollowLink) {
-        int num3;
-        CyteNo.TagRecord l2;
+    internal void RemoveTag(long TagID, bool dontFollowLink) {
+        int tagIndex;
+        CyteNo.TagRecord tag;
 		
         // First see if the tag is applied at all - if so, find it and -1 the useage
         if(Tags.Contains(TagID)){
 	        CyteNo.Commns.MW.notifyBox.Notify(19);
-            bool flag3 = Tags.Remove(TagID);
+            Tags.Remove(TagID);
             if ((TagID == 1)) {
                 CyteNo.Commns.MW.RemoveNewDocumentMenuItem(this.File.FullName);
             }
             
             lock (CyteNo.Commns.TagsLocker) {
-            	num3 = CyteNo.Commns.Tags.IndexOf(CyteNo.Commns.Tags.First(delegate (Tuple<CyteNo.TagRecord, int> t) {
+            	tagIndex = CyteNo.Commns.Tags.IndexOf(CyteNo.Commns.Tags.First(delegate (Tuple<CyteNo.TagRecord, int> t) {
 	                return t.Item1.id == TagID;
 	            }));
-                l2 = CyteNo.Commns.Tags[num3].Item1;
-                CyteNo.Commns.Tags[num3] = new Tuple<CyteNo.TagRecord, int>(l2, CyteNo.Commns.Tags[num3].Item2 - 1);
+                tag = CyteNo.Commns.Tags[tagIndex].Item1;
+                CyteNo.Commns.Tags[tagIndex] = new Tuple<CyteNo.TagRecord, int>(tag, CyteNo.Commns.Tags[tagIndex].Item2 - 1);
             }
-            CyteNo.Commns.MW.UpdateTagCount(CyteNo.Commns.Tags[num3]);
-            if(!_DontFollowLink){
+            CyteNo.Commns.MW.UpdateTagCount(CyteNo.Commns.Tags[tagIndex]);
+            if(!dontFollowLink){
                 // Only an explicit false in autotagonevent chains to the next tag; a null flag, a
                 // null or non-positive nexttagid, or a next tag already present skips it. The
                 // chained AddTag runs its own counting and database write.
-                if (((l2.nexttagid != null) && l2.nexttagid > 0) && ((l2.nexttagid != null) && !Tags.Contains(l2.nexttagid.Value)) && (l2.autotagonevent != null) && !l2.autotagonevent.Value) {
-                    AddTag(l2.nexttagid.Value);
+                if (((tag.nexttagid != null) && tag.nexttagid > 0) && ((tag.nexttagid != null) && !Tags.Contains(tag.nexttagid.Value)) && (tag.autotagonevent != null) && !tag.autotagonevent.Value) {
+                    AddTag(tag.nexttagid.Value);
                 }
             }
             // The item leaves the view only if the view includes this tag and the item is not also
@@ -530,7 +523,7 @@ internal abstract partial class FileItem {
             if ((CyteNo.Commns.MW.CurrentCollection.Tags.Contains(TagID) && !(CyteNo.Commns.MW.CurrentCollection.Collection.Exists(IsInDirectory)))) {
                 lock (CyteNo.Commns.ItemsC.AllItemsLock) {
 	                if (CyteNo.Commns.ItemsC.AllItems.Contains(this)) {
-	                    bool flag = CyteNo.Commns.ItemsC.AllItems.Remove(this);
+	                    CyteNo.Commns.ItemsC.AllItems.Remove(this);
 	                }
                 }
                 CyteNo.Commns.ItemsC.RebuildItemList(false, true, false, true);
@@ -547,11 +540,11 @@ internal abstract partial class FileItem {
             }
 	    }
         // A reminder tied to this file and tag is removed even when the tag was not applied.
-        LogEntry e3 = CyteNo.Commns.ItemsC.Reminders.FirstOrDefault(delegate (LogEntry r) {
+        LogEntry reminder = CyteNo.Commns.ItemsC.Reminders.FirstOrDefault(delegate (LogEntry r) {
             return r.ItemPath==this.File.FullName && r.Tagid == TagID;
             });
-        if(e3!=null){
-        	CyteNo.Commns.MW.RemoveReminderRow(e3);
+        if(reminder!=null){
+        	CyteNo.Commns.MW.RemoveReminderRow(reminder);
         }
         Thread thread = new Thread(new ThreadStart(delegate { RemoveTaggedFile(TagID); }));
 		thread.Start();
@@ -591,7 +584,7 @@ internal abstract partial class FileItem {
 		                })) {
 		                    eoc.data.AddObject(d);
 		                }
-		                int q=eoc.SaveChanges();
+		                eoc.SaveChanges();
 		            } finally {
 		                if (eoc != null) {
 		                    eoc.Dispose();

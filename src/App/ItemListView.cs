@@ -36,7 +36,7 @@ namespace App
         internal FileItem BeginSelection;
         internal MouseButtons DragButton;
         public string SelectedDescription = "";
-        internal DateTime LastOpendFileTime = new DateTime(),RenderStartTime;
+        internal DateTime LastOpenedFileTime = new DateTime(),RenderStartTime;
         private bool keyboardnavigation = false;
         private bool focusFirst;
         private bool buildListBox,includingFileListBox = false;
@@ -95,7 +95,7 @@ namespace App
 
         public volatile bool StopUpdate;
         public EventWaitHandle UpdateLocker = new AutoResetEvent(false);
-        private Thread decriptorUpdateThread;
+        private Thread descriptorUpdateThread;
         
  
         internal List<Tuple<string,bool>> DeletedItemsToCheck =
@@ -134,10 +134,10 @@ namespace App
         {
             // The update loop runs on a background thread so it never keeps the process alive on
             // exit; below-normal priority keeps it behind UI work.
-            decriptorUpdateThread = new Thread(RunUpdateLoop);
-            decriptorUpdateThread.IsBackground = true;
-            decriptorUpdateThread.Priority = ThreadPriority.BelowNormal;
-            decriptorUpdateThread.Start();
+            descriptorUpdateThread = new Thread(RunUpdateLoop);
+            descriptorUpdateThread.IsBackground = true;
+            descriptorUpdateThread.Priority = ThreadPriority.BelowNormal;
+            descriptorUpdateThread.Start();
 
 
 
@@ -166,7 +166,7 @@ namespace App
 
             filterTimer.SynchronizingObject = Commns.MW;
             filterTimer.AutoReset = false;
-            filterTimer.Elapsed += OnFocusTimerElapsed;
+            filterTimer.Elapsed += OnFilterTimerElapsed;
 
             focusTimer.AutoReset = false;
             focusTimer.Elapsed += ShowFocusedToolTip;
@@ -397,7 +397,7 @@ namespace App
                                 if (CyteNo.Properties.Settings.Default.OldBookmarksImported)
                                 {
                                     var waitingForm = new WaitingForm();
-                                    System.Windows.Forms.DialogResult result = waitingForm.ShowDialog();
+                                    waitingForm.ShowDialog();
                                     waitingForm.Dispose();
                                 }
                             }
@@ -417,13 +417,13 @@ namespace App
         /// </summary>
         void LoadFirstRecords(EntityObjectContext eoc)
         {
-            var firstData = eoc.data.FirstOrDefault();
-            var firstTag = eoc.tags.FirstOrDefault();
-            var firstFile = eoc.files.FirstOrDefault();
-            var firstStatistic = eoc.statistics.FirstOrDefault();
+            eoc.data.FirstOrDefault();
+            eoc.tags.FirstOrDefault();
+            eoc.files.FirstOrDefault();
+            eoc.statistics.FirstOrDefault();
             lock (Commns.EOCLocker)
             {
-                var firstCriticalTime = eoc.CriticalTimes.FirstOrDefault();
+                eoc.CriticalTimes.FirstOrDefault();
             }
         }
 
@@ -433,7 +433,7 @@ namespace App
         /// </summary>
         void ShowErrorAndExit(string message)
         {
-            var result = MessageBox.Show(message, UiStrings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            MessageBox.Show(message, UiStrings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
             Application.Exit();
         }
         internal string FilterString

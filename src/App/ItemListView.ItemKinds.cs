@@ -64,7 +64,7 @@ namespace App
             /// <summary>
             /// Whether a preview can be drawn for this item's format: folders always, files unless
             /// their extension is in the BlockPreviews setting. The update loop loads previews
-            /// ahead only for such items (ItemListView.2).
+            /// ahead only for such items (RunUpdateLoop).
             /// </summary>
             internal bool FormatDrawable
             {
@@ -119,12 +119,12 @@ namespace App
         /// <summary>
         /// An item for a folder, with the size of its files and the number of its subfolders.
         /// </summary>
-        internal sealed class DirectoryItem2 : FileItem
+        internal sealed class FolderItem : FileItem
         {
             internal long FilesSize;
             internal int DirCount;
 
-            internal DirectoryItem2(DirectoryInfo directory) : base(directory)
+            internal FolderItem(DirectoryInfo directory) : base(directory)
             {
                 handler = new ItemHandler();
             }
@@ -255,7 +255,7 @@ namespace App
                 // The watchers take a change of this file within the next seconds for the
                 // opening itself (MainWindow.cs, OnItemChanged).
                 Commns.ItemsC.LastOpenedFilePath = path;
-                Commns.ItemsC.LastOpendFileTime = DateTime.Now;
+                Commns.ItemsC.LastOpenedFileTime = DateTime.Now;
                 Commns.OpenItem(path);
                 if (!(item is DeletedItem))
                 {
