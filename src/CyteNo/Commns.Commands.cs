@@ -56,7 +56,7 @@ namespace CyteNo
         /// dialog opens at the screen point on the tag's default time from now; on OK the events
         /// move to the chosen time and leave the list until then.
         /// </summary>
-        internal static void ShowRemindersTemporarily(List<LogEntry> reminders, Point location)
+        internal static void PostponeReminders(List<LogEntry> reminders, Point location)
         {
             Tuple<TagRecord, int> tag;
             lock (TagsLocker)
@@ -165,7 +165,7 @@ namespace CyteNo
                 if (e.KeyCode == Keys.Enter)
                 {
                     e.SuppressKeyPress = true;
-                    if (EvaluteFullFileName(isFolder, box))
+                    if (EvaluateFullFileName(isFolder, box))
                         finish(true, true);
                 }
                 else if (e.KeyCode == Keys.Escape)
@@ -174,7 +174,7 @@ namespace CyteNo
                     finish(false, true);
                 }
             };
-            box.Leave += (sender, e) => finish(EvaluteFullFileName(isFolder, box), false);
+            box.Leave += (sender, e) => finish(EvaluateFullFileName(isFolder, box), false);
             ItemsC.Renamed = item;
             tile.Controls.Add(box);
             box.BringToFront();
@@ -218,7 +218,7 @@ namespace CyteNo
         /// The folder that a Desktop.ini describes, which is the folder holding it; "" when there
         /// is no such file.
         /// </summary>
-        internal static string HtoIC(string iniPath)
+        internal static string GetIniFolder(string iniPath)
         {
             return File.Exists(iniPath) ? Path.GetDirectoryName(iniPath) : "";
         }
@@ -246,7 +246,7 @@ namespace CyteNo
         /// The target of a shortcut: a symbolic link's target, or the local path that a shell link
         /// (.lnk) file holds in its LinkInfo; "" when the path is neither or names no local target.
         /// </summary>
-        internal static string getTargetPath(string path)
+        internal static string GetShortcutTarget(string path)
         {
             try
             {
@@ -335,14 +335,14 @@ namespace CyteNo
         /// watchers belong to the main window, which rebuilds them with the view), so there is
         /// nothing left to drop here.
         /// </summary>
-        internal static void kill_mlt()
+        internal static void OnDeskOrArchiveReplaced()
         {
         }
 
         /// <summary>
         /// Submit feedback: a new message in the mail program, titled as a bug report.
         /// </summary>
-        internal static void ShowTools()
+        internal static void SendFeedback()
         {
             OpenItem("mailto:?subject=" + Uri.EscapeDataString(UiStrings.BugReportTitle));
         }
@@ -393,7 +393,7 @@ namespace CyteNo
         /// can't hold; a folder name loses its trailing dots (as Windows drops them) and must not
         /// be dots only. The box tells why. True when the name can be used.
         /// </summary>
-        internal static bool EvaluteFullFileName(bool isFolder, TextBox textBox)
+        internal static bool EvaluateFullFileName(bool isFolder, TextBox textBox)
         {
             string name = textBox.Text;
             if (name.Trim().Length == 0)
@@ -445,7 +445,7 @@ namespace CyteNo
         /// The name of a folder picked in the folder dialog: the name its Desktop.ini gives it, as
         /// the special folders have, else its own.
         /// </summary>
-        internal static string SpecialNameFS(string path)
+        internal static string FolderFriendlyName(string path)
         {
             return GetIniFriendlyName(path);
         }
@@ -472,7 +472,7 @@ namespace CyteNo
         /// A folder as a notice names it. A notice draws text only, so the small icon is left out
         /// and the path is shortened.
         /// </summary>
-        internal static string PathWithSmallIcon(string path)
+        internal static string PathForNotice(string path)
         {
             return ShortenPath(path);
         }

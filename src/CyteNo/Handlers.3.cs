@@ -68,7 +68,7 @@ namespace CyteNo
                         // targets feed the links notice offered after the transfer.
                         if (filesAndDirectories[i].File.FullName.EndsWith(Constants.lnkExtension, StringComparison.OrdinalIgnoreCase))
                         {
-                            string dir = Commns.getTargetPath(filesAndDirectories[i].File.FullName);
+                            string dir = Commns.GetShortcutTarget(filesAndDirectories[i].File.FullName);
                             if (dir.Length > 0)
                                 linkDirs.Add(dir);
                         }
@@ -493,7 +493,7 @@ namespace CyteNo
                 (Path.GetExtension(destination).Equals(
                     Constants.lnkExtension,
                     StringComparison.Ordinal) &&
-                Commns.ToFileSystemInfo(Commns.getTargetPath(destination)) is System.IO.DirectoryInfo)
+                Commns.ToFileSystemInfo(Commns.GetShortcutTarget(destination)) is System.IO.DirectoryInfo)
                 || destination.EndsWith(
                     "::{031E4825-7B94-4dc3-B131-E946B44C8DD5}",
                     StringComparison.OrdinalIgnoreCase) ||

@@ -332,7 +332,7 @@ namespace CyteNo
 
       if(!Commns.ItemsC.LaunchbarShortcuts.Any(shortcut => shortcut.Key == path))
       {
-        string resolved = target.Length == 0 ? Commns.getTargetPath(path) : target;
+        string resolved = target.Length == 0 ? Commns.GetShortcutTarget(path) : target;
 
         if(!Commns.ItemsC.LaunchbarShortcuts.Contains(new KeyValuePair<string, string>(path, resolved)))
         {

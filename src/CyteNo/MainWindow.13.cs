@@ -338,7 +338,7 @@ namespace CyteNo
             // The single reminder is shown 500 pixels to the left of the filter panel's screen
             // origin.
             Point p2 = FilterPanel.PointToScreen(new Point(0, 0));
-            Commns.ShowRemindersTemporarily(new List<LogEntry>() { reminder }, new Point(p2.X - 500, p2.Y));
+            Commns.PostponeReminders(new List<LogEntry>() { reminder }, new Point(p2.X - 500, p2.Y));
             skipRemindersHide = false;
         }
 

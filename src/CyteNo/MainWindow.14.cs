@@ -65,7 +65,7 @@ namespace CyteNo {
 		}
 
 		void OnToolClick(object sender, EventArgs e) {
-			Commns.ShowTools();
+			Commns.SendFeedback();
 		}
 
 		void OnHelpClick(object sender, EventArgs e) {
@@ -420,7 +420,7 @@ namespace CyteNo {
 							var iniFiles = new DirectoryInfo(DesktopPath).EnumerateFiles("Desktop.ini").ToList();
 							iniFiles.AddRange(new DirectoryInfo(DesktopPathAllUsers).EnumerateFiles("Desktop.ini"));
 							foreach (var ini in iniFiles) {
-								string directory = Commns.HtoIC(ini.FullName);
+								string directory = Commns.GetIniFolder(ini.FullName);
 								// Only folders whose Desktop.ini maps to this collection's single
 								// folder are removed from the restricted list.
 								if (Directory.Exists(directory) && directory.Equals(collection.Collection[0].Directory, StringComparison.OrdinalIgnoreCase)) {
@@ -465,7 +465,7 @@ namespace CyteNo {
 				var iniFiles = new DirectoryInfo(DesktopPath).EnumerateFiles("Desktop.ini").ToList();
 				iniFiles.AddRange(new DirectoryInfo(DesktopPathAllUsers).EnumerateFiles("Desktop.ini"));
 				foreach (var ini in iniFiles) {
-					string directory = Commns.HtoIC(ini.FullName);
+					string directory = Commns.GetIniFolder(ini.FullName);
 					if (Directory.Exists(directory) && string.Equals(path, directory, StringComparison.OrdinalIgnoreCase)) {
 						if ((File.GetAttributes(directory) & FileAttributes.Directory) == FileAttributes.Directory) {
 							lock (restrictedNodesLocker) {

@@ -453,7 +453,7 @@ namespace CyteNo
                 || string.Equals(extension, App.Localizer.GetString(1865), StringComparison.OrdinalIgnoreCase))
                 return true;
             if (string.Equals(extension, App.Localizer.GetString(220), StringComparison.OrdinalIgnoreCase))
-                return string.Equals(Path.GetExtension(Commns.getTargetPath(path)), App.Localizer.GetString(407), StringComparison.OrdinalIgnoreCase);
+                return string.Equals(Path.GetExtension(Commns.GetShortcutTarget(path)), App.Localizer.GetString(407), StringComparison.OrdinalIgnoreCase);
             return false;
         }
         private static bool IsSupportedFileName(string path)

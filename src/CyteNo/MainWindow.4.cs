@@ -33,7 +33,7 @@ namespace CyteNo
 					Settings.Default.Desk = value;
 					if (deskExists && Watchers != null)
 					{
-						Commns.kill_mlt();
+						Commns.OnDeskOrArchiveReplaced();
 						if (Commns.ItemsC != null)
 						{
 							if (diff)
@@ -77,7 +77,7 @@ namespace CyteNo
 									thisTip.Icon = SystemIcons.Information;
 									thisTip.ButtonText = UiStrings.Edit + ": " + Desk.Name;
 									thisTip.ButtonDelegate = new Action(ShowEditCollectionDialog);
-									thisTip.Text = UiStrings.DefaultArchiveChanged1 + ": " + Commns.PathWithSmallIcon(dir.Directory) + ": " + UiStrings.DefaultArchiveChanged2 + ": " + Path.GetFileName(Archive.DefaultPath) + ": " + UiStrings.DefaultArchiveChanged3 + ": " + Archive.Name;
+									thisTip.Text = UiStrings.DefaultArchiveChanged1 + ": " + Commns.PathForNotice(dir.Directory) + ": " + UiStrings.DefaultArchiveChanged2 + ": " + Path.GetFileName(Archive.DefaultPath) + ": " + UiStrings.DefaultArchiveChanged3 + ": " + Archive.Name;
 									notifyBox.AddMessage(thisTip);
 								}
 							}
@@ -85,7 +85,7 @@ namespace CyteNo
 					}
 					if (archiveExists && Watchers != null)
 					{
-						Commns.kill_mlt();
+						Commns.OnDeskOrArchiveReplaced();
 						if (CurrentCollection != null && Commns.ItemsC != null)
 						{
 							UpdateArchiveNode();
@@ -250,7 +250,7 @@ namespace CyteNo
 				// exception also includes it.
 				if (thisEntry is FileInfo && thisEntry.Extension.Equals(StringLookup.Get(220), StringComparison.Ordinal))
 				{
-					string pathP = Commns.getTargetPath(thisEntry.FullName);
+					string pathP = Commns.GetShortcutTarget(thisEntry.FullName);
 					// Shortcuts whose target cannot be resolved are excluded.
 					if (Commns.Exists(pathP) && pathP.Length > 0)  // proceed with regular shortcuts
 					{

@@ -83,7 +83,7 @@ namespace CyteNo
                 cd.Type = CollectionType.Normal;
                 cd.Collection = new List<DirInfo>() { new DirInfo(fbd.SelectedPath, true) };
                 cd.DefaultPath = fbd.SelectedPath;
-                cd.Name = Commns.SpecialNameFS(fbd.SelectedPath);
+                cd.Name = Commns.FolderFriendlyName(fbd.SelectedPath);
                 NewCurrentCollection(cd, false, false, false);
                 // The dialog is disposed on both the OK and the cancel paths.
                 fbd.Dispose();

@@ -151,7 +151,7 @@ namespace CyteNo
 
         protected override void OK()
         {
-            if (Commns.EvaluteFullFileName(isFolder, nameTextBox))
+            if (Commns.EvaluateFullFileName(isFolder, nameTextBox))
             {
                 // Asks before replacing an existing file; on No the name is selected so the user
                 // can type a new one straight away.
