@@ -293,7 +293,7 @@ namespace CyteNo
         }
 
         // Takes over a changed Desk or Archive into the folder entries (their setters).
-        internal void EnableChangeDeskback()
+        internal void OnDeskOrArchiveChanged()
         {
             RefreshPinnedItems();
         }

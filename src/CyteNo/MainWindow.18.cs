@@ -174,7 +174,7 @@ namespace CyteNo
                         return false;
                     // The excluded-tag sets are checked by a separate filter object. The count
                     // check above means they must at least be the same size.
-                    if (sd1.TagsExcluded.Exists(new CollectionExclusionFilter { sd2 = sd2 }.NotInExcludedTags))
+                    if (sd1.TagsExcluded.Exists(new CollectionExclusionFilter { Collection = sd2 }.NotInExcludedTags))
                         return false;
                     return true;
                 }
@@ -501,14 +501,14 @@ namespace CyteNo
         {
             // The closure carries the id into the predicate passed to Exists over Commns.Tags.
             TagMatchClosure closure = new TagMatchClosure();
-            closure.x = id;
+            closure.TagId = id;
             return Commns.Tags.Exists(closure.IsMatch);
         }
         private static bool HasExcludedTagId(long id)
         {
             // This also searches Commns.Tags, using the excluded-tag closure's match rule.
             ExcludedTagMatchClosure closure = new ExcludedTagMatchClosure();
-            closure.x = id;
+            closure.TagId = id;
             return Commns.Tags.Exists(closure.IsMatch);
         }
     }

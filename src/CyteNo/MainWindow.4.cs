@@ -43,7 +43,7 @@ namespace CyteNo
 							}
 						}
 					}
-					fileMenu.EnableChangeDeskback();
+					fileMenu.OnDeskOrArchiveChanged();
 				}
 			}
 		}
@@ -92,7 +92,7 @@ namespace CyteNo
 							RefreshTreeSelection();
 						}
 					}
-					fileMenu.EnableChangeDeskback();
+					fileMenu.OnDeskOrArchiveChanged();
 				}
 			}
 		}
@@ -481,7 +481,7 @@ namespace CyteNo
 			// range is removed in place.
 			SelectedTab.History.RemoveRange(collIndex + 1, activeCollDes.Count());
 			// Remove back_collection buttons from back_collection movement
-			selectedTab.CollectionHistory();
+			selectedTab.ShowCurrentEntry();
 			// One tree node is removed from the front per moved entry, so node order must mirror
 			// history order.
 			for (int a1 = 0; a1 < activeCollDes.Count; a1++)

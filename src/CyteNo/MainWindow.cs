@@ -22,7 +22,7 @@ namespace CyteNo
 			// A two-character entry such as a drive letter with a colon gets a trailing backslash,
 			// so it reads as a drive root rather than a path relative to the current directory.
 			if (locationBarToolStrip.Text.Length == 2) {
-				if (locationBarToolStrip.Text.EndsWith(Constants.twoDotsSpace,StringComparison.Ordinal))
+				if (locationBarToolStrip.Text.EndsWith(Constants.colon,StringComparison.Ordinal))
 					locationbarText += Constants.backSlash;
 			}
 			bool AcceptedPath = false;

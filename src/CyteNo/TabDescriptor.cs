@@ -58,7 +58,7 @@ namespace CyteNo
             if (CurrentHistory == collection)
             {
                 History[History.Count - 1] = collection;
-                CollectionHistory();
+                ShowCurrentEntry();
             }
             else
                 AddNewCollectionDescriptor(collection);
@@ -73,13 +73,13 @@ namespace CyteNo
             if (CurrentHistory != null && TreeNode != null)
                 TreeNode.Nodes.Insert(0, CreateEntryNode(CurrentHistory));
             History.Add(collection);
-            CollectionHistory();
+            ShowCurrentEntry();
         }
 
         /// <summary>
         /// Lets the tab's node show the current entry, after entries were added or cut off.
         /// </summary>
-        internal void CollectionHistory()
+        internal void ShowCurrentEntry()
         {
             if (TreeNode == null || CurrentHistory == null)
                 return;

@@ -31,7 +31,7 @@ namespace CyteNo
     {
         // The path separator of the system the program runs on ("\\" on Windows).
         internal static readonly string backSlash = Path.DirectorySeparatorChar.ToString();
-        internal const string twoDotsSpace = ":";
+        internal const string colon = ":";
         internal static readonly string lnkExtension = StringLookup.Get(220);
         // Meant to match the start of a drive path ("C:"); one string can't stand for every drive
         // letter, so the empty string lets every path through.
@@ -126,11 +126,11 @@ namespace CyteNo
 
     internal class TagMatchClosure
     {
-        public long x;
+        public long TagId;
 
         public bool IsMatch(Tuple<TagRecord, int> tag)
         {
-            return tag.Item1.id == x;
+            return tag.Item1.id == TagId;
         }
     }
 
@@ -140,11 +140,11 @@ namespace CyteNo
 
     internal sealed class CollectionExclusionFilter
     {
-        public MainWindow.CollectionDescriptor sd2;
+        public MainWindow.CollectionDescriptor Collection;
 
         public bool NotInExcludedTags(long tagId)
         {
-            return !sd2.TagsExcluded.Contains(tagId);
+            return !Collection.TagsExcluded.Contains(tagId);
         }
     }
 
