@@ -163,7 +163,7 @@ namespace CyteNo.UserControls {
       private void Button_MouseLeave(object sender, EventArgs e) {
          StartAllTimers();
       }
-      private void DowloadNotificationBox_Enter(object sender, EventArgs e) {
+      private void NotificationBox_Enter(object sender, EventArgs e) {
          StopAllTimers();
       }
       private void NotificationBox_MouseEnter(object sender, EventArgs e) {
@@ -172,7 +172,7 @@ namespace CyteNo.UserControls {
       private void NotificationBox_MouseLeave(object sender, EventArgs e) {
          StartAllTimers();
       }
-      private void DowloadNotificationBox_Leave(object sender, EventArgs e) {
+      private void NotificationBox_Leave(object sender, EventArgs e) {
          StartAllTimers();
       }
       /// <summary>
@@ -187,7 +187,7 @@ namespace CyteNo.UserControls {
          }
       }
 
-      private void NotificationPanelElement_Paint(object sender, PaintEventArgs e) {
+      private void NotificationBox_Paint(object sender, PaintEventArgs e) {
 
          if(!minimized) {
             // The border is drawn only when the clip touches an edge, so small invalidations such
@@ -284,7 +284,7 @@ namespace CyteNo.UserControls {
          }
       }
 
-      private void DowloadNotificationBox_LocationChanged(object sender, EventArgs e) {
+      private void NotificationBox_LocationChanged(object sender, EventArgs e) {
          StopAllTimers();
       }
 
@@ -293,7 +293,7 @@ namespace CyteNo.UserControls {
       /// pixels in from the top right corner at its DPI-scaled size. It is placed before the
       /// relayout, whose repaint draws it.
       /// </summary>
-      private void DowloadNotificationBox_SizeChanged(object sender, EventArgs e) {
+      private void NotificationBox_SizeChanged(object sender, EventArgs e) {
          closeButtonRectangle = new Rectangle(Width - (int)(ImageResources.notifyClose.Width * C.DpiXratio) - 3, 3, (int)(ImageResources.notifyClose.Width * C.DpiXratio), (int)(ImageResources.notifyClose.Height * C.DpiYratio));
          DrawingJob();
       }
@@ -302,7 +302,7 @@ namespace CyteNo.UserControls {
       /// When a panel that was enlarged on request is hidden, the flag is reset and the main window
       /// toggles again.
       /// </summary>
-      private void DownloadsPanel_VisibleChanged(object sender, EventArgs e) {
+      private void NotificationBox_VisibleChanged(object sender, EventArgs e) {
          if(!this.Visible) {
             if(EnforceLarge) {
                EnforceLarge = false;
@@ -388,17 +388,17 @@ namespace CyteNo.UserControls {
          this.AutoScaleMode = AutoScaleMode.Font;
          this.DoubleBuffered = true;
          this.Width = 380;
-         this.Enter += new EventHandler(DowloadNotificationBox_Enter);
-         this.Leave += new EventHandler(DowloadNotificationBox_Leave);
-         this.LocationChanged += new EventHandler(DowloadNotificationBox_LocationChanged);
+         this.Enter += new EventHandler(NotificationBox_Enter);
+         this.Leave += new EventHandler(NotificationBox_Leave);
+         this.LocationChanged += new EventHandler(NotificationBox_LocationChanged);
          this.MouseDown += new MouseEventHandler(NotificationBox_MouseDown);
          this.MouseEnter += new EventHandler(NotificationBox_MouseEnter);
          this.MouseLeave += new EventHandler(NotificationBox_MouseLeave);
          this.MouseMove += new MouseEventHandler(NotificationBox_MouseMove);
          this.MouseUp += new MouseEventHandler(NotificationBox_MouseUp);
-         this.Paint += new PaintEventHandler(NotificationPanelElement_Paint);
-         this.SizeChanged += new EventHandler(DowloadNotificationBox_SizeChanged);
-         this.VisibleChanged += new EventHandler(DownloadsPanel_VisibleChanged);
+         this.Paint += new PaintEventHandler(NotificationBox_Paint);
+         this.SizeChanged += new EventHandler(NotificationBox_SizeChanged);
+         this.VisibleChanged += new EventHandler(NotificationBox_VisibleChanged);
       }
    }
 }
