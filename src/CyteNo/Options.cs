@@ -65,7 +65,7 @@ namespace CyteNo {
 
             // Captured before the combo handling below rewrites HideWhenMinimized, so it reflects
             // the previous taskbar state.
-            bool taskStat = !Properties.Settings.Default.HideWhenMinimized;
+            bool wasInTaskbar = !Properties.Settings.Default.HideWhenMinimized;
 
             // Index order matches the combo items: 0 = taskbar only, 1 = notification area only, 2
             // = both. Options_Load uses the same mapping in reverse.
@@ -93,7 +93,7 @@ namespace CyteNo {
                 }
             }
 
-            if (taskStat || Properties.Settings.Default.NotifyIconVisible) {
+            if (wasInTaskbar || Properties.Settings.Default.NotifyIconVisible) {
                 Commns.MW.notifyIcon1.Visible = Properties.Settings.Default.NotifyIconVisible;
             }
             
@@ -104,7 +104,7 @@ namespace CyteNo {
             // Compare against the stored value before it is overwritten further down. If this
             // moves below the ShowImageThumbnailsOnly assignment it is always false and icons are
             // never refreshed.
-            bool preferLargeIcon = !(showImageThumbnailsOnlyCheckBox.Checked == Properties.Settings.Default.ShowImageThumbnailsOnly);
+            bool thumbnailsChanged = !(showImageThumbnailsOnlyCheckBox.Checked == Properties.Settings.Default.ShowImageThumbnailsOnly);
 
             #endregion
 
@@ -190,7 +190,7 @@ namespace CyteNo {
             // The dialog is closed before the potentially long icon refresh over all items.
             Close();
 
-            if (preferLargeIcon) {
+            if (thumbnailsChanged) {
                 // Only files whose extension has shell extensions are reset. Images and videos are
                 // excluded by their mime group.
                 foreach (ItemListView.FileItem i in Commns.ItemsC.AllItems.Where(c => c.File is FileInfo && Handlers.HasShellExtensions(c.File.Extension) && !string.Equals(IconsCollection.GetMimeFromExtension(c.File.Extension), UiStrings.Images, StringComparison.Ordinal) && !string.Equals(IconsCollection.GetMimeFromExtension(c.File.Extension), UiStrings.Videos, StringComparison.Ordinal))) {
