@@ -442,7 +442,7 @@ namespace CyteNo
             foreach (ItemListView.FileItem item in Commns.ItemsC.Selected.ToArray())
             {
                 // Quoted, so that a path with spaces reaches the program as one argument.
-                Process process = Process.Start(application, "\"" + item.File.FullName + "\"");
+                Process.Start(application, "\"" + item.File.FullName + "\"");
             }
         }
 

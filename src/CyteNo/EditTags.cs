@@ -212,7 +212,7 @@ namespace CyteNo
 						} else {
 							DatabaseTag.nexttagid = -1;
 						}
-						var affectedLines = eoc.SaveChanges();
+						eoc.SaveChanges();
 					}
 					catch (Exception ex)
 					{

@@ -180,7 +180,7 @@ namespace CyteNo
 
         private void nameTextBox_KeyPress(object sender, KeyPressEventArgs e)
         {
-            bool valid = Commns.EvaluateFileName(isFolder, maxLength, sender, e);
+            Commns.EvaluateFileName(isFolder, maxLength, sender, e);
         }
 
         private void PerformAction()

@@ -34,7 +34,7 @@ namespace CyteNo {
 				DataGridViewComboBoxColumn dgvcbc = new DataGridViewComboBoxColumn();
 				dgvcbc.Items.AddRange(Commns.MW.Archive.Collection.Select(x => Path.GetFileName(x.Directory)).ToArray());
 				dgvcbc.HeaderText = UiStrings.DefaultArchive;
-				int dd = dataGridView1.Columns.Add(dgvcbc);
+				dataGridView1.Columns.Add(dgvcbc);
 			}
 
 			LoadData(cd);
@@ -102,7 +102,7 @@ namespace CyteNo {
 					}
 				}
 
-				bool d = dataGridView1.RefreshEdit();
+				dataGridView1.RefreshEdit();
 			}
 		}
 
@@ -127,7 +127,7 @@ namespace CyteNo {
 			folderBrowserDialog.SelectedPath = "";
 			if (folderBrowserDialog.ShowDialog() == DialogResult.OK) {
 				DataGridViewRow dgvr = new DataGridViewRow();
-				int i = dataGridView1.Rows.Add(dgvr);
+				dataGridView1.Rows.Add(dgvr);
 				dataGridView1.Rows[dataGridView1.Rows.Count - 1].Cells[0].Value = folderBrowserDialog.SelectedPath;
 				dataGridView1.Rows[dataGridView1.Rows.Count - 1].Cells[1].Value = true;
 				// The first folder added to an empty grid becomes the default.

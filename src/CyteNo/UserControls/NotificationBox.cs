@@ -337,7 +337,7 @@ namespace CyteNo.UserControls {
             Controls.Remove(message.Button);
          }
 
-         bool rv = Messages.Remove(message);
+         Messages.Remove(message);
          message.Dispose();
          message = null;
 
