@@ -5,7 +5,7 @@ namespace CyteNo
 {
     /// <summary>
     /// A window of its own for one folder, into which the clipboard's items are pasted (the disk
-    /// node's menu, MainWindow.13). It is made on the main window's thread and never shown; its
+    /// node's menu). It is made on the main window's thread and never shown; its
     /// handle is created at once, since the caller Invokes on it.
     /// </summary>
     internal sealed class FrmMain : Form

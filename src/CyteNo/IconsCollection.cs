@@ -60,7 +60,7 @@ namespace CyteNo
             { "application", new[] { ".exe", ".com", ".bat", ".cmd", ".msi", ".scr" } }
         };
 
-        // Empties the icon cache (MainWindow.3, on refresh); the default icons must stay usable.
+        // Empties the icon cache (on a refresh of the view); the default icons must stay usable.
         internal static void Clear()
         {
             lock (IconsLock)

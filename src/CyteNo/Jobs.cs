@@ -8,7 +8,7 @@ namespace CyteNo
 {
     public static partial class Handlers
     {
-        // Selectors made once from method groups when first needed (Handlers.5, drop effects).
+        // Selectors made once from method groups when first needed (for the drop effects).
         private static Func<string, string> DestinationRootSelector, PathKeySelector;
         private static Func<string, bool> IsExcludedPath, IsUnmovablePath;
 

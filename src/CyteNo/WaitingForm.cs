@@ -6,8 +6,8 @@ using App;
 namespace CyteNo
 {
     /// <summary>
-    /// The modal "please wait" window shown while old bookmarks are imported (MainWindow.5 and
-    /// ItemListView.InitializeDatabase).
+    /// The modal "please wait" window shown while old bookmarks are imported (at the start of
+    /// the main window and in ItemListView.InitializeDatabase).
     /// </summary>
     internal sealed class WaitingForm : Form
     {
