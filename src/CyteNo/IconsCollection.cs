@@ -44,7 +44,7 @@ namespace CyteNo
         /// </summary>
         private static readonly Dictionary<string, int> PathIndices = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         private static readonly Dictionary<string, int> SourceIndices = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-        private static readonly string[] OwnIconExtensions = { ".exe", ".ico", StringLookup.Get(220), ".cur", ".ani", ".url" };
+        private static readonly string[] OwnIconExtensions = { ".exe", ".ico", Constants.lnkExtension, ".cur", ".ani", ".url" };
 
         /// <summary>
         /// The category of the extensions the registry tells nothing of, by the perceived types
