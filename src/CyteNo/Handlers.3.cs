@@ -328,9 +328,9 @@ namespace CyteNo
                         // unique name and then appended again. Folders pass their whole name with an
                         // empty extension.
                         if (filesAndDirectories.First(x => x.File.FullName.Equals(path, StringComparison.OrdinalIgnoreCase)) is ItemListView.DirectoryItem)
-                            destinationFiles[0] = Path.Combine(Path.GetDirectoryName(path), Commns.GetNotExistingPath(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path), Path.GetExtension(path)) + Path.GetExtension(path));
+                            destinationFiles[0] = Path.Combine(Path.GetDirectoryName(path), Commns.GetNotExistingName(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path), Path.GetExtension(path)) + Path.GetExtension(path));
                         else
-                            destinationFiles[0] = Path.Combine(Path.GetDirectoryName(path), Commns.GetNotExistingPath(Path.GetDirectoryName(path), Path.GetFileName(path), ""));
+                            destinationFiles[0] = Path.Combine(Path.GetDirectoryName(path), Commns.GetNotExistingName(Path.GetDirectoryName(path), Path.GetFileName(path), ""));
 
                         shFileOp.SourceFiles = sourceFiles;
                         shFileOp.DestFiles = destinationFiles;

@@ -112,7 +112,7 @@ namespace CyteNo
             Thread newItemThread;
             {
                 var renameJob = new RenameJob();
-                renameJob.NewestItemName = Commns.GetNotExistingPath(Commns.MW.CurrentCollection.DefaultPath, Path.GetFileNameWithoutExtension(Commns.ItemsC.Focused.File.FullName), "");
+                renameJob.NewestItemName = Commns.GetNotExistingName(Commns.MW.CurrentCollection.DefaultPath, Path.GetFileNameWithoutExtension(Commns.ItemsC.Focused.File.FullName), "");
                 // Trailing spaces are stripped one at a time, because Windows drops trailing
                 // spaces from file and folder names.
                 while (renameJob.NewestItemName.EndsWith(" ", System.StringComparison.Ordinal))
@@ -230,12 +230,12 @@ namespace CyteNo
                                 if (items[x] is ItemListView.DirectoryItem)
                                 {
                                     extension = items[x].File.Extension;
-                                    newName = Commns.GetNotExistingPath(defaultPath, Path.GetFileNameWithoutExtension(items[x].File.FullName), extension);
+                                    newName = Commns.GetNotExistingName(defaultPath, Path.GetFileNameWithoutExtension(items[x].File.FullName), extension);
                                 }
                                 else
                                 {
                                     extension = "";
-                                    newName = Commns.GetNotExistingPath(defaultPath, items[x].File.Name, extension);
+                                    newName = Commns.GetNotExistingName(defaultPath, items[x].File.Name, extension);
                                 }
                                 string newPath = Path.Combine(Path.GetDirectoryName(items[x].File.FullName), newName + extension);
                                 // The old and new paths are recorded before the rename, so undo

@@ -14,7 +14,7 @@ namespace CyteNo
         {
             // The name is made unique against the desktop before anything is written, so an
             // existing file with the same name is never overwritten.
-            string freePath = Path.Combine(Commns.MW.DesktopPath, Commns.GetNotExistingPath(Commns.MW.DesktopPath, Path.GetFileNameWithoutExtension(link), StringLookup.Get(220)) + StringLookup.Get(220));
+            string freePath = Path.Combine(Commns.MW.DesktopPath, Commns.GetNotExistingName(Commns.MW.DesktopPath, Path.GetFileNameWithoutExtension(link), StringLookup.Get(220)) + StringLookup.Get(220));
 
             try
             {

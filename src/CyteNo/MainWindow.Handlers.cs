@@ -191,7 +191,7 @@ namespace CyteNo
             // name chosen so no existing file is overwritten.
             string ZipFullPath = Path.Combine(
                     Path.GetDirectoryName(ItemsC.Focused.File.FullName),
-                    GetNotExistingPath(Path.GetDirectoryName(ItemsC.Focused.File.FullName),
+                    GetNotExistingName(Path.GetDirectoryName(ItemsC.Focused.File.FullName),
                     Path.GetFileNameWithoutExtension(ItemsC.Focused.File.Name),
                     StringLookup.SafeString(1523)) + StringLookup.SafeString(1523));
             List<FileItem> SelectedItems = ItemsC.Selected;
@@ -318,7 +318,7 @@ namespace CyteNo
             try
             {
                 String destinationPathFinal = Combine(DestinationPath,
-					GetNotExistingPath(DestinationPath,
+					GetNotExistingName(DestinationPath,
 					GetFileNameWithoutExtension(ZipFilePath), ""));
 
                 try
@@ -540,7 +540,7 @@ namespace CyteNo
 					// A rename that only changes letter case goes through a free temporary name in
 					// two steps. If the second step fails, the directory is moved back to its
 					// original name.
-					string temporaryName = Combine(GetDirectoryName(givenName), GetNotExistingPath(
+					string temporaryName = Combine(GetDirectoryName(givenName), GetNotExistingName(
 						GetDirectoryName(givenName), GetFileName(givenName), ""));
 
 					int renameError = RenameDirectory(givenName, temporaryName);

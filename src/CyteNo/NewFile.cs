@@ -121,7 +121,7 @@ namespace CyteNo
 
             if (File.Exists(Path.Combine(DestinationPath, nameTextBox.Text + extension)))
             {
-                nameTextBox.Text = Commns.GetNotExistingPath(DestinationPath, nameTextBox.Text, extension);
+                nameTextBox.Text = Commns.GetNotExistingName(DestinationPath, nameTextBox.Text, extension);
             }
 
             nameTextBox.Focus();
@@ -230,7 +230,7 @@ namespace CyteNo
                 switchToDeskCheckBox.Enabled = destinationDropDown.SelectedIndex <= Commns.MW.Desk.Collection.Count;
             }
 
-            nameTextBox.Text = Commns.GetNotExistingPath(DestinationPath, nameTextBox.Text, extension);
+            nameTextBox.Text = Commns.GetNotExistingName(DestinationPath, nameTextBox.Text, extension);
 
             if (destinationDropDown.SelectedIndex == 0)
             {
