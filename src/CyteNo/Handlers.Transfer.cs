@@ -64,7 +64,7 @@ namespace CyteNo
                         // targets feed the links notice offered after the transfer.
                         if (filesAndDirectories[i].File.FullName.EndsWith(Constants.lnkExtension, StringComparison.OrdinalIgnoreCase))
                         {
-                            string dir = Commns.getTargetPath(filesAndDirectories[i].File.FullName);
+                            string dir = Commns.GetShortcutTarget(filesAndDirectories[i].File.FullName);
                             if (dir.Length > 0)
                                 linkDirs.Add(dir);
                         }
@@ -324,9 +324,9 @@ namespace CyteNo
                         // unique name and then appended again. Folders pass their whole name with an
                         // empty extension.
                         if (filesAndDirectories.First(x => x.File.FullName.Equals(path, StringComparison.OrdinalIgnoreCase)) is ItemListView.DirectoryItem)
-                            destinationFiles[0] = Path.Combine(Path.GetDirectoryName(path), Commns.GetNotExistingPath(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path), Path.GetExtension(path)) + Path.GetExtension(path));
+                            destinationFiles[0] = Path.Combine(Path.GetDirectoryName(path), Commns.GetNotExistingName(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path), Path.GetExtension(path)) + Path.GetExtension(path));
                         else
-                            destinationFiles[0] = Path.Combine(Path.GetDirectoryName(path), Commns.GetNotExistingPath(Path.GetDirectoryName(path), Path.GetFileName(path), ""));
+                            destinationFiles[0] = Path.Combine(Path.GetDirectoryName(path), Commns.GetNotExistingName(Path.GetDirectoryName(path), Path.GetFileName(path), ""));
 
                         shFileOp.SourceFiles = sourceFiles;
                         shFileOp.DestFiles = destinationFiles;
@@ -489,7 +489,7 @@ namespace CyteNo
                 (Path.GetExtension(destination).Equals(
                     Constants.lnkExtension,
                     StringComparison.Ordinal) &&
-                Commns.ToFileSystemInfo(Commns.getTargetPath(destination)) is System.IO.DirectoryInfo)
+                Commns.ToFileSystemInfo(Commns.GetShortcutTarget(destination)) is System.IO.DirectoryInfo)
                 || destination.EndsWith(
                     "::{031E4825-7B94-4dc3-B131-E946B44C8DD5}",
                     StringComparison.OrdinalIgnoreCase) ||

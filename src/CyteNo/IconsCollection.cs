@@ -44,7 +44,7 @@ namespace CyteNo
         /// </summary>
         private static readonly Dictionary<string, int> PathIndices = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         private static readonly Dictionary<string, int> SourceIndices = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-        private static readonly string[] OwnIconExtensions = { ".exe", ".ico", StringLookup.Get(220), ".cur", ".ani", ".url" };
+        private static readonly string[] OwnIconExtensions = { ".exe", ".ico", Constants.lnkExtension, ".cur", ".ani", ".url" };
 
         /// <summary>
         /// The category of the extensions the registry tells nothing of, by the perceived types
@@ -60,7 +60,7 @@ namespace CyteNo
             { "application", new[] { ".exe", ".com", ".bat", ".cmd", ".msi", ".scr" } }
         };
 
-        // Empties the icon cache (MainWindow.3, on refresh); the default icons must stay usable.
+        // Empties the icon cache (on a refresh of the view); the default icons must stay usable.
         internal static void Clear()
         {
             lock (IconsLock)

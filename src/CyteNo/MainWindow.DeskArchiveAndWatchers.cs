@@ -33,7 +33,7 @@ namespace CyteNo
 					Settings.Default.Desk = value;
 					if (deskExists && Watchers != null)
 					{
-						Commns.kill_mlt();
+						Commns.OnDeskOrArchiveReplaced();
 						if (Commns.ItemsC != null)
 						{
 							if (diff)
@@ -43,7 +43,7 @@ namespace CyteNo
 							}
 						}
 					}
-					fileMenu.EnableChangeDeskback();
+					fileMenu.OnDeskOrArchiveChanged();
 				}
 			}
 		}
@@ -77,7 +77,7 @@ namespace CyteNo
 									thisTip.Icon = SystemIcons.Information;
 									thisTip.ButtonText = UiStrings.Edit + ": " + Desk.Name;
 									thisTip.ButtonDelegate = new Action(ShowEditCollectionDialog);
-									thisTip.Text = UiStrings.DefaultArchiveChanged1 + ": " + Commns.PathWithSmallIcon(dir.Directory) + ": " + UiStrings.DefaultArchiveChanged2 + ": " + Path.GetFileName(Archive.DefaultPath) + ": " + UiStrings.DefaultArchiveChanged3 + ": " + Archive.Name;
+									thisTip.Text = UiStrings.DefaultArchiveChanged1 + ": " + Commns.PathForNotice(dir.Directory) + ": " + UiStrings.DefaultArchiveChanged2 + ": " + Path.GetFileName(Archive.DefaultPath) + ": " + UiStrings.DefaultArchiveChanged3 + ": " + Archive.Name;
 									notifyBox.AddMessage(thisTip);
 								}
 							}
@@ -85,14 +85,14 @@ namespace CyteNo
 					}
 					if (archiveExists && Watchers != null)
 					{
-						Commns.kill_mlt();
+						Commns.OnDeskOrArchiveReplaced();
 						if (CurrentCollection != null && Commns.ItemsC != null)
 						{
 							UpdateArchiveNode();
 							RefreshTreeSelection();
 						}
 					}
-					fileMenu.EnableChangeDeskback();
+					fileMenu.OnDeskOrArchiveChanged();
 				}
 			}
 		}
@@ -250,7 +250,7 @@ namespace CyteNo
 				// exception also includes it.
 				if (thisEntry is FileInfo && thisEntry.Extension.Equals(StringLookup.Get(220), StringComparison.Ordinal))
 				{
-					string pathP = Commns.getTargetPath(thisEntry.FullName);
+					string pathP = Commns.GetShortcutTarget(thisEntry.FullName);
 					// Shortcuts whose target cannot be resolved are excluded.
 					if (Commns.Exists(pathP) && pathP.Length > 0)  // proceed with regular shortcuts
 					{
@@ -481,7 +481,7 @@ namespace CyteNo
 			// range is removed in place.
 			SelectedTab.History.RemoveRange(collIndex + 1, activeCollDes.Count());
 			// Remove back_collection buttons from back_collection movement
-			selectedTab.CollectionHistory();
+			selectedTab.ShowCurrentEntry();
 			// One tree node is removed from the front per moved entry, so node order must mirror
 			// history order.
 			for (int i = 0; i < activeCollDes.Count; i++)

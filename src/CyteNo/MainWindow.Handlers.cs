@@ -191,7 +191,7 @@ namespace CyteNo
             // name chosen so no existing file is overwritten.
             string ZipFullPath = Path.Combine(
                     Path.GetDirectoryName(ItemsC.Focused.File.FullName),
-                    GetNotExistingPath(Path.GetDirectoryName(ItemsC.Focused.File.FullName),
+                    GetNotExistingName(Path.GetDirectoryName(ItemsC.Focused.File.FullName),
                     Path.GetFileNameWithoutExtension(ItemsC.Focused.File.Name),
                     StringLookup.SafeString(1523)) + StringLookup.SafeString(1523));
             ArchiveFiles(ZipFullPath, ItemsC.Selected.Select(GetItemPathKey).ToArray(), true);
@@ -317,7 +317,7 @@ namespace CyteNo
             try
             {
                 String destinationPathFinal = Combine(DestinationPath,
-					GetNotExistingPath(DestinationPath,
+					GetNotExistingName(DestinationPath,
 					GetFileNameWithoutExtension(ZipFilePath), ""));
 
                 try
@@ -539,7 +539,7 @@ namespace CyteNo
 					// A rename that only changes letter case goes through a free temporary name in
 					// two steps. If the second step fails, the directory is moved back to its
 					// original name.
-					string temporaryName = Combine(GetDirectoryName(givenName), GetNotExistingPath(
+					string temporaryName = Combine(GetDirectoryName(givenName), GetNotExistingName(
 						GetDirectoryName(givenName), GetFileName(givenName), ""));
 
 					int renameError = RenameDirectory(givenName, temporaryName);

@@ -121,7 +121,7 @@ namespace CyteNo
 
             if (File.Exists(Path.Combine(DestinationPath, nameTextBox.Text + extension)))
             {
-                nameTextBox.Text = Commns.GetNotExistingPath(DestinationPath, nameTextBox.Text, extension);
+                nameTextBox.Text = Commns.GetNotExistingName(DestinationPath, nameTextBox.Text, extension);
             }
 
             nameTextBox.Focus();
@@ -151,7 +151,7 @@ namespace CyteNo
 
         protected override void OK()
         {
-            if (Commns.EvaluteFullFileName(isFolder, nameTextBox))
+            if (Commns.EvaluateFullFileName(isFolder, nameTextBox))
             {
                 // Asks before replacing an existing file; on No the name is selected so the user
                 // can type a new one straight away.
@@ -180,7 +180,7 @@ namespace CyteNo
 
         private void nameTextBox_KeyPress(object sender, KeyPressEventArgs e)
         {
-            bool valid = Commns.EvaluateFileName(isFolder, maxLength, sender, e);
+            Commns.EvaluateFileName(isFolder, maxLength, sender, e);
         }
 
         private void PerformAction()
@@ -230,7 +230,7 @@ namespace CyteNo
                 switchToDeskCheckBox.Enabled = destinationDropDown.SelectedIndex <= Commns.MW.Desk.Collection.Count;
             }
 
-            nameTextBox.Text = Commns.GetNotExistingPath(DestinationPath, nameTextBox.Text, extension);
+            nameTextBox.Text = Commns.GetNotExistingName(DestinationPath, nameTextBox.Text, extension);
 
             if (destinationDropDown.SelectedIndex == 0)
             {
